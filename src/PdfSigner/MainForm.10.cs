@@ -10,16 +10,10 @@ namespace PdfSigner
     using System.Windows.Forms;
     using System.Configuration;
     using HxPdfSignLib;
-    using HxPdfSignLib.Common;
     using Newtonsoft.Json;
     using HxSM2Sharp;
-    using HxBase;
-    using HxBase.ExceptionEx;
     using System.Data;
     using System.Data.SqlClient;
-    using ScalablePictureBox;
-    using HxPdfSignLib.PDFLib;
-    using RSAUtil;
     using iTextSharp.text.pdf;
     public partial class MainForm : System.Windows.Forms.Form
     {
@@ -52,9 +46,9 @@ namespace PdfSigner
             // above.
             Org.BouncyCastle.Math.BigInteger k1b = new Org.BouncyCastle.Math.BigInteger(1, k1);
             Org.BouncyCastle.Math.BigInteger k2b = new Org.BouncyCastle.Math.BigInteger(1, k2);
-            Org.BouncyCastle.Math.EC.ECFieldElement X1 = new Org.BouncyCastle.Math.EC.FpFieldElement(sm2Handler.ecc_p, k1b);
-            Org.BouncyCastle.Math.EC.ECFieldElement X2 = new Org.BouncyCastle.Math.EC.FpFieldElement(sm2Handler.ecc_p, k2b);
-            Org.BouncyCastle.Math.EC.ECPoint pub = new Org.BouncyCastle.Math.EC.FpPoint(sm2Handler.ecc_curve, X1, X2);
+            Org.BouncyCastle.Math.EC.ECFieldElement X1 = sm2Handler.ecc_curve.FromBigInteger(k1b);
+            Org.BouncyCastle.Math.EC.ECFieldElement X2 = sm2Handler.ecc_curve.FromBigInteger(k2b);
+            Org.BouncyCastle.Math.EC.ECPoint pub = sm2Handler.ecc_curve.CreatePoint(X1.ToBigInteger(), X2.ToBigInteger());
             // The verifier takes the point's encoded form as hex, not the raw halves, so the point
             // is built on the SM2 curve and re-encoded here.
             string strSm2PublicKeyHex = System.Text.Encoding.Default.GetString(Org.BouncyCastle.Utilities.Encoders.Hex.Encode(pub.GetEncoded()));
@@ -129,10 +123,6 @@ namespace PdfSigner
         {
             return base.ProcessDialogKey(keyData);
         }
-        enum SealSignType { MAINSEAL,  //主章签名
-        SEAL,        //骑缝章签名
-        MPSEAL };  //多页签名
-        enum SealType { PIC, PIC_COVER };
 
         /// <summary>
         /// Places an unsigned stamp annotation on every page from _iMPSStartPageNo to
@@ -182,7 +172,7 @@ namespace PdfSigner
                     // The image is reloaded on each page because its rotation and scale are
                     // changed below.
                     iTextSharp.text.Image seal = iTextSharp.text.Image.GetInstance(sealFile);
-                    rotate = page.GetAsNumber(PdfName.ROTATE);
+                    rotate = page.GetAsNumber(PdfName.Rotate);
                     PdfTemplate tpl = PdfTemplate.CreateTemplate(stamper.Writer, seal.Width, seal.Height);
 
                     seal.SetAbsolutePosition(0, 0);
@@ -287,7 +277,7 @@ namespace PdfSigner
                 page = reader.GetPageN(pageno);
                 iTextSharp.text.Image seal = iTextSharp.text.Image.GetInstance(sealFile);
 
-                rotate = page.GetAsNumber(PdfName.ROTATE);
+                rotate = page.GetAsNumber(PdfName.Rotate);
                 PdfTemplate tpl = PdfTemplate.CreateTemplate(stamper.Writer, seal.Width, seal.Height);
                 seal.SetAbsolutePosition(0, 0);
                 if (rotate == null)
@@ -400,12 +390,12 @@ namespace PdfSigner
             {
                 PdfDictionary page;
                 page = reader.GetPageN(i);
-                PdfArray annots_tp = page.GetAsArray(PdfName.ANNOTS);
+                PdfArray annots_tp = page.GetAsArray(PdfName.Annots);
                 if (annots_tp == null) continue;
                 foreach (PdfObject obj in annots_tp.ArrayList)
                 {
                     PdfDictionary annot = (PdfDictionary)PdfReader.GetPdfObject(obj);
-                    if (PdfName.STAMP.Equals(annot.GetAsName(PdfName.SUBTYPE)))
+                    if (PdfName.Stamp.Equals(annot.GetAsName(PdfName.Subtype)))
                     {
                         PdfString name2 = annot.GetAsString(PdfName.T);
                         if (name2 == null) continue;
@@ -467,7 +457,7 @@ namespace PdfSigner
                     page = reader.GetPageN(i);
                     iTextSharp.text.Image seal = iTextSharp.text.Image.GetInstance(si1.SealFile);
 
-                    rotate = page.GetAsNumber(PdfName.ROTATE);
+                    rotate = page.GetAsNumber(PdfName.Rotate);
                     PdfTemplate tpl = PdfTemplate.CreateTemplate(stamper.Writer, seal.Width, seal.Height);
 
                     seal.SetAbsolutePosition(0, 0);

@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Organization;
-using Utility;
 using PdfSigner.Properties;
 using System.Collections.Generic;
 using Aspose.Cells;
@@ -18,7 +16,6 @@ using System.Security.Cryptography;
 using QAlbum;
 using System.Drawing;
 using agsXMPP;
-using agsXMPP.Xml;
 
 namespace PdfSigner
 {

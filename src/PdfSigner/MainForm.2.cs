@@ -157,7 +157,7 @@ namespace PdfSigner
                 for (int i = 1; i <= n; i++)
                 {
                     PdfDictionary pdfdict = reader.GetPageN(i);
-                    PdfArray array = pdfdict.GetAsArray(PdfName.ANNOTS);
+                    PdfArray array = pdfdict.GetAsArray(PdfName.Annots);
                     if (array == null)
                         continue;
                     PdfArray arrayMPStamps = new PdfArray();
@@ -165,7 +165,7 @@ namespace PdfSigner
                     foreach (PdfObject po in array.ArrayList)
                     {
                         PdfDictionary pdf = (PdfDictionary)PdfReader.GetPdfObject(po);
-                        if (PdfName.STAMP.Equals(pdf.GetAsName(PdfName.SUBTYPE)))
+                        if (PdfName.Stamp.Equals(pdf.GetAsName(PdfName.Subtype)))
                         {
                             PdfString fieldname = pdf.GetAsString(PdfName.T);
                             if (fieldname == null)
@@ -489,20 +489,20 @@ namespace PdfSigner
             {
                 return false;
             }
-            var dictRef = dictSign.GetAsDict(PdfName.PROP_BUILD);
+            var dictRef = dictSign.GetAsDict(new PdfName("Prop_Build"));
             if (dictRef == null)
             {
                 return false;
             }
-            var dictDigest = dictRef.GetAsDict(PdfName.APP);
+            var dictDigest = dictRef.GetAsDict(new PdfName("App"));
             if(dictDigest == null )
             {
                 return false;
             }
-            var nameDigest = dictDigest.GetAsString(PdfName.NAME);
+            var nameDigest = dictDigest.GetAsString(PdfName.Name);
             if(nameDigest == null)
             {
-                var nameUInt = dictDigest.GetAsName(PdfName.NAME);
+                var nameUInt = dictDigest.GetAsName(PdfName.Name);
                 if(nameUInt == null || !nameUInt.ToString().Contains("www.sealprovider.example"))
                 {
                     m_bExistNonHxSeal = true;
@@ -664,10 +664,10 @@ namespace PdfSigner
                     recPage = reader.GetPageSizeWithRotation(page);
                     PdfDictionary pdfPage = reader.GetPageN(page);
 
-                    PdfArray array = pdfPage.GetAsArray(PdfName.ANNOTS);
+                    PdfArray array = pdfPage.GetAsArray(PdfName.Annots);
                     if (array == null)
                         continue;
-                    List<PdfObject> pdfObjArr = array.ArrayList;
+                    IList<PdfObject> pdfObjArr = array.ArrayList;
                     foreach (var pdfobj in pdfObjArr)
                     {
                         if (!(pdfobj is PdfIndirectReference))
@@ -679,10 +679,10 @@ namespace PdfSigner
                         PdfFileSealStorage sealStorage = null;
 
                         bool bIsSig = false;
-                        PdfName ftName = pdfAnnot.GetAsName(PdfName.FT);
+                        PdfName ftName = pdfAnnot.GetAsName(PdfName.Ft);
                         if (ftName == null)
                         {//形如 sig 1758 0 R, 但这是个错误的格式
-                            var fieldType = pdfAnnot.GetAsString(PdfName.FT);
+                            var fieldType = pdfAnnot.GetAsString(PdfName.Ft);
                             if(fieldType == null)
                             {
                                 continue;
@@ -691,7 +691,7 @@ namespace PdfSigner
                         }
                         else
                         {
-                            bIsSig = ftName.Equals(PdfName.SIG);
+                            bIsSig = ftName.Equals(PdfName.Sig);
                         }
 
                         if(bIsSig)
@@ -743,7 +743,7 @@ namespace PdfSigner
                             }
                             else
                             {
-                                PdfPKCS7 pk = af.VerifySignature(strFieldName.ToString());
+                                PdfPkcs7 pk = af.VerifySignature(strFieldName.ToString());
                                 if (pk == null)
                                     continue;
                                 byte[] sm2digest = pk.SignedDigest;
@@ -782,10 +782,10 @@ namespace PdfSigner
                                 info.VerifiedResult = bVerified;
                             }
 
-                            PdfArray array2 = pdfAnnot.GetAsArray(PdfName.RECT);
+                            PdfArray array2 = pdfAnnot.GetAsArray(PdfName.Rect);
                             if (array2 == null)
                                 continue;
-                            List<PdfObject> plist = array2.ArrayList;
+                            IList<PdfObject> plist = array2.ArrayList;
                             iTextSharp.text.Rectangle rect = new iTextSharp.text.Rectangle(((PdfNumber)plist[0]).FloatValue, ((PdfNumber)plist[1]).FloatValue, ((PdfNumber)plist[2]).FloatValue, ((PdfNumber)plist[3]).FloatValue);
                             PdfDictionary pdfAnnotDic = af.GetSignatureDictionary(strFieldName.ToString(), 0);
                             if (pdfAnnotDic == null)

@@ -132,7 +132,7 @@ namespace PdfSigner
                     else
                     {
                         Program.WriteLogFile("0", Program.LogLevel.DetailLog);
-                        iTextSharp.text.pdf.security.PdfPKCS7 pkcs = af.VerifySignature(name);
+                        iTextSharp.text.pdf.PdfPkcs7 pkcs = af.VerifySignature(name);
                         Program.WriteLogFile("1", Program.LogLevel.DetailLog);
                         DateTime paireddate = pkcs.SignDate;
 
@@ -158,8 +158,8 @@ namespace PdfSigner
                         bDocModified = !pkcs.Verify();
                         // Trailing NUL characters are removed from the CN so it displays and
                         // compares as plain text.
-                        strSubjectCN = iTextSharp.text.pdf.security.CertificateInfo.GetSubjectFields(pkcs.SigningCertificate).GetField("CN").TrimEnd('\0');
-                        Program.WriteLogFile("Subject: " + iTextSharp.text.pdf.security.CertificateInfo.GetSubjectFields(pkcs.SigningCertificate).GetField("CN"), Program.LogLevel.DetailLog);
+                        strSubjectCN = iTextSharp.text.pdf.PdfPkcs7.GetSubjectFields(pkcs.SigningCertificate).GetField("CN").TrimEnd('\0');
+                        Program.WriteLogFile("Subject: " + iTextSharp.text.pdf.PdfPkcs7.GetSubjectFields(pkcs.SigningCertificate).GetField("CN"), Program.LogLevel.DetailLog);
                     }
 
 
@@ -224,7 +224,7 @@ namespace PdfSigner
             iTextSharp.text.pdf.PdfArray indexArray = null;
             iTextSharp.text.pdf.RandomAccessFileOrArray raf = reader.SafeFile;
 
-            indexArray = (iTextSharp.text.pdf.PdfArray)iTextSharp.text.pdf.PdfReader.GetPdfObject(v.Get(iTextSharp.text.pdf.PdfName.BYTERANGE));
+            indexArray = (iTextSharp.text.pdf.PdfArray)iTextSharp.text.pdf.PdfReader.GetPdfObject(v.Get(iTextSharp.text.pdf.PdfName.Byterange));
             raf = reader.SafeFile;
 
             try
@@ -233,7 +233,7 @@ namespace PdfSigner
                 SM3Digest sha3 = new SM3Digest();
                 raf.ReOpen();
                 byte[] buf = new byte[8192];
-                System.Collections.Generic.List<iTextSharp.text.pdf.PdfObject> tt = indexArray.ArrayList;
+                System.Collections.Generic.IList<iTextSharp.text.pdf.PdfObject> tt = indexArray.ArrayList;
                 for (int i = 0; i < tt.Count; ++i)
                 {
                     int idx = ((iTextSharp.text.pdf.PdfNumber)tt[i]).IntValue;
@@ -276,14 +276,14 @@ namespace PdfSigner
             iTextSharp.text.pdf.PdfArray indexArray = null;
             iTextSharp.text.pdf.RandomAccessFileOrArray raf = reader.SafeFile;
 
-            indexArray = (iTextSharp.text.pdf.PdfArray)iTextSharp.text.pdf.PdfReader.GetPdfObject(v.Get(iTextSharp.text.pdf.PdfName.BYTERANGE));
+            indexArray = (iTextSharp.text.pdf.PdfArray)iTextSharp.text.pdf.PdfReader.GetPdfObject(v.Get(iTextSharp.text.pdf.PdfName.Byterange));
             raf = reader.SafeFile;
 
             try
             {
                 raf.ReOpen();
                 byte[] buf = new byte[8192];
-                System.Collections.Generic.List<iTextSharp.text.pdf.PdfObject> tt = indexArray.ArrayList;
+                System.Collections.Generic.IList<iTextSharp.text.pdf.PdfObject> tt = indexArray.ArrayList;
 
                 for (int i = 0; i < tt.Count; ++i)
                 {

@@ -9,18 +9,11 @@ using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using System.Configuration;
-using ComDef;
-using Hx;
 using SealServer;
-using Aspose.Words.Layout;
 using System.Management;
 using System.Data.SQLite;
 using System.Data.SqlClient;
-using PdfSigner.sealWebReference;
-using Cylevex.Dcc.Interface.Service.Impl.ESignBarServices;
 using System.Drawing.Imaging;
-using PdfSigner.SealServer;
-using ScalablePictureBox;
 using Microsoft.Win32;
 
 
@@ -237,8 +230,8 @@ namespace PdfSigner
                             getFileAuthInfo.strUserName = m_getUserInfo.strSealUserName;
                             getFileAuthInfo.strSealId = slf.SealId;
                             getFileAuthInfo.strSealName = slf.SealName;
-                            DialogResult n_Result = getFileAuthInfo.ShowDialog();
-                            if (n_Result != DialogResult.OK)
+                            DialogResult n_ResultApply = getFileAuthInfo.ShowDialog();
+                            if (n_ResultApply != DialogResult.OK)
                             {
                                 return -20;
                             }

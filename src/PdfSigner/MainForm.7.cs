@@ -16,13 +16,11 @@ using iTextSharp.text.xml.xmp;
 using Microsoft.Win32;
 using agsXMPP;
 using agsXMPP.protocol.client;
-using agsXMPP.protocol.extensions.caps;
 using agsXMPP.Sasl;
 using HxPdfSignLib;
 using System.Threading;
 using System.Configuration;
 using Newtonsoft.Json;
-using HxPrintCtl;
 namespace PdfSigner
 {
 	public partial class MainForm : System.Windows.Forms.Form
@@ -441,7 +439,7 @@ namespace PdfSigner
                 _ProgressForm.SetProgressPos("搜索签章信息[" + k.ToString()+ "]。。。。。", 20+k*(40/ names.Count));
                 Application.DoEvents();
                 PdfDictionary d2 = acr.GetSignatureDictionary(names[k].ToString(),0);
-                PdfPKCS7 pk = acr.VerifySignature(names[k].ToString());
+                PdfPkcs7 pk = acr.VerifySignature(names[k].ToString());
                 // The signature Reason holds a Base64 seal description, and it decides whether
                 // this seal gets replaced.
                 PdfFileSealStorage fileWithSeal = PdfFileSealStorage.FromBase64String(pk.Reason);
@@ -457,15 +455,15 @@ namespace PdfSigner
                 iRet = SealService.ServiceCall(strReturn, paramin, paramout);
  
                 // get form field list
-                IList<AcroFields.FieldPosition> list = acr.GetFieldPositions(names[k].ToString());
+                float[] list = acr.GetFieldPositions(names[k].ToString());
 
                 // remove form field
                 acr.RemoveField(names[k].ToString());
                 iTextSharp.text.Image accessCountImg = iTextSharp.text.Image.GetInstance(Convert.FromBase64String(paramout.m_strImgB64));
-                PdfContentByte pbACon = stamper.GetOverContent(list[0].page);
+                PdfContentByte pbACon = stamper.GetOverContent((int)list[0]);
                 // The image is scaled to the width and height of the field rectangle and placed at
                 // its lower-left corner, on top of the page content.
-                pbACon.AddImage(accessCountImg, list[0].position.Width, 0, 0, list[0].position.Height, list[0].position.Left, list[0].position.Bottom);
+                pbACon.AddImage(accessCountImg, list[3] - list[1], 0, 0, list[4] - list[2], list[1], list[2]);
                 _ProgressForm.SetProgressPos("找到要处理的签章[" + k.ToString() + "]，正在处理。。。。", 20 + k * (40 / names.Count));
                 Application.DoEvents();                
             }
@@ -475,8 +473,6 @@ namespace PdfSigner
             _ProgressForm.Hide();
             return 0;
         }
-
-        private delegate void PrintDocumentPrintCallBack();
 
         private void PrintDocumentPrint()
         {
@@ -817,16 +813,16 @@ namespace PdfSigner
             pdfA.Title = annotName;
 
             // 固定属性
-            pdfA.Put(PdfName.CREATIONDATE, dNow); // 注释创建日期
+            pdfA.Put(PdfName.Creationdate, dNow); // 注释创建日期
             pdfA.Put(PdfName.M, dNow); // 修改时间
-            pdfA.Put(PdfName.TYPE, PdfName.ANNOT); // 注释
+            pdfA.Put(PdfName.TYPE, PdfName.Annot); // 注释
             // Flag 4 is the PDF Print flag, so the stamp appears in print as well as on screen.
             pdfA.Flags= 4;
             // 注释的“内容”选项
-            pdfA.Put(PdfName.SUBJECT, new PdfString(annotName)); //注释主题Subject
+            pdfA.Put(PdfName.Subject, new PdfString(annotName)); //注释主题Subject
             // NM gets a new GUID so each annotation has a unique name, even when titles repeat.
-            pdfA.Put(PdfName.NM, new PdfString(System.Guid.NewGuid().ToString()));
-            pdfA.SetAppearance(PdfAnnotation.APPEARANCE_NORMAL, template);
+            pdfA.Put(PdfName.Nm, new PdfString(System.Guid.NewGuid().ToString()));
+            pdfA.SetAppearance(PdfAnnotation.AppearanceNormal, template);
             return pdfA;
         }
 

@@ -120,12 +120,12 @@ namespace PdfSigner
                     int nccert = int.Parse(ConfigurationManager.AppSettings["Ccert"]);
                     if (nccert == 0)
                     {
-                        MakeSignature.SignDetached(sap, container, chain, null, null, tsc, 0, CryptoStandard.CMS);
+                        MakeSignature.SignDetached(sap, container, chain, null, null, tsc, 0, CryptoStandard.Cms);
                     }
                     else if (nccert == 1)
                     {
                        
-                        MakeSignature.SignDetached(sap, container, chain, null, null, tsc, 0, CryptoStandard.CMS, m_Appid, m_CertSn,m_Secret);
+                        MakeSignature.SignDetached(sap, container, chain, null, null, tsc, 0, CryptoStandard.Cms, m_Appid, m_CertSn,m_Secret);
                     }
                     signinfo.SignTxt = container.SignedDataB64;
                 }
@@ -133,7 +133,7 @@ namespace PdfSigner
                 {
                     X509Certificate2Signature pks = new X509Certificate2Signature(certificate, "SHA-1");
                     _ProgressForm.SetProgressPos("写入签名信息。。。。。", 60f);
-                    MakeSignature.SignDetached(sap, pks, chain, null, null, tsc, 0, CryptoStandard.CMS);
+                    MakeSignature.SignDetached(sap, pks, chain, null, null, tsc, 0, CryptoStandard.Cms);
                     signinfo.SignTxt = pks.SignDataBase64;
                 }
 
@@ -240,7 +240,7 @@ namespace PdfSigner
             info.SignIdForQRCode = m_strSignIdForQRCode;
             info.IsSealProtected = fileSealStorage.IsSealProtected;
 
-            IExternalSignatureContainer external = new com.itextpdf.text.pdf.security.ExternalBlankSignatureContainer(PdfName.ADOBE_PPKLITE, PdfName.ADBE_PKCS7_DETACHED);
+            IExternalSignatureContainer external = new com.itextpdf.text.pdf.security.ExternalBlankSignatureContainer(PdfName.AdobePpklite, PdfName.AdbePkcs7Detached);
  
             // Applies your signature
             MakeSignature.SignExternalContainer(sap, external, 8192);
@@ -277,7 +277,7 @@ namespace PdfSigner
         {
             PdfReader reader = new PdfReader(inputFile);
             PdfDictionary pagedic = reader.GetPageN(PageNo);
-            PdfArray annots = pagedic.GetAsArray(PdfName.ANNOTS);
+            PdfArray annots = pagedic.GetAsArray(PdfName.Annots);
 
             PdfArray removeannots = new PdfArray();
             if (annots == null)
@@ -285,8 +285,8 @@ namespace PdfSigner
             foreach (PdfObject obj in annots.ArrayList)
             {
                 PdfDictionary annot = (PdfDictionary)PdfReader.GetPdfObject(obj);
-                PdfName subName = annot.GetAsName(PdfName.SUBTYPE);
-                if (PdfName.STAMP.Equals(subName))
+                PdfName subName = annot.GetAsName(PdfName.Subtype);
+                if (PdfName.Stamp.Equals(subName))
                 {
                     PdfString  title = annot.GetAsString(PdfName.T);
                     if(title ==null)
@@ -329,15 +329,15 @@ namespace PdfSigner
             for (int i = 1; i <= num; ++i)
             {
                 PdfDictionary dict = reader.GetPageN(i);
-                PdfArray annotarr = dict.GetAsArray(PdfName.ANNOTS);
+                PdfArray annotarr = dict.GetAsArray(PdfName.Annots);
                 PdfArray removeannotarr = new PdfArray();
                 if (annotarr == null)
                     continue;
                 foreach (PdfObject obj in annotarr.ArrayList)
                 {
                     PdfDictionary annot = (PdfDictionary)PdfReader.GetPdfObject(obj);
-                    PdfName subName = annot.GetAsName(PdfName.SUBTYPE);
-                    if (PdfName.STAMP.Equals(subName))
+                    PdfName subName = annot.GetAsName(PdfName.Subtype);
+                    if (PdfName.Stamp.Equals(subName))
                     {
                          PdfString  title = annot.GetAsString(PdfName.T);
                         if(title ==null)
@@ -377,7 +377,7 @@ namespace PdfSigner
                 PdfAnnotation ann =  PdfAnnotation.CreateStamp(stp.Writer, re, null, annName);
                 ann.Title = annName;
                 PdfDate d=new PdfDate();
-                ann.Put(PdfName.CREATIONDATE, d);
+                ann.Put(PdfName.Creationdate, d);
                 ann.SetAppearance(PdfName.N, tp);
                 stp.AddAnnotation(ann, pageno);
                 reader.Close();

@@ -21,7 +21,6 @@ using SealServer;
 
 using HxPdfSignLib;
 
-using Hmac;
 
 
 

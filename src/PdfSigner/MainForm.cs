@@ -26,7 +26,6 @@ using Newtonsoft.Json;
 using MupdfSharp;
 using agsXMPP;
 using agsXMPP.protocol.client;
-using agsXMPP.protocol.extensions.filetransfer;
 using System.Security.Cryptography.Pkcs;
 using System.Runtime.InteropServices;
 using System.Timers;
@@ -42,7 +41,6 @@ namespace PdfSigner
         private static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
         [DllImport("User32.dll", EntryPoint = "FindWindowEx")]
         private static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, string lpClassName, string lpWindowName);
-        public static int MY_MSG_TEST=0;
         public int iFlagOpenFile=2;
         private bool Server_Request = false;
         private string m_Cert = "";
