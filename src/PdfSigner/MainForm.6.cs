@@ -332,6 +332,7 @@ namespace PdfSigner
                         case DialogResult.Cancel:
                             return;
                         case DialogResult.No:
+                            _iSavedFileNo = _iCurUseFileNo;
                             break;
                         case DialogResult.Yes:
                             SaveCurFile();
