@@ -82,7 +82,7 @@ namespace PdfSigner
             // Nothing is caught here, so CurSignInfo must be set, with certificate content, before
             // the form is shown, or loading throws. Time uses a 24-hour clock.
             tbSignDate.Text = _CurSignInfo.SignDate.ToString("yyyy-MM-dd HH:mm:ss");
-            tbSignerName.Text = PdfPkcs7.GetSubjectFields(_CurSignInfo.GetCertContent()).GetField("CN");
+            tbSignerName.Text = iTextSharp.text.pdf.PdfPkcs7.GetSubjectFields(_CurSignInfo.GetCertContent()).GetField("CN");
             // Replaces the designer's placeholder text with the whole certificate as Base64.
             tbSignServer.Text = Convert.ToBase64String(_CurSignInfo.GetCertContent().GetEncoded());
             // Replaces the designer's default text with SignTxt.
