@@ -84,10 +84,10 @@ namespace HxSM2Sharp
             BigInteger userD = new BigInteger(1, privateKeyByte);
             BigInteger x = new BigInteger(1, sm2Cipher.X);
             BigInteger y = new BigInteger(1, sm2Cipher.Y);
-            ECFieldElement xx = new FpFieldElement(sm2.ecc_p, x);
-            ECFieldElement yy = new FpFieldElement(sm2.ecc_p, y); ;
+            ECFieldElement xx = sm2.ecc_curve.FromBigInteger(x);
+            ECFieldElement yy = sm2.ecc_curve.FromBigInteger(y); ;
             
-            ECPoint c1 = new FpPoint(sm2.ecc_curve, xx, yy);
+            ECPoint c1 = sm2.ecc_curve.CreatePoint(xx.ToBigInteger(), yy.ToBigInteger());
                
 
             byte[] sourceData = sm2Cipher.CipherText;

@@ -45,7 +45,7 @@ namespace HxSignSeal
                 if (i == 0)
                     this.iResult = ((DerInteger)o).Value.IntValue;
                 if (i == 1)
-                    this.vetiftime = ((DerUtcTime)o).ToDateTime();
+                    this.vetiftime = ((Asn1UtcTime)o).ToDateTime();
                 i++;
             }
         }

@@ -140,9 +140,9 @@ namespace HxSignSeal
                             certList.Add(cert.GetOctets());
                         }
                         break;
-                    case 3: createDate = ((DerUtcTime)item).ToDateTime(); break;
-                    case 4: validStart = ((DerUtcTime)item).ToDateTime(); break;
-                    case 5: validEnd = ((DerUtcTime)item).ToDateTime(); break;
+                    case 3: createDate = ((Asn1UtcTime)item).ToDateTime(); break;
+                    case 4: validStart = ((Asn1UtcTime)item).ToDateTime(); break;
+                    case 5: validEnd = ((Asn1UtcTime)item).ToDateTime(); break;
                     default: break;
                 }
                 index++;
