@@ -115,6 +115,37 @@ namespace SealServer
             }
         }
 
+        /// <summary>
+        /// Polls url every 5 seconds on a background thread, as waitAuthorize does, until the
+        /// opening of the seal is approved (the signing then resumes through
+        /// MainForm.openResultSuccess) or refused.
+        /// </summary>
+        public void CreateT(SignJuanParam paramIn, getOpenResultOut paramOut, string url)
+        {
+            System.Threading.Thread thread = new System.Threading.Thread(() =>
+            {
+                while (true)
+                {
+                    if (ServiceCallByJson2(url, paramIn, paramOut) == 0)
+                    {
+                        if (paramOut.rslt == "success" && paramOut.openResult == "1")
+                        {
+                            PdfSigner.MainForm.openResultSuccess(paramOut.openResult);
+                            break;
+                        }
+                        if (paramOut.openResult == "2")
+                        {
+                            System.Windows.Forms.MessageBox.Show("开印申请被拒绝，请重新申请", "提示");
+                            break;
+                        }
+                    }
+                    System.Threading.Thread.Sleep(5000);
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
         private int CallJson(string url, string json, IParamOutJson paramOut)
         {
             string strReply = ReadText(Send(url, "POST", "application/json; charset=UTF-8", json));
