@@ -315,7 +315,7 @@ namespace MupdfSharp2
                 //输出固定大小
                 using (Bitmap bitmap = RenderPage(context, document, page, pageBound, 300,300))
                 {
-                    bitmap.Save(outputImagefile);
+                    bitmap.Save(Path.GetFullPath(outputImagefile));
                 }
                 NativeMethods.FreePage(document, page);
                 NativeMethods.CloseDocument(document);
@@ -354,7 +354,7 @@ namespace MupdfSharp2
                 //输出固定大小
 				using (Bitmap bitmap = RenderPage(context, document, page, pageBound, 300,300))
 				{
-                    bitmap.Save(outputImagedir + "\\" + imagefilenameprefix + (pageIndex+1).ToString()+".png");
+                    bitmap.Save(Path.GetFullPath(outputImagedir + "\\" + imagefilenameprefix + (pageIndex+1).ToString()+".png"));
 				}
 				NativeMethods.FreePage(document, page);
 			}
