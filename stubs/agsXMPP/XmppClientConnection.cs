@@ -45,12 +45,9 @@ namespace agsXMPP
         private static readonly XNamespace NsClient = "jabber:client";
         private static readonly XNamespace NsStream = "http://etherx.jabber.org/streams";
         private static readonly XNamespace NsSasl = "urn:ietf:params:xml:ns:xmpp-sasl";
-        private static readonly XNamespace NsBind = "urn:ietf:params:xml:ns:xmpp-bind";
         private static readonly XNamespace NsSession = "urn:ietf:params:xml:ns:xmpp-session";
 
-        private TcpClient m_Client;
-        private Stream m_Stream;
-        private XmlReader m_Reader;
+        private Session m_Session;
 
         public string Username { get; set; }
         public string Password { get; set; }
@@ -63,128 +60,157 @@ namespace agsXMPP
         public event ObjectHandler OnLogin;
         public event SaslEventHandler OnSaslStart;
 
+        /// <summary>Opening again drops the connection opened before.</summary>
         public void Open()
         {
-            Thread t = new Thread(Run);
+            if (m_Session != null)
+                m_Session.Drop();
+            m_Session = new Session(this);
+            Thread t = new Thread(m_Session.Run);
             t.IsBackground = true;
             t.Start();
         }
 
-        private void Run()
+        /// <summary>One TCP connection and its XMPP stream, run on its own thread.</summary>
+        private class Session
         {
-            try
+            private readonly XmppClientConnection m_Con;
+            private TcpClient m_Client;
+            private Stream m_Stream;
+            private XmlReader m_Reader;
+            private volatile bool m_Dropped;
+
+            public Session(XmppClientConnection con)
             {
-                m_Client = new TcpClient(Server, Port);
-                m_Stream = m_Client.GetStream();
-
-                XElement features = OpenStream();
-                if (features.Element(NsSasl + "mechanisms") == null)
-                    throw new IOException("the server offers no SASL mechanisms");
-                OnSaslStart?.Invoke(this, new SaslEventArgs());
-                string plain = Convert.ToBase64String(Encoding.UTF8.GetBytes("\0" + Username + "\0" + Password));
-                Send("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='PLAIN'>" + plain + "</auth>");
-                XElement answer = ReadElement();
-                if (answer == null || answer.Name != NsSasl + "success")
-                    throw new IOException("SASL PLAIN authentication failed: " + (answer == null ? "stream closed" : answer.ToString()));
-
-                features = OpenStream();
-                XElement bound = Query("bind_1", "<iq type='set' id='bind_1'><bind xmlns='urn:ietf:params:xml:ns:xmpp-bind'><resource>"
-                    + SecurityElement.Escape(Resource ?? "") + "</resource></bind></iq>");
-                if (bound.Attribute("type")?.Value != "result")
-                    throw new IOException("resource binding failed: " + bound);
-                if (features.Element(NsSession + "session") != null)
-                    Query("sess_1", "<iq type='set' id='sess_1'><session xmlns='urn:ietf:params:xml:ns:xmpp-session'/></iq>");
-                OnLogin?.Invoke(this);
-
-                if (AutoRoster)
-                    Send("<iq type='get' id='roster_1'><query xmlns='jabber:iq:roster'/></iq>");
-                if (AutoAgents)
-                    Send("<iq type='get' id='agents_1' to='" + SecurityElement.Escape(Server) + "'><query xmlns='jabber:iq:agents'/></iq>");
-                if (AutoPresence)
-                    Send("<presence/>");
-
-                XElement stanza;
-                while ((stanza = ReadElement()) != null)
-                    Dispatch(stanza);
+                m_Con = con;
             }
-            catch (Exception ex)
+
+            public void Drop()
             {
-                RaiseError(ex);
-            }
-            finally
-            {
+                m_Dropped = true;
                 if (m_Client != null)
                     m_Client.Close();
             }
-        }
 
-        private void Dispatch(XElement stanza)
-        {
-            if (stanza.Name == NsClient + "message")
+            public void Run()
             {
-                XElement body = stanza.Element(NsClient + "body");
-                OnMessage?.Invoke(this, new Message { Body = body?.Value });
+                XmppClientConnection c = m_Con;
+                try
+                {
+                    m_Client = new TcpClient(c.Server, c.Port);
+                    m_Stream = m_Client.GetStream();
+
+                    XElement features = OpenStream();
+                    if (features.Element(NsSasl + "mechanisms") == null)
+                        throw new IOException("the server offers no SASL mechanisms");
+                    c.OnSaslStart?.Invoke(c, new SaslEventArgs());
+                    string plain = Convert.ToBase64String(Encoding.UTF8.GetBytes("\0" + c.Username + "\0" + c.Password));
+                    Send("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='PLAIN'>" + plain + "</auth>");
+                    XElement answer = ReadElement();
+                    if (answer == null || answer.Name != NsSasl + "success")
+                        throw new IOException("SASL PLAIN authentication failed: " + (answer == null ? "stream closed" : answer.ToString()));
+
+                    features = OpenStream();
+                    XElement bound = Query("bind_1", "<iq type='set' id='bind_1'><bind xmlns='urn:ietf:params:xml:ns:xmpp-bind'><resource>"
+                        + SecurityElement.Escape(c.Resource ?? "") + "</resource></bind></iq>");
+                    if (bound.Attribute("type")?.Value != "result")
+                        throw new IOException("resource binding failed: " + bound);
+                    if (features.Element(NsSession + "session") != null)
+                        Query("sess_1", "<iq type='set' id='sess_1'><session xmlns='urn:ietf:params:xml:ns:xmpp-session'/></iq>");
+                    c.OnLogin?.Invoke(c);
+
+                    if (c.AutoRoster)
+                        Send("<iq type='get' id='roster_1'><query xmlns='jabber:iq:roster'/></iq>");
+                    if (c.AutoAgents)
+                        Send("<iq type='get' id='agents_1' to='" + SecurityElement.Escape(c.Server) + "'><query xmlns='jabber:iq:agents'/></iq>");
+                    if (c.AutoPresence)
+                        Send("<presence/>");
+
+                    XElement stanza;
+                    while ((stanza = ReadElement()) != null)
+                        Dispatch(stanza);
+                }
+                catch (Exception ex)
+                {
+                    // A connection dropped by a new Open() ends without an error.
+                    if (!m_Dropped)
+                        c.RaiseError(ex);
+                }
+                finally
+                {
+                    if (m_Client != null)
+                        m_Client.Close();
+                }
             }
-            else if (stanza.Name == NsStream + "error")
+
+            private void Dispatch(XElement stanza)
             {
-                throw new IOException("stream error: " + stanza);
+                if (stanza.Name == NsClient + "message")
+                {
+                    XElement body = stanza.Element(NsClient + "body");
+                    m_Con.OnMessage?.Invoke(m_Con, new Message { Body = body?.Value });
+                }
+                else if (stanza.Name == NsStream + "error")
+                {
+                    throw new IOException("stream error: " + stanza);
+                }
             }
-        }
 
-        /// <summary>Sends a stream header and reads the server's header and features.</summary>
-        private XElement OpenStream()
-        {
-            Send("<?xml version='1.0'?><stream:stream to='" + SecurityElement.Escape(Server)
-                + "' xmlns='jabber:client' xmlns:stream='http://etherx.jabber.org/streams' version='1.0'>");
-            // Each stream (the first and the one after authentication) gets its own reader.
-            XmlReaderSettings settings = new XmlReaderSettings();
-            settings.CloseInput = false;
-            settings.DtdProcessing = DtdProcessing.Prohibit;
-            m_Reader = XmlReader.Create(m_Stream, settings);
-            m_Reader.MoveToContent();
-            if (m_Reader.LocalName != "stream" || m_Reader.NamespaceURI != NsStream.NamespaceName)
-                throw new IOException("not an XMPP stream: " + m_Reader.Name);
-            XElement features = ReadElement();
-            if (features == null || features.Name != NsStream + "features")
-                throw new IOException("no stream features");
-            return features;
-        }
-
-        /// <summary>Sends an iq and reads stanzas until its answer, handling the others on the way.</summary>
-        private XElement Query(string id, string iq)
-        {
-            Send(iq);
-            XElement stanza;
-            while ((stanza = ReadElement()) != null)
+            /// <summary>Sends a stream header and reads the server's header and features.</summary>
+            private XElement OpenStream()
             {
-                if (stanza.Name == NsClient + "iq" && stanza.Attribute("id")?.Value == id)
-                    return stanza;
-                Dispatch(stanza);
+                Send("<?xml version='1.0'?><stream:stream to='" + SecurityElement.Escape(m_Con.Server)
+                    + "' xmlns='jabber:client' xmlns:stream='http://etherx.jabber.org/streams' version='1.0'>");
+                // Each stream (the first and the one after authentication) gets its own reader.
+                XmlReaderSettings settings = new XmlReaderSettings();
+                settings.CloseInput = false;
+                settings.DtdProcessing = DtdProcessing.Prohibit;
+                m_Reader = XmlReader.Create(m_Stream, settings);
+                m_Reader.MoveToContent();
+                if (m_Reader.LocalName != "stream" || m_Reader.NamespaceURI != NsStream.NamespaceName)
+                    throw new IOException("not an XMPP stream: " + m_Reader.Name);
+                XElement features = ReadElement();
+                if (features == null || features.Name != NsStream + "features")
+                    throw new IOException("no stream features");
+                return features;
             }
-            throw new IOException("stream closed while waiting for " + id);
-        }
 
-        /// <summary>Reads the next child of the stream element; null at the end of the stream.</summary>
-        private XElement ReadElement()
-        {
-            // The reader stays on the stream header or on the end of the element read last
-            // (ReadSubtree), so it reads nothing the server has not sent yet.
-            m_Reader.Read();
-            while (m_Reader.NodeType != XmlNodeType.Element)
+            /// <summary>Sends an iq and reads stanzas until its answer, handling the others on the way.</summary>
+            private XElement Query(string id, string iq)
             {
-                if (m_Reader.EOF || m_Reader.NodeType == XmlNodeType.EndElement && m_Reader.Depth == 0)
-                    return null;
+                Send(iq);
+                XElement stanza;
+                while ((stanza = ReadElement()) != null)
+                {
+                    if (stanza.Name == NsClient + "iq" && stanza.Attribute("id")?.Value == id)
+                        return stanza;
+                    Dispatch(stanza);
+                }
+                throw new IOException("stream closed while waiting for " + id);
+            }
+
+            /// <summary>Reads the next child of the stream element; null at the end of the stream.</summary>
+            private XElement ReadElement()
+            {
+                // The reader stays on the stream header or on the end of the element read last
+                // (ReadSubtree), so it reads nothing the server has not sent yet.
                 m_Reader.Read();
+                while (m_Reader.NodeType != XmlNodeType.Element)
+                {
+                    if (m_Reader.EOF || m_Reader.NodeType == XmlNodeType.EndElement && m_Reader.Depth == 0)
+                        return null;
+                    m_Reader.Read();
+                }
+                using (XmlReader sub = m_Reader.ReadSubtree())
+                    return XElement.Load(sub);
             }
-            using (XmlReader sub = m_Reader.ReadSubtree())
-                return XElement.Load(sub);
-        }
 
-        private void Send(string xml)
-        {
-            byte[] data = Encoding.UTF8.GetBytes(xml);
-            m_Stream.Write(data, 0, data.Length);
-            m_Stream.Flush();
+            private void Send(string xml)
+            {
+                byte[] data = Encoding.UTF8.GetBytes(xml);
+                m_Stream.Write(data, 0, data.Length);
+                m_Stream.Flush();
+            }
         }
     }
 }
