@@ -492,8 +492,8 @@ namespace PdfSigner
         {
             SealServer.fileApplyAuthIn myIn = parmIn;
             SealServer.fileApplyAuthOUt myOut = parmOut;
-            String myt8one = m_Appid;
-            myIn.appid = m_Secret;
+            String myt8one = m_Secret;
+            myIn.appid = m_Appid;
             // The same time value feeds the hashdata below, so both must be set from one reading.
             myIn.time = System.DateTime.Now.ToString("yyyyMMddHHmmss");
             myIn.certBase64 = parmIn.certBase64;
