@@ -289,8 +289,15 @@ namespace SealWebServer
         {
             JObject o = q.Json();
             string id = V(o, "logId") ?? "";
-            bool ok = _st.Change(st => { Judgment j; if (!st.judgments.TryGetValue(id, out j) || j.revoked) return false; j.revoked = true; return true; });
-            return Reply.Json(new { success = ok ? "true" : "false", msg = ok ? "" : "unknown logId " + id, logId = id }, ok ? "revoked " + id : "unknown logId " + id);
+            string res = _st.Change(st =>
+            {
+                Judgment j;
+                if (!st.judgments.TryGetValue(id, out j)) return "unknown logId " + id;
+                if (j.revoked) return "logId " + id + " already revoked";
+                j.revoked = true;
+                return null;
+            });
+            return Reply.Json(new { success = res == null ? "true" : "false", msg = res ?? "", logId = id }, res ?? "revoked " + id);
         }
     }
 }

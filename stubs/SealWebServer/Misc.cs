@@ -8,6 +8,7 @@ using System.Text;
 using System.Web;
 using Org.BouncyCastle.Asn1.GM;
 using Org.BouncyCastle.Asn1.Nist;
+using Org.BouncyCastle.Asn1.Cmp;
 using Org.BouncyCastle.Asn1.Oiw;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Tsp;
@@ -56,7 +57,13 @@ namespace SealWebServer
             catch (Exception)
             {
                 try { req = new TimeStampRequest(Gm.FromB64(Encoding.ASCII.GetString(q.Body))); }
-                catch (Exception e) { return Reply.Text(400, "not a TimeStampReq: " + e.Message); }
+                catch (Exception)
+                {
+                    // an RFC 3161 rejection: PKIStatus rejection, failInfo badDataFormat
+                    TimeStampResponse bad = new TimeStampResponseGenerator(null, new List<string>()).GenerateFailResponse(
+                        PkiStatus.Rejection, PkiFailureInfo.BadDataFormat, "not a TimeStampReq");
+                    return new Reply { ContentType = "application/timestamp-reply", Body = bad.GetEncoded(), Note = "time stamp refused: not a TimeStampReq" };
+                }
             }
             TimeStampTokenGenerator tg = new TimeStampTokenGenerator(_st.TsaKey, _st.TsaCert,
                 NistObjectIdentifiers.IdSha256.Id, _st.Files.tsa.policy);

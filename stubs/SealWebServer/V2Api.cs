@@ -54,6 +54,9 @@ namespace SealWebServer
             DateTime start = signer.NotBefore.ToUniversalTime();
             DateTime end = signer.NotAfter.ToUniversalTime();
             if (_st.SealMakerCert.NotAfter.ToUniversalTime() < end) end = _st.SealMakerCert.NotAfter.ToUniversalTime();
+            // ESPropertyInfo writes UTCTime with the runtime calendar's two-digit-year window (2029 on Mono)
+            int maxYear = System.Globalization.CultureInfo.CurrentCulture.Calendar.TwoDigitYearMax;
+            if (end.Year > maxYear) end = new DateTime(maxYear, 12, 31, 23, 59, 59, DateTimeKind.Utc);
             ESPropertyInfo prop = new ESPropertyInfo(s.type, s.name, new List<byte[]> { signer.GetEncoded() },
                 DateTime.UtcNow, start, end);
             ESPictureInfo pic = new ESPictureInfo("png", File.ReadAllBytes(_st.DataPath(s.image)), s.width, s.height);
