@@ -271,6 +271,7 @@ namespace SealWebServer
 
         public static string B64Text(string b64)
         {
+            if (b64 == null) return null;
             try { return Encoding.UTF8.GetString(Gm.FromB64(b64)); }
             catch (FormatException) { return null; }
         }

@@ -60,9 +60,10 @@ namespace SealWebServer
             User u = _st.FindUserByCertField(q.F("userCert"), out why);
             if (u == null)
             {
-                // retcode 2: the client shows retmsg as it is
+                // retcode 2: the client shows retmsg as it is; the elements its reader requires are there, empty
                 return Reply.Xml("<?xml version=\"1.0\" encoding=\"UTF-8\"?><root><retcode>2</retcode><retmsg>" + E(why) +
-                    "</retmsg></root>", "retcode 2: " + why);
+                    "</retmsg><show>0</show><user><userId></userId><userName></userName><updateTime></updateTime></user><seallist></seallist></root>",
+                    "retcode 2: " + why);
             }
             string updated = File.GetLastWriteTime(_st.DataPath("users.json")).ToString("yyyy-MM-dd HH:mm:ss");
             StringBuilder sb = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?><root><retcode>0</retcode><retmsg></retmsg><show>1</show>");
@@ -122,7 +123,9 @@ namespace SealWebServer
             if (!u.seals.Contains(id))
                 return Err("6", "seal " + id + " is not the signer's");
             string digest = q.F("digest");
-            if (string.IsNullOrEmpty(digest) || Gm.FromB64(digest).Length == 0)
+            byte[] dg;
+            try { dg = Gm.FromB64(digest); } catch (FormatException) { dg = null; }
+            if (dg == null || dg.Length == 0)
                 return Err("7", "no file digest");
             string signId = _st.NewId("R");
             _st.Change(st => st.presign[signId] = new PreSign
