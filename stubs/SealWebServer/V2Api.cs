@@ -9,6 +9,7 @@ using HxSignSeal;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509;
 
 namespace SealWebServer
@@ -103,6 +104,7 @@ namespace SealWebServer
                 string name = V(d as JObject, "signatureName");
                 string msg;
                 string code = Verify(V(d as JObject, "sesSignatureHex"), out msg);
+                msg = msg.Replace('[', '(').Replace(']', ')');
                 res.Add(new { signatureName = name, code = code, msg = msg });
                 notes.Add(name + " " + code + " " + msg);
             }
@@ -185,6 +187,7 @@ namespace SealWebServer
                 DateTime from = Asn1UtcTime.GetInstance(prop[4]).ToDateTime();
                 DateTime to = Asn1UtcTime.GetInstance(prop[5]).ToDateTime();
                 if (DateTime.UtcNow < from || DateTime.UtcNow > to) { msg = "seal " + esId + " is not valid now"; return "10008"; }
+                if (ses[1] is DerBitString && !TimeInfoValid(tbs, out msg)) return "10009";
                 msg = "valid signature with seal " + esId + " by " + cert.SubjectDN;
                 return "00000";
             }
@@ -192,6 +195,35 @@ namespace SealWebServer
             {
                 msg = "malformed seal: " + e.Message;
                 return "10001";
+            }
+        }
+
+        /// <summary>
+        /// The v1 timeInfo: a UTCTime, or an RFC 3161 TimeStampToken, which must be signed by this server's TSA over
+        /// the SM3 of the dataHash (as the OES module asks for it).
+        /// </summary>
+        bool TimeInfoValid(Asn1Sequence tbs, out string msg)
+        {
+            msg = null;
+            Asn1Object t = Asn1Object.FromByteArray(Bits(tbs[2]));
+            if (t is Asn1UtcTime || t is Asn1GeneralizedTime) return true;
+            try
+            {
+                TimeStampToken tok = new TimeStampToken(Org.BouncyCastle.Asn1.Cms.ContentInfo.GetInstance(t));
+                tok.Validate(_st.TsaCert);
+                byte[] hash = Bits(tbs[3]);
+                byte[] want = tok.TimeStampInfo.HashAlgorithm.Algorithm.Id == Org.BouncyCastle.Asn1.GM.GMObjectIdentifiers.sm3.Id ? Gm.Sm3(hash) : null;
+                if (want != null && !want.SequenceEqual(tok.TimeStampInfo.GetMessageImprintDigest()))
+                {
+                    msg = "time stamp is not over this signature's data hash";
+                    return false;
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                msg = "time stamp not valid: " + e.Message;
+                return false;
             }
         }
 
