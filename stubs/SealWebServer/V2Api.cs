@@ -205,7 +205,11 @@ namespace SealWebServer
         bool TimeInfoValid(Asn1Sequence tbs, out string msg)
         {
             msg = null;
-            Asn1Object t = Asn1Object.FromByteArray(Bits(tbs[2]));
+            byte[] ti = Bits(tbs[2]);
+            // a time written as text ("yyMMddHHmmssZ") is a time, not a token
+            if (ti.Length > 0 && ti[0] != 0x30 && ti[0] != 0x17 && ti[0] != 0x18)
+                return true;
+            Asn1Object t = Asn1Object.FromByteArray(ti);
             if (t is Asn1UtcTime || t is Asn1GeneralizedTime) return true;
             try
             {
