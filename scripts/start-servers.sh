@@ -1,11 +1,11 @@
 #!/usr/bin/env bash
 # Builds and starts the stand-in for the seal web servers (stubs/SealWebServer) on 127.0.0.1 in the
-# background: usage  scripts/start-servers.sh [port]   (default 18480, or $SEALSVR_PORT).
+# background: usage  scripts/start-servers.sh [port]   (default 18080, or $SEALSVR_PORT).
 # Log: stubs/SealWebServer/state/server.log; pid: stubs/SealWebServer/state/server.pid.
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
 dir="$root/stubs/SealWebServer"
-port="${1:-${SEALSVR_PORT:-18480}}"
+port="${1:-${SEALSVR_PORT:-18080}}"
 mkdir -p "$dir/state"
 if [ -f "$dir/state/server.pid" ] && kill -0 "$(cat "$dir/state/server.pid")" 2>/dev/null; then
   echo "seal web server stand-in already running (pid $(cat "$dir/state/server.pid"))"
