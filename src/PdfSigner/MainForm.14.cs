@@ -313,11 +313,11 @@ namespace PdfSigner
         {
             if (saveFileDialog.ShowDialog() != DialogResult.OK)
                 return;
-            string strFileName = _strCurPdfFileName;
-            _strCurPdfFileName = saveFileDialog.FileName;
+            string strFileName = _strFileName;
+            _strFileName = saveFileDialog.FileName;
             SaveCurFile();
             if (_iSavedFileNo != _iCurUseFileNo)
-                _strCurPdfFileName = strFileName;
+                _strFileName = strFileName;
         }
 
         private void tsbSign_Click(object sender, EventArgs e)
