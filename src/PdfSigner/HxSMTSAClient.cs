@@ -19,7 +19,6 @@ using Org.BouncyCastle.Asn1.Cms;
 using Org.BouncyCastle.Asn1.Smime;
 using Org.BouncyCastle.Asn1.Cmp;
 using Newtonsoft.Json;
-using Aspose.Words.Drawing;
 
 namespace PdfSigner
 {
@@ -402,7 +401,7 @@ namespace PdfSigner
             items.Reset();
             items.MoveNext();
             SignerInformation itsEncryptedDigest = (SignerInformation)items.Current;
-            SignerInfo singnerInfo = itsEncryptedDigest.ToSignerInfo();
+            Org.BouncyCastle.Asn1.Cms.SignerInfo singnerInfo = itsEncryptedDigest.ToSignerInfo();
             byte[] TSEncryptedDigest = singnerInfo.EncryptedDigest.GetOctets();
 
             X509Certificate ITSCert = null;
@@ -413,8 +412,8 @@ namespace PdfSigner
             }
             else
             {
-                IX509Store certs = resp.TimeStampToken.GetCertificates("Collection");
-                ICollection matches = certs.GetMatches(resp.TimeStampToken.SignerID);
+                var certs = resp.TimeStampToken.GetCertificates();
+                ICollection matches = certs.EnumerateMatches(resp.TimeStampToken.SignerID).ToList();
                 if (matches.Count != 1)
                 {
                     return STF_TS_MALFORMAT;
@@ -514,8 +513,8 @@ namespace PdfSigner
                     puiItemValueLength = (uint)pucItemValue.Length;
                     break;
                 case STF_CERT_OF_TSSERVER:
-                    IX509Store certs = resp.TimeStampToken.GetCertificates("Collection");
-                    ICollection matches = certs.GetMatches(resp.TimeStampToken.SignerID);
+                    var certs = resp.TimeStampToken.GetCertificates();
+                    ICollection matches = certs.EnumerateMatches(resp.TimeStampToken.SignerID).ToList();
                     if (matches.Count != 1)
                     {
                         return STF_TS_MALFORMAT;
@@ -528,8 +527,8 @@ namespace PdfSigner
                     puiItemValueLength = (uint)pucItemValue.Length;
                     break;
                 case STF_CERTCHAIN_OF_TSSERVER:
-                    IX509Store certs2 = resp.TimeStampToken.GetCertificates("Collection");
-                    ICollection matches2 = certs2.GetMatches(null);
+                    var certs2 = resp.TimeStampToken.GetCertificates();
+                    ICollection matches2 = certs2.EnumerateMatches(null).ToList();
                     string tels = "";
                     foreach (X509Certificate cert in matches2)
                     {
@@ -555,8 +554,8 @@ namespace PdfSigner
                     puiItemValueLength = (uint)pucItemValue.Length;
                     break;
                 case STF_SUBJECT_COUNTRY_OF_TSSIGNER:
-                    IX509Store certs3 = resp.TimeStampToken.GetCertificates("Collection");
-                    ICollection matches3 = certs3.GetMatches(resp.TimeStampToken.SignerID);
+                    var certs3 = resp.TimeStampToken.GetCertificates();
+                    ICollection matches3 = certs3.EnumerateMatches(resp.TimeStampToken.SignerID).ToList();
                     if (matches3.Count != 1)
                     {
                         return STF_TS_MALFORMAT;
@@ -565,7 +564,7 @@ namespace PdfSigner
                     items3.Reset();
                     items3.MoveNext();
                     X509Certificate cert3 = (X509Certificate)items3.Current;
-                    IList country = cert3.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.C);
+                    IList<string> country = cert3.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.C);
                     if (country.Count == 1)
                     {
                         string sCountry = (string)country[0];
@@ -579,8 +578,8 @@ namespace PdfSigner
                     }
                     break;
                 case STF_SUBJECT_ORGNIZATION_OF_TSSIGNER:
-                    IX509Store certs4 = resp.TimeStampToken.GetCertificates("Collection");
-                    ICollection matches4 = certs4.GetMatches(resp.TimeStampToken.SignerID);
+                    var certs4 = resp.TimeStampToken.GetCertificates();
+                    ICollection matches4 = certs4.EnumerateMatches(resp.TimeStampToken.SignerID).ToList();
                     if (matches4.Count != 1)
                     {
                         return STF_TS_MALFORMAT;
@@ -589,7 +588,7 @@ namespace PdfSigner
                     items4.Reset();
                     items4.MoveNext();
                     X509Certificate cert4 = (X509Certificate)items4.Current;
-                    IList org = cert4.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.O);
+                    IList<string> org = cert4.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.O);
                     if (org.Count == 1)
                     {
                         string sOrg = (string)org[0];
@@ -603,8 +602,8 @@ namespace PdfSigner
                     }
                     break;
                 case STF_SUBJECT_CITY_OF_TSSIGNER:
-                    IX509Store certs5 = resp.TimeStampToken.GetCertificates("Collection");
-                    ICollection matches5 = certs5.GetMatches(resp.TimeStampToken.SignerID);
+                    var certs5 = resp.TimeStampToken.GetCertificates();
+                    ICollection matches5 = certs5.EnumerateMatches(resp.TimeStampToken.SignerID).ToList();
                     if (matches5.Count != 1)
                     {
                         return STF_TS_MALFORMAT;
@@ -613,7 +612,7 @@ namespace PdfSigner
                     items5.Reset();
                     items5.MoveNext();
                     X509Certificate cert5 = (X509Certificate)items5.Current;
-                    IList city = cert5.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.L);
+                    IList<string> city = cert5.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.L);
                     if (city.Count == 1)
                     {
                         string sCity = (string)city[0];
@@ -627,8 +626,8 @@ namespace PdfSigner
                     }
                     break;
                 case STF_SUBJECT_EMAIL_OF_TSSIGNER:
-                    IX509Store certs6 = resp.TimeStampToken.GetCertificates("Collection");
-                    ICollection matches6 = certs6.GetMatches(resp.TimeStampToken.SignerID);
+                    var certs6 = resp.TimeStampToken.GetCertificates();
+                    ICollection matches6 = certs6.EnumerateMatches(resp.TimeStampToken.SignerID).ToList();
                     if (matches6.Count != 1)
                     {
                         return STF_TS_MALFORMAT;
@@ -637,7 +636,7 @@ namespace PdfSigner
                     items6.Reset();
                     items6.MoveNext();
                     X509Certificate cert6 = (X509Certificate)items6.Current;
-                    IList email = cert6.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.E);
+                    IList<string> email = cert6.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.E);
                     if (email.Count == 1)
                     {
                         string sEmail = (string)email[0];

@@ -22,9 +22,9 @@ namespace PdfSigner
             HxImageRenderListener listenerImage = new HxImageRenderListener();
             // Only the first widget of the field is read.
             PdfDictionary annotationDictionary = acroFields.GetFieldItem(signatureName).GetMerged(0);
-            PdfDictionary xObject = annotationDictionary.GetAsDict(PdfName.AP);
+            PdfDictionary xObject = annotationDictionary.GetAsDict(PdfName.Ap);
             PdfStream appearanceStream = xObject.GetAsStream(PdfName.N);
-            PdfDictionary resources = appearanceStream.GetAsDict(PdfName.RESOURCES);
+            PdfDictionary resources = appearanceStream.GetAsDict(PdfName.Resources);
             PdfContentStreamProcessor contentStreamProcessor = new PdfContentStreamProcessor(listenerImage);
             // The resources are passed so that XObject names in the stream resolve to the actual
             // images.

@@ -193,14 +193,14 @@ namespace iTextSharp.text.pdf.security
                 List<X509Certificate> chainList = new List<X509Certificate>(chain);
                 // The first element of the chain is taken as the signer certificate. An empty
                 // chain throws here.
-                sap.Certificate = chainList[0]; // 签章者证书放到第一个
+                sap.SetCertificate(chainList[0]); // 签章者证书放到第一个
 
                 // A signature that is not an HxPdfSignature throws InvalidCastException. That
                 // lands in the catch below and returns "", which the callers treat as failure.
                 HxPdfSignature externalSignatureInternal = (HxPdfSignature)externalSignature;
 
                 //调用签章服务
-                byte[] pCertBinData = sap.Certificate.GetEncoded();
+                byte[] pCertBinData = sap.GetCertificate().GetEncoded();
                 int iCertLen = pCertBinData.Length;
 
                 // 签章服务Url
@@ -233,7 +233,7 @@ namespace iTextSharp.text.pdf.security
                   ICollection<X509Certificate> chain,
                    ICollection<ICrlClient> crlList,
                   IOcspClient ocspClient,
-                  ITSAClient tsaClient,
+                  ITsaClient tsaClient,
                   int estimatedSize,
                   CryptoStandard sigtype)
         {
@@ -277,12 +277,12 @@ namespace iTextSharp.text.pdf.security
                 if ("" != sealData)
                     estimatedSize += seSealData.Length;
             }
-            sap.Certificate = chainList[0]; // 签章者证书放到第一个
-            if(sigtype == CryptoStandard.CADES)
-                sap.AddDeveloperExtension(PdfDeveloperExtension.ESIC_1_7_EXTENSIONLEVEL2);
+            sap.SetCertificate(chainList[0]); // 签章者证书放到第一个
+            if(sigtype == CryptoStandard.Cades)
+                sap.AddDeveloperExtension(PdfDeveloperExtension.Esic17Extensionlevel2);
             // Custom filter and subfilter names mark this as an SM2 seal signature rather than a
             // PKCS#7 one.
-            PdfSignature dic = new PdfSignature(PdfName.HXSIGN_PPKLITE, PdfName.GM_SM2SEAL, PdfName.FT_STRING);
+            PdfSignature dic = new PdfSignature(HxPdfName.HXSIGN_PPKLITE, HxPdfName.GM_SM2SEAL, HxPdfName.FT_STRING);
             dic.Reason = sap.Reason;
             dic.Location = sap.Location;
             dic.SignatureCreator = sap.SignatureCreator;
@@ -295,7 +295,7 @@ namespace iTextSharp.text.pdf.security
             // Contents is reserved as hex text, so each byte takes two characters, plus 2 for the
             // angle brackets. For example, estimatedSize 8192 gives 16386.
             int contentSize = (int)estimatedSize * 2 + 2;
-            exc[PdfName.CONTENTS] = contentSize;
+            exc[PdfName.Contents] = contentSize;
             Program.WriteLogFile("Ukey证书签章pdf中开辟的contents大小 == " + contentSize.ToString(), Program.LogLevel.SimpleLog);
             long[] signRange = new long[4];
             sap.PreClosePDF(exc, ref signRange);
@@ -304,7 +304,7 @@ namespace iTextSharp.text.pdf.security
            
             IDigest messageDigest = DigestUtilities.GetDigest(hashAlgorithm);
 
-            Stream data = sap.GetRangeStream();
+            Stream data = sap.RangeStream;
             byte[] hash = DigestAlgorithms.Digest(data, hashAlgorithm);
 
 
@@ -320,7 +320,7 @@ namespace iTextSharp.text.pdf.security
             byte[] ocsp = null;
             if (chainList.Count >= 2 && ocspClient != null)
             {
-                ocsp = ocspClient.GetEncoded(chainList[0], chainList[1], null);
+                ocsp = ocspClient.GetEncoded();
             }
 
 
@@ -368,7 +368,7 @@ namespace iTextSharp.text.pdf.security
                 byte[] TsaAppId = Encoding.ASCII.GetBytes(tsaClientInternal.tsaappid);
                 byte[] TsaSecret = Encoding.ASCII.GetBytes(tsaClientInternal.tsasrect);
                 byte[] TsaUrl = Encoding.ASCII.GetBytes(tsaClientInternal.tsaURL);
-                byte[] CertData = sap.Certificate.GetEncoded();
+                byte[] CertData = sap.GetCertificate().GetEncoded();
                 int iCertLen = CertData.Length;
                 int iSealLen = seSealData.Length;
                 int iParamLen = 50000;
@@ -424,7 +424,7 @@ namespace iTextSharp.text.pdf.security
             Array.Copy(paddedSig, 0, outc, 0, iSignLen);
 
             PdfDictionary dic2 = new PdfDictionary();
-            dic2.Put(PdfName.CONTENTS, new PdfString(outc).SetHexWriting(true));
+            dic2.Put(PdfName.Contents, new PdfString(outc).SetHexWriting(true));
             sap.Close(dic2);
 
             return Convert.ToBase64String(paddedSig);
@@ -435,7 +435,7 @@ namespace iTextSharp.text.pdf.security
                   ICollection<X509Certificate> chain,
                    ICollection<ICrlClient> crlList,
                   IOcspClient ocspClient,
-                  ITSAClient tsaClient,
+                  ITsaClient tsaClient,
                   int estimatedSize,
                   CryptoStandard sigtype,
                   string appid,
@@ -474,10 +474,10 @@ namespace iTextSharp.text.pdf.security
                 if ("" != sealData)
                     estimatedSize += seSealData.Length;
             }
-            sap.Certificate = chainList[0]; // 签章者证书放到第一个
-            if(sigtype == CryptoStandard.CADES)
-                sap.AddDeveloperExtension(PdfDeveloperExtension.ESIC_1_7_EXTENSIONLEVEL2);
-            PdfSignature dic = new PdfSignature(PdfName.HXSIGN_PPKLITE, PdfName.GM_SM2SEAL, PdfName.FT_STRING);
+            sap.SetCertificate(chainList[0]); // 签章者证书放到第一个
+            if(sigtype == CryptoStandard.Cades)
+                sap.AddDeveloperExtension(PdfDeveloperExtension.Esic17Extensionlevel2);
+            PdfSignature dic = new PdfSignature(HxPdfName.HXSIGN_PPKLITE, HxPdfName.GM_SM2SEAL, HxPdfName.FT_STRING);
             dic.Reason = sap.Reason;
             dic.Location = sap.Location;
             dic.SignatureCreator = sap.SignatureCreator;
@@ -488,7 +488,7 @@ namespace iTextSharp.text.pdf.security
             Dictionary<PdfName, int> exc = new Dictionary<PdfName, int>();
 
             int contentSize = (int)estimatedSize * 2 + 2;
-            exc[PdfName.CONTENTS] = contentSize;
+            exc[PdfName.Contents] = contentSize;
             Program.WriteLogFile("移动证书签章pdf中开辟的contents大小 == " + contentSize.ToString(), Program.LogLevel.SimpleLog);
             long[] signRange = new long[4];
             sap.PreCloseTest(exc, ref signRange);
@@ -497,7 +497,7 @@ namespace iTextSharp.text.pdf.security
           
             IDigest messageDigest = DigestUtilities.GetDigest(hashAlgorithm);
 
-            Stream data = sap.GetRangeStream();
+            Stream data = sap.RangeStream;
             byte[] hash = DigestAlgorithms.Digest(data, hashAlgorithm);
             
 
@@ -511,7 +511,7 @@ namespace iTextSharp.text.pdf.security
             byte[] ocsp = null;
             if (chainList.Count >= 2 && ocspClient != null)
             {
-                ocsp = ocspClient.GetEncoded(chainList[0], chainList[1], null);
+                ocsp = ocspClient.GetEncoded();
             }
 
             byte[] extSignature = null;
@@ -555,7 +555,7 @@ namespace iTextSharp.text.pdf.security
                 byte[] TsaAppId = Encoding.ASCII.GetBytes(tsaClientInternal.tsaappid);
                 byte[] TsaSecret = Encoding.ASCII.GetBytes(tsaClientInternal.tsasrect);
                 byte[] TsaUrl = Encoding.ASCII.GetBytes(tsaClientInternal.tsaURL);
-                byte[] CertData = sap.Certificate.GetEncoded();
+                byte[] CertData = sap.GetCertificate().GetEncoded();
                 int iCertLen = CertData.Length;
                 int iSealLen = seSealData.Length;
                 int iParamLen = 50000;
@@ -643,7 +643,7 @@ namespace iTextSharp.text.pdf.security
             Array.Copy(paddedSigJson, 0, outc, 0, (int)iRealLen);
 
             PdfDictionary dic2 = new PdfDictionary();
-            dic2.Put(PdfName.CONTENTS, new PdfString(outc).SetHexWriting(true));
+            dic2.Put(PdfName.Contents, new PdfString(outc).SetHexWriting(true));
             sap.Close(dic2);
 
             return Convert.ToBase64String(paddedSigJson);
@@ -727,7 +727,7 @@ namespace iTextSharp.text.pdf.security
                   ICollection<X509Certificate> chain,
                   ICollection<ICrlClient> crlList,
                   IOcspClient ocspClient,
-                  ITSAClient tsaClient,
+                  ITsaClient tsaClient,
                   int estimatedSize,
                   CryptoStandard sigtype)
         {
@@ -752,10 +752,10 @@ namespace iTextSharp.text.pdf.security
                 if (tsaClient != null)
                     estimatedSize += 4192;
             }
-            sap.Certificate = chainList[0]; // 签章者证书放到第一个
-            if (sigtype == CryptoStandard.CADES)
-                sap.AddDeveloperExtension(PdfDeveloperExtension.ESIC_1_7_EXTENSIONLEVEL2);
-            PdfSignature dic = new PdfSignature(PdfName.ADOBE_PPKLITE, sigtype == CryptoStandard.CADES ? PdfName.ETSI_CADES_DETACHED : PdfName.ADBE_PKCS7_DETACHED);
+            sap.SetCertificate(chainList[0]); // 签章者证书放到第一个
+            if (sigtype == CryptoStandard.Cades)
+                sap.AddDeveloperExtension(PdfDeveloperExtension.Esic17Extensionlevel2);
+            PdfSignature dic = new PdfSignature(PdfName.AdobePpklite, sigtype == CryptoStandard.Cades ? PdfName.EtsiCadesDetached : PdfName.AdbePkcs7Detached);
             dic.Reason = sap.Reason;
             dic.Location = sap.Location;
             dic.SignatureCreator = sap.SignatureCreator;
@@ -763,17 +763,17 @@ namespace iTextSharp.text.pdf.security
             dic.Date = new PdfDate(sap.SignDate);
             sap.CryptoDictionary = dic;
 
-            Dictionary<PdfName, int> exc = new Dictionary<PdfName, int>();
-            exc[PdfName.CONTENTS] = (int)estimatedSize * 2 + 2;
+            System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
+            exc[PdfName.Contents] = (int)estimatedSize * 2 + 2;
             sap.PreClose(exc);
             string hashAlgorithm = externalSignature.GetHashAlgorithm();
             // No private key is passed because the signature value comes from
             // externalSignature.Sign below.
-            PdfPKCS7 sgn = new PdfPKCS7(null, chain, hashAlgorithm, false);
+            PdfPkcs7 sgn = new PdfPkcs7(chain, hashAlgorithm, false);
 
             IDigest messageDigest = DigestUtilities.GetDigest(hashAlgorithm);
 
-            Stream data = sap.GetRangeStream();
+            Stream data = sap.RangeStream;
             byte[] hash = DigestAlgorithms.Digest(data, hashAlgorithm);
             if(externalSignature.GetType().FullName == "PdfSigner.HxPdfSignature")
             {
@@ -785,10 +785,10 @@ namespace iTextSharp.text.pdf.security
             byte[] ocsp = null;
             if (chainList.Count >= 2 && ocspClient != null)
             {
-                ocsp = ocspClient.GetEncoded(chainList[0], chainList[1], null);
+                ocsp = ocspClient.GetEncoded();
             }
 
-            byte[] authenticatedAttributeBytes = sgn.getAuthenticatedAttributeBytes(hash, cal, ocsp, crlBytes, sigtype);
+            byte[] authenticatedAttributeBytes = sgn.GetAuthenticatedAttributeBytes(hash, ocsp, crlBytes, sigtype);
             byte[] extSignature = null; 
             try
             {
@@ -805,7 +805,7 @@ namespace iTextSharp.text.pdf.security
             sgn.SetExternalDigest(extSignature, null, externalSignature.GetEncryptionAlgorithm());
 
             //签名结束，使用有效认证信息（时间戳和OCSP）得到最后的P7签名值
-            byte[] encodedSig = sgn.GetEncodedPKCS7(hash, cal, tsaClient, ocsp, crlBytes, sigtype);
+            byte[] encodedSig = sgn.GetEncodedPkcs7(hash, tsaClient, ocsp, crlBytes, sigtype);
 
             // estimatedSize counts bytes while the hole holds estimatedSize * 2 + 2 hex
             // characters. An encoded PKCS#7 longer than estimatedSize would not fit.
@@ -818,7 +818,7 @@ namespace iTextSharp.text.pdf.security
 
             //以下为把PKCS7格式数据放到pdf文件中
             PdfDictionary dic2 = new PdfDictionary();
-            dic2.Put(PdfName.CONTENTS, new PdfString(paddedSig).SetHexWriting(true));
+            dic2.Put(PdfName.Contents, new PdfString(paddedSig).SetHexWriting(true));
             sap.Close(dic2);
 
             // Returns the raw signature value, not the full PKCS#7 container.
@@ -867,13 +867,13 @@ namespace iTextSharp.text.pdf.security
             externalSignatureContainer.ModifySigningDictionary(dic);
             sap.CryptoDictionary = dic;
 
-            Dictionary<PdfName, int> exc = new Dictionary<PdfName, int>();
+            System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
             // Same layout as SignDetached: hex digits plus the two brackets, sized from
             // estimatedSize bytes.
-            exc[PdfName.CONTENTS] = estimatedSize * 2 + 2;
+            exc[PdfName.Contents] = estimatedSize * 2 + 2;
             sap.PreClose(exc);
 
-            Stream data = sap.GetRangeStream();
+            Stream data = sap.RangeStream;
             byte[] encodedSig = externalSignatureContainer.Sign(data);
 
             if (estimatedSize < encodedSig.Length)
@@ -883,7 +883,7 @@ namespace iTextSharp.text.pdf.security
             Array.Copy(encodedSig, 0, paddedSig, 0, encodedSig.Length);
 
             PdfDictionary dic2 = new PdfDictionary();
-            dic2.Put(PdfName.CONTENTS, new PdfString(paddedSig).SetHexWriting(true));
+            dic2.Put(PdfName.Contents, new PdfString(paddedSig).SetHexWriting(true));
             sap.Close(dic2);
         }
 
@@ -897,7 +897,7 @@ namespace iTextSharp.text.pdf.security
             // signature covers the whole file and no later revision exists.
             if (!af.SignatureCoversWholeDocument(fieldName))
                 throw new DocumentException("Not the last signature");
-            PdfArray b = dic.GetAsArray(PdfName.BYTERANGE);
+            PdfArray b = dic.GetAsArray(PdfName.Byterange);
             long[] gaps = b.AsLongArray();
             // Only one exclusion hole starting at offset 0 is handled. The copy logic below relies
             // on exactly two ranges around a single Contents value.
