@@ -49,7 +49,10 @@ namespace PdfSigner
             return ReadSesSignature(GetContents(af.GetSignatureDictionary(name, flag))) != null;
         }
 
-        /// <summary>Base64 of the hash the signature covers: the SES dataHash, or the PKCS#7 messageDigest.</summary>
+        /// <summary>
+        /// Base64 of the hash the signature covers: the SES dataHash, or the PKCS#7 messageDigest
+        /// (null for a PKCS#7 signed without attributes).
+        /// </summary>
         public static string GetOesHash(this AcroFields af, string name)
         {
             byte[] contents = GetContents(af.GetSignatureDictionary(name, 1));
@@ -58,6 +61,8 @@ namespace PdfSigner
                 return Convert.ToBase64String(ses.TbsSign.DataHash);
             foreach (SignerInformation signer in new CmsSignedData(contents).GetSignerInfos().GetSigners())
             {
+                if (signer.SignedAttributes == null)
+                    return null;
                 Org.BouncyCastle.Asn1.Cms.Attribute digest = signer.SignedAttributes[Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.Pkcs9AtMessageDigest];
                 return Convert.ToBase64String(((Asn1OctetString)digest.AttrValues[0]).GetOctets());
             }
