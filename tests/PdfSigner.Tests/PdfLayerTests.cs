@@ -85,6 +85,8 @@ namespace PdfSigner.Tests
             PdfSignatureAppearance sap = stamper.SignatureAppearance;
             sap.SetVisibleSignature(new Rectangle(100, 100, 200, 200), 1, "Seal1");
             sap.SetCertificate(cert);
+            sap.SignatureGraphic = Image.GetInstance(2, 2, 3, 8, new byte[] { 255, 0, 0, 255, 0, 0, 255, 0, 0, 255, 0, 0 });
+            sap.Render = PdfSignatureAppearance.SignatureRender.GraphicAndDescription;
             sap.CryptoDictionary = new iTextSharp.text.pdf.security.PdfSignature(HxPdfName.HXSIGN_PPKLITE, HxPdfName.GM_SM2SEAL, HxPdfName.FT_STRING);
             Dictionary<PdfName, int> exc = new Dictionary<PdfName, int>();
             exc[PdfName.Contents] = 8192 * 2 + 2;
@@ -127,6 +129,7 @@ namespace PdfSigner.Tests
             byte[] buf = new byte[3000];
             int size;
             Assert.False(af.GetTimestamp("Seal1", ref buf, out size));
+            Assert.Equal(12, PdfReader.GetStreamBytes((PrStream)new HxSignatureDataExtractor().ExtractImage(af, "Seal1").GetDictionary()).Length);
         }
 
         [Fact]
