@@ -746,7 +746,7 @@ namespace PdfSigner
                                 PdfPkcs7 pk = af.VerifySignature(strFieldName.ToString());
                                 if (pk == null)
                                     continue;
-                                byte[] sm2digest = pk.SignedDigest;
+                                byte[] sm2digest = pk.GetSignedDigest();
                                 
                                 bVerified = pk.Verify();//验证状态xxxx
                                 
@@ -777,7 +777,7 @@ namespace PdfSigner
                                 info.IsSealProtected = sealStorage.IsSealProtected;//印章超过2小时需要重新获取，2小时内则根据该标志获取原始印章unicode，省却了新版本sdk需要连接印章服务器的操作
 
                                 info.SignDate = pk.SignDate;
-                                info.SignTxt = Convert.ToBase64String(pk.SignedDigest);
+                                info.SignTxt = Convert.ToBase64String(pk.GetSignedDigest());
                                 info.SetCertContent(pk.SigningCertificate);
                                 info.VerifiedResult = bVerified;
                             }

@@ -153,7 +153,7 @@ namespace PdfSigner
                         }
 
 
-                        byte[] bSign = pkcs.SignedDigest;
+                        byte[] bSign = pkcs.GetSignedDigest();
 
                         bDocModified = !pkcs.Verify();
                         // Trailing NUL characters are removed from the CN so it displays and

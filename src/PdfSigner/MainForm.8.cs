@@ -31,8 +31,8 @@ namespace PdfSigner
                 PdfSignatureAppearance sap = stamper.SignatureAppearance;
                 sap.SetVisibleSignature(signinfo.SAPRect, signinfo.SignPageNo, null); // 签章区域
                 sap.SignDate = DateTime.Now; //签章日期
-                sap.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC;
-                sap.SignatureGraphic = iTextSharp.text.Image.GetInstance(signinfo.SealFile);
+                sap.Layer2Text = "";
+                sap.Image = iTextSharp.text.Image.GetInstance(signinfo.SealFile);
                 PdfFileSealStorage fileSealStorage = new PdfFileSealStorage()
                 {
                     SealId = signinfo.SealId,
@@ -85,7 +85,7 @@ namespace PdfSigner
                             return -2;
                         }
                     }
-                    sap.SignatureGraphic = iTextSharp.text.Image.GetInstance(fulepath);
+                    sap.Image = iTextSharp.text.Image.GetInstance(fulepath);
                 }
 
                 string m_strCreator = "JAPDFSEAL V" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()+" © 2015 Example Technology Co.,Ltd[www.vendor.example]";
@@ -201,14 +201,13 @@ namespace PdfSigner
             GetCertByMySelf();
             X509CertificateParser parser = new X509CertificateParser();
             Org.BouncyCastle.X509.X509Certificate[] chain = new Org.BouncyCastle.X509.X509Certificate[] { parser.ReadCertificate(CertBySelect.RawData) };
-            sap.Certificate = chain[0];
+            sap.SetCertificate(chain[0]);
             sap.SetVisibleSignature(new iTextSharp.text.Rectangle(36, 748, 144, 780), 1, null);
             sap.SignDate = DateTime.Now;
             sap.Acro6Layers = true;
            
             sap.Layer2Text = "";
-            sap.SignatureRenderingMode = PdfSignatureAppearance.RenderingMode.GRAPHIC;
-            sap.SignatureGraphic = iTextSharp.text.Image.GetInstance(sealimgfile);
+            sap.Image = iTextSharp.text.Image.GetInstance(sealimgfile);
             PdfFileSealStorage fileSealStorage = new PdfFileSealStorage()
             {
                 SealId = m_strSealId,

@@ -58,7 +58,7 @@ namespace PdfSigner
             byte[] contents = GetContents(af.GetSignatureDictionary(name, 1));
             HxSignSeal.SESignature ses = ReadSesSignature(contents);
             if (ses != null)
-                return Convert.ToBase64String(ses.TbsSign.DataHash);
+                return Convert.ToBase64String(ses.ToSign.DataHash);
             foreach (SignerInformation signer in new CmsSignedData(contents).GetSignerInfos().GetSigners())
             {
                 if (signer.SignedAttributes == null)
@@ -85,7 +85,7 @@ namespace PdfSigner
         public static bool GetTimestamp(this AcroFields af, string name, ref byte[] buf, out int size)
         {
             HxSignSeal.SESignature ses = ReadSesSignature(GetContents(af.GetSignatureDictionary(name, 1)));
-            TimeStampToken token = ses != null ? ReadTimeStampToken(ses.TbsSign.TimeInfo) : af.VerifySignature(name).TimeStampToken;
+            TimeStampToken token = ses != null ? ReadTimeStampToken(ses.ToSign.TsrToken) : af.VerifySignature(name).TimeStampToken;
             if (token == null)
             {
                 size = 0;
@@ -106,7 +106,7 @@ namespace PdfSigner
         {
             HxSignSeal.SESignature ses = ReadSesSignature(GetContents(af.GetSignatureDictionary(name, 1)));
             if (ses != null)
-                return ses.TbsSign.Eseal.EsealInfo.EsID;
+                return ses.ToSign.Eseal.EsealInfo.EsID;
             return PdfFileSealStorage.FromBase64String(af.VerifySignature(name).Reason).SealId;
         }
 
@@ -114,7 +114,7 @@ namespace PdfSigner
         {
             HxSignSeal.SESignature ses = ReadSesSignature(GetContents(af.GetSignatureDictionary(name, 1)));
             if (ses != null)
-                return new X509CertificateParser().ReadCertificate(ses.TbsSign.Cert);
+                return new X509CertificateParser().ReadCertificate(ses.ToSign.Cert);
             return af.VerifySignature(name).SigningCertificate;
         }
 
