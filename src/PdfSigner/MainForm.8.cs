@@ -102,7 +102,7 @@ namespace PdfSigner
                 }
                 HxPdfSignature container = new HxPdfSignature();
 
-                if (certificate.SignatureAlgorithm.Value == SM2SM3ALG  ||  signinfo.SealType == SealType.REMOTE)
+                if (chain[0].SigAlgOid == SM2SM3ALG  ||  signinfo.SealType == SealType.REMOTE)
                 {
                     SealServer.RemoteSealSignParamIn remoteRequest = new SealServer.RemoteSealSignParamIn();
                     remoteRequest.m_strFileName = UTF8FileNameOnlyB64;
