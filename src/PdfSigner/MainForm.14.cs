@@ -19,21 +19,7 @@ namespace PdfSigner
         private void SignToPdfWithLogBit()
         {
             Program.WriteLogFile("进入函数SignToPdfWithLogBit", Program.LogLevel.MoreDetailLog);
-            SignInfo info = new SignInfo();
-            info.SealArea = _rectImgSignArea;
-            info.SAPRect = _rectSignArea;
-            info.SignPageNo = _iCurPdfPageNo;
-            info.SealFile = ImagePath;
-            info.SealId = m_strSealId;
-            info.SealName = m_strSealName;
-            info.SignId = m_strSignId;
-            info.SignUser = m_strSignUser;
-            info.SealSignType = m_enSealSignType;
-            info.SealType = m_enumSealType;
-            info.FileSHA1 = FileHashCodeB64;
-            info.SignIdForQRCode = m_strSignIdForQRCode;
-            info.SignDate = DateTime.Now;
-            info.CertContent = Convert.ToBase64String(CertBySelect.RawData);
+            SignInfo info = NewSignInfo();
 
             _ProgressForm.Show();
             _ProgressForm.SetProgressPos("开始签章。。。。。", 10f);
@@ -52,6 +38,47 @@ namespace PdfSigner
             toolStripPdfFileTool.Enabled = true;
             menuMainStrip.Enabled = true;
             Program.WriteLogFile("退出函数SignToPdfWithLogBit:ret=" + iRet.ToString(), Program.LogLevel.MoreDetailLog);
+        }
+
+        /// <summary>
+        /// The chosen seal at the clicked place, signed with the chosen certificate.
+        /// </summary>
+        private SignInfo NewSignInfo()
+        {
+            SignInfo info = new SignInfo();
+            info.SealArea = _rectImgSignArea;
+            info.SAPRect = _rectSignArea;
+            info.SignPageNo = _iCurPdfPageNo;
+            info.SealFile = ImagePath;
+            info.SealId = m_strSealId;
+            info.SealName = m_strSealName;
+            info.SignId = m_strSignId;
+            info.SignUser = m_strSignUser;
+            info.SealSignType = m_enSealSignType;
+            info.SealType = m_enumSealType;
+            info.FileSHA1 = FileHashCodeB64;
+            info.SignIdForQRCode = m_strSignIdForQRCode;
+            info.SignDate = DateTime.Now;
+            info.CertContent = Convert.ToBase64String(CertBySelect.RawData);
+            return info;
+        }
+
+        /// <summary>
+        /// Batch signing: signs inputFile into outputFile with the seal and at the place last used in
+        /// this window, after its own pre-signing with the server.
+        /// </summary>
+        public int BatchSignOneFile(string strServiceAddr, string inputFile, string outputFile)
+        {
+            if (CertBySelect == null || string.IsNullOrEmpty(m_strSealId) || _rectSignArea == null)
+            {
+                MessageBox.Show("请先在文档上签一个章，批量签章使用同一印章和位置", "聚安PDF签章");
+                return -1;
+            }
+            SignInfo info = NewSignInfo();
+            int iRet = PDFPreSign(info);
+            if (iRet != 0)
+                return iRet;
+            return PDFSign(inputFile, outputFile, info);
         }
 
         /// <summary>
