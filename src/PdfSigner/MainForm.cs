@@ -592,6 +592,8 @@ namespace PdfSigner
         {
             Program.WriteLogFile("进入函数GetUserMac", Program.LogLevel.MoreDetailLog);
             string strMac = "";
+           try
+           {
            System.Management.ManagementClass manager = new System.Management.ManagementClass("Win32_NetworkAdapterConfiguration");
            System.Management.ManagementObjectCollection collection = manager.GetInstances();
 
@@ -602,6 +604,17 @@ namespace PdfSigner
                     strMac = obj["MacAddress"].ToString();
                 obj.Dispose();
             }
+           }
+           catch (NotImplementedException)
+           {
+            // Where WMI is missing (Mono), the adapters that are up give the address, written as WMI writes it.
+            foreach (System.Net.NetworkInformation.NetworkInterface ni in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+            {
+                byte[] mac = ni.GetPhysicalAddress().GetAddressBytes();
+                if (ni.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && mac.Length == 6)
+                    strMac = BitConverter.ToString(mac).Replace('-', ':');
+            }
+           }
             Program.WriteLogFile("退出GetUserMac", Program.LogLevel.MoreDetailLog);
             return strMac;
         }
