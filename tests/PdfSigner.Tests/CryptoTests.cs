@@ -85,7 +85,7 @@ namespace PdfSigner.Tests
             DateTime t = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
             ESPropertyInfo prop = new ESPropertyInfo(1, "测试章", new List<byte[]> { new byte[] { 1, 2, 3 } }, t, t, t.AddYears(2));
             ESealInfo info = new ESealInfo(new ESHeader(1), "SEAL-0001", prop, new ESPictureInfo("png", new byte[] { 9, 8, 7 }, 40, 40), new List<ExtData>());
-            ESeal seal = new ESeal(info, new SignInfo(new byte[] { 4, 5 }, "1.2.156.10197.1.501", new byte[64]));
+            ESeal seal = new ESeal(info, new HxSignSeal.SignInfo(new byte[] { 4, 5 }, "1.2.156.10197.1.501", new byte[64]));
             byte[] hash = new byte[32];
             hash[0] = 0x5a;
             byte[] rs = new byte[64];
