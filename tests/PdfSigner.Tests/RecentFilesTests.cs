@@ -17,29 +17,11 @@ namespace PdfSigner.Tests
         public RecentFilesTests()
         {
             Directory.CreateDirectory(_dir);
-            // RecentFiles opens StartupPath + "/" + localdb, so the setting climbs from the test
-            // host's folder to the root and down into this test's folder.
-            string up = string.Concat(Enumerable.Repeat("../", Application.StartupPath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Length));
-            SetAppSetting("localdb", up + _dir.TrimStart('/') + "/recent.db");
-            SetAppSetting("recentfiles", "2");
         }
 
         public void Dispose()
         {
             Directory.Delete(_dir, true);
-        }
-
-        // Writes the setting into the test host's own config file, as the program writes its own.
-        // Mono reads that file once per process, so the values stay the same from run to run.
-        private static void SetAppSetting(string key, string value)
-        {
-            Configuration cfg = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            if (cfg.AppSettings.Settings[key] != null && cfg.AppSettings.Settings[key].Value == value)
-                return;
-            cfg.AppSettings.Settings.Remove(key);
-            cfg.AppSettings.Settings.Add(key, value);
-            cfg.Save(ConfigurationSaveMode.Modified);
-            ConfigurationManager.RefreshSection("appSettings");
         }
 
         private string MakeFile(string name)
@@ -84,16 +66,16 @@ namespace PdfSigner.Tests
         public void PushBeyondTheCapDropsTheOldestFromTheTable()
         {
             string thumb = MakeThumb();
+            int cap = int.Parse(ConfigurationManager.AppSettings["recentfiles"]);
             RecentFiles rf = new RecentFiles();
-            rf.PushFile(MakeFile("1.pdf"), thumb);
-            rf.PushFile(MakeFile("2.pdf"), thumb);
-            rf.PushFile(MakeFile("3.pdf"), thumb);
+            for (int i = 0; i <= cap; i++)
+                rf.PushFile(MakeFile(i + ".pdf"), thumb);
 
             RecentFiles reread = new RecentFiles();
             reread.LoadList();
-            Assert.Null(reread.FindRecentFile(Path.Combine(_dir, "1.pdf")));
-            Assert.NotNull(reread.FindRecentFile(Path.Combine(_dir, "2.pdf")));
-            Assert.NotNull(reread.FindRecentFile(Path.Combine(_dir, "3.pdf")));
+            Assert.Null(reread.FindRecentFile(Path.Combine(_dir, "0.pdf")));
+            Assert.NotNull(reread.FindRecentFile(Path.Combine(_dir, "1.pdf")));
+            Assert.NotNull(reread.FindRecentFile(Path.Combine(_dir, cap + ".pdf")));
         }
     }
 }
