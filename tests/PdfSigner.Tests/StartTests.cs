@@ -1,0 +1,107 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace PdfSigner.Tests
+{
+    public class StartTests
+    {
+        private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+
+        internal static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+        }
+
+        /// <summary>
+        /// In the test host the program's folder (Application.StartupPath) is the host's own, so the
+        /// updatechecker stand-in that MainForm_Load starts goes one folder above it, as in an install.
+        /// </summary>
+        internal static MainForm StartMainForm(params string[] args)
+        {
+            string checker = Path.GetFullPath(Path.Combine(Application.StartupPath, "..", "updatechecker.exe"));
+            if (!File.Exists(checker))
+                File.Copy(Path.Combine(Bin, "..", "updatechecker.exe"), checker);
+            MainForm form = new MainForm(args);
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        [Fact]
+        public void StartShowsTheStartPageWithTheRecentFiles()
+        {
+            string pdf = Path.Combine(Bin, "recent-start.pdf");
+            File.WriteAllText(pdf, "%PDF-1.4");
+            string thumb = Path.Combine(Bin, "recent-start.png");
+            using (Bitmap b = new Bitmap(60, 80))
+                b.Save(thumb, ImageFormat.Png);
+            Assert.Equal(0, new RecentFiles().PushFile(pdf, thumb));
+
+            MainForm form = StartMainForm();
+            try
+            {
+                Assert.True(Field<Panel>(form, "plStartPage").Visible);
+                Assert.False(Field<Panel>(form, "plPdfPageDisplay").Visible);
+                Assert.Contains(Field<ListView>(form, "lvRecentlyFiles").Items.Cast<ListViewItem>(), i => i.Text == pdf);
+                Assert.True(Field<ToolStripMenuItem>(form, "tsmiOpenFile").Enabled);
+            }
+            finally
+            {
+                form.Dispose();
+                new RecentFiles().RemoveRecentFile(pdf);
+            }
+        }
+
+        /// <summary>
+        /// The program itself, started with one key setting changed in its config, refuses to start:
+        /// it logs the changed key and never finishes loading.
+        /// </summary>
+        [Fact]
+        public void ChangedKeySettingStopsTheStart()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "pdfsigner-changed-config");
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+            Directory.CreateDirectory(dir);
+            foreach (string f in Directory.GetFiles(Bin))
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+            string config = Path.Combine(dir, "PdfSigner.exe.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("<add key=\"alwaysseal\" value=\"0\" />", "<add key=\"alwaysseal\" value=\"1\" />"));
+
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "PdfSigner.exe") { WorkingDirectory = dir, UseShellExecute = false };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process p = Process.Start(psi))
+            {
+                string log = "";
+                for (int i = 0; i < 150 && !log.Contains("关键配置项被修改"); i++)
+                {
+                    Thread.Sleep(200);
+                    string logDir = Path.Combine(dir, "log");
+                    if (Directory.Exists(logDir))
+                        log = string.Concat(Directory.GetFiles(logDir).Select(f => ReadShared(f)));
+                }
+                Thread.Sleep(1000);
+                log = string.Concat(Directory.GetFiles(Path.Combine(dir, "log")).Select(f => ReadShared(f)));
+                if (!p.HasExited)
+                    p.Kill();
+                Assert.Contains("关键配置项被修改:alwaysseal", log);
+                Assert.DoesNotContain("[MainForm_Load] end:", log);
+            }
+        }
+
+        private static string ReadShared(string path)
+        {
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (StreamReader r = new StreamReader(fs))
+                return r.ReadToEnd();
+        }
+    }
+}
