@@ -1,0 +1,57 @@
+using System;
+using System.Configuration;
+using System.Windows.Forms;
+
+namespace PdfSigner
+{
+    /// <summary>
+    /// 自定义印章大小：修改配置项 StamperWidth/StamperHeight(印章宽高，单位为PDF点)
+    /// </summary>
+    public partial class SysConfigFrm : Form
+    {
+        public SysConfigFrm()
+        {
+            InitializeComponent();
+        }
+
+        private void SysConfigFrm_Load(object sender, EventArgs e)
+        {
+            this.txtStamperWidth.Text = ConfigurationManager.AppSettings["StamperWidth"];
+            this.txtStamperHeight.Text = ConfigurationManager.AppSettings["StamperHeight"];
+        }
+
+        private void btnSave_Click(object sender, EventArgs e)
+        {
+            int iWidth, iHeight;
+            // 启动时以 Convert.ToInt32 读取，必须是正整数
+            if (!int.TryParse(this.txtStamperWidth.Text.Trim(), out iWidth) || iWidth <= 0
+                || !int.TryParse(this.txtStamperHeight.Text.Trim(), out iHeight) || iHeight <= 0)
+            {
+                MessageBox.Show("印章宽度和高度必须是正整数", "提示");
+                return;
+            }
+
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            if (config.AppSettings.Settings["StamperWidth"] != null)
+                config.AppSettings.Settings["StamperWidth"].Value = iWidth.ToString();
+            else
+                config.AppSettings.Settings.Add("StamperWidth", iWidth.ToString());
+            if (config.AppSettings.Settings["StamperHeight"] != null)
+                config.AppSettings.Settings["StamperHeight"].Value = iHeight.ToString();
+            else
+                config.AppSettings.Settings.Add("StamperHeight", iHeight.ToString());
+            config.Save();
+            ConfigurationManager.RefreshSection("appSettings");
+
+            this.DialogResult = DialogResult.OK;
+            MessageBox.Show("印章大小已经保存", "提示");
+            this.Close();
+        }
+
+        private void btnCancel_Click(object sender, EventArgs e)
+        {
+            this.DialogResult = DialogResult.Cancel;
+            this.Close();
+        }
+    }
+}
