@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace PdfSigner
 {
     /// <summary>
-    /// 显示授权申请返回的关注二维码。MPicdataurl 为 "data:image/...;base64,..." 形式的图片数据，或图片的网址。
+    /// 显示授权申请返回的关注二维码。MPicdataurl 为二维码图片的 Base64(同 sendAuthorizeMsg.MPicdata)。
     /// </summary>
     public partial class attentionQrCode : Form
     {
@@ -29,15 +29,7 @@ namespace PdfSigner
                 return;
             try
             {
-                if (mPicdataurl.StartsWith("data:"))
-                {
-                    string strB64 = mPicdataurl.Substring(mPicdataurl.IndexOf(',') + 1);
-                    this.pbQrCode.Image = Image.FromStream(new MemoryStream(Convert.FromBase64String(strB64)));
-                }
-                else
-                {
-                    this.pbQrCode.Load(mPicdataurl);
-                }
+                this.pbQrCode.Image = Image.FromStream(new MemoryStream(Convert.FromBase64String(mPicdataurl)));
             }
             catch (Exception ex)
             {
