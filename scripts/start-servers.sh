@@ -7,6 +7,10 @@ root=$(cd "$(dirname "$0")/.." && pwd)
 dir="$root/stubs/SealWebServer"
 port="${1:-${SEALSVR_PORT:-18080}}"
 mkdir -p "$dir/state"
+if curl -s -o /dev/null "http://127.0.0.1:$port/admin/paths"; then
+  echo "a seal web server stand-in already answers on 127.0.0.1:$port"
+  exit 0
+fi
 if [ -f "$dir/state/server.pid" ] && kill -0 "$(cat "$dir/state/server.pid")" 2>/dev/null; then
   echo "seal web server stand-in already running (pid $(cat "$dir/state/server.pid"))"
   exit 0
