@@ -178,7 +178,8 @@ namespace PdfSigner
         /// <summary>
         /// Cuts the seal image into one piece per page and puts the pieces over the right page edges
         /// as stamps named after the seal; the piece on the first page is signed as the cross-page
-        /// seal. pagePosition 1, 2 or 3 puts the seal at the top, middle or bottom of the edge.
+        /// seal. mode 0, 1 or 2 takes all, the odd or the even pages; pagePosition 1, 2 or 3 puts
+        /// the seal at the top, middle or bottom of the edge.
         /// </summary>
         private int PDFAddQFSealByAnnot(string inputFile, string outputFile, string sealFile, int width, int height, SignInfo signInfo, int mode, int pagePosition)
         {
@@ -187,7 +188,11 @@ namespace PdfSigner
             try
             {
                 reader = new PdfReader(inputFile);
-                int iPageNum = reader.NumberOfPages;
+                List<int> pages = new List<int>();
+                for (int i = 1; i <= reader.NumberOfPages; i++)
+                    if (mode == 0 || IsOdd(i) == (mode == 1))
+                        pages.Add(i);
+                int iPageNum = pages.Count;
                 if (iPageNum < 2)
                 {
                     MessageBox.Show("对不起！当前文档只有1页，不能添加骑缝章！", "聚安PDF签章");
@@ -206,19 +211,20 @@ namespace PdfSigner
                 string strAnnotName = m_strQFSEALPREFIXNAME + signInfo.SignId;
                 string strTmpFile = Application.StartupPath + "\\tmpqfspdf.pdf";
                 stamper = new PdfStamper(reader, new FileStream(strTmpFile, FileMode.Create), '\0', true);
-                for (int i = 1; i <= iPageNum; i++)
+                for (int k = 0; k < iPageNum; k++)
                 {
+                    int i = pages[k];
                     iTextSharp.text.Rectangle pageSize = reader.GetPageSize(i);
                     PdfNumber rotate = reader.GetPageN(i).GetAsNumber(PdfName.Rotate);
                     int iRotate = rotate == null ? 0 : rotate.IntValue;
                     float fBottom = pagePosition == 1 ? pageSize.Height - height : (pagePosition == 3 ? 0 : (pageSize.Height - height) / 2);
                     iTextSharp.text.Rectangle rect = QFSealRightRect2(pageSize.Width, pageSize.Height, width, height, iPageNum, fBottom, iRotate);
-                    string strPiece = strPieceDir + "\\qfpiece" + (i - 1).ToString() + Path.GetExtension(sealFile);
-                    if (i == 1)
+                    string strPiece = strPieceDir + "\\qfpiece" + k.ToString() + Path.GetExtension(sealFile);
+                    if (k == 0)
                     {
                         qfInfo.SAPRect = rect;
                         qfInfo.SealFile = strPiece;
-                        qfInfo.SignPageNo = 1;
+                        qfInfo.SignPageNo = i;
                         continue;
                     }
                     iTextSharp.text.Image piece = iTextSharp.text.Image.GetInstance(strPiece);

@@ -211,7 +211,7 @@ namespace PdfSigner
                     this._ProgressForm.SetProgressPos("二维码预处理3。。。。。。", 50f);
                     if (ret != 0)
                     {
-                        strMsg = "二维码预处理出错:ret=" + ret.ToString() + ":xml:" + getQRCodeParamOut.m_strRetMsg;
+                        strMsg = "二维码预处理出错:ret=" + ret.ToString();
 
                         MessageBox.Show(strMsg, "聚安PDF签章");
 
@@ -223,7 +223,7 @@ namespace PdfSigner
                     }
                     if (remoteSealSignParamOut.m_strRetCode != "0")
                     {
-                        strMsg = "二维码预处理出错:ret=" + remoteSealSignParamOut.m_strRetCode + ":出错信息:" + SealServer.CSealService.DecodeRetMsg(getQRCodeParamOut.m_strRetMsg);
+                        strMsg = "二维码预处理出错:ret=" + remoteSealSignParamOut.m_strRetCode + ":出错信息:" + SealServer.CSealService.DecodeRetMsg(remoteSealSignParamOut.m_strRetMsg);
 
                         MessageBox.Show(strMsg, "聚安PDF签章");
 
@@ -299,6 +299,7 @@ namespace PdfSigner
             }
             catch (System.Exception ex)
             {
+                _ProgressForm.Hide();
                 MessageBox.Show("二维码添加异常：" + ex.Message, "聚安PDF签章");
 
                 Program.WriteLogFile(new StackFrame(true).GetFileLineNumber() + "二维码添加异常：" + ex.Message, Program.LogLevel.SimpleLog);
@@ -533,9 +534,9 @@ namespace PdfSigner
             }
             else
             {
-                // Only a null image is rejected here; an empty string decodes to no bytes, and
-                // Image.FromStream then throws, which nothing in this method catches.
-                if (sealInfoParamOut.m_strImgB64 == null)
+                // A null or empty image is rejected here; no bytes would make Image.FromStream
+                // throw, which nothing in this method catches.
+                if (string.IsNullOrEmpty(sealInfoParamOut.m_strImgB64))
                 {
                     strMsg = "获取印章图片失败2,图片为空";
 
@@ -559,6 +560,7 @@ namespace PdfSigner
                 image.Save(strSealFile, image.RawFormat);
 
                 //获取文件编号
+                int iMaxUseFileNo = _iMaxUseFileNo;
                 string strOutputFileName = GetNextUseFileName(); 
 
                 int width = (int)signInfo.SAPRect.Width;
@@ -572,7 +574,7 @@ namespace PdfSigner
 
                     MessageBox.Show(strMsg, "聚安PDF签章");
 
-                    _iMaxUseFileNo--;
+                    _iMaxUseFileNo = iMaxUseFileNo;
 
                     Program.WriteLogFile(strMsg + ":seal=" + strSealFile, Program.LogLevel.SimpleLog);
 

@@ -101,12 +101,14 @@ namespace SealServer
     public class RemoteSealSignParamOut : IParamOut
     {
         public string m_strRetCode;
+        public string m_strRetMsg;
         public string m_strSignId;
 
         public int ParseParamOutStream(Stream res)
         {
             XmlDocument doc = ParamForm.Load(res);
             m_strRetCode = ParamForm.RetCode(doc);
+            m_strRetMsg = ParamForm.Text(doc, "//retmsg");
             m_strSignId = ParamForm.Text(doc, "//signId");
             return 0;
         }
