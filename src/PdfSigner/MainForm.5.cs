@@ -645,6 +645,7 @@ namespace PdfSigner
                 m_stPrintTimerInfoSt = new _ConvertTimerInfo_st();
                 printDocument.DocumentName = m_iPageCount.ToString();
                 m_stPrintTimerInfoSt.m_fStartPos = 10;
+                m_stPrintTimerInfoSt.m_iPageCount = _iCurPdfTotalPage;
                 m_stPrintTimerInfoSt.m_iCount = 0;
                 bool bOk = false;
                 FileInfo info = new FileInfo(p_strFileName);

@@ -453,6 +453,7 @@ namespace PdfSigner
                 SealServer.GetSealInfoParamOut paramout = new SealServer.GetSealInfoParamOut();
                 string strReturn = "/tseal/external/seal-rest.do?/" + fileWithSeal.SealId + "/getThumbnailById";
                 iRet = SealService.ServiceCall(strReturn, paramin, paramout);
+                if (iRet != 0) { stamper.Close(); reader.Close(); File.Delete(outputFile); _ProgressForm.Hide(); return iRet; }
  
                 // get form field list
                 float[] list = acr.GetFieldPositions(names[k].ToString());
@@ -560,7 +561,7 @@ namespace PdfSigner
                 // The print authorisation must return a positive value, and a zero or negative
                 // result ends printing quietly.
                 iRet = AuthSealPrint(0, true, false);
-                if (iRet <= 0)
+                if (iRet < 0)
                 {
                     return;
                 }
@@ -596,6 +597,7 @@ namespace PdfSigner
                     Thread oThread = new Thread(new ParameterizedThreadStart(SystemPrint));
                     oThread.Start(outputFile);
                 }
+                else File.Delete(outputFile);
             }
             else
             {
@@ -604,6 +606,7 @@ namespace PdfSigner
                 {
                     try
                     {
+                        if (!AuthSealPrint(printDocument.PrinterSettings.Copies)) return;
                         iRet = ProcSealProtectedForPrint(GetCurUseFileName(), outputFile);
                         if (iRet != 0)
                         {
@@ -702,7 +705,7 @@ namespace PdfSigner
                     m_iCurPrintPageNo = (m_iCurPrintPageNo - 1) % _iCurPdfTotalPage + 1;
                 }
                 string pngFileName = m_strPrintDir + "\\tmp" + m_iCurPrintPageNo.ToString() + ".png";
-                System.Drawing.Image img = System.Drawing.Image.FromFile(pngFileName);
+                System.Drawing.Image img = System.Drawing.Image.FromFile(Path.GetFullPath(pngFileName));
                 // Landscape page images are turned upright before they are drawn. Each image is
                 // then stretched to fill the portrait area w by h.
                 if (img.Width > img.Height)

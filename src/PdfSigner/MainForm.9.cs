@@ -715,7 +715,7 @@ namespace PdfSigner
                 // Temporary print files are removed only when no preview window exists; otherwise
                 // printPreviewDialog_FormClosed removes them, because the preview may still be
                 // reprinted.
-                if (printPreviewDialog.IsHandleCreated == false) //no create print view,so delete tmp file
+                if (e.PrintAction != PrintAction.PrintToPreview && !printPreviewDialog.Visible) //no create print view,so delete tmp file
                 {
                     if (Directory.Exists(m_strPrintDir))
                     {
@@ -973,7 +973,9 @@ namespace PdfSigner
                         printDocument.PrinterSettings.PrinterName = dlgPrint.PrinterName;
 
                         printDocument.PrinterSettings.Collate = true; 
+                        new System.Threading.Thread(SystemPrint).Start(m_strTmpPrintFile);
                     }
+                    else File.Delete(m_strTmpPrintFile);
                 }
             }
             else
@@ -991,6 +993,7 @@ namespace PdfSigner
                         ret = ProcSealProtectedForPrint(GetCurUseFileName(), m_strTmpPrintFile);
                         if (ret == 0)
                         {
+                            new System.Threading.Thread(SystemPrint).Start(m_strTmpPrintFile);
                         }
                         else
                         {
