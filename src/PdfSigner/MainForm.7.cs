@@ -224,8 +224,10 @@ namespace PdfSigner
             {
                 localUseFileName = GetCurUseFileName();
                 pr = OpenPdfForWrite(_strFileName);
-                PdfStamper stamper = new PdfStamper(pr, new FileStream(localUseFileName, FileMode.Create, FileAccess.Write));
+                FileStream fsOut = new FileStream(localUseFileName, FileMode.Create, FileAccess.Write);
+                PdfStamper stamper = new PdfStamper(pr, fsOut);
                 stamper.Close();
+                fsOut.Close();
                 pr.Close();
                 returnFileName = localUseFileName;
             }
