@@ -293,7 +293,7 @@ namespace PdfSigner
                 iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(inputFile);
                 iTextSharp.text.Rectangle pagesize = new iTextSharp.text.Rectangle(image.Width, image.Height);
 
-                iTextSharp.text.Document doc = new iTextSharp.text.Document(pagesize);
+                iTextSharp.text.Document doc = new iTextSharp.text.Document(pagesize, 0, 0, 0, 0);
 
                 String StrFileName1 = System.IO.Path.GetFileNameWithoutExtension(inputFile);//获取文件名         
                 String StrFilePath = System.IO.Path.GetDirectoryName(inputFile);//获取文件绝对路径   
@@ -311,7 +311,7 @@ namespace PdfSigner
             }
             catch (Exception ex)
             {
-                string ss = "转换excel异常:" + ex.Message + "\n" + "文件名：" + inputFile;
+                string ss = "转换图片异常:" + ex.Message + "\n" + "文件名：" + inputFile;
                 MessageBox.Show(ss, "聚安PDF签章");
                 Program.WriteLogFile(ss, Program.LogLevel.NoLog);
                 outputFile = inputFile;

@@ -168,13 +168,13 @@ namespace PdfSigner
             // Each converter is called on the current file name and may replace it with a PDF
             // path. A non-zero result stops the open.
             if (ConvertWord2Pdf(_strFileName, ref _strFileName) != 0)
-                return;
+                { _ProgressForm.Hide(); return; }
             Program.WriteLogFile("ConvertExcel2Pdf", Program.LogLevel.MoreDetailLog);
             if (ConvertExcel2Pdf(_strFileName, ref _strFileName) != 0)
-                return;
+                { _ProgressForm.Hide(); return; }
             Program.WriteLogFile("ConvertImage2Pdf", Program.LogLevel.MoreDetailLog);
             if (ConvertImage2Pdf(_strFileName, ref _strFileName) != 0)
-                return;
+                { _ProgressForm.Hide(); return; }
             Program.WriteLogFile("得到要打开的文件"+_strFileName, Program.LogLevel.SimpleLog);
             string localUseFileName = GetCurUseFileName();
             _ProgressForm.SetProgressPos("创建临时文件。。。。", 20);
