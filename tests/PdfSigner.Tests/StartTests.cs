@@ -11,6 +11,7 @@ using Xunit;
 
 namespace PdfSigner.Tests
 {
+    [Collection("MainForm")]
     public class StartTests
     {
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
