@@ -1,0 +1,249 @@
+extern alias pdfsigner;
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using iTextSharp.text.pdf.security;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using Xunit;
+using static PdfSigner.Tests.StartTests;
+using MakeSignature = pdfsigner::iTextSharp.text.pdf.security.MakeSignature;
+
+namespace PdfSigner.Tests
+{
+    /// <summary>
+    /// Printing (issue 11) through MainForm's own methods, against the stand-in seal server (user
+    /// zhangsan, print quota 5 per document) and the CUPS PDF printer of scripts/start-printer.sh.
+    /// </summary>
+    [Collection("MainForm")]
+    public class PrintTests
+    {
+        private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+
+        // A PDF of the given pages whose text (and so its hash, which the print quota is kept by) is new.
+        private static string MakePdf(int pages)
+        {
+            string path = Path.Combine(Bin, "print-" + Guid.NewGuid().ToString("N") + ".pdf");
+            using (FileStream fs = new FileStream(path, FileMode.Create))
+            {
+                Document doc = new Document();
+                PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                for (int i = 1; i <= pages; i++)
+                {
+                    if (i > 1) doc.NewPage();
+                    doc.Add(new Paragraph("print page " + i + " " + path));
+                }
+                doc.Close();
+            }
+            return path;
+        }
+
+        private static object Call(MainForm form, string name, params object[] args)
+        {
+            MethodInfo m = typeof(MainForm).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+                .First(x => x.Name == name && x.GetParameters().Length == args.Length);
+            return m.Invoke(form, args);
+        }
+
+        // Answers the program's dialogs while it waits in them: the authorisation dialog (cancelled
+        // when no password is given), HxPrintDialog (onPrintDialog says OK or not) and message boxes
+        // (their text is kept).
+        private static Timer AnswerDialogs(string pwd, Func<bool> onPrintDialog, List<string> messages)
+        {
+            Timer t = new Timer { Interval = 200 };
+            t.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    if (!f.Visible) continue;
+                    if (f is AuthInfoInputDlg)
+                    {
+                        Field<TextBox>(f, "txtUserName").Text = "zhangsan";
+                        Field<TextBox>(f, "txtUserPwd").Text = pwd ?? "";
+                        Field<TextBox>(f, "txtAuthCode").Text = "246810";
+                        Field<Button>(f, pwd == null ? "btnCancel" : "btnOK").PerformClick();
+                    }
+                    else if (f is HxPrintDialog)
+                        Field<Button>(f, onPrintDialog() ? "btnOK" : "btnCancel").PerformClick();
+                    else if (f.GetType().Name == "MessageBoxForm")
+                    {
+                        messages.Add(Field<string>(f, "msgbox_text"));
+                        f.Close();
+                    }
+                }
+            };
+            t.Start();
+            return t;
+        }
+
+        // Mono builds ConfigurationManager.AppSettings afresh from the process's loaded config on each
+        // read, so a value changed there is what the program reads next (no file is written).
+        private static void SetAppSetting(string key, string value)
+        {
+            object sys = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Configuration cfg = (Configuration)sys.GetType().GetProperty("Configuration", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sys);
+            cfg.AppSettings.Settings[key].Value = value;
+        }
+
+        [Fact]
+        public void AuthSealPrintKeepsToTheServerQuota()
+        {
+            MainForm form = StartMainForm(MakePdf(1));
+            try
+            {
+                AuthInfoInputDlg dlg = Field<AuthInfoInputDlg>(form, "authInfoInputDlg");
+                typeof(AuthInfoInputDlg).GetField("m_strUserName", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dlg, "zhangsan");
+                typeof(AuthInfoInputDlg).GetField("m_strAuthCode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dlg, "246810");
+                dlg.UserPwd = "zs123456";
+                Assert.Equal(-4, Call(form, "AuthSealPrint", 6, false, true));
+                Assert.Equal(5, Call(form, "AuthSealPrint", 5, false, true));
+                dlg.UserPwd = "wrong";
+                List<string> messages = new List<string>();
+                using (AnswerDialogs(null, () => false, messages))
+                    Assert.Equal(-3, Call(form, "AuthSealPrint", 1, true, true));
+                Assert.Contains("wrong password", messages.Single());
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
+        private class RsaSignature : IExternalSignature
+        {
+            private readonly ICipherParameters key;
+            public RsaSignature(ICipherParameters key) { this.key = key; }
+            public string GetHashAlgorithm() { return "SHA-256"; }
+            public string GetEncryptionAlgorithm() { return "RSA"; }
+            public byte[] Sign(byte[] message)
+            {
+                ISigner signer = SignerUtilities.GetSigner("SHA256WITHRSA");
+                signer.Init(true, key);
+                signer.BlockUpdate(message, 0, message.Length);
+                return signer.GenerateSignature();
+            }
+        }
+
+        // One protected seal S001 over the whole of a one-page PDF, signed through MakeSignature.
+        private static string MakeSealedPdf()
+        {
+            RsaKeyPairGenerator kpg = new RsaKeyPairGenerator();
+            kpg.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
+            AsymmetricCipherKeyPair kp = kpg.GenerateKeyPair();
+            X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
+            gen.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));
+            gen.SetIssuerDN(new X509Name("CN=print test"));
+            gen.SetSubjectDN(new X509Name("CN=print test"));
+            gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            gen.SetNotAfter(DateTime.UtcNow.AddYears(1));
+            gen.SetPublicKey(kp.Public);
+            Org.BouncyCastle.X509.X509Certificate cert = gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", kp.Private));
+
+            string plain = MakePdf(1);
+            string signedPdf = plain.Replace(".pdf", "-sealed.pdf");
+            using (FileStream fs = new FileStream(signedPdf, FileMode.Create))
+            {
+                PdfStamper stamper = PdfStamper.CreateSignature(new PdfReader(plain), fs, '\0');
+                PdfSignatureAppearance sap = stamper.SignatureAppearance;
+                sap.SetVisibleSignature(new Rectangle(100, 500, 219, 619), 1, "Seal1");
+                sap.SignatureCreator = "www.sealprovider.example";
+                sap.Reason = new PdfFileSealStorage() { SealId = "S001", FileSHA1 = Convert.ToBase64String(Guid.NewGuid().ToByteArray()), IsSealProtected = true }.ToBase64String();
+                MakeSignature.DefaultSignDetached(sap, new RsaSignature(kp.Private), new[] { cert }, null, null, null, 0, CryptoStandard.Cms);
+            }
+            return signedPdf;
+        }
+
+        private static int PageImages(PdfReader reader)
+        {
+            PdfDictionary xobjects = reader.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject);
+            return xobjects == null ? 0 : xobjects.Keys.Count(k => PdfName.Image.Equals(((PdfDictionary)PdfReader.GetPdfObject(xobjects.Get(k))).Get(PdfName.Subtype)));
+        }
+
+        [Fact]
+        public void ProtectedSealImagesAreSwappedOnlyAfterAuthorisation()
+        {
+            SetAppSetting("SealProtected", "1");
+            MainForm form = StartMainForm(MakeSealedPdf());
+            try
+            {
+                string tmpPrint = Field<string>(form, "m_strTmpPrintFile");
+                List<string> messages = new List<string>();
+                using (AnswerDialogs(null, () => false, messages))
+                    Call(form, "PrintCallSystem");
+                Assert.False(File.Exists(tmpPrint));
+
+                int annots = -1, images = -1;
+                using (AnswerDialogs("zs123456", () =>
+                {
+                    PdfReader copy = new PdfReader(tmpPrint);
+                    annots = copy.GetPageN(1).GetAsArray(PdfName.Annots) == null ? 0 : copy.GetPageN(1).GetAsArray(PdfName.Annots).Size;
+                    images = PageImages(copy);
+                    copy.Close();
+                    return false;
+                }, messages))
+                {
+                    Call(form, "PrintCallSystem");
+                }
+                // the seal widget (its on-screen placeholder image) is gone from the page, the server image drawn in its place
+                Assert.True(annots == 0, string.Join("|", messages));
+                Assert.NotEqual(0, images);
+                Assert.False(File.Exists(tmpPrint));
+                Assert.Empty(messages);
+            }
+            finally
+            {
+                form.Dispose();
+                SetAppSetting("SealProtected", "0");
+            }
+        }
+
+        [Fact]
+        public void OnePrintToThePdfPrinterYieldsThePages()
+        {
+            string outDir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+            string[] before = Directory.Exists(outDir) ? Directory.GetFiles(outDir) : new string[0];
+            MainForm form = StartMainForm(MakePdf(2));
+            try
+            {
+                List<string> messages = new List<string>();
+                string printed = null;
+                using (AnswerDialogs("zs123456", () => true, messages))
+                {
+                    Call(form, "ProcPrint");
+                    Stopwatch sw = Stopwatch.StartNew();
+                    while (printed == null && sw.Elapsed.TotalSeconds < 120)
+                    {
+                        Application.DoEvents();
+                        System.Threading.Thread.Sleep(50);
+                        string file = Directory.Exists(outDir) ? Directory.GetFiles(outDir).Except(before).FirstOrDefault() : null;
+                        if (file != null && messages.Count > 0)
+                        {
+                            try { printed = file; Assert.Equal(2, new PdfReader(file).NumberOfPages); }
+                            catch (Exception) when (sw.Elapsed.TotalSeconds < 110) { printed = null; }
+                        }
+                    }
+                }
+                Assert.NotNull(printed);
+                Assert.Equal("您刚才成功打印1份，还剩余：4", messages.Single());
+                Assert.False(File.Exists(Field<string>(form, "m_strTmpPrintFile")));
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+    }
+}
