@@ -168,13 +168,13 @@ namespace PdfSigner
             // Each converter is called on the current file name and may replace it with a PDF
             // path. A non-zero result stops the open.
             if (ConvertWord2Pdf(_strFileName, ref _strFileName) != 0)
-                return;
+                { _ProgressForm.Hide(); return; }
             Program.WriteLogFile("ConvertExcel2Pdf", Program.LogLevel.MoreDetailLog);
             if (ConvertExcel2Pdf(_strFileName, ref _strFileName) != 0)
-                return;
+                { _ProgressForm.Hide(); return; }
             Program.WriteLogFile("ConvertImage2Pdf", Program.LogLevel.MoreDetailLog);
             if (ConvertImage2Pdf(_strFileName, ref _strFileName) != 0)
-                return;
+                { _ProgressForm.Hide(); return; }
             Program.WriteLogFile("得到要打开的文件"+_strFileName, Program.LogLevel.SimpleLog);
             string localUseFileName = GetCurUseFileName();
             _ProgressForm.SetProgressPos("创建临时文件。。。。", 20);
@@ -224,8 +224,10 @@ namespace PdfSigner
             {
                 localUseFileName = GetCurUseFileName();
                 pr = OpenPdfForWrite(_strFileName);
-                PdfStamper stamper = new PdfStamper(pr, new FileStream(localUseFileName, FileMode.Create, FileAccess.Write));
+                FileStream fsOut = new FileStream(localUseFileName, FileMode.Create, FileAccess.Write);
+                PdfStamper stamper = new PdfStamper(pr, fsOut);
                 stamper.Close();
+                fsOut.Close();
                 pr.Close();
                 returnFileName = localUseFileName;
             }
@@ -453,6 +455,7 @@ namespace PdfSigner
                 SealServer.GetSealInfoParamOut paramout = new SealServer.GetSealInfoParamOut();
                 string strReturn = "/tseal/external/seal-rest.do?/" + fileWithSeal.SealId + "/getThumbnailById";
                 iRet = SealService.ServiceCall(strReturn, paramin, paramout);
+                if (iRet != 0) { stamper.Close(); reader.Close(); File.Delete(outputFile); _ProgressForm.Hide(); return iRet; }
  
                 // get form field list
                 float[] list = acr.GetFieldPositions(names[k].ToString());
@@ -560,7 +563,7 @@ namespace PdfSigner
                 // The print authorisation must return a positive value, and a zero or negative
                 // result ends printing quietly.
                 iRet = AuthSealPrint(0, true, false);
-                if (iRet <= 0)
+                if (iRet < 0)
                 {
                     return;
                 }
@@ -596,6 +599,7 @@ namespace PdfSigner
                     Thread oThread = new Thread(new ParameterizedThreadStart(SystemPrint));
                     oThread.Start(outputFile);
                 }
+                else File.Delete(outputFile);
             }
             else
             {
@@ -604,6 +608,7 @@ namespace PdfSigner
                 {
                     try
                     {
+                        if (!AuthSealPrint(printDocument.PrinterSettings.Copies)) return;
                         iRet = ProcSealProtectedForPrint(GetCurUseFileName(), outputFile);
                         if (iRet != 0)
                         {
@@ -702,7 +707,7 @@ namespace PdfSigner
                     m_iCurPrintPageNo = (m_iCurPrintPageNo - 1) % _iCurPdfTotalPage + 1;
                 }
                 string pngFileName = m_strPrintDir + "\\tmp" + m_iCurPrintPageNo.ToString() + ".png";
-                System.Drawing.Image img = System.Drawing.Image.FromFile(pngFileName);
+                System.Drawing.Image img = System.Drawing.Image.FromFile(Path.GetFullPath(pngFileName));
                 // Landscape page images are turned upright before they are drawn. Each image is
                 // then stretched to fill the portrait area w by h.
                 if (img.Width > img.Height)
