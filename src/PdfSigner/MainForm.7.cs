@@ -224,8 +224,10 @@ namespace PdfSigner
             {
                 localUseFileName = GetCurUseFileName();
                 pr = OpenPdfForWrite(_strFileName);
-                PdfStamper stamper = new PdfStamper(pr, new FileStream(localUseFileName, FileMode.Create, FileAccess.Write));
+                FileStream fsLocal = new FileStream(localUseFileName, FileMode.Create, FileAccess.Write);
+                PdfStamper stamper = new PdfStamper(pr, fsLocal);
                 stamper.Close();
+                fsLocal.Close();
                 pr.Close();
                 returnFileName = localUseFileName;
             }

@@ -350,7 +350,7 @@ namespace PdfSigner
                 curfile.FilePath = p_strFilePath;
                 curfile.OpenTime = DateTime.Now;
 
-                Image imgSource = Image.FromFile(p_strThumbFilePath);
+                Image imgSource = Image.FromFile(Path.GetFullPath(p_strThumbFilePath));
                 // Scales the longer side to 256, keeping the aspect ratio: a 600x800 page gives
                 // 256/800 = 0.32, so 192x256.
                 float ratio = dWantedWidth / imgSource.Width > dWantedHeight / imgSource.Height
