@@ -27,7 +27,7 @@ namespace PdfSigner
             {
                 reader = new PdfReader(input);
                 string tempt = Application.StartupPath + "\\tempstampfile.pdf";
-                stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, new FileStream(output, FileMode.Create), '\0', tempt, true); 
+                stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, new FileStream(output, FileMode.Create), '\0', null, true); 
                 PdfSignatureAppearance sap = stamper.SignatureAppearance;
                 sap.SetVisibleSignature(signinfo.SAPRect, signinfo.SignPageNo, null); // 签章区域
                 sap.SignDate = DateTime.Now; //签章日期

@@ -68,6 +68,8 @@ namespace SealWebServer
             TimeStampTokenGenerator tg = new TimeStampTokenGenerator(_st.TsaKey, _st.TsaCert,
                 NistObjectIdentifiers.IdSha256.Id, _st.Files.tsa.policy);
             tg.SetCertificates(CollectionUtilities.CreateStore(new List<X509Certificate> { _st.TsaCert }));
+            // the TSA names itself (its certificate's subject), as the program reads its O for the seal's report
+            tg.SetTsa(new Org.BouncyCastle.Asn1.X509.GeneralName(_st.TsaCert.SubjectDN));
             TimeStampResponseGenerator rg = new TimeStampResponseGenerator(tg, new List<string>
             {
                 GMObjectIdentifiers.sm3.Id, OiwObjectIdentifiers.IdSha1.Id, NistObjectIdentifiers.IdSha256.Id,
