@@ -23,11 +23,12 @@ namespace PdfSigner
         {
             PdfReader reader = null;
             PdfStamper stamper = null;
+            FileStream fsSigned = null;
             try
             {
                 reader = new PdfReader(input);
                 string tempt = Application.StartupPath + "\\tempstampfile.pdf";
-                stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, new FileStream(output, FileMode.Create), '\0', null, true); 
+                stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, fsSigned = new FileStream(output, FileMode.Create), '\0', null, true); 
                 PdfSignatureAppearance sap = stamper.SignatureAppearance;
                 sap.SetVisibleSignature(signinfo.SAPRect, signinfo.SignPageNo, null); // 签章区域
                 sap.SignDate = DateTime.Now; //签章日期
@@ -161,6 +162,7 @@ namespace PdfSigner
                 
                 stamper.Close();
                 reader.Close();
+                fsSigned.Close();
                 stamper = null;
                 reader = null;
                 GC.Collect();
@@ -172,6 +174,8 @@ namespace PdfSigner
             catch (Exception e)
             {
                 
+                if (fsSigned != null)
+                    fsSigned.Close();
                 if (stamper != null)
                 {
                     stamper.Close();

@@ -1,0 +1,185 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Windows.Forms;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using Xunit;
+
+namespace PdfSigner.Tests
+{
+    /// <summary>
+    /// Issue 8: sign with a seal and verify it, through MainForm's own methods on the stand-in servers
+    /// (seal S001 of zhangsan, the USB-key stand-in's certificate, liboes and the time stamp).
+    /// </summary>
+    public class SignTests
+    {
+        private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+        private static readonly string Data = Path.Combine(Bin, "..", "..", "..", "..", "..", "stubs", "SealWebServer", "data");
+
+        /// <summary>The message boxes and dialogs answered while a test ran.</summary>
+        private static readonly ArrayList Shown = new ArrayList();
+
+        private static object Call(object o, string name, params object[] args)
+        {
+            foreach (MethodInfo m in o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+                if (m.Name == name && m.GetParameters().Length == args.Length)
+                    return m.Invoke(o, args);
+            throw new MissingMethodException(name);
+        }
+
+        private static void Set(object o, string name, object value)
+        {
+            o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
+        }
+
+        private static string MakePdf(string name)
+        {
+            string path = Path.Combine(Bin, name);
+            using (FileStream fs = new FileStream(path, FileMode.Create))
+            {
+                Document doc = new Document(new iTextSharp.text.Rectangle(595, 842));
+                PdfWriter.GetInstance(doc, fs);
+                doc.Open();
+                doc.Add(new Paragraph("contract to be sealed"));
+                doc.Close();
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// The file open in a MainForm, with the seal and place chosen as GetImageFromISealGUI and the
+        /// page click leave them, the USB key's certificate, and the certificate dialog answered.
+        /// </summary>
+        private static MainForm OpenForSigning(string pdf)
+        {
+            MainForm form = StartTests.StartMainForm(pdf);
+            Directory.CreateDirectory(Path.Combine(Bin, "skf"));
+            File.Copy(Path.Combine(Data, "certs", "user-zhangsan.cer"), Path.Combine(Bin, "skf", "cert.der"), true);
+            File.Copy(Path.Combine(Data, "certs", "user-zhangsan.key.pem"), Path.Combine(Bin, "skf", "key.pem"), true);
+            Set(form, "CertBySelect", new X509Certificate2(File.ReadAllBytes(Path.Combine(Data, "certs", "user-zhangsan.cer"))));
+            Set(form, "m_iIsUkey", 1);
+            Set(form, "m_strSealId", "S001");
+            Set(form, "m_strSealName", "测试公司公章");
+            Set(form, "m_strSignUser", "zhangsan");
+            Set(form, "m_enumSealType", MainForm.SealType.LOCAL);
+            Set(form, "ImagePath", Path.GetFullPath(Path.Combine(Data, "seals", "S001.png")));
+            Set(form, "_rectSignArea", new iTextSharp.text.Rectangle(100, 600, 219, 719));
+            Set(form, "_rectImgSignArea", new System.Drawing.Rectangle(416, 512, 496, 496));
+            Timer answer = new Timer() { Interval = 200 };
+            answer.Tick += (s, e) =>
+            {
+                foreach (Form f in new ArrayList(Application.OpenForms))
+                {
+                    if (f.Text == "证书选择")
+                        f.AcceptButton.PerformClick();
+                    else if (f.GetType().Name == "MessageBoxForm")
+                    {
+                        Shown.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
+                        f.DialogResult = DialogResult.OK;
+                    }
+                    else if (f is AuthInfoInputDlg)
+                    {
+                        Shown.Add("AuthInfoInputDlg");
+                        f.DialogResult = DialogResult.Cancel;
+                    }
+                }
+            };
+            answer.Start();
+            return form;
+        }
+
+        private static int Sign(MainForm form)
+        {
+            object info = Call(form, "NewSignInfo");
+            Assert.Equal(0, (int)Call(form, "PDFPreSign", info));
+            return (int)Call(form, "PDFSign", Call(form, "GetCurUseFileName"), Call(form, "GetNextUseFileName"), info);
+        }
+
+        [Fact]
+        public void SignedSealVerifiesAndItsRemovalLeavesNone()
+        {
+            MainForm form = OpenForSigning(MakePdf("sign-verify.pdf"));
+            try
+            {
+                Assert.Equal(0, Sign(form));
+                Assert.True((bool)Call(form, "VerifyPdfSignature", "", true), string.Join("|", Shown.ToArray()));
+                using (PdfReader r = new PdfReader((string)Call(form, "GetCurUseFileName")))
+                    Assert.Single(r.AcroFields.GetSignatureNames());
+
+                Call(form, "RemoveSignature", "");
+                using (PdfReader r = new PdfReader((string)Call(form, "GetCurUseFileName")))
+                    Assert.Empty(r.AcroFields.GetSignatureNames());
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void AnInvalidSealStopsTheNextSigningWhenAlwayssealIsZero()
+        {
+            MainForm form = OpenForSigning(MakePdf("sign-tampered.pdf"));
+            try
+            {
+                Assert.Equal(0, Sign(form));
+                string signed = (string)Call(form, "GetCurUseFileName");
+                byte[] pdf = File.ReadAllBytes(signed);
+                pdf[10] ^= 1;   // a byte of the header comment, inside the signed range
+                File.WriteAllBytes(signed, pdf);
+                Shown.Clear();
+
+                Call(form, "HxOcxSignPdfText");
+
+                Assert.Contains("文档中存在无效签名，无法继续签章", Shown.ToArray());
+                Assert.DoesNotContain("AuthInfoInputDlg", Shown.ToArray());
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void OnlyTheSignersCertificateDeletesASeal()
+        {
+            MainForm form = OpenForSigning(MakePdf("sign-delete.pdf"));
+            try
+            {
+                Assert.Equal(0, Sign(form));
+                IList signs = StartTests.Field<IList>(form, "_alSignList");
+                SignInfo other = (SignInfo)signs[0];
+                other.CertContent = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(Data, "certs", "user-lisi.cer")));
+                Set(form, "_CurSignInfo", other);
+                Shown.Clear();
+
+                Call(form, "cttmstmsiDel_Click", null, EventArgs.Empty);
+
+                Assert.Contains("亲，没有找到对应企业的数字证书，不能删除该印章。请插入对应企业数字证书后，进行印章删除。", Shown.ToArray());
+                using (PdfReader r = new PdfReader((string)Call(form, "GetCurUseFileName")))
+                    Assert.Single(r.AcroFields.GetSignatureNames());
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void SelfCheckPassesWithTheShippedKnownAnswers()
+        {
+            MainForm form = StartTests.StartMainForm();
+            try
+            {
+                Assert.True((bool)Call(form, "SystemSelfCheck"));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+    }
+}
