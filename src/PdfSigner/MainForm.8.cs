@@ -33,6 +33,7 @@ namespace PdfSigner
                 sap.SetVisibleSignature(signinfo.SAPRect, signinfo.SignPageNo, null); // 签章区域
                 sap.SignDate = DateTime.Now; //签章日期
                 sap.Layer2Text = "";
+                sap.Acro6Layers = true; // iText 5 default: no "not verified" layers over the seal
                 sap.Image = iTextSharp.text.Image.GetInstance(signinfo.SealFile);
                 PdfFileSealStorage fileSealStorage = new PdfFileSealStorage()
                 {
