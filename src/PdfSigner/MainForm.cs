@@ -720,8 +720,18 @@ namespace PdfSigner
             IntPtr ID;
             // The window is found by its title, and the message id is MY_MSG_TEST, so the
             // receiving form must use that exact title.
+            try
+            {
             ID = MainForm. FindWindow(null, "sendAuthorizeMsg");
              MainForm.SendMessage(ID, MainForm.MY_MSG_TEST, 0, 0);
+            }
+            catch (TypeLoadException)
+            {
+                // No user32 (Mono: DllNotFound or EntryPointNotFound): the open window of that title gets the message through its window target.
+                foreach (Form f in Application.OpenForms)
+                    if (f.Text == "sendAuthorizeMsg")
+                        f.BeginInvoke((MethodInvoker)delegate { System.Windows.Forms.Message m = System.Windows.Forms.Message.Create(f.Handle, MY_MSG_TEST, IntPtr.Zero, IntPtr.Zero); f.WindowTarget.OnMessage(ref m); });
+            }
         }
 
         private void DisplayMessage()

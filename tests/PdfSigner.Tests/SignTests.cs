@@ -169,6 +169,28 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
+        public void ApprovedOpeningResumesSigningThroughTheAuthorisationWindow()
+        {
+            sendAuthorizeMsg msg = new sendAuthorizeMsg();
+            msg.MPicdata = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(Data, "seals", "S001.png")));
+            bool resumed = false;
+            msg.MessageEvent += () => resumed = true;
+            msg.Show();
+            Application.DoEvents();
+
+            System.Threading.Thread poller = new System.Threading.Thread(() => MainForm.openResultSuccess("1"));
+            poller.Start();
+            poller.Join();
+            for (int i = 0; i < 50 && !resumed; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.True(resumed);
+            Assert.True(msg.IsDisposed);
+        }
+
+        [Fact]
         public void SelfCheckPassesWithTheShippedKnownAnswers()
         {
             MainForm form = StartTests.StartMainForm();
