@@ -14,6 +14,7 @@ namespace PdfSigner.Tests
     /// Issue 8: sign with a seal and verify it, through MainForm's own methods on the stand-in servers
     /// (seal S001 of zhangsan, the USB-key stand-in's certificate, liboes and the time stamp).
     /// </summary>
+    [Collection("MainForm")]
     public class SignTests
     {
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
