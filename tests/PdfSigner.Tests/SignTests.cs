@@ -89,6 +89,7 @@ namespace PdfSigner.Tests
                 }
             };
             answer.Start();
+            form.Disposed += (s, e) => answer.Dispose();
             return form;
         }
 
