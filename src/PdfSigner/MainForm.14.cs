@@ -141,7 +141,7 @@ namespace PdfSigner
             GetPrevUseFileName();
             if (_iUsingPdfLib == _UsingPdfLib.USE_PDFBOX_GS)
                 _strgsFileName = GetCurUseFileName();
-            VerifyPdfSignature("", true);
+            InitPdfSignList(GetCurUseFileName());
             RenderOnePdfPage(_iCurPdfPageNo);
         }
 
@@ -377,7 +377,7 @@ namespace PdfSigner
             GetNextUseFileName();
             if (_iUsingPdfLib == _UsingPdfLib.USE_PDFBOX_GS)
                 _strgsFileName = GetCurUseFileName();
-            VerifyPdfSignature("", true);
+            InitPdfSignList(GetCurUseFileName());
             RenderOnePdfPage(_iCurPdfPageNo);
         }
 
@@ -432,7 +432,13 @@ namespace PdfSigner
                 }
                 if (res == DialogResult.Yes)
                     SaveCurFile();
-                _iSavedFileNo = _iCurUseFileNo;
+                else
+                    _iSavedFileNo = _iCurUseFileNo;
+                if (_iCurUseFileNo != _iSavedFileNo)
+                {
+                    e.Cancel = true;
+                    return;
+                }
             }
             DeleteTmpFile();
         }

@@ -747,6 +747,8 @@ namespace PdfSigner
                             break;
                         case System.Windows.Forms.DialogResult.Yes:
                             SaveCurFile();
+                            if (_iCurUseFileNo != _iSavedFileNo)
+                                return System.Windows.Forms.DialogResult.Cancel;
                             break;
                         default:
                             break;

@@ -114,8 +114,8 @@ namespace PdfSigner
             }
             catch (Exception err)
             {
-                MessageBox.Show(err.Message, "聚安PDF签章");
                 Program.WriteLogFile("函数SaveFileAndUploadEvidence出现异常：" + err.Message, Program.LogLevel.SimpleLog);
+                throw;
             }
 
         }
@@ -219,8 +219,10 @@ namespace PdfSigner
                     // next save asks again.
                     if (nRet != 0)
                     {
+                        MessageBox.Show("签章判定未通过，文件未保存：" + grpOut.msg, "聚安PDF签章");
                         return;
                     }
+                    nRet1 = nRet;
                     grpIn.logId = grpOut.logId;
                     SaveFileAndUploadEvidence();
 
@@ -260,10 +262,15 @@ namespace PdfSigner
 
                     System.IO.File.Copy(GetCurUseFileName(), _strFileName, true);
                 }
+                else
+                {
+                    System.IO.File.Copy(GetCurUseFileName(), _strFileName, true);
+                }
 
                 // Recording the saved temp-file number makes it equal to the current one, which is
                 // how the exit handler detects unsaved changes.
                 _iSavedFileNo = _iCurUseFileNo;
+                bUserDelSeal = false;
                 SetFileSaveBtnState();
                 Program.WriteLogFile("退出函数SaveCurFile", Program.LogLevel.MoreDetailLog);
                 slistUnSigned.Clear();
@@ -336,6 +343,8 @@ namespace PdfSigner
                             break;
                         case DialogResult.Yes:
                             SaveCurFile();
+                            if (_iCurUseFileNo != _iSavedFileNo)
+                                return;
                             break;
                         default:
                             break;

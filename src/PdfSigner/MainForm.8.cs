@@ -136,6 +136,8 @@ namespace PdfSigner
                     MakeSignature.SignDetached(sap, pks, chain, null, null, tsc, 0, CryptoStandard.Cms);
                     signinfo.SignTxt = pks.SignDataBase64;
                 }
+                m_singnature = signinfo.SignTxt;
+                m_lastsigntime = sap.SignDate.ToString("yyyyMMddHHmmss");
 
                if(signinfo.SealType == SealType.LOCAL)
                 {

@@ -1,0 +1,223 @@
+extern alias pdfsigner;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using iTextSharp.text.pdf.security;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
+using Xunit;
+using MakeSignature = pdfsigner::iTextSharp.text.pdf.security.MakeSignature;
+using static PdfSigner.Tests.StartTests;
+
+namespace PdfSigner.Tests
+{
+    /// <summary>
+    /// Issue 9: Save, Undo/Redo and Close of a file signed in the running MainForm (the seal server
+    /// stand-in answers). A seal is added as the next working copy, signed here with a PKCS#7 of a
+    /// test key, and the seal list rebuilt, as the signing step leaves them.
+    /// </summary>
+    public class SaveTests
+    {
+        private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+
+        private static object Call(object o, string name, params object[] args)
+        {
+            MethodInfo m = typeof(MainForm).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+                .First(x => x.Name == name && x.GetParameters().Length == args.Length && (args.Length == 0 || args[0] == null || x.GetParameters()[0].ParameterType == args[0].GetType()));
+            return m.Invoke(o, args);
+        }
+
+        /// <summary>Runs act, answering each message box it shows with answer; returns their texts.</summary>
+        private static List<string> Answering(DialogResult answer, Action act)
+        {
+            List<string> seen = new List<string>();
+            List<Form> answered = new List<Form>();
+            using (Timer t = new Timer { Interval = 200 })
+            {
+                t.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (f.GetType().Name != "MessageBoxForm" || answered.Contains(f))
+                            continue;
+                        answered.Add(f);
+                        seen.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
+                        f.DialogResult = answer;
+                    }
+                };
+                t.Start();
+                act();
+                t.Stop();
+            }
+            return seen;
+        }
+
+        private static MainForm OpenNew(string pdf)
+        {
+            MemoryStream ms = new MemoryStream();
+            Document doc = new Document();
+            PdfWriter.GetInstance(doc, ms);
+            doc.Open();
+            doc.Add(new Paragraph("save test"));
+            doc.Close();
+            // the file has a seal already: the open of a file without any ends in a sharing
+            // violation here (the open step's own re-save, not this issue's)
+            File.WriteAllBytes(pdf + ".src", ms.ToArray());
+            SignFile(pdf + ".src", pdf, "S001");
+            MainForm form = StartMainForm();
+            // the working copies beside the test's file, not in the test host's folder other runs share
+            string tmp = Path.Combine(Bin, Path.GetFileNameWithoutExtension(pdf));
+            Directory.CreateDirectory(tmp);
+            typeof(MainForm).GetField("_strTmpPdfFile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, Path.Combine(tmp, "pdftmp"));
+            typeof(MainForm).GetField("_strTmpImgFile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, Path.Combine(tmp, "pdfpage.png"));
+            Call(form, "OpenAndDisplayFile", pdf);
+            return form;
+        }
+
+        private static void Sign(MainForm form, string sealId)
+        {
+            string cur = (string)Call(form, "GetCurUseFileName");
+            string next = (string)Call(form, "GetNextUseFileName");
+            SignFile(cur, next, sealId);
+            Call(form, "InitPdfSignList", next);
+        }
+
+        private static void SignFile(string cur, string next, string sealId)
+        {
+            RsaKeyPairGenerator kpg = new RsaKeyPairGenerator();
+            kpg.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
+            AsymmetricCipherKeyPair kp = kpg.GenerateKeyPair();
+            X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
+            gen.SetSerialNumber(BigInteger.One);
+            gen.SetIssuerDN(new X509Name("CN=zhangsan"));
+            gen.SetSubjectDN(new X509Name("CN=zhangsan"));
+            gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            gen.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            gen.SetPublicKey(kp.Public);
+            Org.BouncyCastle.X509.X509Certificate cert = gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", kp.Private));
+
+            using (FileStream fs = new FileStream(next, FileMode.Create))
+            {
+                PdfStamper stamper = PdfStamper.CreateSignature(new PdfReader(cur), fs, '\0');
+                PdfSignatureAppearance sap = stamper.SignatureAppearance;
+                sap.SetVisibleSignature(new Rectangle(100, 100, 200, 200), 1, null);
+                sap.Reason = new PdfFileSealStorage { SealId = sealId, SealName = "test seal" }.ToBase64String();
+                sap.SignatureCreator = "www.sealprovider.example";
+                MakeSignature.DefaultSignDetached(sap, new RsaSigner(kp.Private), new[] { cert }, null, null, null, 0, CryptoStandard.Cms);
+            }
+        }
+
+        private class RsaSigner : IExternalSignature
+        {
+            private readonly ICipherParameters key;
+            public RsaSigner(ICipherParameters key) { this.key = key; }
+            public string GetHashAlgorithm() { return "SHA-256"; }
+            public string GetEncryptionAlgorithm() { return "RSA"; }
+            public byte[] Sign(byte[] message)
+            {
+                ISigner signer = SignerUtilities.GetSigner("SHA256WITHRSA");
+                signer.Init(true, key);
+                signer.BlockUpdate(message, 0, message.Length);
+                return signer.GenerateSignature();
+            }
+        }
+
+        private static string[] SealNames(MainForm form)
+        {
+            return Field<System.Collections.ArrayList>(form, "_alSignList").Cast<SignInfo>().Select(s => s.SignName).ToArray();
+        }
+
+        [Fact]
+        public void SaveWritesTheSignedCopyOnlyWhenTheServerJudgesTheSealKnown()
+        {
+            string pdf = Path.Combine(Bin, "save-judged.pdf");
+            MainForm form = OpenNew(pdf);
+            try
+            {
+                byte[] unsigned = File.ReadAllBytes(pdf);
+                Sign(form, "NO-SUCH-SEAL");
+                List<string> said = Answering(DialogResult.OK, () => Call(form, "SaveCurFile"));
+                Assert.Contains(said, m => m.Contains("unknown seal NO-SUCH-SEAL"));
+                Assert.Equal(unsigned, File.ReadAllBytes(pdf));
+                Assert.NotEqual(Field<int>(form, "_iSavedFileNo"), Field<int>(form, "_iCurUseFileNo"));
+
+                Call(form, "Undo");
+                Sign(form, "S001");
+                Assert.Empty(Answering(DialogResult.OK, () => Call(form, "SaveCurFile")));
+                Assert.Equal(File.ReadAllBytes((string)Call(form, "GetCurUseFileName")), File.ReadAllBytes(pdf));
+                Assert.Equal(Field<int>(form, "_iSavedFileNo"), Field<int>(form, "_iCurUseFileNo"));
+                Assert.False(Field<ToolStripButton>(form, "tsbSaveFile").Enabled);
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void UndoThenRedoReturnsToTheSameCopyAndSeals()
+        {
+            MainForm form = OpenNew(Path.Combine(Bin, "save-undo.pdf"));
+            try
+            {
+                string[] opened = SealNames(form);
+                Sign(form, "S001");
+                string signedCopy = (string)Call(form, "GetCurUseFileName");
+                string[] seals = SealNames(form);
+                Assert.Equal(opened.Length + 1, seals.Length);
+
+                Call(form, "tsbUndo_Click", null, EventArgs.Empty);
+                Assert.NotEqual(signedCopy, (string)Call(form, "GetCurUseFileName"));
+                Assert.Equal(opened, SealNames(form));
+                Assert.True(Field<ToolStripButton>(form, "tsbRedo").Enabled);
+
+                Call(form, "tsbRedo_Click", null, EventArgs.Empty);
+                Assert.Equal(signedCopy, (string)Call(form, "GetCurUseFileName"));
+                Assert.Equal(seals, SealNames(form));
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
+        [Theory]
+        [InlineData(DialogResult.Yes)]
+        [InlineData(DialogResult.No)]
+        [InlineData(DialogResult.Cancel)]
+        public void CloseWithUnsavedChangesDoesWhatTheAnswerSays(DialogResult answer)
+        {
+            string pdf = Path.Combine(Bin, "save-close-" + answer + ".pdf");
+            MainForm form = OpenNew(pdf);
+            try
+            {
+                byte[] unsigned = File.ReadAllBytes(pdf);
+                Sign(form, "S002");
+                string signedCopy = (string)Call(form, "GetCurUseFileName");
+                byte[] signedBytes = File.ReadAllBytes(signedCopy);
+                DialogResult res = DialogResult.None;
+                List<string> said = Answering(answer, () => res = (DialogResult)Call(form, "CloseCurrentFile"));
+
+                Assert.Equal(new[] { "刚才的修改没有保存，是否保存？" }, said);
+                Assert.Equal(answer, res);
+                Assert.Equal(answer == DialogResult.Cancel, File.Exists(signedCopy));
+                Assert.Equal(answer != DialogResult.Cancel, Field<Panel>(form, "plStartPage").Visible);
+                Assert.Equal(answer == DialogResult.Yes ? signedBytes : unsigned, File.ReadAllBytes(pdf));
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+    }
+}
