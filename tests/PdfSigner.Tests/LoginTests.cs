@@ -9,6 +9,8 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using agsXMPP;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
 using Xunit;
 
 namespace PdfSigner.Tests
@@ -97,6 +99,88 @@ namespace PdfSigner.Tests
                     form.Dispose();
                 Prosody("stop \"" + data + "\"");
             }
+        }
+
+        /// <summary>
+        /// Batch signing from BatchSignSealForm: the seal and place of the last single seal (the
+        /// state the seal choice and the click on the page leave in MainForm: zhangsan's
+        /// certificate, local seal S001, a place on page 1) go onto two PDFs, each through
+        /// BatchSignOneFile → PDFPreSign → PDFSign; both outputs carry one seal signature whose
+        /// SM3 hash matches the file and which the seal server verifies.
+        /// Needs the single-seal signing path (PDFSign) working.
+        /// </summary>
+        [Fact]
+        public void BatchSignGivesTwoSignedPdfsThatVerify()
+        {
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string certs = Path.Combine(Root, "stubs", "SealWebServer", "data", "certs");
+            Directory.CreateDirectory(Path.Combine(bin, "skf"));
+            File.Copy(Path.Combine(certs, "user-zhangsan.cer"), Path.Combine(bin, "skf", "cert.der"), true);
+            File.Copy(Path.Combine(certs, "user-zhangsan.key.pem"), Path.Combine(bin, "skf", "key.pem"), true);
+            string dir = Path.Combine(Path.GetTempPath(), "pdfsigner-batch-" + Guid.NewGuid().ToString("N"));
+            string outDir = Path.Combine(dir, "out");
+            Directory.CreateDirectory(outDir);
+            string[] inputs = { Path.Combine(dir, "a.pdf"), Path.Combine(dir, "b.pdf") };
+            foreach (string f in inputs)
+            {
+                Document doc = new Document();
+                PdfWriter.GetInstance(doc, new FileStream(f, FileMode.Create));
+                doc.Open();
+                doc.Add(new Paragraph("batch " + Path.GetFileName(f)));
+                doc.Close();
+            }
+
+            MainForm form = StartTests.StartMainForm(inputs[0]);
+            BatchSignSealForm batch = null;
+            try
+            {
+                string seal = Path.Combine(dir, "seal.png");
+                File.Copy(Path.Combine(Root, "stubs", "SealWebServer", "data", "seals", "S001.png"), seal);
+                Set(form, "CertBySelect", new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(certs, "user-zhangsan.cer")));
+                Set(form, "ImagePath", seal);
+                Set(form, "m_strSealId", "S001");
+                Set(form, "m_strSealName", "测试公司公章");
+                Set(form, "m_strSignUser", "张三");
+                Set(form, "m_enumSealType", MainForm.SealType.LOCAL);
+                Set(form, "m_enSealSignType", MainForm.SealSignType.SEAL);
+                Set(form, "_iCurPdfPageNo", 1);
+                Set(form, "_rectSignArea", new iTextSharp.text.Rectangle(100, 500, 200, 600));
+                Set(form, "_rectImgSignArea", new System.Drawing.Rectangle(417, 1000, 417, 417));
+
+                batch = new BatchSignSealForm();
+                batch.StrServiceAddr = ConfigurationManager.AppSettings["SealSvr"];
+                batch.Show();
+                ListBox files = StartTests.Field<ListBox>(batch, "lbFiles");
+                files.Items.AddRange(inputs);
+                StartTests.Field<TextBox>(batch, "txtOutputDir").Text = outDir;
+                StartTests.Field<Button>(batch, "btnSign").PerformClick();
+                Assert.Equal("批量签章完成：成功 2 个，失败 0 个", StartTests.Field<Label>(batch, "lbTipMsg").Text);
+
+                foreach (string f in inputs)
+                {
+                    PdfReader reader = new PdfReader(Path.Combine(outDir, Path.GetFileNameWithoutExtension(f) + "_signed.pdf"));
+                    AcroFields af = reader.AcroFields;
+                    string name = af.GetSignatureNames(0).Single();
+                    Assert.True(af.IsOesSignature(name, 0));
+                    string hash = (string)typeof(MainForm).GetMethod("ComputerVerifyHashSm3", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(form, new object[] { reader, af.GetSignatureDictionary(name, 0) });
+                    Assert.Equal(af.GetOesHash(name), hash);
+                    Assert.True(MainForm.VerifySeSealFile(ConfigurationManager.AppSettings["SealSvr"] + "/apiV2/verifySesSignature", "<SES_APP_ID>",
+                        DateTime.Now.ToString("yyyyMMddHHmmss"), "<SES_APP_SECRET>", name, af.GetSesSignature(name)));
+                    reader.Close();
+                }
+            }
+            finally
+            {
+                if (batch != null)
+                    batch.Dispose();
+                form.Dispose();
+            }
+        }
+
+        private static void Set(object o, string name, object value)
+        {
+            o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
         }
 
         private static bool PumpUntil(Func<bool> done)
