@@ -14,7 +14,7 @@ using Xunit;
 
 namespace PdfSigner.Tests
 {
-    [Collection("MessageQueue")]
+    [Collection("MainForm")]
     public class DialogsTests
     {
         // Runs in an application domain of its own, whose config file is a copy of this

@@ -19,9 +19,9 @@ namespace PdfSigner.Tests
     /// Issue 12: the SSO login against the stand-in seal web server (127.0.0.1:18080, users in
     /// stubs/SealWebServer/data/users.json) and the message server login that follows it, against
     /// Debian's prosody on 127.0.0.1 (msgsvr/msgsvrport of the program's config).
-    /// The message queue is one per process, so these run apart from the other queue tests.
+    /// MainForm tests and the other message queue tests (one queue per process) run one at a time.
     /// </summary>
-    [Collection("MessageQueue")]
+    [Collection("MainForm")]
     public class LoginTests
     {
         private static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", ".."));
