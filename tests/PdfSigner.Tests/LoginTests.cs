@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
@@ -147,6 +148,25 @@ namespace PdfSigner.Tests
                 Set(form, "_rectSignArea", new iTextSharp.text.Rectangle(100, 500, 200, 600));
                 Set(form, "_rectImgSignArea", new System.Drawing.Rectangle(417, 1000, 417, 417));
 
+                // Each PDFSign asks for the USB key's certificate (证书选择): the answer is OK. A message
+                // box on the way is noted and closed, so that the test fails instead of waiting.
+                List<string> boxes = new List<string>();
+                System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer() { Interval = 200 };
+                answer.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (f.Text == "证书选择")
+                            f.Controls.OfType<Button>().First(b => b.Text == "确定").PerformClick();
+                        else if (f.GetType().Name == "MessageBoxForm")
+                        {
+                            boxes.Add(f.Text);
+                            f.Close();
+                        }
+                    }
+                };
+                answer.Start();
+
                 batch = new BatchSignSealForm();
                 batch.StrServiceAddr = ConfigurationManager.AppSettings["SealSvr"];
                 batch.Show();
@@ -154,6 +174,8 @@ namespace PdfSigner.Tests
                 files.Items.AddRange(inputs);
                 StartTests.Field<TextBox>(batch, "txtOutputDir").Text = outDir;
                 StartTests.Field<Button>(batch, "btnSign").PerformClick();
+                answer.Stop();
+                Assert.Empty(boxes);
                 Assert.Equal("批量签章完成：成功 2 个，失败 0 个", StartTests.Field<Label>(batch, "lbTipMsg").Text);
 
                 foreach (string f in inputs)
