@@ -400,7 +400,7 @@ namespace PdfSigner
             int nPos = exefullpath.LastIndexOf("\\");
             if (-1 == nPos)
             {
-                nPos = exefullpath.LastIndexOf("//");
+                nPos = exefullpath.LastIndexOf("/");
             }
             string myPath = exefullpath.Substring(0, nPos);
             myPath = myPath + "\\docs\\聚安PDF电子签章软件操作手册.pdf";
