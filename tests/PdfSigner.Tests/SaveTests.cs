@@ -26,6 +26,7 @@ namespace PdfSigner.Tests
     /// stand-in answers). A seal is added as the next working copy, signed here with a PKCS#7 of a
     /// test key, and the seal list rebuilt, as the signing step leaves them.
     /// </summary>
+    [Collection("MainForm")]
     public class SaveTests
     {
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
