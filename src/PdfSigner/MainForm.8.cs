@@ -23,15 +23,17 @@ namespace PdfSigner
         {
             PdfReader reader = null;
             PdfStamper stamper = null;
+            FileStream fsSigned = null;
             try
             {
                 reader = new PdfReader(input);
                 string tempt = Application.StartupPath + "\\tempstampfile.pdf";
-                stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, new FileStream(output, FileMode.Create), '\0', tempt, true); 
+                stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, fsSigned = new FileStream(output, FileMode.Create), '\0', null, true); 
                 PdfSignatureAppearance sap = stamper.SignatureAppearance;
                 sap.SetVisibleSignature(signinfo.SAPRect, signinfo.SignPageNo, null); // 签章区域
                 sap.SignDate = DateTime.Now; //签章日期
                 sap.Layer2Text = "";
+                sap.Acro6Layers = true; // iText 5 default: no "not verified" layers over the seal
                 sap.Image = iTextSharp.text.Image.GetInstance(signinfo.SealFile);
                 PdfFileSealStorage fileSealStorage = new PdfFileSealStorage()
                 {
@@ -136,6 +138,8 @@ namespace PdfSigner
                     MakeSignature.SignDetached(sap, pks, chain, null, null, tsc, 0, CryptoStandard.Cms);
                     signinfo.SignTxt = pks.SignDataBase64;
                 }
+                m_singnature = signinfo.SignTxt;
+                m_lastsigntime = sap.SignDate.ToString("yyyyMMddHHmmss");
 
                if(signinfo.SealType == SealType.LOCAL)
                 {
@@ -161,6 +165,7 @@ namespace PdfSigner
                 
                 stamper.Close();
                 reader.Close();
+                fsSigned.Close();
                 stamper = null;
                 reader = null;
                 GC.Collect();
@@ -172,6 +177,8 @@ namespace PdfSigner
             catch (Exception e)
             {
                 
+                if (fsSigned != null)
+                    fsSigned.Close();
                 if (stamper != null)
                 {
                     stamper.Close();
