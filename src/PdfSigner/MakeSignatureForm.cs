@@ -46,20 +46,8 @@ namespace PdfSigner
             byte[] hash = new byte[digest.GetDigestSize()];
             digest.DoFinal(hash, 0);
 
-            GetCreateqrcode qrIn = new GetCreateqrcode();
-            qrIn.appid = m_strAppid;
-            qrIn.secret = m_strSecret;
-            qrIn.time = DateTime.Now.ToString("yyyyMMddHHmmss");
-            qrIn.hashdata = MainForm.GetHashData(qrIn.appid, qrIn.time, m_strSecret);
-            qrIn.type = "2";
-            qrIn.reqData = new Reqdata();
-            qrIn.reqData.toBeSign = Convert.ToBase64String(m_ToBeSign);
-            qrIn.reqData.hashData = Convert.ToBase64String(hash);
-            qrIn.certSn = m_strCertSn;
-            GetQrcodeParamOut qrOut = new GetQrcodeParamOut();
-
-            CSealService service = new CSealService(ConfigurationManager.AppSettings["SealSvr"]);
-            int ret = service.ServiceCallByJson2("/apiV2/createqrcode", qrIn, qrOut);
+            int ret;
+            GetQrcodeParamOut qrOut = ShowPicture.CreateQrCode(m_strAppid, m_strSecret, "2", m_ToBeSign, hash, m_strCertSn, out ret);
             if (ret != 0 || qrOut.rslt != "success" || string.IsNullOrEmpty(qrOut.picdata))
             {
                 this.lbTipMsg.Text = "获取签名二维码失败：" + (ret != 0 ? "网络连接失败" : qrOut.errormsg);
@@ -83,16 +71,8 @@ namespace PdfSigner
                 this.lbTipMsg.Text = "二维码已过期，请点击刷新";
                 return;
             }
-            GetdatabyuuidIn dataIn = new GetdatabyuuidIn();
-            dataIn.appid = m_strAppid;
-            dataIn.secret = m_strSecret;
-            dataIn.time = DateTime.Now.ToString("yyyyMMddHHmmss");
-            dataIn.hashdata = MainForm.GetHashData(dataIn.appid, dataIn.time, m_strSecret);
-            dataIn.uuid = m_strQrUuid;
-            dataIn.certSN = m_strCertSn;
-            GetdatabyuuidOut dataOut = new GetdatabyuuidOut();
-            CSealService service = new CSealService(ConfigurationManager.AppSettings["SealSvr"]);
-            int ret = service.ServiceCallByJson2("/apiV2/getdatabyuuid", dataIn, dataOut);
+            int ret;
+            GetdatabyuuidOut dataOut = ShowPicture.GetDataByUuid(m_strAppid, m_strSecret, m_strQrUuid, m_strCertSn, out ret);
             // 用户还没有扫码签名时继续等待
             if (ret != 0 || dataOut.rslt != "success" || dataOut.data == null || string.IsNullOrEmpty(dataOut.data.signdata))
                 return;

@@ -52,20 +52,8 @@ namespace PdfSigner
             byte[] hash = new byte[digest.GetDigestSize()];
             digest.DoFinal(hash, 0);
 
-            GetCreateqrcode qrIn = new GetCreateqrcode();
-            qrIn.appid = m_strAppid;
-            qrIn.secret = m_strSecret;
-            qrIn.time = DateTime.Now.ToString("yyyyMMddHHmmss");
-            qrIn.hashdata = MainForm.GetHashData(qrIn.appid, qrIn.time, m_strSecret);
-            qrIn.type = "1";
-            qrIn.reqData = new Reqdata();
-            qrIn.reqData.toBeSign = Convert.ToBase64String(random);
-            qrIn.reqData.hashData = Convert.ToBase64String(hash);
-            qrIn.certSn = "";
-            GetQrcodeParamOut qrOut = new GetQrcodeParamOut();
-
-            CSealService service = new CSealService(ConfigurationManager.AppSettings["SealSvr"]);
-            int ret = service.ServiceCallByJson2("/apiV2/createqrcode", qrIn, qrOut);
+            int ret;
+            GetQrcodeParamOut qrOut = CreateQrCode(m_strAppid, m_strSecret, "1", random, hash, "", out ret);
             if (ret != 0 || qrOut.rslt != "success" || string.IsNullOrEmpty(qrOut.picdata))
             {
                 this.lbTipMsg.Text = "获取登录二维码失败：" + (ret != 0 ? "网络连接失败" : qrOut.errormsg);
@@ -81,6 +69,43 @@ namespace PdfSigner
             this.timerQuery.Enabled = true;
         }
 
+        /// <summary>
+        /// Asks SealSvr for the QR code of a request to the mobile certificate (type "1" login, "2" signing).
+        /// </summary>
+        internal static GetQrcodeParamOut CreateQrCode(string appid, string secret, string type, byte[] toBeSign, byte[] hash, string certSn, out int ret)
+        {
+            GetCreateqrcode qrIn = new GetCreateqrcode();
+            qrIn.appid = appid;
+            qrIn.secret = secret;
+            qrIn.time = DateTime.Now.ToString("yyyyMMddHHmmss");
+            qrIn.hashdata = MainForm.GetHashData(qrIn.appid, qrIn.time, secret);
+            qrIn.type = type;
+            qrIn.reqData = new Reqdata();
+            qrIn.reqData.toBeSign = Convert.ToBase64String(toBeSign);
+            qrIn.reqData.hashData = Convert.ToBase64String(hash);
+            qrIn.certSn = certSn;
+            GetQrcodeParamOut qrOut = new GetQrcodeParamOut();
+            ret = new CSealService(ConfigurationManager.AppSettings["SealSvr"]).ServiceCallByJson2("/apiV2/createqrcode", qrIn, qrOut);
+            return qrOut;
+        }
+
+        /// <summary>
+        /// Asks SealSvr what the phone has sent for the QR code uuid.
+        /// </summary>
+        internal static GetdatabyuuidOut GetDataByUuid(string appid, string secret, string uuid, string certSn, out int ret)
+        {
+            GetdatabyuuidIn dataIn = new GetdatabyuuidIn();
+            dataIn.appid = appid;
+            dataIn.secret = secret;
+            dataIn.time = DateTime.Now.ToString("yyyyMMddHHmmss");
+            dataIn.hashdata = MainForm.GetHashData(dataIn.appid, dataIn.time, secret);
+            dataIn.uuid = uuid;
+            dataIn.certSN = certSn;
+            GetdatabyuuidOut dataOut = new GetdatabyuuidOut();
+            ret = new CSealService(ConfigurationManager.AppSettings["SealSvr"]).ServiceCallByJson2("/apiV2/getdatabyuuid", dataIn, dataOut);
+            return dataOut;
+        }
+
         private void timerQuery_Tick(object sender, EventArgs e)
         {
             if (DateTime.Now > m_tmExpire)
@@ -89,16 +114,8 @@ namespace PdfSigner
                 this.lbTipMsg.Text = "二维码已过期，请点击刷新";
                 return;
             }
-            GetdatabyuuidIn dataIn = new GetdatabyuuidIn();
-            dataIn.appid = m_strAppid;
-            dataIn.secret = m_strSecret;
-            dataIn.time = DateTime.Now.ToString("yyyyMMddHHmmss");
-            dataIn.hashdata = MainForm.GetHashData(dataIn.appid, dataIn.time, m_strSecret);
-            dataIn.uuid = m_strQrUuid;
-            dataIn.certSN = "";
-            GetdatabyuuidOut dataOut = new GetdatabyuuidOut();
-            CSealService service = new CSealService(ConfigurationManager.AppSettings["SealSvr"]);
-            int ret = service.ServiceCallByJson2("/apiV2/getdatabyuuid", dataIn, dataOut);
+            int ret;
+            GetdatabyuuidOut dataOut = GetDataByUuid(m_strAppid, m_strSecret, m_strQrUuid, "", out ret);
             // 用户还没有扫码签名时继续等待
             if (ret != 0 || dataOut.rslt != "success" || dataOut.data == null || string.IsNullOrEmpty(dataOut.data.signdata))
                 return;
@@ -114,7 +131,7 @@ namespace PdfSigner
             verifyIn.signdata = dataOut.data.signdata;
             verifyIn.certSN = dataOut.data.certdata == null ? "" : dataOut.data.certdata.serialNumber;
             InfoVerifyOut verifyOut = new InfoVerifyOut();
-            ret = service.ServiceCallByJson2("/apiV2/infoverify", verifyIn, verifyOut);
+            ret = new CSealService(ConfigurationManager.AppSettings["SealSvr"]).ServiceCallByJson2("/apiV2/infoverify", verifyIn, verifyOut);
             if (ret != 0 || verifyOut.rslt != "success")
             {
                 this.lbTipMsg.Text = "证书验证失败：" + (ret != 0 ? "网络连接失败" : verifyOut.errormsg);
