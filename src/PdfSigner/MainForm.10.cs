@@ -502,7 +502,7 @@ namespace PdfSigner
 
                 //添加空白的防文档作假的处理
                 //  为了解决前面会自动添加的处理
-                System.Drawing.Image tp2 = System.Drawing.Image.FromFile(si1.SealFile);
+                System.Drawing.Image tp2 = new Bitmap(System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(si1.SealFile))));
                 SolidBrush brush = new SolidBrush(Color.White);
                 Graphics g = Graphics.FromImage(tp2);
                 g.Clear(Color.White);
@@ -659,7 +659,8 @@ namespace PdfSigner
             {
                 // The result of signing is not checked here. MultiPageSign shows or logs its own
                 // errors.
-                MultiPageSign(_strMPSTmpFile, GetNextUseFileName());
+                if (MultiPageSign(_strMPSTmpFile, GetNextUseFileName()) != 0)
+                    Undo();
             }
         }
         private void tsmiMPDelAll_Click(object sender, EventArgs e)

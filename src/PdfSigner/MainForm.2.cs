@@ -100,7 +100,7 @@ namespace PdfSigner
                         int len = 0;
                         int total = 0;
                         int size = (int)fis.Length;
-                        while ((len = fis.Read(buffer, 0, 1024 * 10)) != 0)
+                        while ((len = fis.Read(buffer, 0, 1024 * 10)) > 0)
                         {
                             fs.Write(buffer, 0, len);
                             total += len;
@@ -740,6 +740,20 @@ namespace PdfSigner
 
                                 // 新增
                                 info.SealId = af.GetSealID(strFieldName.ToString());
+                                PdfString strReason = pdfSigDict.GetAsString(PdfName.Reason);
+                                if (strReason != null)
+                                {// PDFSign stores the seal's kind and sign id in /Reason for SM2 seals too
+                                    sealStorage = PdfFileSealStorage.FromBase64String(strReason.ToString());
+                                    info.FileSHA1 = sealStorage.FileSHA1;
+                                    info.SealName = sealStorage.SealName;
+                                    info.SealImgB64 = sealStorage.SealImgB64;
+                                    info.SealSignType = sealStorage.SealSignType;
+                                    info.SealType = sealStorage.SealType;
+                                    info.SignId = sealStorage.SignId;
+                                    info.SignUser = sealStorage.SignUserName;
+                                    info.SignIdForQRCode = sealStorage.SignIdForQRCode;
+                                    info.IsSealProtected = sealStorage.IsSealProtected;
+                                }
                             }
                             else
                             {

@@ -287,7 +287,10 @@ namespace PdfSigner
 
             PdfArray removeannots = new PdfArray();
             if (annots == null)
-                return 0;
+            {
+                reader.Close();
+                return -1;
+            }
             foreach (PdfObject obj in annots.ArrayList)
             {
                 PdfDictionary annot = (PdfDictionary)PdfReader.GetPdfObject(obj);

@@ -333,7 +333,7 @@ namespace PdfSigner
                 return -2;
             }
 
-            Image image = Image.FromFile(inputImgPath);
+            Image image = Image.FromFile(Path.GetFullPath(inputImgPath));
             int width = image.Width;
             int height = image.Height;
             int x = col;
@@ -370,7 +370,7 @@ namespace PdfSigner
                 System.Drawing.Rectangle rect = (System.Drawing.Rectangle)defList[i];
                 // Pieces are numbered row by row, from left to right, starting at 0; e.g. 2 x 2
                 // gives prefix0 to prefix3.
-                string fileName = outputDir + "\\" + pieceFileName + i.ToString() + Path.GetExtension(inputImgPath);
+                string fileName = Path.GetFullPath(outputDir + "\\" + pieceFileName + i.ToString() + Path.GetExtension(inputImgPath));
 
                 //修改图片 
                 Bitmap bmpOut = new Bitmap(rect.Width, rect.Height, image.PixelFormat);
@@ -557,7 +557,7 @@ namespace PdfSigner
                 // A fixed name under TEMP, so each call overwrites the image left by the previous
                 // one.
                 string strSealFile = Environment.GetEnvironmentVariable("TEMP") + "\\tmpsealfile.png";
-                image.Save(strSealFile, image.RawFormat);
+                image.Save(Path.GetFullPath(strSealFile), image.RawFormat);
 
                 //获取文件编号
                 int iMaxUseFileNo = _iMaxUseFileNo;
