@@ -408,6 +408,8 @@ namespace PdfSigner
             Process manual = new Process();
             manual.StartInfo.UseShellExecute = true;
             manual.StartInfo.FileName = myPath;
+            // Mono (6.6 and later) on Linux no longer hands a document to xdg-open itself: it is handed over here.
+            if (Environment.OSVersion.Platform == PlatformID.Unix) { manual.StartInfo.FileName = "xdg-open"; manual.StartInfo.Arguments = "\"" + Path.GetFullPath(myPath) + "\""; }
             manual.Start();
         }
 
