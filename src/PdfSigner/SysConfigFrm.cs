@@ -16,8 +16,10 @@ namespace PdfSigner
 
         private void SysConfigFrm_Load(object sender, EventArgs e)
         {
-            this.txtStamperWidth.Text = ConfigurationManager.AppSettings["StamperWidth"];
-            this.txtStamperHeight.Text = ConfigurationManager.AppSettings["StamperHeight"];
+            // 从配置文件读取：Mono 下 Save 之后 ConfigurationManager.AppSettings 仍是旧值
+            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            this.txtStamperWidth.Text = config.AppSettings.Settings["StamperWidth"]?.Value;
+            this.txtStamperHeight.Text = config.AppSettings.Settings["StamperHeight"]?.Value;
         }
 
         private void btnSave_Click(object sender, EventArgs e)
