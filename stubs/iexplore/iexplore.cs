@@ -1,6 +1,7 @@
 // Stand-in for Internet Explorer (iexplore.exe), which the account menu (账号管理) starts with the
 // account portal's address. Mono starts it from the program's working folder. It hands the address to
-// the desktop's browser (xdg-open) when there is one, and otherwise shows the address to the user.
+// the desktop's browser (xdg-open) when there is one, and otherwise (or when xdg-open finds no browser)
+// shows the address to the user.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -18,8 +19,11 @@ class IExplore
             {
                 ProcessStartInfo psi = new ProcessStartInfo(opener) { UseShellExecute = false };
                 psi.Arguments = "\"" + url.Replace("\"", "%22") + "\"";
-                Process.Start(psi).WaitForExit();
-                return 0;
+                Process opened = Process.Start(psi);
+                opened.WaitForExit();
+                if (opened.ExitCode == 0)
+                    return 0;
+                break;
             }
         }
         Console.WriteLine(url);
