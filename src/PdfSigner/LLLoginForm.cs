@@ -91,9 +91,18 @@ namespace PdfSigner
 
         private void LoadUserInfo()
         {
-            string strUli = ConfigurationManager.AppSettings["uli"];
+            // 每次显示都从配置文件读取：账号菜单(取消自动登陆、删除用户密码记录)改过之后，
+            // Mono 下 ConfigurationManager.AppSettings 仍是旧值
+            Configuration cfa = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            string strUli = cfa.AppSettings.Settings["uli"] == null ? null : cfa.AppSettings.Settings["uli"].Value;
             if (string.IsNullOrEmpty(strUli))
+            {
+                this.txtUserName.Text = "";
+                this.txtUserPwd.Text = "";
+                this.chkAutoLogin.Checked = false;
+                this.chkSavePwd.Checked = false;
                 return;
+            }
             string[] parts = strUli.Split('#');
             if (parts.Length != 2)
                 return;
@@ -108,7 +117,7 @@ namespace PdfSigner
                 this.txtUserName.Text = "";
                 this.txtUserPwd.Text = "";
             }
-            this.chkAutoLogin.Checked = (ConfigurationManager.AppSettings["autologin"] == "1");
+            this.chkAutoLogin.Checked = (cfa.AppSettings.Settings["autologin"] != null && cfa.AppSettings.Settings["autologin"].Value == "1");
         }
 
         private void SaveUserInfo()
@@ -131,6 +140,7 @@ namespace PdfSigner
 
         private void LLLoginForm_Shown(object sender, EventArgs e)
         {
+            LoadUserInfo();
             this.lbTipMsg.Text = "";
             // 自动登录：只在默认方式下，并且保存了账户时
             if (m_LoginFlag == LoginFlagType.DEFAULT && this.chkAutoLogin.Checked && this.chkSavePwd.Checked)
