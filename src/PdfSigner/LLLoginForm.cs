@@ -91,7 +91,7 @@ namespace PdfSigner
 
         private void LoadUserInfo()
         {
-            // 每次显示都从配置文件读取：账号菜单(取消自动登陆、删除用户密码记录)改过之后，
+            // 从配置文件读取：账号菜单(取消自动登陆、删除用户密码记录)改过之后，
             // Mono 下 ConfigurationManager.AppSettings 仍是旧值
             Configuration cfa = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             string strUli = cfa.AppSettings.Settings["uli"] == null ? null : cfa.AppSettings.Settings["uli"].Value;
@@ -138,9 +138,16 @@ namespace PdfSigner
             ConfigurationManager.RefreshSection("appSettings");
         }
 
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            // 每次显示(退出登录后再显示)都重新读取保存的账户；Shown 只在第一次显示时发生
+            if (this.Visible)
+                LoadUserInfo();
+            base.OnVisibleChanged(e);
+        }
+
         private void LLLoginForm_Shown(object sender, EventArgs e)
         {
-            LoadUserInfo();
             this.lbTipMsg.Text = "";
             // 自动登录：只在默认方式下，并且保存了账户时
             if (m_LoginFlag == LoginFlagType.DEFAULT && this.chkAutoLogin.Checked && this.chkSavePwd.Checked)
