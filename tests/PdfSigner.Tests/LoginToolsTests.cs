@@ -24,25 +24,20 @@ namespace PdfSigner.Tests
             string manual = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "docs", "聚安PDF电子签章软件操作手册.pdf"));
             MainForm form = StartTests.StartMainForm();
             string cwd = Environment.CurrentDirectory;
-            int viewer = 0;
+            System.Diagnostics.Process viewer = null;
             try
             {
                 Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
                 typeof(MainForm).GetMethod("tsmiOpenManual_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
-                for (int i = 0; i < 100 && viewer == 0; i++, Thread.Sleep(100))
-                    foreach (string p in Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(d => d.All(char.IsDigit)))
-                    {
-                        string[] argv = File.Exists("/proc/" + p + "/cmdline") ? File.ReadAllText("/proc/" + p + "/cmdline").Split('\0') : new string[0];
-                        if (argv.Length > 1 && argv[0].Contains("mupdf") && argv.Contains(manual))
-                            viewer = int.Parse(p);
-                    }
-                Assert.True(viewer != 0, "no viewer shows " + manual);
+                for (int i = 0; i < 100 && viewer == null; i++, Thread.Sleep(100))
+                    viewer = System.Diagnostics.Process.GetProcessesByName("mupdf-x11").FirstOrDefault(p => File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains(manual));
+                Assert.True(viewer != null, "no viewer shows " + manual);
             }
             finally
             {
                 Environment.CurrentDirectory = cwd;
-                if (viewer != 0)
-                    System.Diagnostics.Process.GetProcessById(viewer).Kill();
+                if (viewer != null)
+                    viewer.Kill();
                 form.Dispose();
             }
         }
@@ -112,58 +107,49 @@ namespace PdfSigner.Tests
                     {
                         SysConfigFrm size = new SysConfigFrm();
                         size.Show();
-                        Set(size, "txtStamperWidth", "10x");
-                        Field<Button>(size, "btnSave").PerformClick();
-                        r.Add(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["StamperWidth"].Value);
-                        Set(size, "txtStamperWidth", "100");
-                        Set(size, "txtStamperHeight", "120");
-                        Field<Button>(size, "btnSave").PerformClick();
-                        Configuration cfg = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                        r.Add(cfg.AppSettings.Settings["StamperWidth"].Value);
-                        r.Add(cfg.AppSettings.Settings["StamperHeight"].Value);
-                        using (SysConfigFrm again = new SysConfigFrm())
-                        {
-                            again.Show();
-                            r.Add(Field<TextBox>(again, "txtStamperWidth").Text);
-                            r.Add(Field<TextBox>(again, "txtStamperHeight").Text);
-                        }
+                        StartTests.Field<TextBox>(size, "txtStamperWidth").Text = "10x";
+                        StartTests.Field<Button>(size, "btnSave").PerformClick();
+                        r.Add(Setting("StamperWidth"));
+                        StartTests.Field<TextBox>(size, "txtStamperWidth").Text = "100";
+                        StartTests.Field<TextBox>(size, "txtStamperHeight").Text = "120";
+                        StartTests.Field<Button>(size, "btnSave").PerformClick();
+                        r.Add(Setting("StamperWidth"));
+                        r.Add(Setting("StamperHeight"));
+                        size = new SysConfigFrm();
+                        size.Show();
+                        r.Add(StartTests.Field<TextBox>(size, "txtStamperWidth").Text);
+                        r.Add(StartTests.Field<TextBox>(size, "txtStamperHeight").Text);
+                        size.Dispose();
                         return r.ToArray();
                     }
 
                     MainForm form = StartTests.StartMainForm();
-                    r.Add(Field<LLLoginForm>(form, "m_LLLoginForm").LoginParamOut.m_strUserName);
+                    r.Add(StartTests.Field<LLLoginForm>(form, "m_LLLoginForm").LoginParamOut.m_strUserName);
                     foreach (string item in new[] { "tsmiCancelAutoLogin_Click", "tsmiDelUserInfo_Click" })
                         Invoke(form, item);
-                    int ticks = 0;
-                    // The login box is read on its second tick, once its Shown handler has run.
                     onForm = f =>
                     {
-                        if (!(f is LLLoginForm) || ticks++ == 0)
+                        if (!(f is LLLoginForm))
                             return false;
-                        r.Add(Field<TextBox>(f, "txtUserName").Text);
-                        r.Add(Field<CheckBox>(f, "chkSavePwd").Checked.ToString());
-                        r.Add(Field<CheckBox>(f, "chkAutoLogin").Checked.ToString());
-                        Field<Button>(f, "btnCancel").PerformClick();
+                        r.Add(StartTests.Field<TextBox>(f, "txtUserName").Text);
+                        r.Add(StartTests.Field<CheckBox>(f, "chkSavePwd").Checked.ToString());
+                        r.Add(StartTests.Field<CheckBox>(f, "chkAutoLogin").Checked.ToString());
+                        StartTests.Field<Button>(f, "btnCancel").PerformClick();
                         return true;
                     };
                     Invoke(form, "tsmiExitLogin_Click");
-                    Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                    r.Add(config.AppSettings.Settings["uli"] == null ? "(none)" : config.AppSettings.Settings["uli"].Value);
-                    r.Add(config.AppSettings.Settings["autologin"].Value);
+                    r.Add(Setting("uli") ?? "(none)");
+                    r.Add(Setting("autologin"));
                     r.Add(form.IsDisposed.ToString());
                     form.Dispose();
                     return r.ToArray();
                 }
             }
 
-            private static T Field<T>(object o, string name)
+            private static string Setting(string key)
             {
-                return StartTests.Field<T>(o, name);
-            }
-
-            private static void Set(Form f, string box, string text)
-            {
-                Field<TextBox>(f, box).Text = text;
+                KeyValueConfigurationElement e = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[key];
+                return e == null ? null : e.Value;
             }
 
             private static void Invoke(MainForm form, string handler)
