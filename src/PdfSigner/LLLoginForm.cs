@@ -142,7 +142,10 @@ namespace PdfSigner
         {
             // 每次显示(退出登录后再显示)都重新读取保存的账户；Shown 只在第一次显示时发生
             if (this.Visible)
+            {
                 LoadUserInfo();
+                this.lbTipMsg.Text = "";
+            }
             base.OnVisibleChanged(e);
         }
 
