@@ -56,7 +56,6 @@ namespace PdfSigner.Tests
                 "ImagePath", seal, "_rectSignArea", new iTextSharp.text.Rectangle(100, 600, 219, 719), "_rectImgSignArea", new System.Drawing.Rectangle(416, 512, 496, 496) };
             for (int i = 0; i < choice.Length; i += 2)
                 form.GetType().GetField((string)choice[i], All).SetValue(form, choice[i + 1]);
-            form.iEnComVerSig = 1;
             Shown.Clear();
             Timer answer = new Timer() { Interval = 200 };
             answer.Tick += (s, e) =>
