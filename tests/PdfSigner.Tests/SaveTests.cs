@@ -166,6 +166,34 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
+        public void SaveMarksTheApprovedApplicationUsed()
+        {
+            string pdf = Path.Combine(Bin, "save-used.pdf");
+            MainForm form = OpenNew(pdf);
+            try
+            {
+                // the user's application for this file, approved on the authorisation server
+                byte[] cert = File.ReadAllBytes(Path.Combine(Bin, "..", "..", "..", "..", "..", "stubs", "SealWebServer", "data", "certs", "user-zhangsan.cer"));
+                SealServer.fileApplyAuthOUt applied = new SealServer.fileApplyAuthOUt();
+                form.fileApplyAuth(applied, new SealServer.fileApplyAuthIn { certBase64 = Convert.ToBase64String(cert), fileName = pdf, userName = "zhangsan", sealId = "S001", sealName = "test seal" });
+                using (System.Net.WebClient wc = new System.Net.WebClient())
+                    wc.UploadString("http://127.0.0.1:18080/admin/approve?id=" + applied.applicationNumber, "");
+                typeof(MainForm).GetField("m_applicationNum", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, applied.applicationNumber);
+                typeof(MainForm).GetField("CertBySelect", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, new System.Security.Cryptography.X509Certificates.X509Certificate2(cert));
+
+                Sign(form, "S001");
+                Assert.Empty(Answering(DialogResult.OK, () => Call(form, "SaveCurFile")));
+                SealServer.getfileApplyAuthOut state = new SealServer.getfileApplyAuthOut();
+                form.getFileApplyAuth(state, new SealServer.getfileApplyAuthIn { applicationNumber = applied.applicationNumber });
+                Assert.Equal("3", state.authorizeResult);
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
+        [Fact]
         public void UndoThenRedoReturnsToTheSameCopyAndSeals()
         {
             MainForm form = OpenNew(Path.Combine(Bin, "save-undo.pdf"));
