@@ -10,6 +10,8 @@ bin="$root/src/bin/Debug/net48"
 mkdir -p "$bin/skf"
 cp "$root/stubs/SealWebServer/data/certs/user-zhangsan.cer" "$bin/skf/cert.der"
 cp "$root/stubs/SealWebServer/data/certs/user-zhangsan.key.pem" "$bin/skf/key.pem"
+# The OES stand-in asks the seal server to sign for a remote seal (whose key it does not hold).
+export HXOES_REMOTE_URL="${HXOES_REMOTE_URL:-http://127.0.0.1:18080/oes/remoteSign}"
 export MONO_IOMAP=all TEMP="${TEMP:-/tmp}"
 cd "$bin"
 if [ -z "${DISPLAY:-}" ]; then

@@ -32,6 +32,7 @@ namespace SealWebServer
         public bool authorizeOpen;
         public int printQuota;
         [JsonIgnore] public X509Certificate Cert;
+        [JsonIgnore] public AsymmetricKeyParameter Key;   // the key of the user's cloud certificate (the phone's)
     }
 
     public class Seal
@@ -168,7 +169,10 @@ namespace SealWebServer
         {
             LoadLists();
             foreach (User u in Users)
+            {
                 u.Cert = Gm.ReadCert(DataPath(u.cert));
+                u.Key = Gm.ReadKey(DataPath(u.key));
+            }
             foreach (Seal s in Seals)
             {
                 if (!File.Exists(DataPath(s.image)))

@@ -26,6 +26,7 @@ namespace SealWebServer
             s.Map("/tseal/external/authSealPrint.do", AuthSealPrint);
             s.Map("/tseal/external/finishSealPrint.do", FinishSealPrint);
             s.Map("/services/rs/safeseal/doSaveErrorLog", SaveErrorLog);
+            s.Map("/oes/remoteSign", RemoteSign);
         }
 
         static string E(string v) { return SecurityElement.Escape(v ?? ""); }
@@ -246,6 +247,31 @@ namespace SealWebServer
             if (res != null)
                 return Err("9", res);
             return Ok(u.login + " printed " + n);
+        }
+
+        // The remote seal's signing for the OES module: TBS_Sign DER in, the SM2 signature DER out, made with the
+        // key of the remote seal whose certificate TBS_Sign names, against a remote pre-sign not yet used.
+        Reply RemoteSign(Req q)
+        {
+            byte[] cert;
+            try { cert = ((Asn1OctetString)Asn1Sequence.GetInstance(Asn1Object.FromByteArray(q.Body))[5]).GetOctets(); }
+            catch (Exception) { return Reply.Text(400, "not a TBS_Sign"); }
+            Seal s = _st.Seals.FirstOrDefault(x => x.remote && x.Cert != null && x.Key != null && x.Cert.GetEncoded().SequenceEqual(cert));
+            if (s == null)
+                return Reply.Text(403, "the certificate is no remote seal's");
+            string signId = _st.Change(st =>
+            {
+                PreSign ps = st.presign.Values.Where(p => p.kind == "remote" && p.sealId == s.id && p.signed == null)
+                    .OrderBy(p => p.created).LastOrDefault();
+                if (ps == null) return null;
+                ps.signed = Store.Now();
+                return ps.signId;
+            });
+            if (signId == null)
+                return Reply.Text(403, "no remote pre-sign open for seal " + s.id);
+            byte[] sig = Gm.Sm2Sign(s.Key, q.Body);
+            _st.Change(st => st.presign[signId].signature = Convert.ToBase64String(sig));
+            return new Reply { ContentType = "application/octet-stream", Body = sig, Note = "remote signature " + signId + " with seal " + s.id };
         }
 
         // A9: Base64 DER SEQUENCE{cert OCTET STRING, optType, errorContent, mac} -> Base64 DER CommonResponse

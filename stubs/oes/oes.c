@@ -13,7 +13,9 @@
  *     certificate), signatureAlgorithm OBJECT IDENTIFIER (1.2.156.10197.1.501) }
  * and signs TBS_Sign with SM2/SM3 (ID 1234567812345678) using the software key that belongs to
  * the signer certificate: the first PEM private key in $HXSKF_DIR (else "skf" beside this
- * library) whose public key is the certificate's. The time stamp is asked for over HTTP
+ * library) whose public key is the certificate's. A remote seal's key stays on the seal server:
+ * when no local key fits, TBS_Sign is POSTed (application/octet-stream) to $HXOES_REMOTE_URL,
+ * which answers with the SM2 signature DER. The time stamp is asked for over HTTP
  * (application/timestamp-query) with the SM3 of the digest as message imprint, the TSA app id
  * and secret as Basic credentials when an app id is set.
  *
@@ -496,6 +498,38 @@ unsigned int OES_SetSignParam(const unsigned char *puchSealData, int *piSealData
     return OES_OK;
 }
 
+/* The seal server's SM2 signature (DER) over TBS_Sign, for a signer whose key it holds. */
+static int remote_sign(const der_buf *tbs, unsigned char *sig, size_t *siglen)
+{
+    const char *url = getenv("HXOES_REMOTE_URL");
+    der_buf reply = { 0 };
+    long status = 0;
+    int ok = 0;
+    CURL *curl = url && *url ? curl_easy_init() : NULL;
+    if (!curl)
+        return 0;
+    struct curl_slist *headers = curl_slist_append(NULL, "Content-Type: application/octet-stream");
+    curl_easy_setopt(curl, CURLOPT_URL, url);
+    curl_easy_setopt(curl, CURLOPT_HTTPHEADER, headers);
+    curl_easy_setopt(curl, CURLOPT_POSTFIELDS, (char *)tbs->p);
+    curl_easy_setopt(curl, CURLOPT_POSTFIELDSIZE, (long)tbs->len);
+    curl_easy_setopt(curl, CURLOPT_TIMEOUT, 60L);
+    curl_easy_setopt(curl, CURLOPT_NOSIGNAL, 1L);
+    curl_easy_setopt(curl, CURLOPT_WRITEFUNCTION, on_data);
+    curl_easy_setopt(curl, CURLOPT_WRITEDATA, &reply);
+    if (curl_easy_perform(curl) == CURLE_OK
+        && curl_easy_getinfo(curl, CURLINFO_RESPONSE_CODE, &status) == CURLE_OK && status == 200
+        && !reply.failed && reply.len <= *siglen && is_der_sequence(reply.p, reply.len)) {
+        memcpy(sig, reply.p, reply.len);
+        *siglen = reply.len;
+        ok = 1;
+    }
+    curl_slist_free_all(headers);
+    curl_easy_cleanup(curl);
+    free(reply.p);
+    return ok;
+}
+
 /* Builds TBS_Sign, signs it with the signer's key and writes the SES_Signature DER. */
 unsigned int OES_Sign(const unsigned char *puchSealId, int iSealIdLen,
                       const unsigned char *puchDocProperty, int iDocPropertyLen,
@@ -511,10 +545,12 @@ unsigned int OES_Sign(const unsigned char *puchSealId, int iSealIdLen,
     size_t sig_len = sizeof(sig);
     X509 *cert = signer_cert();
     EVP_PKEY *key = cert ? key_for_cert(cert) : NULL;
-    unsigned int ret = !cert ? OES_ERR_PARAM : !key ? OES_ERR_KEY
+    unsigned int ret = !cert ? OES_ERR_PARAM
         : build_tbs(puchDocProperty, iDocPropertyLen, puchDigestData, iDigestDataLen,
                     puchSignMethod, iSignMethodLen, puchSignDateTime, iSignDateTimeLen, &tbs);
-    if (ret == OES_OK && !sm2_sign(key, tbs.p, tbs.len, sig, &sig_len))
+    if (ret == OES_OK && !key && !remote_sign(&tbs, sig, &sig_len))
+        ret = OES_ERR_KEY;
+    else if (ret == OES_OK && key && !sm2_sign(key, tbs.p, tbs.len, sig, &sig_len))
         ret = OES_ERR_SIGN;
     if (ret == OES_OK) {
         put_ses_signature(&ses, tbs.p, tbs.len, sig, sig_len);

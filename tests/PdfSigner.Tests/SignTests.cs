@@ -122,6 +122,29 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
+        public void RemoteSealIsSignedByTheServerAndVerifies()
+        {
+            // the OES stand-in has no key for the remote seal's certificate and asks the seal server to sign
+            Environment.SetEnvironmentVariable("HXOES_REMOTE_URL", "http://127.0.0.1:18080/oes/remoteSign");
+            MainForm form = OpenForSigning(MakePdf("sign-remote.pdf"));
+            try
+            {
+                Set(form, "CertBySelect", new X509Certificate2(File.ReadAllBytes(Path.Combine(Data, "certs", "seal-S002.cer"))));
+                Set(form, "m_strSealId", "S002");
+                Set(form, "m_strSealName", "测试公司合同专用章");
+                Set(form, "m_enumSealType", MainForm.SealType.REMOTE);
+                Set(form, "ImagePath", Path.GetFullPath(Path.Combine(Data, "seals", "S002.png")));
+                Set(StartTests.Field<AuthInfoInputDlg>(form, "authInfoInputDlg"), "m_strAuthCode", "246810");
+                Assert.Equal(0, Sign(form));
+                Assert.True((bool)Call(form, "VerifyPdfSignature", "", true), string.Join("|", Shown.ToArray()));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void AnInvalidSealStopsTheNextSigningWhenAlwayssealIsZero()
         {
             MainForm form = OpenForSigning(MakePdf("sign-tampered.pdf"));
