@@ -109,14 +109,17 @@ namespace SealWebServer
             return Reply.Text(200, u.login + " signed QR " + r.uuid);
         }
 
+        /// <summary>The password of the PKCS#12 the cloud-certificate service hands out, as the program opens it (MainForm.3.cs).</summary>
+        const string PfxPassword = "<PFX_PASSWORD>";
+
         /// <summary>The user's certificate as PKCS#12 without its key (the key stays in the cloud).</summary>
         static string Pfx(X509Certificate c)
         {
-            Pkcs12Store p = new Pkcs12StoreBuilder().Build();
+            Pkcs12Store p = new Pkcs12StoreBuilder().SetCertAlgorithm(Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.PbeWithShaAnd3KeyTripleDesCbc).Build();
             p.SetCertificateEntry("cert", new X509CertificateEntry(c));
             using (MemoryStream ms = new MemoryStream())
             {
-                p.Save(ms, null, new SecureRandom());
+                p.Save(ms, PfxPassword.ToCharArray(), new SecureRandom());
                 return Convert.ToBase64String(ms.ToArray());
             }
         }
@@ -159,7 +162,7 @@ namespace SealWebServer
             try
             {
                 Pkcs12Store p = new Pkcs12StoreBuilder().Build();
-                p.Load(new MemoryStream(Gm.FromB64(V(o, "cert"))), new char[0]);
+                p.Load(new MemoryStream(Gm.FromB64(V(o, "cert"))), PfxPassword.ToCharArray());
                 c = p.GetCertificate(p.Aliases.Cast<string>().First()).Certificate;
             }
             catch (Exception) { return Fail("30006", "cert is not a certificate"); }

@@ -145,6 +145,52 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
+        public void CloudCertificateLoginAndQrSignatureVerify()
+        {
+            MethodInfo setting = typeof(PrintTests).GetMethod("SetAppSetting", BindingFlags.Static | BindingFlags.NonPublic);
+            MainForm form = OpenForSigning(MakePdf("sign-cloud.pdf"));
+            // the phone: scans each QR code ShowPicture and MakeSignatureForm show and signs with zhangsan's cloud certificate
+            ArrayList scanned = new ArrayList();
+            DateTime giveUp = DateTime.Now.AddSeconds(60);
+            Timer phone = new Timer() { Interval = 300 };
+            phone.Tick += (s, e) =>
+            {
+                foreach (Form f in new ArrayList(Application.OpenForms))
+                {
+                    FieldInfo uuid = f.GetType().GetField("m_strQrUuid", BindingFlags.Instance | BindingFlags.NonPublic);
+                    string id = uuid == null ? "" : (string)uuid.GetValue(f);
+                    if (uuid != null && DateTime.Now > giveUp)
+                        f.Close();   // a QR dialog left waiting fails the test instead of hanging it
+                    else if (id != "" && !scanned.Contains(id))
+                    {
+                        scanned.Add(id);
+                        using (System.Net.WebClient wc = new System.Net.WebClient())
+                            wc.UploadString("http://127.0.0.1:18080/admin/scan?uuid=" + id + "&login=zhangsan", "");
+                    }
+                }
+            };
+            phone.Start();
+            try
+            {
+                setting.Invoke(null, new object[] { "Ccert", "1" });
+                Set(form, "m_iIsUkey", 0);
+                Set(form, "CertBySelect", null);
+                Call(form, "GetCertByMySelf");
+                Assert.Equal(new X509Certificate2(Path.Combine(Data, "certs", "user-zhangsan.cer")).Thumbprint, StartTests.Field<X509Certificate2>(form, "CertBySelect").Thumbprint);
+
+                Assert.Equal(0, Sign(form));
+                Assert.Equal(2, scanned.Count);
+                Assert.True((bool)Call(form, "VerifyPdfSignature", "", true), string.Join("|", Shown.ToArray()));
+            }
+            finally
+            {
+                setting.Invoke(null, new object[] { "Ccert", "0" });
+                phone.Dispose();
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void AnInvalidSealStopsTheNextSigningWhenAlwayssealIsZero()
         {
             MainForm form = OpenForSigning(MakePdf("sign-tampered.pdf"));
