@@ -58,9 +58,9 @@ namespace PdfSigner
             while (true)
             {
                 int retValue = SealService.ServiceCallByJson2(url, paramin, paramOut);
-                // "openfile" is read again on every pass; if the key is missing or not numeric,
-                // int.Parse throws on this thread.
-                int openFlag = int.Parse(ConfigurationManager.AppSettings["openfile"]);
+                // "openfile" is read again from the config file on every pass (under Mono the cached
+                // AppSettings keep the old value after a save); if it is not numeric, int.Parse throws.
+                int openFlag = int.Parse(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["openfile"].Value);
                 if (retValue == 0)
                 {
                     if (paramOut.rslt == "success" && paramOut.authorizeResult == "1")

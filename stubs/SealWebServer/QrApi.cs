@@ -6,8 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using Newtonsoft.Json.Linq;
-using Org.BouncyCastle.Pkcs;
-using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using QRCoder;
 
@@ -109,21 +107,6 @@ namespace SealWebServer
             return Reply.Text(200, u.login + " signed QR " + r.uuid);
         }
 
-        /// <summary>The password of the PKCS#12 the cloud-certificate service hands out, as the program opens it (MainForm.3.cs).</summary>
-        const string PfxPassword = "<PFX_PASSWORD>";
-
-        /// <summary>The user's certificate as PKCS#12 without its key (the key stays in the cloud).</summary>
-        static string Pfx(X509Certificate c)
-        {
-            Pkcs12Store p = new Pkcs12StoreBuilder().SetCertAlgorithm(Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.PbeWithShaAnd3KeyTripleDesCbc).Build();
-            p.SetCertificateEntry("cert", new X509CertificateEntry(c));
-            using (MemoryStream ms = new MemoryStream())
-            {
-                p.Save(ms, PfxPassword.ToCharArray(), new SecureRandom());
-                return Convert.ToBase64String(ms.ToArray());
-            }
-        }
-
         Reply GetDataByUuid(Req q)
         {
             Reply err;
@@ -147,7 +130,7 @@ namespace SealWebServer
             return Reply.Json(new
             {
                 rslt = "success", errorcode = "0", errormsg = "",
-                data = new { uuid = r.uuid, signdata = r.signdata, toBeSigndata = Convert.ToBase64String(r.toBeSign), cert = Pfx(c), keydata = "", certdata = certdata }
+                data = new { uuid = r.uuid, signdata = r.signdata, toBeSigndata = Convert.ToBase64String(r.toBeSign), cert = Convert.ToBase64String(c.GetEncoded()), keydata = "", certdata = certdata }
             }, "qr " + r.uuid + " signed by " + u.login);
         }
 
@@ -161,11 +144,10 @@ namespace SealWebServer
             X509Certificate c;
             try
             {
-                Pkcs12Store p = new Pkcs12StoreBuilder().Build();
-                p.Load(new MemoryStream(Gm.FromB64(V(o, "cert"))), PfxPassword.ToCharArray());
-                c = p.GetCertificate(p.Aliases.Cast<string>().First()).Certificate;
+                c = new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(Gm.FromB64(V(o, "cert")));
             }
-            catch (Exception) { return Fail("30006", "cert is not a certificate"); }
+            catch (Exception) { c = null; }
+            if (c == null) return Fail("30006", "cert is not a certificate");
             if (SerialOf(c) != V(o, "certSN")) return Fail("30007", "certSN is not the certificate's");
             if (_st.FindUserByCert(c.GetEncoded()) == null) return Fail("30008", "the certificate belongs to no user");
             byte[] sig;
