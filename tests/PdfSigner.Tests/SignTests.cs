@@ -147,7 +147,8 @@ namespace PdfSigner.Tests
         [Fact]
         public void CloudCertificateLoginAndQrSignatureVerify()
         {
-            MethodInfo setting = typeof(PrintTests).GetMethod("SetAppSetting", BindingFlags.Static | BindingFlags.NonPublic);
+            // Ccert as SelectLogin saves it: the program reads it from the config file
+            Action<string> setting = v => { System.Configuration.Configuration c = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None); c.AppSettings.Settings["Ccert"].Value = v; c.Save(); };
             MainForm form = OpenForSigning(MakePdf("sign-cloud.pdf"));
             // the phone: scans each QR code ShowPicture and MakeSignatureForm show and signs with zhangsan's cloud certificate
             ArrayList scanned = new ArrayList();
@@ -172,7 +173,7 @@ namespace PdfSigner.Tests
             phone.Start();
             try
             {
-                setting.Invoke(null, new object[] { "Ccert", "1" });
+                setting("1");
                 Set(form, "m_iIsUkey", 0);
                 Set(form, "CertBySelect", null);
                 Call(form, "GetCertByMySelf");
@@ -184,7 +185,7 @@ namespace PdfSigner.Tests
             }
             finally
             {
-                setting.Invoke(null, new object[] { "Ccert", "0" });
+                setting("0");
                 phone.Dispose();
                 form.Close();
             }
