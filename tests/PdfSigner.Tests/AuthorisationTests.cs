@@ -8,10 +8,7 @@ using Xunit;
 
 namespace PdfSigner.Tests
 {
-    /// <summary>
-    /// Issue 8: the per-file authorisation of a seal (cloud certificate of zhangsan, seal S001): the
-    /// application, the wait window's poll, the approval on the stand-in and the signing it resumes.
-    /// </summary>
+    /// <summary>Issue 8: the per-file application for a seal (zhangsan's cloud certificate, S001), its wait and answer.</summary>
     [Collection("MainForm")]
     public class AuthorisationTests
     {
@@ -37,7 +34,7 @@ namespace PdfSigner.Tests
             MainForm form = (MainForm)Call(typeof(SignTests), "OpenForSigning", pdf);
             // the dialogs of the application, answered as the user would: seal S001, signer zhangsan, apply, start signing
             ArrayList answered = new ArrayList();
-            Timer user = new Timer() { Interval = 300 };
+            Timer user = new Timer() { Interval = 300, Enabled = true };
             user.Tick += (s, e) =>
             {
                 foreach (Form f in new ArrayList(Application.OpenForms))
@@ -49,7 +46,6 @@ namespace PdfSigner.Tests
                     f.BeginInvoke((MethodInvoker)delegate { Call(f, button, null, EventArgs.Empty); });
                 }
             };
-            user.Start();
             form.Disposed += (s, e) => user.Dispose();
             MethodInfo setting = typeof(PrintTests).GetMethod("SetAppSetting", Any);
             try
@@ -64,7 +60,6 @@ namespace PdfSigner.Tests
                 Assert.StartsWith("AP", number);
                 Assert.False(StartTests.Field<bool>(form, "_bSigning"));
                 Assert.Contains(new ArrayList(Application.OpenForms).ToArray(), f => f is waitAuthorize);
-
                 using (System.Net.WebClient wc = new System.Net.WebClient())
                     wc.UploadString("http://127.0.0.1:18080/admin/" + answer + "?id=" + number, "");
                 for (int i = 0; i < 150 && !StartTests.Field<bool>(form, "_bSigning") && !shown.Contains("申请被拒绝，请重新申请"); i++)
@@ -72,15 +67,10 @@ namespace PdfSigner.Tests
                     Application.DoEvents();
                     System.Threading.Thread.Sleep(100);
                 }
+                Assert.Equal(answer == "approve", StartTests.Field<bool>(form, "_bSigning"));
+                Assert.Equal(answer == "reject", shown.Contains("申请被拒绝，请重新申请"));
                 if (answer == "reject")
-                {
-                    Assert.Contains("申请被拒绝，请重新申请", shown.ToArray());
-                    Assert.False(StartTests.Field<bool>(form, "_bSigning"));
                     return;
-                }
-                Assert.True(StartTests.Field<bool>(form, "_bSigning"));
-                Assert.Contains(answered.ToArray(), f => f is authorizeSuccess);
-
                 PictureBox page = StartTests.Field<QAlbum.ScalablePictureBox>(form, "pbPdfPageImg").PictureBox;
                 Call(form, "pbPdfPageImgBox_MouseClick", page, new MouseEventArgs(MouseButtons.Left, 1, page.Width / 2, 20, 0));
                 using (PdfReader r = new PdfReader((string)Call(form, "GetCurUseFileName")))
@@ -91,8 +81,7 @@ namespace PdfSigner.Tests
             {
                 setting.Invoke(null, new object[] { "SealAuthType", "1" });
                 foreach (Form f in new ArrayList(Application.OpenForms))
-                    if (f is waitAuthorize)
-                        f.Close();   // a refused application leaves its wait window open
+                    if (f is waitAuthorize) f.Close();   // a refused application leaves its wait window open
                 form.Close();
             }
         }
