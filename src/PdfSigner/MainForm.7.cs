@@ -684,6 +684,8 @@ namespace PdfSigner
                 Graphics g = e.Graphics;
                 RectangleF marginBounds = e.MarginBounds;
                 RectangleF printableBounds = e.PageSettings.PrintableArea;
+                // Mono leaves PrintableArea empty: the whole paper (portrait terms) is then printable.
+                if (printableBounds.IsEmpty) printableBounds = new RectangleF(0, 0, e.PageSettings.PaperSize.Width, e.PageSettings.PaperSize.Height);
                 // Only in preview is the origin moved by the printable-area offset. On a real
                 // printer the graphics origin already sits at the hard margin.
                 if (printAction == PrintAction.PrintToPreview) g.TranslateTransform(printableBounds.X, printableBounds.Y);
