@@ -654,18 +654,23 @@ namespace PdfSigner
 
         void printDocument_BeginPrint(object sender, PrintEventArgs e)
         {
-            printAction = e.PrintAction;
+            // Mono's PrintEventArgs always says PrintToFile; its preview controller says IsPreview.
+            printAction = printDocument.PrintController.IsPreview ? PrintAction.PrintToPreview : e.PrintAction;
 
             printDocument.OriginAtMargins = false;
             printDocument.DefaultPageSettings.Landscape = false;
 
             // Preview rendering asks the user for credentials here; the real print started later
             // from the preview reuses them through bUseLast.
-            if (e.PrintAction == PrintAction.PrintToPreview)
+            // Mono repaints the preview, and so prints it again, while a preview pass waits in a dialog: that pass is dropped.
+            if (printAction == PrintAction.PrintToPreview && m_bInPreviewPass) { e.Cancel = true; return; }
+            m_bInPreviewPass = printAction == PrintAction.PrintToPreview;
+            if (printAction == PrintAction.PrintToPreview)
             {
                 if (!AuthSealPrint(printDocument.PrinterSettings.Copies)) //no print auth,cancel printing
                 {
                     e.Cancel = true;
+                    m_bInPreviewPass = false;
 
                     return; 
                 }
@@ -673,7 +678,7 @@ namespace PdfSigner
             // A handle on the preview dialog means this print was started from the preview window,
             // so the credentials entered for the preview are re-checked and the copy dialog is
             // shown.
-            if (printPreviewDialog.IsHandleCreated && e.PrintAction != PrintAction.PrintToPreview)
+            if (printPreviewDialog.IsHandleCreated && printAction != PrintAction.PrintToPreview)
             {
                 if (AuthSealPrint(printDocument.PrinterSettings.Copies, false,true) < 0)
                 {
@@ -712,12 +717,13 @@ namespace PdfSigner
 
         void printDocument_EndPrint(object sender, PrintEventArgs e)
         {
+            m_bInPreviewPass = false;
             try
             {
                 // Temporary print files are removed only when no preview window exists; otherwise
                 // printPreviewDialog_FormClosed removes them, because the preview may still be
                 // reprinted.
-                if (e.PrintAction != PrintAction.PrintToPreview && !printPreviewDialog.Visible) //no create print view,so delete tmp file
+                if (printAction != PrintAction.PrintToPreview && !printPreviewDialog.Visible) //no create print view,so delete tmp file
                 {
                     if (Directory.Exists(m_strPrintDir))
                     {
@@ -731,8 +737,9 @@ namespace PdfSigner
 
                 // Only a real, uncancelled print is reported to the server; preview passes and
                 // cancelled jobs do not consume quota.
-                if (e.PrintAction == PrintAction.PrintToPreview)
+                if (printAction == PrintAction.PrintToPreview)
                 { 
+                    printPreviewDialog.PrintPreviewControl.InvalidatePreview(); // Mono: a dropped pass left an empty page cache
                 }
                 else if (e.Cancel)
                 { 
@@ -1058,6 +1065,9 @@ namespace PdfSigner
 
         private void printPreviewDialog_FormClosed(object sender, FormClosedEventArgs e)
         {
+            // Mono's preview keeps its pages and leaves its own controller on the document: drop both.
+            printPreviewDialog.PrintPreviewControl.InvalidatePreview();
+            printDocument.PrintController = new StandardPrintController();
             if (Directory.Exists(m_strPrintDir))
             {
                 ClearFolder(m_strPrintDir);
