@@ -274,9 +274,6 @@ namespace PdfSigner
             return bmp;
         }
 
-        // A preview pass is between its BeginPrint and EndPrint (printDocument_BeginPrint).
-        private bool m_bInPreviewPass;
-
         #region 页面鼠标
 
         /// <summary>

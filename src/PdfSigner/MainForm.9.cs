@@ -662,15 +662,13 @@ namespace PdfSigner
 
             // Preview rendering asks the user for credentials here; the real print started later
             // from the preview reuses them through bUseLast.
-            // Mono repaints the preview, and so prints it again, while a preview pass waits in a dialog: that pass is dropped.
-            if (printAction == PrintAction.PrintToPreview && m_bInPreviewPass) { e.Cancel = true; return; }
-            m_bInPreviewPass = printAction == PrintAction.PrintToPreview;
             if (printAction == PrintAction.PrintToPreview)
             {
+                // Mono's preview would paint, and so print again, while this pass waits in a dialog.
+                printPreviewDialog.PrintPreviewControl.Visible = false;
                 if (!AuthSealPrint(printDocument.PrinterSettings.Copies)) //no print auth,cancel printing
                 {
                     e.Cancel = true;
-                    m_bInPreviewPass = false;
 
                     return; 
                 }
@@ -717,7 +715,6 @@ namespace PdfSigner
 
         void printDocument_EndPrint(object sender, PrintEventArgs e)
         {
-            m_bInPreviewPass = false;
             try
             {
                 // Temporary print files are removed only when no preview window exists; otherwise
@@ -739,7 +736,7 @@ namespace PdfSigner
                 // cancelled jobs do not consume quota.
                 if (printAction == PrintAction.PrintToPreview)
                 { 
-                    printPreviewDialog.PrintPreviewControl.InvalidatePreview(); // Mono: a dropped pass left an empty page cache
+                    printPreviewDialog.PrintPreviewControl.Visible = true;
                 }
                 else if (e.Cancel)
                 { 
@@ -1065,9 +1062,9 @@ namespace PdfSigner
 
         private void printPreviewDialog_FormClosed(object sender, FormClosedEventArgs e)
         {
-            // Mono's preview keeps its pages and leaves its own controller on the document: drop both.
-            printPreviewDialog.PrintPreviewControl.InvalidatePreview();
+            // Mono's preview leaves its own controller on the document.
             printDocument.PrintController = new StandardPrintController();
+            printPreviewDialog.PrintPreviewControl.Visible = true;
             if (Directory.Exists(m_strPrintDir))
             {
                 ClearFolder(m_strPrintDir);
