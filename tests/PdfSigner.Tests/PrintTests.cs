@@ -210,6 +210,52 @@ namespace PdfSigner.Tests
             }
         }
 
+        private static IEnumerable<Control> All(Control c)
+        {
+            return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+        }
+
+        [Fact]
+        public void PreviewShowsThePagesOnlyAfterAuthorisation()
+        {
+            MainForm form = StartMainForm(MakePdf(2));
+            try
+            {
+                PrintPreviewDialog preview = Field<PrintPreviewDialog>(form, "printPreviewDialog");
+                List<string> messages = new List<string>();
+                foreach (string pwd in new[] { null, "zs123456" })
+                {
+                    int pages = -1;
+                    using (AnswerDialogs(pwd, () => false, messages))
+                    using (Timer close = new Timer { Interval = 300 })
+                    {
+                        close.Tick += (s, e) =>
+                        {
+                            System.Drawing.Printing.PreviewPageInfo[] infos = Field<System.Drawing.Printing.PreviewPageInfo[]>(preview.PrintPreviewControl, "page_infos"); // Mono's preview pages
+                            if (!preview.Visible || infos == null || pages != -1) return;
+                            pages = preview.PrintPreviewControl.Visible ? infos.Length : 0;
+                            preview.Close();
+                        };
+                        close.Start();
+                        Call(form, "tsmiSubPrintPreview_Click", null, EventArgs.Empty);
+                        Stopwatch sw = Stopwatch.StartNew();
+                        while ((pages == -1 || preview.Visible) && sw.Elapsed.TotalSeconds < 60)
+                        {
+                            Application.DoEvents();
+                            System.Threading.Thread.Sleep(50);
+                        }
+                    }
+                    Assert.Equal(pwd == null ? 0 : 2, pages);
+                    Assert.False(File.Exists(Field<string>(form, "m_strTmpPrintFile")));
+                }
+                Assert.Empty(messages); // no error, and the preview used no print copy
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
         [Fact]
         public void OnePrintToThePdfPrinterYieldsThePages()
         {
@@ -218,6 +264,20 @@ namespace PdfSigner.Tests
             MainForm form = StartMainForm(MakePdf(2));
             try
             {
+                // page setup: A5 chosen in the program's page setup dialog
+                using (Timer t = new Timer { Interval = 200 })
+                {
+                    t.Tick += (s, e) =>
+                    {
+                        Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.Text == "Page Setup");
+                        if (f == null) return;
+                        ComboBox size = All(f).OfType<ComboBox>().First(c => c.Name == "combobox_size");
+                        size.SelectedIndex = size.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "A5");
+                        All(f).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                    };
+                    t.Start();
+                    Call(form, "tsmisubPrintPageSet_Click", null, EventArgs.Empty);
+                }
                 List<string> messages = new List<string>();
                 string printed = null;
                 using (AnswerDialogs("zs123456", () => true, messages))
@@ -231,7 +291,14 @@ namespace PdfSigner.Tests
                         string file = Directory.Exists(outDir) ? Directory.GetFiles(outDir).Except(before).FirstOrDefault() : null;
                         if (file != null && messages.Count > 0)
                         {
-                            try { printed = file; Assert.Equal(2, new PdfReader(file).NumberOfPages); }
+                            try
+                            {
+                                printed = file;
+                                PdfReader reader = new PdfReader(file);
+                                Assert.Equal(2, reader.NumberOfPages);
+                                Assert.Equal(420, reader.GetPageSize(1).Width, 0);
+                                Assert.NotEqual(0, PageImages(reader)); // the page image is drawn, not a blank page
+                            }
                             catch (Exception) when (sw.Elapsed.TotalSeconds < 110) { printed = null; }
                         }
                     }
