@@ -45,7 +45,7 @@ namespace PdfSigner
                     {
                         if (strSignName == "")
                             strSignName = name;
-                        if (af.GetRevision(strSignName) > af.GetRevision(name))
+                        if (af.GetRevision(strSignName) < af.GetRevision(name))
                             strSignName = name;
                     }
                 }

@@ -109,7 +109,7 @@ namespace PdfSigner.Tests
 
             using (FileStream fs = new FileStream(next, FileMode.Create))
             {
-                PdfStamper stamper = PdfStamper.CreateSignature(new PdfReader(cur), fs, '\0');
+                PdfStamper stamper = PdfStamper.CreateSignature(new PdfReader(cur), fs, '\0', null, true);
                 PdfSignatureAppearance sap = stamper.SignatureAppearance;
                 sap.SetVisibleSignature(new Rectangle(100, 100, 200, 200), 1, null);
                 sap.Reason = new PdfFileSealStorage { SealId = sealId, SealName = "test seal" }.ToBase64String();
@@ -213,6 +213,23 @@ namespace PdfSigner.Tests
                 Call(form, "tsbRedo_Click", null, EventArgs.Empty);
                 Assert.Equal(signedCopy, (string)Call(form, "GetCurUseFileName"));
                 Assert.Equal(seals, SealNames(form));
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void RemoveSignTakesOffTheLastSealOnly()
+        {
+            MainForm form = OpenNew(Path.Combine(Bin, "save-remove-last.pdf"));
+            try
+            {
+                string[] opened = SealNames(form);
+                Sign(form, "S002");
+                Assert.Empty(Answering(DialogResult.No, () => Call(form, "removeSignToolStripMenuItem_Click", null, EventArgs.Empty)));
+                Assert.Equal(opened, SealNames(form));
             }
             finally
             {
