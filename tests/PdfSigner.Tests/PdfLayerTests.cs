@@ -23,7 +23,7 @@ namespace PdfSigner.Tests
 {
     public class PdfLayerTests
     {
-        private class RsaSignature : IExternalSignature
+        internal class RsaSignature : IExternalSignature
         {
             private readonly ICipherParameters key;
             public RsaSignature(ICipherParameters key) { this.key = key; }

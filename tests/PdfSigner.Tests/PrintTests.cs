@@ -1,4 +1,3 @@
-extern alias pdfsigner;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -9,17 +8,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.security;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using Xunit;
 using static PdfSigner.Tests.StartTests;
-using MakeSignature = pdfsigner::iTextSharp.text.pdf.security.MakeSignature;
 
 namespace PdfSigner.Tests
 {
@@ -122,47 +112,12 @@ namespace PdfSigner.Tests
             }
         }
 
-        private class RsaSignature : IExternalSignature
-        {
-            private readonly ICipherParameters key;
-            public RsaSignature(ICipherParameters key) { this.key = key; }
-            public string GetHashAlgorithm() { return "SHA-256"; }
-            public string GetEncryptionAlgorithm() { return "RSA"; }
-            public byte[] Sign(byte[] message)
-            {
-                ISigner signer = SignerUtilities.GetSigner("SHA256WITHRSA");
-                signer.Init(true, key);
-                signer.BlockUpdate(message, 0, message.Length);
-                return signer.GenerateSignature();
-            }
-        }
-
         // One protected seal S001 over the whole of a one-page PDF, signed through MakeSignature.
         private static string MakeSealedPdf()
         {
-            RsaKeyPairGenerator kpg = new RsaKeyPairGenerator();
-            kpg.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
-            AsymmetricCipherKeyPair kp = kpg.GenerateKeyPair();
-            X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
-            gen.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));
-            gen.SetIssuerDN(new X509Name("CN=print test"));
-            gen.SetSubjectDN(new X509Name("CN=print test"));
-            gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            gen.SetNotAfter(DateTime.UtcNow.AddYears(1));
-            gen.SetPublicKey(kp.Public);
-            Org.BouncyCastle.X509.X509Certificate cert = gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", kp.Private));
-
             string plain = MakePdf(1);
             string signedPdf = plain.Replace(".pdf", "-sealed.pdf");
-            using (FileStream fs = new FileStream(signedPdf, FileMode.Create))
-            {
-                PdfStamper stamper = PdfStamper.CreateSignature(new PdfReader(plain), fs, '\0');
-                PdfSignatureAppearance sap = stamper.SignatureAppearance;
-                sap.SetVisibleSignature(new Rectangle(100, 500, 219, 619), 1, "Seal1");
-                sap.SignatureCreator = "www.sealprovider.example";
-                sap.Reason = new PdfFileSealStorage() { SealId = "S001", FileSHA1 = Convert.ToBase64String(Guid.NewGuid().ToByteArray()), IsSealProtected = true }.ToBase64String();
-                MakeSignature.DefaultSignDetached(sap, new RsaSignature(kp.Private), new[] { cert }, null, null, null, 0, CryptoStandard.Cms);
-            }
+            SaveTests.SignFile(plain, signedPdf, new PdfFileSealStorage() { SealId = "S001", FileSHA1 = Convert.ToBase64String(Guid.NewGuid().ToByteArray()), IsSealProtected = true }, new Rectangle(100, 500, 219, 619));
             return signedPdf;
         }
 

@@ -74,7 +74,7 @@ namespace PdfSigner.Tests
             // the file has a seal already: the open of a file without any ends in a sharing
             // violation here (the open step's own re-save, not this issue's)
             File.WriteAllBytes(pdf + ".src", ms.ToArray());
-            SignFile(pdf + ".src", pdf, "S001");
+            SignFile(pdf + ".src", pdf, new PdfFileSealStorage { SealId = "S001", SealName = "test seal" }, new Rectangle(100, 100, 200, 200));
             MainForm form = StartMainForm();
             // the working copies beside the test's file, not in the test host's folder other runs share
             string tmp = Path.Combine(Bin, Path.GetFileNameWithoutExtension(pdf));
@@ -89,11 +89,12 @@ namespace PdfSigner.Tests
         {
             string cur = (string)Call(form, "GetCurUseFileName");
             string next = (string)Call(form, "GetNextUseFileName");
-            SignFile(cur, next, sealId);
+            SignFile(cur, next, new PdfFileSealStorage { SealId = sealId, SealName = "test seal" }, new Rectangle(100, 100, 200, 200));
             Call(form, "InitPdfSignList", next);
         }
 
-        private static void SignFile(string cur, string next, string sealId)
+        /// <summary>Signs cur into next, incrementally, with a PKCS#7 of a new test key and the given stored seal data.</summary>
+        internal static void SignFile(string cur, string next, PdfFileSealStorage seal, Rectangle rect)
         {
             RsaKeyPairGenerator kpg = new RsaKeyPairGenerator();
             kpg.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
@@ -111,25 +112,10 @@ namespace PdfSigner.Tests
             {
                 PdfStamper stamper = PdfStamper.CreateSignature(new PdfReader(cur), fs, '\0', null, true);
                 PdfSignatureAppearance sap = stamper.SignatureAppearance;
-                sap.SetVisibleSignature(new Rectangle(100, 100, 200, 200), 1, null);
-                sap.Reason = new PdfFileSealStorage { SealId = sealId, SealName = "test seal" }.ToBase64String();
+                sap.SetVisibleSignature(rect, 1, null);
+                sap.Reason = seal.ToBase64String();
                 sap.SignatureCreator = "www.sealprovider.example";
-                MakeSignature.DefaultSignDetached(sap, new RsaSigner(kp.Private), new[] { cert }, null, null, null, 0, CryptoStandard.Cms);
-            }
-        }
-
-        private class RsaSigner : IExternalSignature
-        {
-            private readonly ICipherParameters key;
-            public RsaSigner(ICipherParameters key) { this.key = key; }
-            public string GetHashAlgorithm() { return "SHA-256"; }
-            public string GetEncryptionAlgorithm() { return "RSA"; }
-            public byte[] Sign(byte[] message)
-            {
-                ISigner signer = SignerUtilities.GetSigner("SHA256WITHRSA");
-                signer.Init(true, key);
-                signer.BlockUpdate(message, 0, message.Length);
-                return signer.GenerateSignature();
+                MakeSignature.DefaultSignDetached(sap, new PdfLayerTests.RsaSignature(kp.Private), new[] { cert }, null, null, null, 0, CryptoStandard.Cms);
             }
         }
 
