@@ -1,4 +1,3 @@
-extern alias pdfsigner;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -9,17 +8,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.security;
-using Org.BouncyCastle.Asn1.X509;
-using Org.BouncyCastle.Crypto;
-using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
-using Org.BouncyCastle.Math;
-using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using Xunit;
 using static PdfSigner.Tests.StartTests;
-using MakeSignature = pdfsigner::iTextSharp.text.pdf.security.MakeSignature;
 
 namespace PdfSigner.Tests
 {
@@ -122,47 +112,12 @@ namespace PdfSigner.Tests
             }
         }
 
-        private class RsaSignature : IExternalSignature
-        {
-            private readonly ICipherParameters key;
-            public RsaSignature(ICipherParameters key) { this.key = key; }
-            public string GetHashAlgorithm() { return "SHA-256"; }
-            public string GetEncryptionAlgorithm() { return "RSA"; }
-            public byte[] Sign(byte[] message)
-            {
-                ISigner signer = SignerUtilities.GetSigner("SHA256WITHRSA");
-                signer.Init(true, key);
-                signer.BlockUpdate(message, 0, message.Length);
-                return signer.GenerateSignature();
-            }
-        }
-
         // One protected seal S001 over the whole of a one-page PDF, signed through MakeSignature.
         private static string MakeSealedPdf()
         {
-            RsaKeyPairGenerator kpg = new RsaKeyPairGenerator();
-            kpg.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
-            AsymmetricCipherKeyPair kp = kpg.GenerateKeyPair();
-            X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
-            gen.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));
-            gen.SetIssuerDN(new X509Name("CN=print test"));
-            gen.SetSubjectDN(new X509Name("CN=print test"));
-            gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            gen.SetNotAfter(DateTime.UtcNow.AddYears(1));
-            gen.SetPublicKey(kp.Public);
-            Org.BouncyCastle.X509.X509Certificate cert = gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", kp.Private));
-
             string plain = MakePdf(1);
             string signedPdf = plain.Replace(".pdf", "-sealed.pdf");
-            using (FileStream fs = new FileStream(signedPdf, FileMode.Create))
-            {
-                PdfStamper stamper = PdfStamper.CreateSignature(new PdfReader(plain), fs, '\0');
-                PdfSignatureAppearance sap = stamper.SignatureAppearance;
-                sap.SetVisibleSignature(new Rectangle(100, 500, 219, 619), 1, "Seal1");
-                sap.SignatureCreator = "www.sealprovider.example";
-                sap.Reason = new PdfFileSealStorage() { SealId = "S001", FileSHA1 = Convert.ToBase64String(Guid.NewGuid().ToByteArray()), IsSealProtected = true }.ToBase64String();
-                MakeSignature.DefaultSignDetached(sap, new RsaSignature(kp.Private), new[] { cert }, null, null, null, 0, CryptoStandard.Cms);
-            }
+            SaveTests.SignFile(plain, signedPdf, new PdfFileSealStorage() { SealId = "S001", FileSHA1 = Convert.ToBase64String(Guid.NewGuid().ToByteArray()), IsSealProtected = true }, new Rectangle(100, 500, 219, 619));
             return signedPdf;
         }
 
@@ -210,6 +165,52 @@ namespace PdfSigner.Tests
             }
         }
 
+        private static IEnumerable<Control> All(Control c)
+        {
+            return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+        }
+
+        [Fact]
+        public void PreviewShowsThePagesOnlyAfterAuthorisation()
+        {
+            MainForm form = StartMainForm(MakePdf(2));
+            try
+            {
+                PrintPreviewDialog preview = Field<PrintPreviewDialog>(form, "printPreviewDialog");
+                List<string> messages = new List<string>();
+                foreach (string pwd in new[] { null, "zs123456" })
+                {
+                    int pages = -1;
+                    using (AnswerDialogs(pwd, () => false, messages))
+                    using (Timer close = new Timer { Interval = 300 })
+                    {
+                        close.Tick += (s, e) =>
+                        {
+                            System.Drawing.Printing.PreviewPageInfo[] infos = Field<System.Drawing.Printing.PreviewPageInfo[]>(preview.PrintPreviewControl, "page_infos"); // Mono's preview pages
+                            if (!preview.Visible || infos == null || pages != -1) return;
+                            pages = preview.PrintPreviewControl.Visible ? infos.Length : 0;
+                            preview.Close();
+                        };
+                        close.Start();
+                        Call(form, "tsmiSubPrintPreview_Click", null, EventArgs.Empty);
+                        Stopwatch sw = Stopwatch.StartNew();
+                        while ((pages == -1 || preview.Visible) && sw.Elapsed.TotalSeconds < 60)
+                        {
+                            Application.DoEvents();
+                            System.Threading.Thread.Sleep(50);
+                        }
+                    }
+                    Assert.Equal(pwd == null ? 0 : 2, pages);
+                    Assert.False(File.Exists(Field<string>(form, "m_strTmpPrintFile")));
+                }
+                Assert.Empty(messages); // no error, and the preview used no print copy
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
         [Fact]
         public void OnePrintToThePdfPrinterYieldsThePages()
         {
@@ -218,6 +219,20 @@ namespace PdfSigner.Tests
             MainForm form = StartMainForm(MakePdf(2));
             try
             {
+                // page setup: A5 chosen in the program's page setup dialog
+                using (Timer t = new Timer { Interval = 200 })
+                {
+                    t.Tick += (s, e) =>
+                    {
+                        Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.Text == "Page Setup");
+                        if (f == null) return;
+                        ComboBox size = All(f).OfType<ComboBox>().First(c => c.Name == "combobox_size");
+                        size.SelectedIndex = size.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "A5");
+                        All(f).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                    };
+                    t.Start();
+                    Call(form, "tsmisubPrintPageSet_Click", null, EventArgs.Empty);
+                }
                 List<string> messages = new List<string>();
                 string printed = null;
                 using (AnswerDialogs("zs123456", () => true, messages))
@@ -231,7 +246,14 @@ namespace PdfSigner.Tests
                         string file = Directory.Exists(outDir) ? Directory.GetFiles(outDir).Except(before).FirstOrDefault() : null;
                         if (file != null && messages.Count > 0)
                         {
-                            try { printed = file; Assert.Equal(2, new PdfReader(file).NumberOfPages); }
+                            try
+                            {
+                                printed = file;
+                                PdfReader reader = new PdfReader(file);
+                                Assert.Equal(2, reader.NumberOfPages);
+                                Assert.Equal(420, reader.GetPageSize(1).Width, 0);
+                                Assert.NotEqual(0, PageImages(reader)); // the page image is drawn, not a blank page
+                            }
                             catch (Exception) when (sw.Elapsed.TotalSeconds < 110) { printed = null; }
                         }
                     }
