@@ -66,7 +66,9 @@ namespace PdfSigner.Tests
             Set(form, "m_strSealName", "测试公司公章");
             Set(form, "m_strSignUser", "zhangsan");
             Set(form, "m_enumSealType", MainForm.SealType.LOCAL);
-            Set(form, "ImagePath", Path.GetFullPath(Path.Combine(Data, "seals", "S001.png")));
+            // a copy: the signing step deletes the seal image it is given before it fetches the next one
+            File.Copy(Path.Combine(Data, "seals", "S001.png"), Path.Combine(Bin, "S001.png"), true);
+            Set(form, "ImagePath", Path.GetFullPath(Path.Combine(Bin, "S001.png")));
             Set(form, "_rectSignArea", new iTextSharp.text.Rectangle(100, 600, 219, 719));
             Set(form, "_rectImgSignArea", new System.Drawing.Rectangle(416, 512, 496, 496));
             Timer answer = new Timer() { Interval = 200 };
