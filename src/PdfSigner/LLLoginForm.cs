@@ -63,17 +63,8 @@ namespace PdfSigner
             paramIn.UserName = strUserName;
             paramIn.UserPwd = strUserPwd;
             SSOLoginParamOut paramOut = new SSOLoginParamOut();
-            int ret;
-            try
-            {
-                CSealService ssoService = new CSealService(ConfigurationManager.AppSettings["ssosvr"]);
-                ret = ssoService.ServiceCall(SSO_LOGIN_PATH, paramIn, paramOut);
-            }
-            catch (Exception ex)
-            {
-                Program.WriteLogFile("登录出错:ex=" + ex.Message, Program.LogLevel.SimpleLog);
-                ret = -1;
-            }
+            CSealService ssoService = new CSealService(ConfigurationManager.AppSettings["ssosvr"]);
+            int ret = ssoService.ServiceCall(SSO_LOGIN_PATH, paramIn, paramOut);
             if (ret != 0)
             {
                 this.lbTipMsg.Text = "连接登录服务器失败";
