@@ -19,7 +19,6 @@ namespace PdfSigner
         {
             public string ID;
             public string Body;
-            public MsgStatus Status;
         }
 
         private static readonly List<MsgItem> m_MsgQueue = new List<MsgItem>();
@@ -51,26 +50,23 @@ namespace PdfSigner
                 MsgItem item = new MsgItem();
                 item.ID = Guid.NewGuid().ToString("N");
                 item.Body = body;
-                item.Status = MsgStatus.UnRead;
                 m_MsgQueue.Add(item);
             }
         }
 
         /// <summary>
-        /// 取最早的未读消息到 ID/MsgBody，有则返回 1，没有返回 0。取出后在标记已读前仍留在队列中。
+        /// 取最早的未读消息到 ID/MsgBody，有则返回 1，没有返回 0。取出后在标记已读前仍留在队列中
+        /// (队列中只有未读消息)。
         /// </summary>
         public int PopupMsg()
         {
             lock (m_QueueLock)
             {
-                foreach (MsgItem item in m_MsgQueue)
+                if (m_MsgQueue.Count > 0)
                 {
-                    if (item.Status == MsgStatus.UnRead)
-                    {
-                        m_strID = item.ID;
-                        m_strMsgBody = item.Body;
-                        return 1;
-                    }
+                    m_strID = m_MsgQueue[0].ID;
+                    m_strMsgBody = m_MsgQueue[0].Body;
+                    return 1;
                 }
             }
             m_strID = null;
@@ -82,12 +78,8 @@ namespace PdfSigner
         {
             lock (m_QueueLock)
             {
-                MsgItem item = m_MsgQueue.Find(m => m.ID == id);
-                if (item == null)
-                    return;
-                item.Status = status;
                 if (status == MsgStatus.Read)
-                    m_MsgQueue.Remove(item);
+                    m_MsgQueue.RemoveAll(m => m.ID == id);
             }
         }
     }
