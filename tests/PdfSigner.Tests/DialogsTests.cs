@@ -43,7 +43,9 @@ namespace PdfSigner.Tests
             }
         }
 
-        private static T WithConfig<T>(string[,] changes, Func<ConfiguredDomain, T> run)
+        /// <summary>run on a TDomain made in an application domain of its own, whose config is a copy of this
+        /// one with the given keys changed (a null value removes the key).</summary>
+        internal static T WithConfig<TDomain, T>(string[,] changes, Func<TDomain, T> run) where TDomain : MarshalByRefObject
         {
             string strConfig = Path.Combine(Path.GetTempPath(), "dialogs-" + Guid.NewGuid().ToString("N") + ".config");
             File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, strConfig);
@@ -64,7 +66,7 @@ namespace PdfSigner.Tests
             AppDomain domain = AppDomain.CreateDomain("dialogs-config", null, setup);
             try
             {
-                ConfiguredDomain cd = (ConfiguredDomain)domain.CreateInstanceAndUnwrap(typeof(ConfiguredDomain).Assembly.FullName, typeof(ConfiguredDomain).FullName);
+                TDomain cd = (TDomain)domain.CreateInstanceAndUnwrap(typeof(TDomain).Assembly.FullName, typeof(TDomain).FullName);
                 return run(cd);
             }
             finally
@@ -83,8 +85,8 @@ namespace PdfSigner.Tests
         public void AppKeySettingsAcceptShippedValuesAndRefuseAChangedOne()
         {
             Assert.True(HxAppKeySettings.SettingsValidate());
-            Assert.False(WithConfig(new string[,] { { "sealAuthorize_server", "http://127.0.0.1:9999" } }, d => d.SettingsValidate()));
-            Assert.False(WithConfig(new string[,] { { "AuthPrint", null } }, d => d.SettingsValidate()));
+            Assert.False(WithConfig(new string[,] { { "sealAuthorize_server", "http://127.0.0.1:9999" } }, (ConfiguredDomain d) => d.SettingsValidate()));
+            Assert.False(WithConfig(new string[,] { { "AuthPrint", null } }, (ConfiguredDomain d) => d.SettingsValidate()));
         }
 
         [Fact]
@@ -243,12 +245,12 @@ namespace PdfSigner.Tests
             string[,] changes = { { "ssosvr", "http://127.0.0.1:" + port }, { "uli", B64("zhang@example") + "#" + B64("p&w1") } };
             string prefix = "http://127.0.0.1:" + port + "/";
 
-            string[] refused = WithConfig(changes, d => d.Login("1", prefix));
+            string[] refused = WithConfig(changes, (ConfiguredDomain d) => d.Login("1", prefix));
             Assert.NotEqual("0", refused[0]);
             Assert.Equal("/sso/oauth2.0/doAuthentication?username=zhang%40example&password=p%26w1", refused[1]);
             Assert.Equal(2, refused.Length);
 
-            string[] accepted = WithConfig(changes, d => d.Login("0", prefix));
+            string[] accepted = WithConfig(changes, (ConfiguredDomain d) => d.Login("0", prefix));
             Assert.Equal(new[] { "0", refused[1], "u-17", "pc-9", "tok-1" }, accepted);
         }
     }

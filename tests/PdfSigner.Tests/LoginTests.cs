@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -13,6 +12,7 @@ using agsXMPP;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Xunit;
+using static PdfSigner.Tests.StartTests;
 
 namespace PdfSigner.Tests
 {
@@ -78,8 +78,7 @@ namespace PdfSigner.Tests
                 timer.Enabled = false;
                 ManualResetEvent loggedIn = new ManualResetEvent(false);
                 StartTests.Field<XmppClientConnection>(form, "m_XmppCon").OnLogin += s => loggedIn.Set();
-                typeof(MainForm).GetMethod("LoginMsgSever", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(form, new object[] { login.LoginParamOut.m_strUserName, login.LoginParamOut.m_strPushCheckCode });
+                Call(form, "LoginMsgSever", login.LoginParamOut.m_strUserName, login.LoginParamOut.m_strPushCheckCode);
                 Assert.True(PumpUntil(() => loggedIn.WaitOne(0)), "no login to the message server");
 
                 string body = "待签章文件 " + Guid.NewGuid().ToString("N");
@@ -88,7 +87,7 @@ namespace PdfSigner.Tests
                 Assert.True(PumpUntil(() => queue.PopupMsg() == 1), "the message did not reach the queue");
                 Assert.Equal(body, queue.MsgBody);
 
-                typeof(MainForm).GetMethod("timerMsgProcess_Tick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { timer, EventArgs.Empty });
+                Call(form, "timerMsgProcess_Tick", timer, EventArgs.Empty);
                 MsgDisplayer shown = Application.OpenForms.OfType<MsgDisplayer>().Single();
                 Assert.Equal(body, StartTests.Field<TextBox>(shown, "txtMsgBody").Text);
                 shown.Close();
@@ -151,21 +150,16 @@ namespace PdfSigner.Tests
                 // Each PDFSign asks for the USB key's certificate (证书选择): the answer is OK. A message
                 // box on the way is noted and closed, so that the test fails instead of waiting.
                 List<string> boxes = new List<string>();
-                System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer() { Interval = 200 };
-                answer.Tick += (s, e) =>
+                System.Windows.Forms.Timer answer = AnswerForms(f =>
                 {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f.Text == "证书选择")
+                        f.Controls.OfType<Button>().First(b => b.Text == "确定").PerformClick();
+                    else if (MessageText(f) != null)
                     {
-                        if (f.Text == "证书选择")
-                            f.Controls.OfType<Button>().First(b => b.Text == "确定").PerformClick();
-                        else if (f.GetType().Name == "MessageBoxForm")
-                        {
-                            boxes.Add(f.Text);
-                            f.Close();
-                        }
+                        boxes.Add(f.Text);
+                        f.Close();
                     }
-                };
-                answer.Start();
+                });
 
                 batch = new BatchSignSealForm();
                 batch.StrServiceAddr = ConfigurationManager.AppSettings["SealSvr"];
@@ -184,8 +178,7 @@ namespace PdfSigner.Tests
                     AcroFields af = reader.AcroFields;
                     string name = af.GetSignatureNames(0).Single();
                     Assert.True(af.IsOesSignature(name, 0));
-                    string hash = (string)typeof(MainForm).GetMethod("ComputerVerifyHashSm3", BindingFlags.Instance | BindingFlags.NonPublic)
-                        .Invoke(form, new object[] { reader, af.GetSignatureDictionary(name, 0) });
+                    string hash = (string)Call(form, "ComputerVerifyHashSm3", reader, af.GetSignatureDictionary(name, 0));
                     Assert.Equal(af.GetOesHash(name), hash);
                     Assert.True(MainForm.VerifySeSealFile(ConfigurationManager.AppSettings["SealSvr"] + "/apiV2/verifySesSignature", "<SES_APP_ID>",
                         DateTime.Now.ToString("yyyyMMddHHmmss"), "<SES_APP_SECRET>", name, af.GetSesSignature(name)));
@@ -198,11 +191,6 @@ namespace PdfSigner.Tests
                     batch.Dispose();
                 form.Dispose();
             }
-        }
-
-        private static void Set(object o, string name, object value)
-        {
-            o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
         }
 
         private static bool PumpUntil(Func<bool> done)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -28,7 +27,7 @@ namespace PdfSigner.Tests
             try
             {
                 Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
-                typeof(MainForm).GetMethod("tsmiOpenManual_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+                StartTests.Call(form, "tsmiOpenManual_Click", null, EventArgs.Empty);
                 for (int i = 0; i < 100 && viewer == null; i++, Thread.Sleep(100))
                     viewer = System.Diagnostics.Process.GetProcessesByName("mupdf-x11").FirstOrDefault(p => File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains(manual));
                 Assert.True(viewer != null, "no viewer shows " + manual);
@@ -46,7 +45,7 @@ namespace PdfSigner.Tests
         [Fact]
         public void SealSizeIsSavedAndShownAgain()
         {
-            string[] r = InDomain(new string[,] { { "StamperWidth", "119" } }, "SealSize");
+            string[] r = DialogsTests.WithConfig(new string[,] { { "StamperWidth", "119" } }, (Runner d) => d.Run("SealSize"));
             Assert.Equal(new[] { "119", "100", "120", "100", "120" }, r);
         }
 
@@ -58,31 +57,8 @@ namespace PdfSigner.Tests
         public void AccountMenuClearsTheSavedLogin()
         {
             string uli = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("zhangsan")) + "#" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("zs123456"));
-            string[] r = InDomain(new string[,] { { "llqy", "1" }, { "uli", uli }, { "autologin", "1" } }, "AccountMenu");
+            string[] r = DialogsTests.WithConfig(new string[,] { { "llqy", "1" }, { "uli", uli }, { "autologin", "1" } }, (Runner d) => d.Run("AccountMenu"));
             Assert.Equal(new[] { "zhangsan", "", "False", "False", "(none)", "0", "True" }, r);
-        }
-
-        private static string[] InDomain(string[,] settings, string job)
-        {
-            string config = Path.Combine(Path.GetTempPath(), "login-tools-" + Guid.NewGuid().ToString("N") + ".config");
-            File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, config);
-            Configuration cfg = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = config }, ConfigurationUserLevel.None);
-            for (int i = 0; i < settings.GetLength(0); i++)
-            {
-                cfg.AppSettings.Settings.Remove(settings[i, 0]);
-                cfg.AppSettings.Settings.Add(settings[i, 0], settings[i, 1]);
-            }
-            cfg.Save();
-            AppDomain domain = AppDomain.CreateDomain("login-tools", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
-            try
-            {
-                return ((Runner)domain.CreateInstanceAndUnwrap(typeof(Runner).Assembly.FullName, typeof(Runner).FullName)).Run(job);
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-                File.Delete(config);
-            }
         }
 
         public class Runner : MarshalByRefObject
@@ -92,17 +68,14 @@ namespace PdfSigner.Tests
                 List<string> r = new List<string>();
                 Func<Form, bool> onForm = null;
                 // Message boxes are closed; other dialogs go to onForm until it returns true.
-                using (System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer() { Interval = 200 })
+                using (StartTests.AnswerForms(f =>
                 {
-                    answer.Tick += (s, e) =>
-                    {
-                        foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                            if (f.GetType().Name == "MessageBoxForm")
-                                f.Close();
-                            else if (f.Visible && onForm != null && onForm(f))
-                                onForm = null;
-                    };
-                    answer.Start();
+                    if (StartTests.MessageText(f) != null)
+                        f.Close();
+                    else if (f.Visible && onForm != null && onForm(f))
+                        onForm = null;
+                }))
+                {
                     if (job == "SealSize")
                     {
                         SysConfigFrm size = new SysConfigFrm();
@@ -126,7 +99,7 @@ namespace PdfSigner.Tests
                     MainForm form = StartTests.StartMainForm();
                     r.Add(StartTests.Field<LLLoginForm>(form, "m_LLLoginForm").LoginParamOut.m_strUserName);
                     foreach (string item in new[] { "tsmiCancelAutoLogin_Click", "tsmiDelUserInfo_Click" })
-                        Invoke(form, item);
+                        StartTests.Call(form, item, null, EventArgs.Empty);
                     onForm = f =>
                     {
                         if (!(f is LLLoginForm))
@@ -137,7 +110,7 @@ namespace PdfSigner.Tests
                         StartTests.Field<Button>(f, "btnCancel").PerformClick();
                         return true;
                     };
-                    Invoke(form, "tsmiExitLogin_Click");
+                    StartTests.Call(form, "tsmiExitLogin_Click", null, EventArgs.Empty);
                     r.Add(Setting("uli") ?? "(none)");
                     r.Add(Setting("autologin"));
                     r.Add(form.IsDisposed.ToString());
@@ -150,11 +123,6 @@ namespace PdfSigner.Tests
             {
                 KeyValueConfigurationElement e = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[key];
                 return e == null ? null : e.Value;
-            }
-
-            private static void Invoke(MainForm form, string handler)
-            {
-                typeof(MainForm).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
             }
         }
     }

@@ -41,47 +41,34 @@ namespace PdfSigner.Tests
             return path;
         }
 
-        private static object Call(MainForm form, string name, params object[] args)
-        {
-            MethodInfo m = typeof(MainForm).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
-                .First(x => x.Name == name && x.GetParameters().Length == args.Length);
-            return m.Invoke(form, args);
-        }
-
         // Answers the program's dialogs while it waits in them: the authorisation dialog (cancelled
         // when no password is given), HxPrintDialog (onPrintDialog says OK or not) and message boxes
         // (their text is kept).
         private static Timer AnswerDialogs(string pwd, Func<bool> onPrintDialog, List<string> messages)
         {
-            Timer t = new Timer { Interval = 200 };
-            t.Tick += (s, e) =>
+            return AnswerForms(f =>
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                if (!f.Visible) return;
+                if (f is AuthInfoInputDlg)
                 {
-                    if (!f.Visible) continue;
-                    if (f is AuthInfoInputDlg)
-                    {
-                        Field<TextBox>(f, "txtUserName").Text = "zhangsan";
-                        Field<TextBox>(f, "txtUserPwd").Text = pwd ?? "";
-                        Field<TextBox>(f, "txtAuthCode").Text = "246810";
-                        Field<Button>(f, pwd == null ? "btnCancel" : "btnOK").PerformClick();
-                    }
-                    else if (f is HxPrintDialog)
-                        Field<Button>(f, onPrintDialog() ? "btnOK" : "btnCancel").PerformClick();
-                    else if (f.GetType().Name == "MessageBoxForm")
-                    {
-                        messages.Add(Field<string>(f, "msgbox_text"));
-                        f.Close();
-                    }
+                    Field<TextBox>(f, "txtUserName").Text = "zhangsan";
+                    Field<TextBox>(f, "txtUserPwd").Text = pwd ?? "";
+                    Field<TextBox>(f, "txtAuthCode").Text = "246810";
+                    Field<Button>(f, pwd == null ? "btnCancel" : "btnOK").PerformClick();
                 }
-            };
-            t.Start();
-            return t;
+                else if (f is HxPrintDialog)
+                    Field<Button>(f, onPrintDialog() ? "btnOK" : "btnCancel").PerformClick();
+                else if (MessageText(f) != null)
+                {
+                    messages.Add(MessageText(f));
+                    f.Close();
+                }
+            });
         }
 
         // Mono builds ConfigurationManager.AppSettings afresh from the process's loaded config on each
         // read, so a value changed there is what the program reads next (no file is written).
-        private static void SetAppSetting(string key, string value)
+        internal static void SetAppSetting(string key, string value)
         {
             object sys = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             Configuration cfg = (Configuration)sys.GetType().GetProperty("Configuration", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sys);
@@ -95,8 +82,8 @@ namespace PdfSigner.Tests
             try
             {
                 AuthInfoInputDlg dlg = Field<AuthInfoInputDlg>(form, "authInfoInputDlg");
-                typeof(AuthInfoInputDlg).GetField("m_strUserName", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dlg, "zhangsan");
-                typeof(AuthInfoInputDlg).GetField("m_strAuthCode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(dlg, "246810");
+                Set(dlg, "m_strUserName", "zhangsan");
+                Set(dlg, "m_strAuthCode", "246810");
                 dlg.UserPwd = "zs123456";
                 Assert.Equal(-4, Call(form, "AuthSealPrint", 6, false, true));
                 Assert.Equal(5, Call(form, "AuthSealPrint", 5, false, true));
@@ -220,17 +207,14 @@ namespace PdfSigner.Tests
             try
             {
                 // page setup: A5 chosen in the program's page setup dialog
-                using (Timer t = new Timer { Interval = 200 })
+                using (AnswerForms(f =>
                 {
-                    t.Tick += (s, e) =>
-                    {
-                        Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.Text == "Page Setup");
-                        if (f == null) return;
-                        ComboBox size = All(f).OfType<ComboBox>().First(c => c.Name == "combobox_size");
-                        size.SelectedIndex = size.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "A5");
-                        All(f).OfType<Button>().First(b => b.Text == "OK").PerformClick();
-                    };
-                    t.Start();
+                    if (!f.Visible || f.Text != "Page Setup") return;
+                    ComboBox size = All(f).OfType<ComboBox>().First(c => c.Name == "combobox_size");
+                    size.SelectedIndex = size.Items.Cast<object>().ToList().FindIndex(i => i.ToString() == "A5");
+                    All(f).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                }))
+                {
                     Call(form, "tsmisubPrintPageSet_Click", null, EventArgs.Empty);
                 }
                 List<string> messages = new List<string>();

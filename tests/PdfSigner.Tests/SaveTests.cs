@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -31,35 +30,20 @@ namespace PdfSigner.Tests
     {
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
-        private static object Call(object o, string name, params object[] args)
-        {
-            MethodInfo m = typeof(MainForm).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
-                .First(x => x.Name == name && x.GetParameters().Length == args.Length && (args.Length == 0 || args[0] == null || x.GetParameters()[0].ParameterType == args[0].GetType()));
-            return m.Invoke(o, args);
-        }
-
         /// <summary>Runs act, answering each message box it shows with answer; returns their texts.</summary>
         private static List<string> Answering(DialogResult answer, Action act)
         {
             List<string> seen = new List<string>();
             List<Form> answered = new List<Form>();
-            using (Timer t = new Timer { Interval = 200 })
+            using (AnswerForms(f =>
             {
-                t.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    {
-                        if (f.GetType().Name != "MessageBoxForm" || answered.Contains(f))
-                            continue;
-                        answered.Add(f);
-                        seen.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
-                        f.DialogResult = answer;
-                    }
-                };
-                t.Start();
+                if (MessageText(f) == null || answered.Contains(f))
+                    return;
+                answered.Add(f);
+                seen.Add(MessageText(f));
+                f.DialogResult = answer;
+            }))
                 act();
-                t.Stop();
-            }
             return seen;
         }
 
@@ -79,8 +63,8 @@ namespace PdfSigner.Tests
             // the working copies beside the test's file, not in the test host's folder other runs share
             string tmp = Path.Combine(Bin, Path.GetFileNameWithoutExtension(pdf));
             Directory.CreateDirectory(tmp);
-            typeof(MainForm).GetField("_strTmpPdfFile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, Path.Combine(tmp, "pdftmp"));
-            typeof(MainForm).GetField("_strTmpImgFile", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, Path.Combine(tmp, "pdfpage.png"));
+            Set(form, "_strTmpPdfFile", Path.Combine(tmp, "pdftmp"));
+            Set(form, "_strTmpImgFile", Path.Combine(tmp, "pdfpage.png"));
             Call(form, "OpenAndDisplayFile", pdf);
             return form;
         }
@@ -159,13 +143,13 @@ namespace PdfSigner.Tests
             try
             {
                 // the user's application for this file, approved on the authorisation server
-                byte[] cert = File.ReadAllBytes(Path.Combine(Bin, "..", "..", "..", "..", "..", "stubs", "SealWebServer", "data", "certs", "user-zhangsan.cer"));
+                byte[] cert = File.ReadAllBytes(Path.Combine(SignTests.Data, "certs", "user-zhangsan.cer"));
                 SealServer.fileApplyAuthOUt applied = new SealServer.fileApplyAuthOUt();
                 form.fileApplyAuth(applied, new SealServer.fileApplyAuthIn { certBase64 = Convert.ToBase64String(cert), fileName = pdf, userName = "zhangsan", sealId = "S001", sealName = "test seal" });
                 using (System.Net.WebClient wc = new System.Net.WebClient())
                     wc.UploadString("http://127.0.0.1:18080/admin/approve?id=" + applied.applicationNumber, "");
-                typeof(MainForm).GetField("m_applicationNum", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, applied.applicationNumber);
-                typeof(MainForm).GetField("CertBySelect", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, new System.Security.Cryptography.X509Certificates.X509Certificate2(cert));
+                Set(form, "m_applicationNum", applied.applicationNumber);
+                Set(form, "CertBySelect", new System.Security.Cryptography.X509Certificates.X509Certificate2(cert));
 
                 Sign(form, "S001");
                 Assert.Empty(Answering(DialogResult.OK, () => Call(form, "SaveCurFile")));

@@ -3,12 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Xunit;
+using static PdfSigner.Tests.StartTests;
 
 namespace PdfSigner.Tests
 {
@@ -19,25 +18,13 @@ namespace PdfSigner.Tests
     [Collection("MainForm")]
     public class SealKindsTests
     {
-        private const BindingFlags All = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
-        private static readonly string Data = Path.Combine(Bin, "..", "..", "..", "..", "..", "stubs", "SealWebServer", "data");
         private static readonly List<string> Shown = new List<string>();
 
-        private static object Call(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethods(All).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
-        }
-
-        private static T Get<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, All).GetValue(o);
-        }
-
-        /// <summary>The file open with the seal chosen as the seal list leaves it; message boxes get yes, a range 2-3.</summary>
+        /// <summary>The file open with the seal chosen as the seal list leaves it (SignTests.ChooseSeal); message boxes get yes, a range 2-3.</summary>
         private static MainForm Open(string name, bool signed)
         {
-            string pdf = Path.Combine(Bin, name), seal = Path.Combine(Bin, "seal-kinds-seal.png");
+            string pdf = Path.Combine(Bin, name);
             using (FileStream fs = new FileStream(pdf, FileMode.Create))
             {
                 Document doc = new Document(PageSize.A4);
@@ -46,47 +33,32 @@ namespace PdfSigner.Tests
                 for (int i = 1; i <= 3; i++) { doc.NewPage(); doc.Add(new Paragraph("page " + i)); }
                 doc.Close();
             }
-            MainForm form = StartTests.StartMainForm(pdf);
-            Directory.CreateDirectory(Path.Combine(Bin, "skf"));
-            File.Copy(Path.Combine(Data, "certs", "user-zhangsan.cer"), Path.Combine(Bin, "skf", "cert.der"), true);
-            File.Copy(Path.Combine(Data, "certs", "user-zhangsan.key.pem"), Path.Combine(Bin, "skf", "key.pem"), true);
-            File.Copy(Path.Combine(Data, "seals", "S001.png"), seal, true);
-            object[] choice = { "CertBySelect", new X509Certificate2(Path.Combine(Bin, "skf", "cert.der")), "m_iIsUkey", 1,
-                "m_strSealId", "S001", "m_strSealName", "测试公司公章", "m_strSignUser", "zhangsan", "m_enumSealType", MainForm.SealType.LOCAL,
-                "ImagePath", seal, "_rectSignArea", new iTextSharp.text.Rectangle(100, 600, 219, 719), "_rectImgSignArea", new System.Drawing.Rectangle(416, 512, 496, 496) };
-            for (int i = 0; i < choice.Length; i += 2)
-                form.GetType().GetField((string)choice[i], All).SetValue(form, choice[i + 1]);
+            MainForm form = StartMainForm(pdf);
+            SignTests.ChooseSeal(form);
             Shown.Clear();
-            Timer answer = new Timer() { Interval = 200 };
-            answer.Tick += (s, e) =>
+            Timer answer = AnswerForms(f =>
             {
-                foreach (Form f in new ArrayList(Application.OpenForms))
+                if (f.Text == "证书选择")
+                    f.AcceptButton.PerformClick();
+                else if (MessageText(f) != null)
                 {
-                    if (f.Text == "证书选择")
-                        f.AcceptButton.PerformClick();
-                    else if (f.GetType().Name == "MessageBoxForm")
-                    {
-                        Shown.Add(Get<string>(f, "msgbox_text"));
-                        f.DialogResult = DialogResult.Yes;
-                    }
-                    else if (f is QFSealModeSelFrm || f is MultiPageConfigFrm)
-                    {
-                        if (f is MultiPageConfigFrm)
-                            Get<NumericUpDown>(f, "nudStartPage").Value = 2;
-                        Get<Button>(f, "btnOK").PerformClick();
-                    }
-                    else if (f is SealListForm || f is AuthInfoInputDlg)
-                        f.DialogResult = DialogResult.Cancel;
+                    Shown.Add(MessageText(f));
+                    f.DialogResult = DialogResult.Yes;
                 }
-            };
-            answer.Start();
+                else if (f is QFSealModeSelFrm || f is MultiPageConfigFrm)
+                {
+                    if (f is MultiPageConfigFrm)
+                        Field<NumericUpDown>(f, "nudStartPage").Value = 2;
+                    Field<Button>(f, "btnOK").PerformClick();
+                }
+                else if (f is SealListForm || f is AuthInfoInputDlg)
+                    f.DialogResult = DialogResult.Cancel;
+            });
             form.Disposed += (s, e) => answer.Dispose();
             if (signed)
             {
-                object info = Call(form, "NewSignInfo");
-                Assert.Equal(0, (int)Call(form, "PDFPreSign", info));
-                Assert.Equal(0, (int)Call(form, "PDFSign", Call(form, "GetCurUseFileName"), Call(form, "GetNextUseFileName"), info));
-                form.GetType().GetField("_CurSignInfo", All).SetValue(form, Get<IList>(form, "_alSignList")[0]);
+                Assert.Equal(0, SignTests.Sign(form));
+                Set(form, "_CurSignInfo", Field<IList>(form, "_alSignList")[0]);
             }
             return form;
         }
@@ -94,8 +66,8 @@ namespace PdfSigner.Tests
         /// <summary>The user's click on the page once ClickToSign has asked for it.</summary>
         private static void ClickOnPage(MainForm form)
         {
-            Assert.True(Get<bool>(form, "_bSigning"), string.Join("|", Shown));
-            Call(form, "pbPdfPageImgBox_MouseClick", form, new MouseEventArgs(MouseButtons.Left, 1, Get<QAlbum.ScalablePictureBox>(form, "pbPdfPageImg").PictureBox.Width / 2, 100, 0));
+            Assert.True(Field<bool>(form, "_bSigning"), string.Join("|", Shown));
+            Call(form, "pbPdfPageImgBox_MouseClick", form, new MouseEventArgs(MouseButtons.Left, 1, Field<QAlbum.ScalablePictureBox>(form, "pbPdfPageImg").PictureBox.Width / 2, 100, 0));
         }
 
         /// <summary>Per page, the /T of each stamp or "sig" for a signature widget (all pages under [0]).</summary>
@@ -120,7 +92,7 @@ namespace PdfSigner.Tests
         {
             using (MainForm form = Open("seal-kinds-qr.pdf", true))
             {
-                SignInfo seal = (SignInfo)Get<IList>(form, "_alSignList")[0];
+                SignInfo seal = (SignInfo)Field<IList>(form, "_alSignList")[0];
                 Call(form, "tsmicmAddQRCode_Click", form, EventArgs.Empty);
                 ClickOnPage(form);
                 SignInfo qr = (SignInfo)Call(form, "SearchQRSignInfoBySignId", seal.SignId);
@@ -130,7 +102,7 @@ namespace PdfSigner.Tests
                 Call(form, "tsmicmAddQRCode_Click", form, EventArgs.Empty);
                 Assert.Single(Annots(form)[0], "sig");
                 // The list is read again from the file: the SM2 seal keeps its sign id, and has no QR code.
-                Assert.Equal(seal.SignId, Get<IList>(form, "_alSignList").Cast<SignInfo>().Single().SignId);
+                Assert.Equal(seal.SignId, Field<IList>(form, "_alSignList").Cast<SignInfo>().Single().SignId);
                 Assert.Null(Call(form, "SearchQRSignInfoBySignId", seal.SignId));
             }
         }
@@ -140,7 +112,7 @@ namespace PdfSigner.Tests
         {
             using (MainForm form = Open("seal-kinds-qf.pdf", true))
             {
-                IList list = Get<IList>(form, "_alSignList");
+                IList list = Field<IList>(form, "_alSignList");
                 string piece = "QFSEAL" + ((SignInfo)list[0]).SignId;
                 Call(form, "cttmsAddQFSeal_Click", form, EventArgs.Empty);
                 List<string>[] pages = Annots(form);
@@ -154,11 +126,11 @@ namespace PdfSigner.Tests
                 more[2].SealId = "S003";
                 foreach (SignInfo si in more)
                     list.Add(si);
-                form.GetType().GetField("_CurSignInfo", All).SetValue(form, more[2]);
-                int step = Get<int>(form, "_iCurUseFileNo");
+                Set(form, "_CurSignInfo", more[2]);
+                int step = Field<int>(form, "_iCurUseFileNo");
                 Call(form, "cttmsAddQFSeal_Click", form, EventArgs.Empty);
                 Assert.Contains("目前仅支持最多添加3个骑缝章", Shown);
-                Assert.Equal(step, Get<int>(form, "_iCurUseFileNo"));
+                Assert.Equal(step, Field<int>(form, "_iCurUseFileNo"));
             }
         }
 
@@ -169,13 +141,13 @@ namespace PdfSigner.Tests
             {
                 // The range from MultiPageConfigFrm; the seal list is the sign job's: it is cancelled and its choice kept.
                 Call(form, "tsmiMultiPageSign_Click", form, EventArgs.Empty);
-                File.Copy(Path.Combine(Data, "seals", "S001.png"), Get<string>(form, "ImagePath"), true);
-                form.GetType().GetField("_bSigning", All).SetValue(form, true);
+                File.Copy(Path.Combine(SignTests.Data, "seals", "S001.png"), Field<string>(form, "ImagePath"), true);
+                Set(form, "_bSigning", true);
                 ClickOnPage(form);
-                Assert.Equal(new[] { 2, 3 }, Get<List<SignInfo>>(form, "_ltMPPreList").Select(s => s.SignPageNo));
+                Assert.Equal(new[] { 2, 3 }, Field<List<SignInfo>>(form, "_ltMPPreList").Select(s => s.SignPageNo));
 
                 Call(form, "tsmiMPSave_Click", form, EventArgs.Empty);
-                Assert.Empty(Get<List<SignInfo>>(form, "_ltMPPreList"));
+                Assert.Empty(Field<List<SignInfo>>(form, "_ltMPPreList"));
                 List<string>[] pages = Annots(form);
                 Assert.True(pages[1].Count == 0, string.Join("|", Shown));
                 Assert.Single(pages[0], "sig");

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Xunit;
+using static PdfSigner.Tests.StartTests;
 
 namespace PdfSigner.Tests
 {
@@ -18,25 +19,12 @@ namespace PdfSigner.Tests
     public class SignTests
     {
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
-        private static readonly string Data = Path.Combine(Bin, "..", "..", "..", "..", "..", "stubs", "SealWebServer", "data");
+        internal static readonly string Data = Path.Combine(Bin, "..", "..", "..", "..", "..", "stubs", "SealWebServer", "data");
 
         /// <summary>The message boxes and dialogs answered while a test ran.</summary>
-        private static readonly ArrayList Shown = new ArrayList();
+        internal static readonly ArrayList Shown = new ArrayList();
 
-        private static object Call(object o, string name, params object[] args)
-        {
-            foreach (MethodInfo m in o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
-                if (m.Name == name && m.GetParameters().Length == args.Length)
-                    return m.Invoke(o, args);
-            throw new MissingMethodException(name);
-        }
-
-        private static void Set(object o, string name, object value)
-        {
-            o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
-        }
-
-        private static string MakePdf(string name)
+        internal static string MakePdf(string name)
         {
             string path = Path.Combine(Bin, name);
             using (FileStream fs = new FileStream(path, FileMode.Create))
@@ -50,13 +38,9 @@ namespace PdfSigner.Tests
             return path;
         }
 
-        /// <summary>
-        /// The file open in a MainForm, with the seal and place chosen as GetImageFromISealGUI and the
-        /// page click leave them, the USB key's certificate, and the certificate dialog answered.
-        /// </summary>
-        private static MainForm OpenForSigning(string pdf)
+        /// <summary>The seal and place chosen as GetImageFromISealGUI and the page click leave them, and the USB key's certificate.</summary>
+        internal static void ChooseSeal(MainForm form)
         {
-            MainForm form = StartTests.StartMainForm(pdf);
             Directory.CreateDirectory(Path.Combine(Bin, "skf"));
             File.Copy(Path.Combine(Data, "certs", "user-zhangsan.cer"), Path.Combine(Bin, "skf", "cert.der"), true);
             File.Copy(Path.Combine(Data, "certs", "user-zhangsan.key.pem"), Path.Combine(Bin, "skf", "key.pem"), true);
@@ -71,31 +55,33 @@ namespace PdfSigner.Tests
             Set(form, "ImagePath", Path.GetFullPath(Path.Combine(Bin, "S001.png")));
             Set(form, "_rectSignArea", new iTextSharp.text.Rectangle(100, 600, 219, 719));
             Set(form, "_rectImgSignArea", new System.Drawing.Rectangle(416, 512, 496, 496));
-            Timer answer = new Timer() { Interval = 200 };
-            answer.Tick += (s, e) =>
+        }
+
+        /// <summary>The file open in a MainForm, with the seal chosen (ChooseSeal) and the certificate dialog answered.</summary>
+        internal static MainForm OpenForSigning(string pdf)
+        {
+            MainForm form = StartMainForm(pdf);
+            ChooseSeal(form);
+            Timer answer = AnswerForms(f =>
             {
-                foreach (Form f in new ArrayList(Application.OpenForms))
+                if (f.Text == "证书选择")
+                    f.AcceptButton.PerformClick();
+                else if (MessageText(f) != null)
                 {
-                    if (f.Text == "证书选择")
-                        f.AcceptButton.PerformClick();
-                    else if (f.GetType().Name == "MessageBoxForm")
-                    {
-                        Shown.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
-                        f.DialogResult = DialogResult.OK;
-                    }
-                    else if (f is AuthInfoInputDlg)
-                    {
-                        Shown.Add("AuthInfoInputDlg");
-                        f.DialogResult = DialogResult.Cancel;
-                    }
+                    Shown.Add(MessageText(f));
+                    f.DialogResult = DialogResult.OK;
                 }
-            };
-            answer.Start();
+                else if (f is AuthInfoInputDlg)
+                {
+                    Shown.Add("AuthInfoInputDlg");
+                    f.DialogResult = DialogResult.Cancel;
+                }
+            });
             form.Disposed += (s, e) => answer.Dispose();
             return form;
         }
 
-        private static int Sign(MainForm form)
+        internal static int Sign(MainForm form)
         {
             object info = Call(form, "NewSignInfo");
             Assert.Equal(0, (int)Call(form, "PDFPreSign", info));
@@ -136,7 +122,7 @@ namespace PdfSigner.Tests
                 Set(form, "m_strSealName", "测试公司合同专用章");
                 Set(form, "m_enumSealType", MainForm.SealType.REMOTE);
                 Set(form, "ImagePath", Path.GetFullPath(Path.Combine(Data, "seals", "S002.png")));
-                Set(StartTests.Field<AuthInfoInputDlg>(form, "authInfoInputDlg"), "m_strAuthCode", "246810");
+                Set(Field<AuthInfoInputDlg>(form, "authInfoInputDlg"), "m_strAuthCode", "246810");
                 Assert.Equal(0, Sign(form));
                 Assert.True((bool)Call(form, "VerifyPdfSignature", "", true), string.Join("|", Shown.ToArray()));
             }
@@ -155,31 +141,26 @@ namespace PdfSigner.Tests
             // the phone: scans each QR code ShowPicture and MakeSignatureForm show and signs with zhangsan's cloud certificate
             ArrayList scanned = new ArrayList();
             DateTime giveUp = DateTime.Now.AddSeconds(60);
-            Timer phone = new Timer() { Interval = 300 };
-            phone.Tick += (s, e) =>
+            Timer phone = AnswerForms(f =>
             {
-                foreach (Form f in new ArrayList(Application.OpenForms))
+                FieldInfo uuid = f.GetType().GetField("m_strQrUuid", BindingFlags.Instance | BindingFlags.NonPublic);
+                string id = uuid == null ? "" : (string)uuid.GetValue(f);
+                if (uuid != null && DateTime.Now > giveUp)
+                    f.Close();   // a QR dialog left waiting fails the test instead of hanging it
+                else if (id != "" && !scanned.Contains(id))
                 {
-                    FieldInfo uuid = f.GetType().GetField("m_strQrUuid", BindingFlags.Instance | BindingFlags.NonPublic);
-                    string id = uuid == null ? "" : (string)uuid.GetValue(f);
-                    if (uuid != null && DateTime.Now > giveUp)
-                        f.Close();   // a QR dialog left waiting fails the test instead of hanging it
-                    else if (id != "" && !scanned.Contains(id))
-                    {
-                        scanned.Add(id);
-                        using (System.Net.WebClient wc = new System.Net.WebClient())
-                            wc.UploadString("http://127.0.0.1:18080/admin/scan?uuid=" + id + "&login=zhangsan", "");
-                    }
+                    scanned.Add(id);
+                    using (System.Net.WebClient wc = new System.Net.WebClient())
+                        wc.UploadString("http://127.0.0.1:18080/admin/scan?uuid=" + id + "&login=zhangsan", "");
                 }
-            };
-            phone.Start();
+            });
             try
             {
                 setting("1");
                 Set(form, "m_iIsUkey", 0);
                 Set(form, "CertBySelect", null);
                 Call(form, "GetCertByMySelf");
-                Assert.Equal(new X509Certificate2(Path.Combine(Data, "certs", "user-zhangsan.cer")).Thumbprint, StartTests.Field<X509Certificate2>(form, "CertBySelect").Thumbprint);
+                Assert.Equal(new X509Certificate2(Path.Combine(Data, "certs", "user-zhangsan.cer")).Thumbprint, Field<X509Certificate2>(form, "CertBySelect").Thumbprint);
 
                 Assert.Equal(0, Sign(form));
                 Assert.Equal(2, scanned.Count);
@@ -224,7 +205,7 @@ namespace PdfSigner.Tests
             try
             {
                 Assert.Equal(0, Sign(form));
-                IList signs = StartTests.Field<IList>(form, "_alSignList");
+                IList signs = Field<IList>(form, "_alSignList");
                 SignInfo other = (SignInfo)signs[0];
                 other.CertContent = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(Data, "certs", "user-lisi.cer")));
                 Set(form, "_CurSignInfo", other);
@@ -267,7 +248,7 @@ namespace PdfSigner.Tests
         [Fact]
         public void SelfCheckPassesWithTheShippedKnownAnswers()
         {
-            MainForm form = StartTests.StartMainForm();
+            MainForm form = StartMainForm();
             try
             {
                 Assert.True((bool)Call(form, "SystemSelfCheck"));

@@ -21,6 +21,42 @@ namespace PdfSigner.Tests
             return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
         }
 
+        internal static void Set(object o, string name, object value)
+        {
+            o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
+        }
+
+        /// <summary>Calls o's method of that name whose parameters take the arguments (null fits any).</summary>
+        internal static object Call(object o, string name, params object[] args)
+        {
+            foreach (MethodInfo m in o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+            {
+                ParameterInfo[] ps = m.GetParameters();
+                if (m.Name == name && ps.Length == args.Length && ps.Select((p, i) => args[i] == null || p.ParameterType.IsInstanceOfType(args[i])).All(ok => ok))
+                    return m.Invoke(o, args);
+            }
+            throw new MissingMethodException(name);
+        }
+
+        /// <summary>A running timer that hands each open form to answer every 200 ms, while the program waits in its dialogs.</summary>
+        internal static System.Windows.Forms.Timer AnswerForms(Action<Form> answer)
+        {
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 200 };
+            t.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    answer(f);
+            };
+            t.Start();
+            return t;
+        }
+
+        /// <summary>The text of a message box (Mono's MessageBoxForm); null for any other form.</summary>
+        internal static string MessageText(Form f)
+        {
+            return f.GetType().Name == "MessageBoxForm" ? Field<string>(f, "msgbox_text") : null;
+        }
+
         /// <summary>
         /// In the test host the program's folder (Application.StartupPath) is the host's own, so the
         /// updatechecker stand-in that MainForm_Load starts goes one folder above it, as in an install.
