@@ -49,7 +49,7 @@ namespace SealWebServer
             return o;
         }
 
-        static string QrPng(string text)
+        internal static string QrPng(string text)
         {
             using (QRCodeGenerator g = new QRCodeGenerator())
             using (QRCodeData d = g.CreateQrCode(text, QRCodeGenerator.ECCLevel.M))
@@ -66,38 +66,31 @@ namespace SealWebServer
         void Refresh(State st, string id)
         {
             string f = _st.ApprovalFileStatus(id);
-            if (f == null) return;
-            OpenRequest o;
-            if (st.opens.TryGetValue(id, out o) && o.status == "0")
-            {
-                o.status = f;
-                if (f == "1" && !st.openedUsers.Contains(o.userId)) st.openedUsers.Add(o.userId);
-            }
-            Application a;
-            if (st.applications.TryGetValue(id, out a) && a.status == "0")
-                a.status = f;
+            if (f != null) Apply(st, id, f);
         }
 
         /// <summary>Approves ("1") or rejects ("2") a pending open request or application; null when there is none.</summary>
         public string Decide(string id, string status)
         {
-            return _st.Change(st =>
+            return _st.Change(st => Apply(st, id, status));
+        }
+
+        static string Apply(State st, string id, string status)
+        {
+            OpenRequest o;
+            if (st.opens.TryGetValue(id, out o) && o.status == "0")
             {
-                OpenRequest o;
-                if (st.opens.TryGetValue(id, out o) && o.status == "0")
-                {
-                    o.status = status;
-                    if (status == "1" && !st.openedUsers.Contains(o.userId)) st.openedUsers.Add(o.userId);
-                    return "open request " + id + " -> " + status;
-                }
-                Application a;
-                if (st.applications.TryGetValue(id, out a) && a.status == "0")
-                {
-                    a.status = status;
-                    return "application " + id + " -> " + status;
-                }
-                return null;
-            });
+                o.status = status;
+                if (status == "1" && !st.openedUsers.Contains(o.userId)) st.openedUsers.Add(o.userId);
+                return "open request " + id + " -> " + status;
+            }
+            Application a;
+            if (st.applications.TryGetValue(id, out a) && a.status == "0")
+            {
+                a.status = status;
+                return "application " + id + " -> " + status;
+            }
+            return null;
         }
 
         public object Pending()
