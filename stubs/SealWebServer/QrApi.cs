@@ -7,7 +7,6 @@ using System.Linq;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.X509;
-using QRCoder;
 
 namespace SealWebServer
 {
@@ -80,13 +79,8 @@ namespace SealWebServer
                 return Fail("30003", "no cloud certificate with serial number " + certSn);
             QrRequest r = new QrRequest { uuid = Guid.NewGuid().ToString("N"), type = type, certSn = certSn, toBeSign = tbs, created = Store.Now() };
             lock (_qr) _qr[r.uuid] = r;
-            using (QRCodeGenerator g = new QRCodeGenerator())
-            using (QRCodeData d = g.CreateQrCode("uuid=" + r.uuid + "&type=" + type, QRCodeGenerator.ECCLevel.M))
-            {
-                byte[] png = new PngByteQRCode(d).GetGraphic(6);
-                return Reply.Json(new { rslt = "success", errorcode = "0", errormsg = "", picdata = Convert.ToBase64String(png), uuid = r.uuid, timeout = TimeoutSeconds.ToString() },
-                    "qr " + r.uuid + " type " + type);
-            }
+            return Reply.Json(new { rslt = "success", errorcode = "0", errormsg = "", picdata = AuthApi.QrPng("uuid=" + r.uuid + "&type=" + type), uuid = r.uuid, timeout = TimeoutSeconds.ToString() },
+                "qr " + r.uuid + " type " + type);
         }
 
         /// <summary>The phone: the user scans the code and signs toBeSign with the cloud certificate's key.</summary>
@@ -142,10 +136,7 @@ namespace SealWebServer
             QrRequest r = Find(V(o, "uuid"));
             if (r == null || r.signdata == null) return Fail("30004", "no signed QR code " + V(o, "uuid"));
             X509Certificate c;
-            try
-            {
-                c = new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(Gm.FromB64(V(o, "cert")));
-            }
+            try { c = Gm.ParseCert(Gm.FromB64(V(o, "cert"))); }
             catch (Exception) { c = null; }
             if (c == null) return Fail("30006", "cert is not a certificate");
             if (SerialOf(c) != V(o, "certSN")) return Fail("30007", "certSN is not the certificate's");
