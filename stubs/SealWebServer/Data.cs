@@ -231,11 +231,6 @@ namespace SealWebServer
             return Seals.FirstOrDefault(s => s.id == id);
         }
 
-        public User FindUserById(string id)
-        {
-            return Users.FirstOrDefault(u => u.userId == id);
-        }
-
         /// <summary>The user whose certificate is exactly this DER.</summary>
         public User FindUserByCert(byte[] der)
         {

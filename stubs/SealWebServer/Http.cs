@@ -18,7 +18,6 @@ namespace SealWebServer
         public string Path;
         public string Query;          // raw query with its '?', e.g. "?/S001/getThumbnailById"
         public byte[] Body;
-        public string ContentType;
         public NameValueCollection Headers;
         NameValueCollection _form;
 
@@ -98,7 +97,6 @@ namespace SealWebServer
                 if (p.Length > 1) p = p.TrimEnd('/');
                 q.Path = p;
                 q.Query = c.Request.Url.Query;
-                q.ContentType = c.Request.ContentType;
                 q.Headers = c.Request.Headers;
                 using (MemoryStream ms = new MemoryStream())
                 {
