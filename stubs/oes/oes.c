@@ -289,6 +289,37 @@ static size_t on_data(char *data, size_t size, size_t nmemb, void *user)
     return size * nmemb;
 }
 
+/* POSTs data with the content_type header line (Basic credentials userpwd unless NULL); 1 when
+   the answer is 200 and its body is all in *reply. */
+static int http_post(const char *url, const char *content_type, const void *data, size_t len,
+                     const char *userpwd, der_buf *reply)
+{
+    long status = 0;
+    int ok;
+    CURL *curl = curl_easy_init();
+    if (!curl)
+        return 0;
+    struct curl_slist *headers = curl_slist_append(NULL, content_type);
+    curl_easy_setopt(curl, CURLOPT_URL, url);
+    curl_easy_setopt(curl, CURLOPT_HTTPHEADER, headers);
+    curl_easy_setopt(curl, CURLOPT_POSTFIELDS, (const char *)data);
+    curl_easy_setopt(curl, CURLOPT_POSTFIELDSIZE, (long)len);
+    if (userpwd) {
+        curl_easy_setopt(curl, CURLOPT_HTTPAUTH, (long)CURLAUTH_BASIC);
+        curl_easy_setopt(curl, CURLOPT_USERPWD, userpwd);
+    }
+    curl_easy_setopt(curl, CURLOPT_TIMEOUT, 60L);
+    curl_easy_setopt(curl, CURLOPT_NOSIGNAL, 1L);
+    curl_easy_setopt(curl, CURLOPT_WRITEFUNCTION, on_data);
+    curl_easy_setopt(curl, CURLOPT_WRITEDATA, reply);
+    ok = curl_easy_perform(curl) == CURLE_OK
+        && curl_easy_getinfo(curl, CURLINFO_RESPONSE_CODE, &status) == CURLE_OK && status == 200
+        && !reply->failed;
+    curl_slist_free_all(headers);
+    curl_easy_cleanup(curl);
+    return ok;
+}
+
 /* RFC 3161 time stamp over SM3(digest) from g_tsa_url; the TimeStampToken DER into *token. */
 static int get_timestamp(const unsigned char *digest, size_t n, der_buf *token)
 {
@@ -311,32 +342,13 @@ static int get_timestamp(const unsigned char *digest, size_t n, der_buf *token)
         && TS_REQ_set_nonce(req, nonce) && TS_REQ_set_cert_req(req, 1))
         req_len = i2d_TS_REQ(req, &req_der);
 
-    CURL *curl = req_len > 0 ? curl_easy_init() : NULL;
-    if (curl) {
-        struct curl_slist *headers = curl_slist_append(NULL, "Content-Type: application/timestamp-query");
-        char userpwd[1024];
-        curl_easy_setopt(curl, CURLOPT_URL, g_tsa_url);
-        curl_easy_setopt(curl, CURLOPT_HTTPHEADER, headers);
-        curl_easy_setopt(curl, CURLOPT_POSTFIELDS, (char *)req_der);
-        curl_easy_setopt(curl, CURLOPT_POSTFIELDSIZE, (long)req_len);
-        if (g_tsa_appid && *g_tsa_appid) {
-            snprintf(userpwd, sizeof(userpwd), "%s:%s", g_tsa_appid, g_tsa_secret ? g_tsa_secret : "");
-            curl_easy_setopt(curl, CURLOPT_HTTPAUTH, (long)CURLAUTH_BASIC);
-            curl_easy_setopt(curl, CURLOPT_USERPWD, userpwd);
-        }
-        curl_easy_setopt(curl, CURLOPT_TIMEOUT, 60L);
-        curl_easy_setopt(curl, CURLOPT_NOSIGNAL, 1L);
-        curl_easy_setopt(curl, CURLOPT_WRITEFUNCTION, on_data);
-        curl_easy_setopt(curl, CURLOPT_WRITEDATA, &reply);
-        long status = 0;
-        if (curl_easy_perform(curl) == CURLE_OK
-            && curl_easy_getinfo(curl, CURLINFO_RESPONSE_CODE, &status) == CURLE_OK && status == 200
-            && !reply.failed) {
-            const unsigned char *p = reply.p;
-            resp = d2i_TS_RESP(NULL, &p, (long)reply.len);
-        }
-        curl_slist_free_all(headers);
-        curl_easy_cleanup(curl);
+    char userpwd[1024];
+    if (g_tsa_appid && *g_tsa_appid)
+        snprintf(userpwd, sizeof(userpwd), "%s:%s", g_tsa_appid, g_tsa_secret ? g_tsa_secret : "");
+    if (req_len > 0 && http_post(g_tsa_url, "Content-Type: application/timestamp-query", req_der, (size_t)req_len,
+                                 g_tsa_appid && *g_tsa_appid ? userpwd : NULL, &reply)) {
+        const unsigned char *p = reply.p;
+        resp = d2i_TS_RESP(NULL, &p, (long)reply.len);
     }
     if (resp) {
         long granted = ASN1_INTEGER_get(TS_STATUS_INFO_get0_status(TS_RESP_get_status_info(resp)));
@@ -503,29 +515,12 @@ static int remote_sign(const der_buf *tbs, unsigned char *sig, size_t *siglen)
 {
     const char *url = getenv("HXOES_REMOTE_URL");
     der_buf reply = { 0 };
-    long status = 0;
-    int ok = 0;
-    CURL *curl = url && *url ? curl_easy_init() : NULL;
-    if (!curl)
-        return 0;
-    struct curl_slist *headers = curl_slist_append(NULL, "Content-Type: application/octet-stream");
-    curl_easy_setopt(curl, CURLOPT_URL, url);
-    curl_easy_setopt(curl, CURLOPT_HTTPHEADER, headers);
-    curl_easy_setopt(curl, CURLOPT_POSTFIELDS, (char *)tbs->p);
-    curl_easy_setopt(curl, CURLOPT_POSTFIELDSIZE, (long)tbs->len);
-    curl_easy_setopt(curl, CURLOPT_TIMEOUT, 60L);
-    curl_easy_setopt(curl, CURLOPT_NOSIGNAL, 1L);
-    curl_easy_setopt(curl, CURLOPT_WRITEFUNCTION, on_data);
-    curl_easy_setopt(curl, CURLOPT_WRITEDATA, &reply);
-    if (curl_easy_perform(curl) == CURLE_OK
-        && curl_easy_getinfo(curl, CURLINFO_RESPONSE_CODE, &status) == CURLE_OK && status == 200
-        && !reply.failed && reply.len <= *siglen && is_der_sequence(reply.p, reply.len)) {
+    int ok = url && *url && http_post(url, "Content-Type: application/octet-stream", tbs->p, tbs->len, NULL, &reply)
+        && reply.len <= *siglen && is_der_sequence(reply.p, reply.len);
+    if (ok) {
         memcpy(sig, reply.p, reply.len);
         *siglen = reply.len;
-        ok = 1;
     }
-    curl_slist_free_all(headers);
-    curl_easy_cleanup(curl);
     free(reply.p);
     return ok;
 }
