@@ -217,7 +217,7 @@ namespace PdfSigner
                 }
                 // A missing "Ccert" key makes int.Parse throw; a value of 0 overrides any server
                 // certificate and switches to the USB key path.
-                int isSetting = int.Parse(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["Ccert"].Value);
+                int isSetting = GetCcert();
                 if (isSetting == 0)
                 {
                     m_iIsUkey = 1;

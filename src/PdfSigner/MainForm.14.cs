@@ -150,6 +150,15 @@ namespace PdfSigner
             return n % 2 != 0;
         }
 
+        /// <summary>
+        /// Ccert as the config file holds it now: under Mono ConfigurationManager.RefreshSection does
+        /// not reload AppSettings, so the choice SelectLogin saves would not be seen until a restart.
+        /// </summary>
+        private static int GetCcert()
+        {
+            return int.Parse(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["Ccert"].Value);
+        }
+
         #endregion
 
         #region 二维码、骑缝章

@@ -397,7 +397,7 @@ namespace PdfSigner
                     // Ccert is read after the QR dialog whatever that dialog returned. A value of
                     // 0 switches to the USB key and overrides any certificate just obtained by QR
                     // code. A missing or non-numeric value throws here.
-                    int T = int.Parse(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["Ccert"].Value);
+                    int T = GetCcert();
                     if (T == 0)
                     {
                         m_iIsUkey = 1;

@@ -55,7 +55,7 @@ namespace PdfSigner
                 if (signinfo.SealType == SealType.LOCAL)
                 {
 
-                    int nccert = int.Parse(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["Ccert"].Value);
+                    int nccert = GetCcert();
                     if (nccert == 0)
                     {
                         GetCertByMySelf(new X509Certificate2(Convert.FromBase64String(signinfo.CertContent)));
@@ -119,7 +119,7 @@ namespace PdfSigner
                     container.SignerCert = certificate;
 
                     _ProgressForm.SetProgressPos("写入签名信息。。。。。", 60f);
-                    int nccert = int.Parse(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["Ccert"].Value);
+                    int nccert = GetCcert();
                     if (nccert == 0)
                     {
                         MakeSignature.SignDetached(sap, container, chain, null, null, tsc, 0, CryptoStandard.Cms);
