@@ -741,9 +741,16 @@ namespace PdfSigner
                                 // 新增
                                 info.SealId = af.GetSealID(strFieldName.ToString());
                                 PdfString strReason = pdfSigDict.GetAsString(PdfName.Reason);
-                                if (strReason != null)
+                                try
                                 {// PDFSign stores the seal's kind and sign id in /Reason for SM2 seals too
-                                    sealStorage = PdfFileSealStorage.FromBase64String(strReason.ToString());
+                                    if (strReason != null)
+                                        sealStorage = PdfFileSealStorage.FromBase64String(strReason.ToString());
+                                }
+                                catch
+                                {// another maker's seal: its /Reason is no seal data of this program
+                                }
+                                if (sealStorage != null)
+                                {
                                     info.FileSHA1 = sealStorage.FileSHA1;
                                     info.SealName = sealStorage.SealName;
                                     info.SealImgB64 = sealStorage.SealImgB64;
