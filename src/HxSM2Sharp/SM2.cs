@@ -23,7 +23,6 @@ namespace HxSM2Sharp
 
         private static readonly SM2 instance = new SM2();
 
-        public readonly BigInteger ecc_p;
         public readonly ECCurve ecc_curve;
         internal readonly ECDomainParameters ecc_bc_spec;
         internal readonly ECKeyPairGenerator ecc_key_pair_generator;
@@ -32,7 +31,6 @@ namespace HxSM2Sharp
         {
             X9ECParameters x9 = GMNamedCurves.GetByName("sm2p256v1");
             ecc_curve = x9.Curve;
-            ecc_p = ecc_curve.Field.Characteristic;
             ecc_bc_spec = new ECDomainParameters(x9);
             ecc_key_pair_generator = new ECKeyPairGenerator();
             ecc_key_pair_generator.Init(new ECKeyGenerationParameters(ecc_bc_spec, new SecureRandom()));
