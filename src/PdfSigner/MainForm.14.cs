@@ -75,10 +75,20 @@ namespace PdfSigner
                 return -1;
             }
             SignInfo info = NewSignInfo();
-            int iRet = PDFPreSign(info);
-            if (iRet != 0)
-                return iRet;
-            return PDFSign(inputFile, outputFile, info);
+            info.FileSHA1 = GetFileHashCode(inputFile, 0);
+            string strFileName = _strFileName;
+            _strFileName = inputFile;   // the server requests name the batch file
+            try
+            {
+                int iRet = PDFPreSign(info);
+                if (iRet != 0)
+                    return iRet;
+                return PDFSign(inputFile, outputFile, info);
+            }
+            finally
+            {
+                _strFileName = strFileName;
+            }
         }
 
         /// <summary>
@@ -91,7 +101,7 @@ namespace PdfSigner
             if (si.SealType == SealType.REMOTE)
             {
                 RemoteSealSignParamIn paramIn = new RemoteSealSignParamIn();
-                paramIn.m_strDigest = FileHashCodeB64;
+                paramIn.m_strDigest = si.FileSHA1;
                 paramIn.m_strFileName = UTF8FileNameOnlyB64;
                 paramIn.m_strSealId = si.SealId;
                 paramIn.m_strSignedContentId = "pdfremotesign";
@@ -356,10 +366,17 @@ namespace PdfSigner
             if (saveFileDialog.ShowDialog() != DialogResult.OK)
                 return;
             string strFileName = _strFileName;
+            int iSavedFileNo = _iSavedFileNo;
             _strFileName = saveFileDialog.FileName;
+            _iSavedFileNo = -1;     // SaveCurFile sets it only when the save works
             SaveCurFile();
             if (_iSavedFileNo != _iCurUseFileNo)
+            {
                 _strFileName = strFileName;
+                _iSavedFileNo = iSavedFileNo;
+            }
+            else
+                this.Text = _strSoftName + "---" + _strFileName;
         }
 
         private void tsbSign_Click(object sender, EventArgs e)
@@ -389,7 +406,8 @@ namespace PdfSigner
                 MessageBox.Show("请先在多页签章的印章上右击保存！", "提示");
                 return;
             }
-            GetNextUseFileName();
+            _iCurUseFileNo++;
+            SetUndoRedoStatus();
             if (_iUsingPdfLib == _UsingPdfLib.USE_PDFBOX_GS)
                 _strgsFileName = GetCurUseFileName();
             InitPdfSignList(GetCurUseFileName());

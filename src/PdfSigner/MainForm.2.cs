@@ -40,12 +40,12 @@ namespace PdfSigner
                 List<string> names = af.GetSignatureNames(0);
 
                 if (strSignName == "")
-                {//搜索最后一个签名，得到名称:p_strSignName
+                {//搜索最早的签名（删除它即删除其后全部签章），得到名称:p_strSignName
                     foreach (string name in names)
                     {
                         if (strSignName == "")
                             strSignName = name;
-                        if (af.GetRevision(strSignName) < af.GetRevision(name))
+                        if (af.GetRevision(strSignName) > af.GetRevision(name))
                             strSignName = name;
                     }
                 }
@@ -740,6 +740,9 @@ namespace PdfSigner
 
                                 // 新增
                                 info.SealId = af.GetSealID(strFieldName.ToString());
+                                PdfString strSignDate = pdfSigDict.GetAsString(PdfName.M);
+                                if (strSignDate != null)
+                                    info.SignDate = PdfDate.Decode(strSignDate.ToString());
                                 PdfString strReason = pdfSigDict.GetAsString(PdfName.Reason);
                                 try
                                 {// PDFSign stores the seal's kind and sign id in /Reason for SM2 seals too

@@ -377,8 +377,12 @@ namespace PdfSigner
                 iLocalPreDataIn.m_strSignature = "##";
                 iLocalPreDataIn.m_strSignedContentId = "pdflocalsign";
                 iLocalPreDataIn.m_strSignId = "#";
-                // This assumes CertBySelect was set earlier, either by local selection or by an
-                // earlier remote download. If it is null, this throws.
+                // CertBySelect may have been set earlier, by local selection or by an earlier remote
+                // download; with none held yet the user's certificate is taken here.
+                if (CertBySelect == null)
+                    GetCertByMySelf();
+                if (CertBySelect == null)
+                    return -1;
                 iLocalPreDataIn.m_strUserCert = System.Convert.ToBase64String(CertBySelect.RawData);
                 LocalSignedForPdfParamOut iLocalPreDataOut = new LocalSignedForPdfParamOut();
                 _iRet2 = SealService.ServiceCall("/tseal/external/localSignedForPdfAction.do", iLocalPreDataIn, iLocalPreDataOut);
@@ -684,6 +688,7 @@ namespace PdfSigner
                     tsbMoveToSpecPage.Enabled = true;
                     tsbRefreshPage.Enabled = true;
                     tsbSign.Enabled = true;
+                    tsbBatchSign.Enabled = true;
 
                     tsbVerify.Enabled = true;
                     tsbOpenFile.Enabled = false;

@@ -780,6 +780,7 @@ namespace PdfSigner
                 tsmiOpenFile.Enabled = true;
                 tsmiFileSaveAs.Enabled = false;
                 tsbSign.Enabled = false;
+                tsbBatchSign.Enabled = false;
                 tsbVerify.Enabled = false;
                 tsbCloseFile.Enabled = false;
                 tsbOpenFile.Enabled = true;

@@ -253,6 +253,7 @@ namespace PdfSigner
             tsbMoveToSpecPage.Enabled = true;
             tsbRefreshPage.Enabled = true;
             tsbSign.Enabled = true;
+            tsbBatchSign.Enabled = true;
             tsbVerify.Enabled = true;
             // Only one file can be open at a time. Opening is turned off until the file is closed.
             tsbOpenFile.Enabled = false;

@@ -119,8 +119,9 @@ namespace PdfSigner
                     container.SignerCert = certificate;
 
                     _ProgressForm.SetProgressPos("写入签名信息。。。。。", 60f);
+                    // A remote seal's key is the seal server's: it is signed there whatever the user's certificate route.
                     int nccert = GetCcert();
-                    if (nccert == 0)
+                    if (nccert == 0 || signinfo.SealType == SealType.REMOTE)
                     {
                         MakeSignature.SignDetached(sap, container, chain, null, null, tsc, 0, CryptoStandard.Cms);
                     }

@@ -442,11 +442,7 @@ namespace PdfSigner
         {
             get
             {
-                // With no backslash in the path LastIndexOf gives -1, so the whole string is
-                // returned as the name.
-                int iPos = _strFileName.LastIndexOf("\\");
-                string strName = _strFileName.Substring(iPos + 1);
-                return strName;
+                return Path.GetFileName(_strFileName);
             }
 
         }
@@ -563,8 +559,7 @@ namespace PdfSigner
         {
             Program.WriteLogFile("进入函数SetUndoRedoStatus:_iMaxUseFileNo=" + _iMaxUseFileNo.ToString() + ",_iCurUseFileNo" + _iCurUseFileNo.ToString(),Program.LogLevel.MoreDetailLog);
             // Redo is offered whenever a later step has been recorded than the one in use;
-            // _iMaxUseFileNo is only raised by GetNextUseFileName, so a new edit after undo keeps
-            // the old maximum.
+            // _iMaxUseFileNo is set by GetNextUseFileName, so a new edit after undo ends the range.
             if (_iMaxUseFileNo > _iCurUseFileNo)
                 tsbRedo.Enabled = true;
             else
@@ -649,10 +644,10 @@ namespace PdfSigner
         private string GetNextUseFileName()
         {
             Program.WriteLogFile("进入函数GetNextUseFileName:_iMaxUseFileNo=" + _iMaxUseFileNo.ToString(), Program.LogLevel.MoreDetailLog);
-            // Advancing also pushes the highest recorded step forward, so after undo then a new
-            // edit the redo range still counts steps whose copies may now hold different content.
+            // A new edit is the last step: after an undo it ends the redo range, whose copies it
+            // overwrites.
             _iCurUseFileNo++;
-            _iMaxUseFileNo = Math.Max(_iMaxUseFileNo, _iCurUseFileNo);
+            _iMaxUseFileNo = _iCurUseFileNo;
             string strPdfFileName = string.Format("{0}{1}.pdf", _strTmpPdfFile, _iCurUseFileNo % _iTmpFileNum);
             SetUndoRedoStatus();
             Program.WriteLogFile("退出函数GetNextUseFileName：返回值为：" + strPdfFileName +",_iMaxUseFileNo="+_iMaxUseFileNo.ToString(), Program.LogLevel.MoreDetailLog);

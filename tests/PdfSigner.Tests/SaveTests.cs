@@ -164,7 +164,7 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
-        public void UndoThenRedoReturnsToTheSameCopyAndSeals()
+        public void UndoThenRedoReturnsToTheSameCopyAndSealsUntilANewEdit()
         {
             MainForm form = OpenNew(Path.Combine(Bin, "save-undo.pdf"));
             try
@@ -174,7 +174,9 @@ namespace PdfSigner.Tests
                 string signedCopy = (string)Call(form, "GetCurUseFileName");
                 string[] seals = SealNames(form);
                 Assert.Equal(opened.Length + 1, seals.Length);
+                Sign(form, "S002");
 
+                Call(form, "tsbUndo_Click", null, EventArgs.Empty);
                 Call(form, "tsbUndo_Click", null, EventArgs.Empty);
                 Assert.NotEqual(signedCopy, (string)Call(form, "GetCurUseFileName"));
                 Assert.Equal(opened, SealNames(form));
@@ -183,6 +185,13 @@ namespace PdfSigner.Tests
                 Call(form, "tsbRedo_Click", null, EventArgs.Empty);
                 Assert.Equal(signedCopy, (string)Call(form, "GetCurUseFileName"));
                 Assert.Equal(seals, SealNames(form));
+                Assert.True(Field<ToolStripButton>(form, "tsbRedo").Enabled);
+
+                // a new edit after an undo ends the redo range
+                Call(form, "tsbUndo_Click", null, EventArgs.Empty);
+                Sign(form, "S003");
+                Assert.False(Field<ToolStripButton>(form, "tsbRedo").Enabled);
+                Assert.Equal(seals.Length, SealNames(form).Length);
             }
             finally
             {
@@ -191,18 +200,56 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
-        public void RemoveSignTakesOffTheLastSealOnly()
+        public void DeleteAllSealsLeavesNone()
         {
-            MainForm form = OpenNew(Path.Combine(Bin, "save-remove-last.pdf"));
+            MainForm form = OpenNew(Path.Combine(Bin, "save-remove-all.pdf"));
             try
             {
-                string[] opened = SealNames(form);
                 Sign(form, "S002");
-                Assert.Empty(Answering(DialogResult.No, () => Call(form, "removeSignToolStripMenuItem_Click", null, EventArgs.Empty)));
-                Assert.Equal(opened, SealNames(form));
+                Assert.Equal(2, SealNames(form).Length);
+                Answering(DialogResult.Yes, () => Call(form, "tsmiDelAllSeal_Click", null, EventArgs.Empty));
+                Assert.Empty(SealNames(form));
+                using (PdfReader r = new PdfReader((string)Call(form, "GetCurUseFileName")))
+                    Assert.Empty(r.AcroFields.GetSignatureNames());
             }
             finally
             {
+                form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void FailedSaveAsKeepsTheOpenFileAndAGoodOneNamesTheNewFile()
+        {
+            string pdf = Path.Combine(Bin, "save-as.pdf");
+            MainForm form = OpenNew(pdf);
+            SaveFileDialog dialog = Field<SaveFileDialog>(form, "saveFileDialog");
+            string target = null;
+            // the file dialog is answered with target as the user would type it
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            Timer answer = AnswerForms(f =>
+            {
+                if (f.GetType().Name != "DialogForm" || target == null)
+                    return;
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(dialog)).Text = target;
+                ((Button)typeof(FileDialog).GetField("openSaveButton", flags).GetValue(dialog)).PerformClick();
+                target = null;
+            });
+            try
+            {
+                target = Path.Combine(Bin, "no-such-folder", "x.pdf");
+                Assert.NotEmpty(Answering(DialogResult.OK, () => Call(form, "tsmiFileSaveAs_Click", null, EventArgs.Empty)));
+                Assert.Equal(pdf, Field<string>(form, "_strFileName"));
+
+                string saved = Path.Combine(Bin, "save-as-copy.pdf");
+                target = saved;
+                Assert.Empty(Answering(DialogResult.OK, () => Call(form, "tsmiFileSaveAs_Click", null, EventArgs.Empty)));
+                Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(saved));
+                Assert.EndsWith(saved, form.Text);
+            }
+            finally
+            {
+                answer.Dispose();
                 form.Dispose();
             }
         }

@@ -109,14 +109,25 @@ namespace PdfSigner.Tests
             }
         }
 
+        /// <summary>Ccert as SelectLogin saves it: the program reads it from the config file.</summary>
+        internal static void SetCcert(string value)
+        {
+            System.Configuration.Configuration c = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None);
+            c.AppSettings.Settings["Ccert"].Value = value;
+            c.Save();
+        }
+
         [Fact]
-        public void RemoteSealIsSignedByTheServerAndVerifies()
+        public void RemoteSealIsSignedByTheServerAndVerifiesWithTheCloudCertificateRouteToo()
         {
             // the OES stand-in has no key for the remote seal's certificate and asks the seal server to sign
             Environment.SetEnvironmentVariable("HXOES_REMOTE_URL", "http://127.0.0.1:18080/oes/remoteSign");
             MainForm form = OpenForSigning(MakePdf("sign-remote.pdf"));
+            // a remote seal is never sent to the phone: a QR code shown fails the test instead of hanging it
+            Timer noPhone = AnswerForms(f => { if (f is MakeSignatureForm) f.Close(); });
             try
             {
+                SetCcert("1");
                 Set(form, "CertBySelect", new X509Certificate2(File.ReadAllBytes(Path.Combine(Data, "certs", "seal-S002.cer"))));
                 Set(form, "m_strSealId", "S002");
                 Set(form, "m_strSealName", "测试公司合同专用章");
@@ -128,6 +139,8 @@ namespace PdfSigner.Tests
             }
             finally
             {
+                SetCcert("0");
+                noPhone.Dispose();
                 form.Close();
             }
         }
@@ -135,8 +148,6 @@ namespace PdfSigner.Tests
         [Fact]
         public void CloudCertificateLoginAndQrSignatureVerify()
         {
-            // Ccert as SelectLogin saves it: the program reads it from the config file
-            Action<string> setting = v => { System.Configuration.Configuration c = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.None); c.AppSettings.Settings["Ccert"].Value = v; c.Save(); };
             MainForm form = OpenForSigning(MakePdf("sign-cloud.pdf"));
             // the phone: scans each QR code ShowPicture and MakeSignatureForm show and signs with zhangsan's cloud certificate
             ArrayList scanned = new ArrayList();
@@ -156,7 +167,7 @@ namespace PdfSigner.Tests
             });
             try
             {
-                setting("1");
+                SetCcert("1");
                 Set(form, "m_iIsUkey", 0);
                 Set(form, "CertBySelect", null);
                 Call(form, "GetCertByMySelf");
@@ -168,8 +179,32 @@ namespace PdfSigner.Tests
             }
             finally
             {
-                setting("0");
+                SetCcert("0");
                 phone.Dispose();
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void BatchSignedFilesCarryTheirOwnHash()
+        {
+            MainForm form = OpenForSigning(MakePdf("sign-batch-open.pdf"));
+            try
+            {
+                foreach (string text in new[] { "first", "second" })
+                {
+                    string input = MakePdf("sign-batch-" + text + ".pdf"), output = input + ".signed.pdf";
+                    File.AppendAllText(input, "%" + text + "\n");
+                    Assert.Equal(0, form.BatchSignOneFile("", input, output));
+                    using (PdfReader r = new PdfReader(output))
+                    {
+                        string reason = r.AcroFields.GetSignatureDictionary(r.AcroFields.GetSignatureNames()[0]).GetAsString(PdfName.Reason).ToString();
+                        Assert.Equal(Call(form, "GetFileHashCode", input, 0), PdfFileSealStorage.FromBase64String(reason).FileSHA1);
+                    }
+                }
+            }
+            finally
+            {
                 form.Close();
             }
         }
