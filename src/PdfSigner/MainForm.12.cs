@@ -628,6 +628,7 @@ namespace PdfSigner
             this.tstbMovePageNo.Font = new global::System.Drawing.Font("Microsoft YaHei UI", 10.5f);
             this.tstbMovePageNo.Name = "tstbMovePageNo";
             this.tstbMovePageNo.Size = new global::System.Drawing.Size(43, 38);
+            this.tstbMovePageNo.TextBox.MinimumSize = new global::System.Drawing.Size(43, 0);
             this.tstbMovePageNo.TextBoxTextAlign = global::System.Windows.Forms.HorizontalAlignment.Right;
             this.tstbMovePageNo.KeyPress += new global::System.Windows.Forms.KeyPressEventHandler(this.tstbMovePageNo_KeyPress);
 
