@@ -60,7 +60,8 @@ namespace QAlbum
             get { return m_PictureBox.Image; }
             set
             {
-                m_PictureBox.Image = value;
+                // A 32-bpp copy: Mono paints no 24-bit image drawn at exactly 1:1 (100 %).
+                m_PictureBox.Image = value == null ? null : new Bitmap(value);
                 m_SizeMode = PictureBoxSizeMode.Zoom;
                 LayoutPicture();
             }
