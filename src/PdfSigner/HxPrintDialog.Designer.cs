@@ -74,7 +74,6 @@ namespace PdfSigner
             this.nudCopies.Name = "nudCopies";
             this.nudCopies.Size = new System.Drawing.Size(56, 21);
             this.nudCopies.TabIndex = 3;
-            this.nudCopies.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.nudCopies.Value = new decimal(new int[] {
             1,
             0,
