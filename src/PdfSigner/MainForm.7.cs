@@ -444,10 +444,10 @@ namespace PdfSigner
                 _ProgressForm.SetProgressPos("搜索签章信息[" + k.ToString()+ "]。。。。。", 20+k*(40/ names.Count));
                 Application.DoEvents();
                 PdfDictionary d2 = acr.GetSignatureDictionary(names[k].ToString(),0);
-                PdfPkcs7 pk = acr.VerifySignature(names[k].ToString());
                 // The signature Reason holds a Base64 seal description, and it decides whether
-                // this seal gets replaced.
-                PdfFileSealStorage fileWithSeal = PdfFileSealStorage.FromBase64String(pk.Reason);
+                // this seal gets replaced. It is read from the signature dictionary, which SM2
+                // seals and PKCS#7 ones both have.
+                PdfFileSealStorage fileWithSeal = PdfFileSealStorage.FromBase64String(d2.GetAsString(PdfName.Reason).ToString());
                 // QR code seals, QFSEAL seals and seals not marked protected are printed as they
                 // are.
                 if (fileWithSeal.SealSignType == SealSignType.QRCODE || !fileWithSeal.IsSealProtected || fileWithSeal.SealSignType == SealSignType.QFSEAL)

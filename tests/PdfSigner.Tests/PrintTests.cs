@@ -99,15 +99,6 @@ namespace PdfSigner.Tests
             }
         }
 
-        // One protected seal S001 over the whole of a one-page PDF, signed through MakeSignature.
-        private static string MakeSealedPdf()
-        {
-            string plain = MakePdf(1);
-            string signedPdf = plain.Replace(".pdf", "-sealed.pdf");
-            SaveTests.SignFile(plain, signedPdf, new PdfFileSealStorage() { SealId = "S001", FileSHA1 = Convert.ToBase64String(Guid.NewGuid().ToByteArray()), IsSealProtected = true }, new Rectangle(100, 500, 219, 619));
-            return signedPdf;
-        }
-
         private static int PageImages(PdfReader reader)
         {
             PdfDictionary xobjects = reader.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject);
@@ -118,9 +109,17 @@ namespace PdfSigner.Tests
         public void ProtectedSealImagesAreSwappedOnlyAfterAuthorisation()
         {
             SetAppSetting("SealProtected", "1");
-            MainForm form = StartMainForm(MakeSealedPdf());
+            // the placeholder beside the program, as in an install (the test host's folder stands for the program's)
+            File.Copy(Path.Combine(Bin, "sealprotected.png"), Path.Combine(Application.StartupPath, "sealprotected.png"), true);
+            MainForm form = StartMainForm(MakePdf(1));
             try
             {
+                // seal S001 signed through the program's own SM2 path, as a protected seal
+                SignTests.ChooseSeal(form);
+                using (AnswerForms(f => { if (f.Text == "证书选择") f.AcceptButton.PerformClick(); }))
+                    Assert.Equal(0, SignTests.Sign(form));
+                string signed = (string)Call(form, "GetCurUseFileName");
+                byte[] signedBytes = File.ReadAllBytes(signed);
                 string tmpPrint = Field<string>(form, "m_strTmpPrintFile");
                 List<string> messages = new List<string>();
                 using (AnswerDialogs(null, () => false, messages))
@@ -144,6 +143,7 @@ namespace PdfSigner.Tests
                 Assert.NotEqual(0, images);
                 Assert.False(File.Exists(tmpPrint));
                 Assert.Empty(messages);
+                Assert.Equal(signedBytes, File.ReadAllBytes(signed));
             }
             finally
             {
