@@ -23,11 +23,12 @@ namespace PdfSigner
 
             _ProgressForm.Show();
             _ProgressForm.SetProgressPos("开始签章。。。。。", 10f);
-            int iRet = PDFSign(GetCurUseFileName(), GetNextUseFileName(), info);
+            int iRet = info == null ? -1 : PDFSign(GetCurUseFileName(), GetNextUseFileName(), info);
             if (iRet != 0)
             {
                 Program.WriteLogFile("签章失败:ret=" + iRet.ToString(), Program.LogLevel.SimpleLog);
-                Undo();
+                if (info != null)
+                    Undo();
             }
             else
             {
@@ -41,10 +42,15 @@ namespace PdfSigner
         }
 
         /// <summary>
-        /// The chosen seal at the clicked place, signed with the chosen certificate.
+        /// The chosen seal at the clicked place, signed with the chosen certificate (taken now when
+        /// none is held yet); null when there is still none.
         /// </summary>
         private SignInfo NewSignInfo()
         {
+            if (CertBySelect == null)
+                GetCertByMySelf();
+            if (CertBySelect == null)
+                return null;
             SignInfo info = new SignInfo();
             info.SealArea = _rectImgSignArea;
             info.SAPRect = _rectSignArea;
