@@ -380,6 +380,7 @@ namespace PdfSigner
             {
                 _strFileName = strFileName;
                 _iSavedFileNo = iSavedFileNo;
+                SetFileSaveBtnState();
             }
             else
                 this.Text = _strSoftName + "---" + _strFileName;

@@ -115,6 +115,14 @@ namespace QAlbum
             LayoutPicture();
         }
 
+        // Mono keeps the scroll offset while the control is hidden and, when it shows again,
+        // moves the picture by that offset as it scrolls back to the top; lay it out again.
+        protected override void OnVisibleChanged(EventArgs e)
+        {
+            base.OnVisibleChanged(e);
+            LayoutPicture();
+        }
+
         private void LayoutPicture()
         {
             Image img = m_PictureBox.Image;

@@ -240,8 +240,10 @@ namespace PdfSigner.Tests
                 target = Path.Combine(Bin, "no-such-folder", "x.pdf");
                 Assert.NotEmpty(Answering(DialogResult.OK, () => Call(form, "tsmiFileSaveAs_Click", null, EventArgs.Empty)));
                 Assert.Equal(pdf, Field<string>(form, "_strFileName"));
+                Assert.False(Field<ToolStripButton>(form, "tsbSaveFile").Enabled);
 
                 string saved = Path.Combine(Bin, "save-as-copy.pdf");
+                File.Delete(saved);     // a rerun's dialog would ask to replace it
                 target = saved;
                 Assert.Empty(Answering(DialogResult.OK, () => Call(form, "tsmiFileSaveAs_Click", null, EventArgs.Empty)));
                 Assert.Equal(File.ReadAllBytes(pdf), File.ReadAllBytes(saved));
