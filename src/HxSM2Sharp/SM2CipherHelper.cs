@@ -98,7 +98,10 @@ namespace HxSM2Sharp
             cipher.Init_dec(userD, c1);
             cipher.Decrypt(sourceData);
 
-            cipher.Dofinal(c3);
+            byte[] checkC3 = new byte[32];
+            cipher.Dofinal(checkC3);
+            if (!Org.BouncyCastle.Utilities.Arrays.ConstantTimeAreEqual(checkC3, c3))
+                throw new Org.BouncyCastle.Crypto.InvalidCipherTextException("SM2 C3 mismatch");
 
             return sourceData;
         }
@@ -127,7 +130,10 @@ namespace HxSM2Sharp
             cipher.Init_dec(userD, c1P);
             cipher.Decrypt(sourceData);
 
-            cipher.Dofinal(c3);
+            byte[] checkC3 = new byte[32];
+            cipher.Dofinal(checkC3);
+            if (!Org.BouncyCastle.Utilities.Arrays.ConstantTimeAreEqual(checkC3, c3))
+                throw new Org.BouncyCastle.Crypto.InvalidCipherTextException("SM2 C3 mismatch");
 
             return sourceData;
         }

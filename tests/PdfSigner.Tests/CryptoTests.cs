@@ -77,6 +77,13 @@ namespace PdfSigner.Tests
             engine.Init(true, new ParametersWithRandom(kp.Public, new SecureRandom()));
             byte[] c = engine.ProcessBlock(plain, 0, plain.Length);
             Assert.Equal(plain, SM2CipherHelper.Decrypt(priv, Hex.ToHexString(c)));
+
+            // a changed C2 byte no longer matches C3, in either format
+            c[70] ^= 1;
+            Assert.Throws<InvalidCipherTextException>(() => SM2CipherHelper.Decrypt(priv, Hex.ToHexString(c)));
+            SM2Cipher der = new SM2Cipher((DerSequence)Asn1Object.FromByteArray(Convert.FromBase64String(SM2CipherHelper.SMFormat_enc(pub, plain))));
+            der.CipherText[0] ^= 1;
+            Assert.Throws<InvalidCipherTextException>(() => SM2CipherHelper.SMFormat_dec(priv, Convert.ToBase64String(der.GetEncoded())));
         }
 
         [Fact]
