@@ -18,9 +18,11 @@ using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
 using Xunit;
 using MakeSignature = pdfsigner::iTextSharp.text.pdf.security.MakeSignature;
+using static PdfSigner.Tests.StartTests;
 
 namespace PdfSigner.Tests
 {
+    [Collection("MainForm")]
     public class PdfLayerTests
     {
         internal class RsaSignature : IExternalSignature
@@ -130,6 +132,29 @@ namespace PdfSigner.Tests
             int size;
             Assert.False(af.GetTimestamp("Seal1", ref buf, out size));
             Assert.Equal(12, PdfReader.GetStreamBytes((PrStream)new HxSignatureDataExtractor().ExtractImage(af, "Seal1").GetDictionary()).Length);
+        }
+
+        [Fact]
+        public void MobileSigningStopsWhenTheSealModuleFails()
+        {
+            // no time stamp answers there, so the seal module fails and the phone's QR dialog must not open
+            Org.BouncyCastle.X509.X509Certificate cert = new X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(SignTests.Data, "certs", "user-zhangsan.cer")));
+            PdfSignatureAppearance sap = PdfStamper.CreateSignature(new PdfReader(MakePdf()), new MemoryStream(), '\0').SignatureAppearance;
+            sap.SetVisibleSignature(new Rectangle(100, 100, 200, 200), 1, "Seal1");
+            HxPdfSignature container = new HxPdfSignature { SealStorage = new PdfFileSealStorage { SealId = "S001" } };
+            List<string> shown = new List<string>();
+            System.Windows.Forms.Timer answer = AnswerForms(f => { shown.Add(MessageText(f) ?? f.GetType().Name); f.Close(); });
+            try
+            {
+                Assert.Null(MakeSignature.SignDetached(sap, container, new[] { cert }, null, null,
+                    new pdfsigner::iTextSharp.text.pdf.security.TSAClientBouncyCastle("http://127.0.0.1:18080/no-tsa", "", ""), 0, CryptoStandard.Cms, "app", "sn", "secret"));
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+            Assert.Contains("签章失败，请重试", shown);
+            Assert.DoesNotContain("MakeSignatureForm", shown);
         }
 
         [Fact]

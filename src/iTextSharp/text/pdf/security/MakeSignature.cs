@@ -593,12 +593,11 @@ namespace iTextSharp.text.pdf.security
                                                     ref iMlen,
                                                     SignatureHash,
                                                     ref iHashLen);
-                // Unlike the USB-key path, this failure does not return. The confirmation dialog
-                // below still opens with whatever is in pSignature.
                 if (iRetVal != 0)
                 {
                     Program.WriteLogFile("移动证书签章OES_Sign_Mobile_cert失败，返回值 == " + iRetVal.ToString(), Program.LogLevel.SimpleLog);
                     MessageBox.Show("签章失败，请重试", "聚安PDF签章");
+                    return null;
                 }
 
                 MakeSignatureForm hxFormObj = new MakeSignatureForm(appid, screct, CertSn, pSignature, iMlen);
@@ -628,6 +627,12 @@ namespace iTextSharp.text.pdf.security
                                                 iMlen,
                                                 paddedSigJson,
                                                 ref iRealLen);
+                if (iRetVal != 0)
+                {
+                    Program.WriteLogFile("移动证书签章OES_Create_SES_SIGNATURE_byTbs失败，返回值 == " + iRetVal.ToString(), Program.LogLevel.SimpleLog);
+                    MessageBox.Show("签章失败，请重试", "聚安PDF签章");
+                    return null;
+                }
 
                 signdata = TbsHashData;//保存摘要值，用于验签
             }
