@@ -975,6 +975,7 @@ namespace SealServer
             try
             {
                 VerifyTimeStamp p = (VerifyTimeStamp)JsonConvert.DeserializeObject(json, typeof(VerifyTimeStamp));
+                HxPdfSignLib.HxUtil.PropertiesCopy(this, p);
                 return 0;
             }
             catch

@@ -124,17 +124,15 @@ namespace SealServer
         /// </summary>
         /// <param name="json">JSON 文本串</param>
         /// <returns>反序列化后的会话对象</returns>
-        public static InfoVerifyIn FromJsonString(String json)
+        public static verifySesSignatureIn FromJsonString(String json)
         {
-            // Returns an InfoVerifyIn rather than this type, so it cannot read back what
-            // ToJsonString wrote.
             try
             {
-                return (InfoVerifyIn)JsonConvert.DeserializeObject(json, typeof(InfoVerifyIn));
+                return (verifySesSignatureIn)JsonConvert.DeserializeObject(json, typeof(verifySesSignatureIn));
             }
             catch
             {
-                return new InfoVerifyIn();
+                return new verifySesSignatureIn();
             }
         }
         #endregion
@@ -145,12 +143,9 @@ namespace SealServer
     /// </summary>
     public class verifySesSignatureOut : IParamOutJson
     {
-        /// <summary>
-        /// The members are private, so Json.NET's default settings neither read nor write them.
-        /// </summary>
-        private String signatureName { get; set; }
-        private String code { get; set; }
-        private String message { get; set; }
+        public String signatureName { get; set; }
+        public String code { get; set; }
+        public String message { get; set; }
 
         #region 序列化反序列化
         /// <summary>
@@ -159,8 +154,6 @@ namespace SealServer
         /// <returns>序列化后的 JSON 文本串</returns>
         public String ToJsonString()
         {
-            // Because every member is private, this gives an empty JSON object under default
-            // settings.
             return Newtonsoft.Json.JsonConvert.SerializeObject(this);
         }
 
@@ -173,7 +166,6 @@ namespace SealServer
         {
             try
             {
-                // Parsing succeeds but fills nothing, so 0 here does not mean any result was read.
                 verifySesSignatureOut verifySesSignature = (verifySesSignatureOut)JsonConvert.DeserializeObject(json, typeof(verifySesSignatureOut));
                 HxUtil.PropertiesCopy(this, verifySesSignature);
                 return 0;

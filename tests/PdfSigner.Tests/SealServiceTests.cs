@@ -162,6 +162,16 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
+        public void VerifyResultIsReadFromItsJson()
+        {
+            verifySesSignatureOut result = new verifySesSignatureOut();
+            Assert.Equal(0, result.FromJsonString("{\"signatureName\":\"Seal1\",\"code\":\"00000\",\"message\":\"ok\"}"));
+            JObject back = JObject.Parse(result.ToJsonString());
+            Assert.Equal("00000", (string)back["code"]);
+            Assert.Equal("Seal1", (string)back["signatureName"]);
+        }
+
+        [Fact]
         public void ServerErrorAndBusinessErrorAndNoServer()
         {
             CSealService service = new CSealService(_base);
