@@ -35,10 +35,10 @@ namespace HxOES
       byte[] puchTbsData, Int32 iTbsDataLen,
        byte[] puchSesSignValue, ref Int32 piSesSignLen);
         /// <summary>
-        /// Overload with the same entry point but a different parameter list. The native export
-        /// takes only one layout.
+        /// The native OES_Sign_Mobile_cert takes only the fourteen-argument layout above; this
+        /// four-argument form has the layout of OES_Create_SES_SIGNATURE and binds to that export.
         /// </summary>
-        [DllImport("oes.dll")]
+        [DllImport("oes.dll", EntryPoint = "OES_Create_SES_SIGNATURE")]
         public static extern uint OES_Sign_Mobile_cert(
        byte[] puchSignData, Int32 iSignDataLen,
       byte[] puchSesSignValue, ref Int32 piSesSignLen);

@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace HxOfdSign
 {
@@ -17,7 +18,7 @@ namespace HxOfdSign
         public static extern int hx_ofd_GetPageSizeLength(); //ињФеЫЮPageSizeжХ∞жНЃзЪДйХњеЇ¶
 
         [DllImport("OfdSign.dll")]
-        public static extern int hx_ofd_GetPageSizeData(string strPageSizeData); //иОЈеПЦpagesizeеЖЕеЃє
+        public static extern int hx_ofd_GetPageSizeData(StringBuilder strPageSizeData); //иОЈеПЦpagesizeеЖЕеЃє
 
         [DllImport("OfdSign.dll")]
         public static extern int hx_ofd_Sign(string strSignedOfdFile, string strSignData);

@@ -379,13 +379,14 @@ namespace HxSignSeal
             v.Add(picture);
 
             Asn1EncodableVector e = new Asn1EncodableVector();
-            for (int i = 0; i < extDatas.Count; i++)
+            for (int i = 0; extDatas != null && i < extDatas.Count; i++)
             {
                 e.Add(extDatas[i]);
             }
 
             DerSequence esigs = new DerSequence(e);
-            v.Add(esigs);
+            if (extDatas != null)
+                v.Add(esigs);
 
             return new DerSequence(v);
         }
