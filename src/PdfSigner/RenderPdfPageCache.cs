@@ -69,7 +69,9 @@ namespace PdfSigner
 
         public void UpdateCache(string p_strInputFile, int p_iPageNo)
         {
-            Directory.Delete(RENDER_CACHE_PATH, true);
+            _PdfFilePath = p_strInputFile;
+            if (Directory.Exists(RENDER_CACHE_PATH))
+                Directory.Delete(RENDER_CACHE_PATH, true);
             Directory.CreateDirectory(RENDER_CACHE_PATH);
 
         }
