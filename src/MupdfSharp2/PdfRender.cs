@@ -217,7 +217,7 @@ namespace MupdfSharp2
 
             string fileNameWithoutExt=Path.GetFileNameWithoutExtension(fileName);
             string direct=Path.GetDirectoryName(fileName);
-            if(!Directory.Exists(direct)) Directory.CreateDirectory(direct);
+            if(direct.Length>0 && !Directory.Exists(direct)) Directory.CreateDirectory(direct);
             direct=Path.Combine(direct,fileNameWithoutExt);
             if(!Directory.Exists(direct)) Directory.CreateDirectory(direct);
 			// 渲染每个页面
@@ -285,6 +285,9 @@ namespace MupdfSharp2
                 //检查输出页数是否超过了总页数
                 if (nPageNo >= pageCount || nPageNo < 0)
                 {
+                    NativeMethods.CloseDocument(document);
+                    NativeMethods.CloseStream(pdfStream);
+                    NativeMethods.FreeContext(context);
                     return false;
                 }
 
@@ -299,6 +302,7 @@ namespace MupdfSharp2
                     NativeMethods.CloseDocument(document);
                     NativeMethods.CloseStream(pdfStream);
                     NativeMethods.FreeContext(context);
+                    page = document = pdfStream = context = IntPtr.Zero;
                     NativeMethods1.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile),Encoding.UTF8.GetBytes(outputImagefile),pageno-1, 100, 0);
                     return true;
                 }
@@ -309,6 +313,7 @@ namespace MupdfSharp2
                     NativeMethods.CloseDocument(document);
                     NativeMethods.CloseStream(pdfStream);
                     NativeMethods.FreeContext(context);
+                    page = document = pdfStream = context = IntPtr.Zero;
                     NativeMethods1.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile), Encoding.UTF8.GetBytes(outputImagefile), pageno - 1, 100, 0);
                     return true;
                 }
