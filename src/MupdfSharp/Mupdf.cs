@@ -96,17 +96,20 @@ namespace MupdfSharp
            int iWaiting = 50;
            while (true)
            {
-               MupdfFileInfo rpi = m_ltRenderQueue.Find(delegate(MupdfFileInfo item)
+               lock (_syncObj)
                {
-                   if (item.pageno == p_iPageNo)
-                       return true;
-                   else
-                    return false;
-               });
-               if (rpi != null)
-               {
-                   if (rpi.renderflag == RenderPageState.RenderOk)
-                       return rpi.png;
+                   MupdfFileInfo rpi = m_ltRenderQueue.Find(delegate(MupdfFileInfo item)
+                   {
+                       if (item.pageno == p_iPageNo)
+                           return true;
+                       else
+                        return false;
+                   });
+                   if (rpi != null)
+                   {
+                       if (rpi.renderflag == RenderPageState.RenderOk)
+                           return rpi.png;
+                   }
                }
                Thread.Sleep(200);
                // Rewritten on every try so the background loop keeps centring its window on the
@@ -268,7 +271,7 @@ namespace MupdfSharp
        {
            if (!File.Exists(mfi.filename))
                return false;
-           if (mfi.doc!=IntPtr.Zero)
+           if (mfi.doc!=IntPtr.Zero || mfi.stm!=IntPtr.Zero)
                CloseFile(mfi);
             if (mfi.ctx == IntPtr.Zero)
             {
@@ -317,20 +320,26 @@ namespace MupdfSharp
        private void ClearRenderCacheList(List<MupdfFileInfo> lt)
        {
            Program.WriteLogFile("ClearRenderCacheList", Program.LogLevel.SimpleLog);
-           foreach (MupdfFileInfo f in lt)
+           lock (_syncObj)
            {
-              if( f.png!=null)
-                   f.png.Dispose();
+               foreach (MupdfFileInfo f in lt)
+               {
+                  if( f.png!=null)
+                       f.png.Dispose();
+               }
+               lt.Clear();
            }
-           lt.Clear();
        }
        private void RemoveFromRenderCacheList(List<MupdfFileInfo> lt, MupdfFileInfo mfi)
        {
            Program.WriteLogFile("pageno="+mfi.pageno.ToString(), Program.LogLevel.SimpleLog);
            
-           lt.Remove(mfi);
-           if (mfi.png != null)
-               mfi.png.Dispose();
+           lock (_syncObj)
+           {
+               lt.Remove(mfi);
+               if (mfi.png != null)
+                   mfi.png.Dispose();
+           }
        }
        /// <summary>
        /// 渲染管理线程
@@ -512,7 +521,8 @@ namespace MupdfSharp
                        // queued. Readers therefore only see entries whose render call has already
                        // returned.
                        RenderThread(rpistart);
-                       m_ltRenderQueue.Add(rpistart);                       
+                       lock (_syncObj)
+                           m_ltRenderQueue.Add(rpistart);                       
                        Application.DoEvents();
                        break;
                    }
@@ -565,12 +575,14 @@ namespace MupdfSharp
                Mupdf.NativeMethods.BoundPage(rendreq.doc, page, ref pageBound);
                string strImageTempFile = RENDER_CACHE_PATH +"\\"+rendreq.pageno.ToString() +".png";
                    rendreq.png = RenderPage(rendreq.ctx, rendreq.doc, page, pageBound, 300, 300);
+                   rendreq.png.Save(Path.GetFullPath(strImageTempFile));
                    Mupdf.NativeMethods.FreePage(rendreq.doc, page);
                    rendreq.renderflag = RenderPageState.RenderOk;
            }
            catch (Exception ex)
            {
                Program.WriteLogFile("异常：" + ex.Message, Program.LogLevel.SimpleLog); 
+               ((MupdfFileInfo)p_renderrequest).renderflag = RenderPageState.RenderFailed;
            }
            finally
            {             
@@ -597,6 +609,9 @@ namespace MupdfSharp
            if (n>=pageCount ||n<0)
            {
                Program.WriteLogFile("页码超出范围:pageno=" + pageno.ToString(), Program.LogLevel.SimpleLog);
+               Mupdf.NativeMethods.CloseDocument(doc);
+               Mupdf.NativeMethods.CloseStream(stm);
+               Mupdf.NativeMethods.FreeContext(context);
                return false;
            }
            {
