@@ -1,7 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Xunit;
@@ -114,6 +117,95 @@ namespace PdfSigner.Tests
                 Assert.Equal(833, bmp.Height);
                 AssertBoxAt300Dpi(bmp);
             }
+            Directory.Delete(dir, true);
+        }
+
+        // A name with no folder part is relative to the working folder; the pages go beside it.
+        [Fact]
+        public void BeginRenderTakesAFileNameWithoutFolder()
+        {
+            string name = "begin" + Guid.NewGuid().ToString("N");
+            MakePdf(name + ".pdf", 300, 200);
+            try
+            {
+                Assert.Equal(2, MupdfSharp2.PdfRender.BeginRender(name + ".pdf", new SizeF(600, 400)).Count);
+                Assert.True(File.Exists(Path.Combine(name, "2.png")));
+            }
+            finally
+            {
+                File.Delete(name + ".pdf");
+                if (Directory.Exists(name)) Directory.Delete(name, true);
+            }
+        }
+
+        // On a first run there is no rcache folder yet; UpdateCache starts it for the new file.
+        [Fact]
+        public void UpdateCacheStartsAnEmptyCacheForTheNewFile()
+        {
+            string cache = Path.Combine(Application.StartupPath, "rcache");
+            if (Directory.Exists(cache)) Directory.Delete(cache, true);
+            Type t = typeof(MainForm).Assembly.GetType("PdfSigner.RenderPdfPageCache");
+            object c = Activator.CreateInstance(t, "a.pdf", 2);
+            StartTests.Call(c, "UpdateCache", "b.pdf", 1);
+            Assert.True(Directory.Exists(cache));
+            Assert.Equal("b.pdf", t.GetProperty("PdfFilePath").GetValue(c));
+        }
+
+        // The background render cache writes rcache\N.png for the page whose path is asked for.
+        [Fact]
+        public void RenderCacheGivesThePathOfARenderedPage()
+        {
+            string dir = NewDir();
+            string pdf = Path.Combine(dir, "two.pdf");
+            MakePdf(pdf, 300, 200);
+            MupdfSharp.Mupdf m = new MupdfSharp.Mupdf();
+            m.StartRenderCache();
+            try
+            {
+                m.PutFileToRenderCache(pdf);
+                m.EnableCacheRender = true;
+                string png = m.GetPageImagePathFromRenderCache(2);
+                Assert.EndsWith("2.png", png);
+                Assert.True(File.Exists(png));
+            }
+            finally
+            {
+                m.CloseRenderCache();
+            }
+            Directory.Delete(dir, true);
+        }
+
+        // A page that cannot be rendered is marked failed, so the cache renders it again.
+        [Fact]
+        public void RenderCacheMarksAPageThatFailsToRender()
+        {
+            string dir = NewDir();
+            MupdfSharp.MupdfFileInfo mfi = new MupdfSharp.MupdfFileInfo { filename = Path.Combine(dir, "two.pdf") };
+            MakePdf(mfi.filename, 300, 200);
+            MupdfSharp.Mupdf m = new MupdfSharp.Mupdf();
+            Assert.True((bool)StartTests.Call(m, "OpenByFileInfo", mfi));
+            mfi.pageno = 3;
+            StartTests.Call(m, "RenderThread", mfi);
+            Assert.Equal(MupdfSharp.RenderPageState.RenderFailed, mfi.renderflag);
+            StartTests.Call(m, "CloseFile", mfi);
+            Directory.Delete(dir, true);
+        }
+
+        // A file that opens but is no PDF is tried again on every pass of the render cache; each
+        // try keeps only one stream on it.
+        [Fact]
+        public void RenderCacheRetryClosesTheStreamOfTheFailedTry()
+        {
+            string dir = NewDir();
+            MupdfSharp.MupdfFileInfo mfi = new MupdfSharp.MupdfFileInfo { filename = Path.Combine(dir, "text.pdf") };
+            File.WriteAllText(mfi.filename, "no pdf");
+            MupdfSharp.Mupdf m = new MupdfSharp.Mupdf();
+            Assert.False((bool)StartTests.Call(m, "OpenByFileInfo", mfi));
+            Assert.False((bool)StartTests.Call(m, "OpenByFileInfo", mfi));
+            ProcessStartInfo psi = new ProcessStartInfo("ls", "-l /proc/" + Process.GetCurrentProcess().Id + "/fd") { UseShellExecute = false, RedirectStandardOutput = true };
+            string fds = Process.Start(psi).StandardOutput.ReadToEnd();
+            Assert.Equal(1, fds.Split('\n').Count(l => l.EndsWith(mfi.filename)));
+            StartTests.Call(m, "CloseFile", mfi);
             Directory.Delete(dir, true);
         }
     }
