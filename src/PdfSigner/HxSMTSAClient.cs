@@ -239,7 +239,7 @@ namespace PdfSigner
                     return STF_TS_INVALID_ALG;
             }
             IDigest md = DigestUtilities.GetDigest(hashName);
-            md.BlockUpdate(pucInData, 0, pucInData.Length);
+            md.BlockUpdate(pucInData, 0, (int)uiInDataLength);
             byte[] messageDigest = new byte[md.GetDigestSize()];
             md.DoFinal(messageDigest, 0);
             
@@ -458,7 +458,7 @@ namespace PdfSigner
 		* Success: 0x00000000L
 
 		* otherwise: Other value*/
-        public uint STF_GetTSInfo(IntPtr hTSHandle, byte[] pucTSResponse, uint uiTSResponseLength, byte[] pucIssuerName, ref uint puiIssuerNameLength, byte[] pucTime, ref uint puiTimeLength)
+        public uint STF_GetTSInfo(IntPtr hTSHandle, byte[] pucTSResponse, uint uiTSResponseLength, ref byte[] pucIssuerName, ref uint puiIssuerNameLength, ref byte[] pucTime, ref uint puiTimeLength)
         {
             if (hTSHandle != hTsaHandle)
             {
@@ -467,8 +467,17 @@ namespace PdfSigner
 
             TimeStampResponse resp = new TimeStampResponse(pucTSResponse);
 
-            pucIssuerName = resp.TimeStampToken.TimeStampInfo.Tsa.GetEncoded();
-            puiIssuerNameLength = (uint)(pucIssuerName.Length);
+            // The TSA name is optional in a time stamp; without it the issuer name is empty.
+            if (resp.TimeStampToken.TimeStampInfo.Tsa != null)
+            {
+                pucIssuerName = resp.TimeStampToken.TimeStampInfo.Tsa.GetEncoded();
+                puiIssuerNameLength = (uint)(pucIssuerName.Length);
+            }
+            else
+            {
+                pucIssuerName = null;
+                puiIssuerNameLength = 0;
+            }
 
             pucTime = Encoding.Default.GetBytes(resp.TimeStampToken.TimeStampInfo.GenTime.ToLongTimeString());
             puiTimeLength = (uint)pucTime.Length;
@@ -489,7 +498,7 @@ namespace PdfSigner
 	* STF_SUBJECT_EMAIL_OF_TSSIGNER		时间戳签发者邮箱        string				
 	*/
         public uint STF_GetTSDetail
-            (IntPtr hTSHandle, byte[] pucTSResponse, uint uiTSResponseLength, uint uiItemnumber, byte[] pucItemValue, ref uint puiItemValueLength)
+            (IntPtr hTSHandle, byte[] pucTSResponse, uint uiTSResponseLength, uint uiItemnumber, ref byte[] pucItemValue, ref uint puiItemValueLength)
         {
             if (hTSHandle != hTsaHandle)
             {
@@ -505,8 +514,16 @@ namespace PdfSigner
                     puiItemValueLength = (uint)pucItemValue.Length;
                     break;
                 case STF_CN_OF_TSSIGNER:
-                    pucItemValue = resp.TimeStampToken.TimeStampInfo.Tsa.GetEncoded();
-                    puiItemValueLength = (uint)pucItemValue.Length;
+                    if (resp.TimeStampToken.TimeStampInfo.Tsa != null)
+                    {
+                        pucItemValue = resp.TimeStampToken.TimeStampInfo.Tsa.GetEncoded();
+                        puiItemValueLength = (uint)pucItemValue.Length;
+                    }
+                    else
+                    {
+                        pucItemValue = null;
+                        puiItemValueLength = 0;
+                    }
                     break;
                 case STF_ORINGINAL_DATA:
                     pucItemValue = resp.TimeStampToken.TimeStampInfo.GetMessageImprintDigest();
@@ -546,8 +563,16 @@ namespace PdfSigner
                     puiItemValueLength = (uint)pucItemValue.Length;
                     break;
                 case STF_TIME_PRECISION:
-                    pucItemValue = resp.TimeStampToken.TimeStampInfo.Accuracy.GetEncoded();
-                    puiItemValueLength = (uint)pucItemValue.Length;
+                    if (resp.TimeStampToken.TimeStampInfo.Accuracy != null)
+                    {
+                        pucItemValue = resp.TimeStampToken.TimeStampInfo.Accuracy.GetEncoded();
+                        puiItemValueLength = (uint)pucItemValue.Length;
+                    }
+                    else
+                    {
+                        pucItemValue = null;
+                        puiItemValueLength = 0;
+                    }
                     break;
                 case STF_RESPONSE_TYPE:
                     pucItemValue = Encoding.Default.GetBytes(resp.TimeStampToken.TimeStampInfo.Policy);

@@ -53,6 +53,7 @@ namespace PdfSigner
             tmpSignInfo.SealArea = this.SealArea;
             tmpSignInfo.SealFile = this.SealFile;
             tmpSignInfo.SealId = this.SealId;
+            tmpSignInfo.SealImgB64 = this.SealImgB64;
             tmpSignInfo.SealName = this.SealName;
             tmpSignInfo.SealSignType = this.SealSignType;
             tmpSignInfo.SealType = this.SealType;

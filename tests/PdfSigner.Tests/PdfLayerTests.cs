@@ -15,6 +15,7 @@ using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Crypto.Signers;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
+using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509;
 using Xunit;
 using MakeSignature = pdfsigner::iTextSharp.text.pdf.security.MakeSignature;
@@ -163,6 +164,55 @@ namespace PdfSigner.Tests
             byte[] contents = af.GetSignatureDictionary("Sig1", 0).GetAsString(PdfName.Contents).GetOriginalBytes();
             foreach (SignerInformation si in new CmsSignedData(contents).GetSignerInfos().GetSigners())
                 Assert.Equal(si.GetSignature(), af.VerifySignature("Sig1").GetSignedDigest());
+        }
+
+        [Fact]
+        public void TimeStampClientStampsTheGivenLengthAndHandsBackItsDetails()
+        {
+            HxSMTSAClient ts = new HxSMTSAClient();
+            IntPtr env = IntPtr.Zero;
+            ts.STF_InitEnvironment(ref env);
+            byte[] request = new byte[8192];
+            uint requestLength = 8192;
+            // a buffer longer than the data it carries
+            Assert.Equal(0u, ts.STF_CreateTSRequest(env, new byte[] { 1, 2, 3, 0, 0 }, 3, 0, null, 0, HxSMTSAClient.SGD_SM3, ref request, ref requestLength));
+            byte[] digest = DigestUtilities.CalculateDigest("SM3", new byte[] { 1, 2, 3 });
+            TimeStampRequest req = new TimeStampRequest(request);
+            Assert.Equal(digest, req.GetMessageImprintDigest());
+
+            // a TSA whose time stamps leave out the optional TSA name and accuracy
+            RsaKeyPairGenerator kpg = new RsaKeyPairGenerator();
+            kpg.Init(new KeyGenerationParameters(Random, 1024));
+            AsymmetricCipherKeyPair kp = kpg.GenerateKeyPair();
+            X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
+            gen.SetSerialNumber(BigInteger.One);
+            gen.SetIssuerDN(new X509Name("CN=Test TSA"));
+            gen.SetSubjectDN(new X509Name("CN=Test TSA"));
+            gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            gen.SetNotAfter(DateTime.UtcNow.AddYears(1));
+            gen.SetPublicKey(kp.Public);
+            gen.AddExtension(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.id_kp_timeStamping));
+            TimeStampTokenGenerator tg = new TimeStampTokenGenerator(kp.Private, gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", kp.Private)), "2.16.840.1.101.3.4.2.1", "1.2.3");
+            byte[] resp = new TimeStampResponseGenerator(tg, new List<string> { HxSMTSAClient.ALG_OID_SM3 }).Generate(req, BigInteger.One, DateTime.UtcNow).GetEncoded();
+
+            byte[] issuer = new byte[256], time = new byte[64];
+            uint issuerLength = 256, timeLength = 64;
+            Assert.Equal(0u, ts.STF_GetTSInfo(env, resp, (uint)resp.Length, ref issuer, ref issuerLength, ref time, ref timeLength));
+            Assert.Equal(0u, issuerLength);
+            Assert.Equal(timeLength, (uint)time.Length);
+            byte[] item = new byte[64];
+            uint itemLength = 64;
+            Assert.Equal(0u, ts.STF_GetTSDetail(env, resp, (uint)resp.Length, HxSMTSAClient.STF_ORINGINAL_DATA, ref item, ref itemLength));
+            Assert.Equal(digest, item);
+            Assert.Equal(0u, ts.STF_GetTSDetail(env, resp, (uint)resp.Length, HxSMTSAClient.STF_TIME_PRECISION, ref item, ref itemLength));
+            Assert.Equal(0u, itemLength);
+            ts.STF_ClearEnvironment(ref env);
+        }
+
+        [Fact]
+        public void SignInfoCopyKeepsTheSealImage()
+        {
+            Assert.Equal("aW1n", new SignInfo { SealId = "S001", SealImgB64 = "aW1n" }.CopyNew().SealImgB64);
         }
     }
 }
