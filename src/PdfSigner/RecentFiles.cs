@@ -118,9 +118,9 @@ namespace PdfSigner
                     fi.FilePath = reader.GetString(0);
                     fi.OpenTime = reader.GetDateTime(2);
 
+                    // The stream stays open for the image's lifetime, as Image.FromStream requires.
                     MemoryStream ms = new MemoryStream(reader["filethumb"] as byte[]);
                     fi.FileThumb = Image.FromStream(ms);
-                    ms.Close();
                     m_ltRecentFiles.Add(fi);
                 }
                 reader.Close();
@@ -409,10 +409,11 @@ namespace PdfSigner
 
                 if (strDeleteFromTable != "")
                 {
-                    sql = "DELETE from recentfiles_tb where filepath = @deletepath;";
+                    sql = "DELETE from recentfiles_tb where filepath = @deletepath and username = @username;";
                     cmd.CommandText = sql;
                     cmd.Parameters.Clear();
                     cmd.Parameters.AddWithValue("@deletepath", strDeleteFromTable);
+                    cmd.Parameters.AddWithValue("@username", _UserName ?? "");
                     cmd.ExecuteNonQuery();
                 }
 

@@ -77,5 +77,26 @@ namespace PdfSigner.Tests
             Assert.NotNull(reread.FindRecentFile(Path.Combine(_dir, "1.pdf")));
             Assert.NotNull(reread.FindRecentFile(Path.Combine(_dir, cap + ".pdf")));
         }
+
+        [Fact]
+        public void PushBeyondTheCapKeepsAnotherUsersRowOfTheDroppedFile()
+        {
+            string thumb = MakeThumb();
+            string first = MakeFile("first.pdf");
+            RecentFiles other = new RecentFiles();
+            other.UserName = "someone";
+            other.PushFile(first, thumb);
+            int cap = int.Parse(ConfigurationManager.AppSettings["recentfiles"]);
+            RecentFiles rf = new RecentFiles();
+            rf.PushFile(first, thumb);
+            for (int i = 1; i <= cap; i++)
+                rf.PushFile(MakeFile("next" + i + ".pdf"), thumb);
+
+            RecentFiles reread = new RecentFiles();
+            reread.UserName = "someone";
+            reread.LoadList();
+            Assert.NotNull(reread.FindRecentFile(first));
+            other.ClearAll();
+        }
     }
 }
