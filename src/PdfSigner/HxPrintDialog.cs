@@ -56,6 +56,11 @@ namespace PdfSigner
                 System.Windows.Forms.MessageBox.Show("对不起，您设置的打印份数超出许可范围，请重新设置，或申请更多打印份数");
                 return;
             }
+            if (this.cmbPrinters.SelectedItem == null)
+            {
+                System.Windows.Forms.MessageBox.Show("请选择打印机");
+                return;
+            }
 
             this.PrinterName = this.cmbPrinters.SelectedItem.ToString();
             this.DialogResult = DialogResult.OK;

@@ -162,7 +162,7 @@ namespace PdfSigner
                 DialogResult = DialogResult.Cancel;
                 Close();
             }
-            else if (paramOut.m_alSealInfo == null)
+            else if (paramOut.m_alSealInfo == null || paramOut.m_alSealInfo.Count + paramOut.m_specSealInfo.Count == 0)
             {
                 strRetMsg = "从服务器获取印章列表为空";
                 MessageBox.Show(strRetMsg);
@@ -251,8 +251,7 @@ namespace PdfSigner
                         break;
                     }
                 }
-                // With no default seal the first row is chosen; if both lists are empty, Rows[0]
-                // throws.
+                // With no default seal the first row is chosen; empty lists were refused above.
                 if (!bflag)
                 {
                     // 没有默认印章时选中第一个
@@ -278,20 +277,20 @@ namespace PdfSigner
             // alter the path.
             string svrDest = "/tseal/external/seal-rest.do?/" + p_strSealId + "/getThumbnailById";
             int retVal = SealService.ServiceCall(svrDest, paramIn, paramOut);
-            // retVal is ignored; only a missing image counts as failure, and the exception reaches
-            // the caller (Load or a cell click).
-            if (paramOut.m_strImgB64 == null)
+            // A failed call or a missing image is told to the user and leaves no seal image, so
+            // OK does not take another seal's image.
+            if (retVal != 0 || paramOut.m_strImgB64 == null)
             {
                 strErrMsg = "从服务器获取印章图像失败";
                 MessageBox.Show(strErrMsg);
                 Program.WriteLogFile(strErrMsg,Program.LogLevel.NoLog);
-                throw new Exception(strErrMsg);
+                _SealData = null;
+                return;
             }
             // 显示印章图像
             Image img = Image.FromStream(new System.IO.MemoryStream(Convert.FromBase64String(paramOut.m_strImgB64)));
             pbSealImg.Image = img;
-            // SealData always holds the seal that was last previewed, which is not necessarily the
-            // selected row when OK is pressed.
+            // SealData holds the seal that was last previewed; OK previews the selected row again.
             _SealData = paramOut.m_strImgB64;
         }
 
@@ -323,9 +322,14 @@ namespace PdfSigner
                     // values, or OK throws.
                     this.SealWidth = int.Parse(dgvSealInfo.Rows[i].Cells[4].Value.ToString());
                     this.SealHeight = int.Parse(dgvSealInfo.Rows[i].Cells[5].Value.ToString());
+                    // A row chosen with the keyboard was never previewed, so its image is fetched here.
+                    DispalySealBySealId(this._SealId);
                     break;
                 }
             }
+            // Without the seal's image the dialog stays open.
+            if (_SealData == null)
+                return;
             // OK is returned even when no row is selected; the seal fields then keep their earlier
             // values.
             DialogResult = DialogResult.OK;

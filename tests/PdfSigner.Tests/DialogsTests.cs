@@ -1,8 +1,12 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Resources;
@@ -10,6 +14,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using PdfSigner;
+using SealServer;
 using Xunit;
 
 namespace PdfSigner.Tests
@@ -252,6 +257,134 @@ namespace PdfSigner.Tests
 
             string[] accepted = WithConfig(changes, (ConfiguredDomain d) => d.Login("0", prefix));
             Assert.Equal(new[] { "0", refused[1], "u-17", "pc-9", "tok-1" }, accepted);
+        }
+
+        /// <summary>The texts of the message boxes answered (OK) while the timer runs.</summary>
+        private static System.Windows.Forms.Timer AnswerMessages(ArrayList shown)
+        {
+            return StartTests.AnswerForms(f =>
+            {
+                if (StartTests.MessageText(f) == null)
+                    return;
+                shown.Add(StartTests.MessageText(f));
+                f.DialogResult = DialogResult.OK;
+            });
+        }
+
+        [Fact]
+        public void PrintDialogAsksForAPrinterWhenNoneIsChosen()
+        {
+            ArrayList shown = new ArrayList();
+            HxPrintDialog dlg = new HxPrintDialog();
+            dlg.MaxCopies = 5;
+            dlg.PrinterName = "no such printer";
+            using (AnswerMessages(shown))
+            {
+                dlg.Show();
+                Find<Button>(dlg, "btnOK").PerformClick();
+            }
+            Assert.Equal(new[] { "请选择打印机" }, shown.ToArray());
+            Assert.NotEqual(DialogResult.OK, dlg.DialogResult);
+            dlg.Dispose();
+        }
+
+        /// <summary>A seal server that answers the seal list (these seal elements) and each seal's
+        /// thumbnail (refused for an id without one) until it is closed.</summary>
+        private static HttpListener SealListServer(string seals, Dictionary<string, string> thumbs)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + FreePort() + "/");
+            listener.Start();
+            Task.Run(() =>
+            {
+                while (true)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = listener.GetContext(); }
+                    catch (Exception) { return; }
+                    string[] query = ctx.Request.Url.Query.Split('/');
+                    string body = query.Length < 2
+                        ? "<retcode>0</retcode><retmsg></retmsg><show>1</show><user><userId>7</userId><userName>张三</userName><updateTime>20240101</updateTime></user><seallist>" + seals + "</seallist>"
+                        : thumbs.ContainsKey(query[1]) ? "<retcode>0</retcode><retmsg></retmsg><imgB64>" + thumbs[query[1]] + "</imgB64>"
+                        : "<retcode>1</retcode><retmsg></retmsg>";
+                    byte[] b = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\"?><root>" + body + "</root>");
+                    ctx.Response.ContentType = "text/xml";
+                    ctx.Response.OutputStream.Write(b, 0, b.Length);
+                    ctx.Response.Close();
+                }
+            });
+            return listener;
+        }
+
+        private static string Seal(string id, string isDefault)
+        {
+            return "<seal><id>" + id + "</id><name>章" + id + "</name><isDefault>" + isDefault + "</isDefault><isRemote>0</isRemote><width>120</width><height>120</height></seal>";
+        }
+
+        private static string Png(Color c)
+        {
+            using (Bitmap b = new Bitmap(4, 4))
+            using (MemoryStream ms = new MemoryStream())
+            {
+                b.SetPixel(0, 0, c);
+                b.Save(ms, ImageFormat.Png);
+                return Convert.ToBase64String(ms.ToArray());
+            }
+        }
+
+        private static SealListForm ShowSealList(HttpListener server)
+        {
+            SealListForm slf = new SealListForm();
+            StartTests.Set(slf, "_SealService", new CSealService(server.Prefixes.Cast<string>().First().TrimEnd('/')));
+            slf.CertB64 = "Y2VydA==";
+            slf.Show();
+            return slf;
+        }
+
+        [Fact]
+        public void SealListWithNoSealsIsRefusedWithAMessage()
+        {
+            ArrayList shown = new ArrayList();
+            using (HttpListener server = SealListServer("", new Dictionary<string, string>()))
+            using (AnswerMessages(shown))
+            {
+                SealListForm slf = ShowSealList(server);
+                Assert.Equal(DialogResult.Cancel, slf.DialogResult);
+                slf.Dispose();
+            }
+            Assert.Equal(new[] { "从服务器获取印章列表为空" }, shown.ToArray());
+        }
+
+        [Fact]
+        public void SealListTellsASealImageItCannotGetAndTakesNoOther()
+        {
+            ArrayList shown = new ArrayList();
+            using (HttpListener server = SealListServer(Seal("S1", "1") + Seal("S2", "0"), new Dictionary<string, string> { { "S1", Png(Color.Red) } }))
+            using (AnswerMessages(shown))
+            {
+                SealListForm slf = ShowSealList(server);
+                DataGridView grid = Find<DataGridView>(slf, "dgvSealInfo");
+                StartTests.Call(slf, "dgvSealInfo_CellClick", grid, new DataGridViewCellEventArgs(0, 1));
+                Assert.Equal(new[] { "从服务器获取印章图像失败" }, shown.ToArray());
+                Assert.Null(slf.SealData);
+                slf.Dispose();
+            }
+        }
+
+        [Fact]
+        public void SealListTakesTheImageOfTheSealChosenWithTheKeyboard()
+        {
+            string red = Png(Color.Red), blue = Png(Color.Blue);
+            using (HttpListener server = SealListServer(Seal("S1", "1") + Seal("S2", "0"), new Dictionary<string, string> { { "S1", red }, { "S2", blue } }))
+            {
+                SealListForm slf = ShowSealList(server);
+                Assert.Equal(red, slf.SealData);
+                DataGridView grid = Find<DataGridView>(slf, "dgvSealInfo");
+                grid.CurrentCell = grid.Rows[1].Cells[0];
+                StartTests.Call(slf, "btnOK_Click", null, EventArgs.Empty);
+                Assert.Equal("S2", slf.SealId);
+                Assert.Equal(blue, slf.SealData);
+            }
         }
     }
 }
