@@ -55,9 +55,12 @@ namespace PdfSigner
             // The server is polled every 5 seconds. Approval closes the form and raises
             // MessageEvent, rejection ("2") stops the loop, and any other answer keeps polling
             // only when "openfile" is non-zero. A failed call shows a message and then retries.
-            while (true)
+            // Closing the form (its cancel button) stops the polling; a later answer is not taken.
+            while (!this.IsDisposed)
             {
                 int retValue = SealService.ServiceCallByJson2(url, paramin, paramOut);
+                if (this.IsDisposed)
+                    break;
                 // "openfile" is read again from the config file on every pass (under Mono the cached
                 // AppSettings keep the old value after a save); if it is not numeric, int.Parse throws.
                 int openFlag = int.Parse(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["openfile"].Value);

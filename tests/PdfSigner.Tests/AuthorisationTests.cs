@@ -68,5 +68,49 @@ namespace PdfSigner.Tests
                 form.Close();
             }
         }
+
+        /// <summary>The wait window's cancel stops the polling: a later answer (here a refusal, told in a message) is not taken.</summary>
+        [Fact]
+        public void AnAnswerAfterTheWaitIsCancelledIsNotTaken()
+        {
+            ArrayList shown = SignTests.Shown;
+            shown.Clear();
+            MainForm form = SignTests.OpenForSigning(SignTests.MakePdf("auth-cancel-" + DateTime.Now.Ticks + ".pdf"));
+            ArrayList answered = new ArrayList();
+            Timer user = AnswerForms(f =>
+            {
+                string button = f is SealListForm || f is SealUserInfo ? "btnOK_Click" : f is getFileAuthorizeResult ? "btnApply_Click" : null;
+                if (button == null || answered.Contains(f))
+                    return;
+                answered.Add(f);
+                f.BeginInvoke((MethodInvoker)delegate { Call(f, button, null, EventArgs.Empty); });
+            });
+            form.Disposed += (s, e) => user.Dispose();
+            try
+            {
+                PrintTests.SetAppSetting("SealAuthType", "0");
+                Set(form, "m_iIsUkey", 0);
+                Set(form, "m_SealUserName", "zhangsan");
+                Set(form, "m_Cert", Convert.ToBase64String(File.ReadAllBytes(Path.Combine(SignTests.Data, "certs", "user-zhangsan.cer"))));
+
+                Call(form, "HxOcxSignPdfText");
+                foreach (Form f in new ArrayList(Application.OpenForms))
+                    if (f is waitAuthorize) Call(f, "button1_Click", null, EventArgs.Empty);
+                using (System.Net.WebClient wc = new System.Net.WebClient())
+                    wc.UploadString("http://127.0.0.1:18080/admin/reject?id=" + Field<string>(form, "m_applicationNum"), "");
+                // the wait window polled every 5 seconds
+                for (int i = 0; i < 80; i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.DoesNotContain("申请被拒绝，请重新申请", shown.ToArray());
+            }
+            finally
+            {
+                PrintTests.SetAppSetting("SealAuthType", "1");
+                form.Close();
+            }
+        }
     }
 }
