@@ -57,35 +57,39 @@ namespace PdfSigner
                 // never opens.
                 int iClearMode = Convert.ToInt32(ConfigurationManager.AppSettings["LogClear"]);
                 //0为不进行清理操作。1为每次运行后清理，清理后进程出错。2为超过7天记录会被清理。3为超过30天记录会被清理
-                string strFileName = System.Windows.Forms.Application.StartupPath + @"\LogFile.txt";
-                switch (iClearMode)
+                // The logs are WriteLogFile's dated per-thread files in LOG_PATH, each cleared by itself.
+                string[] strFileNames = Directory.Exists(LOG_PATH) ? Directory.GetFiles(LOG_PATH, "LogFile-*.txt") : new string[0];
+                foreach (string strFileName in strFileNames)
                 {
-                    case 0:
-                        break;
-                    case 1:
-                        // File.Delete does not throw when the file is absent.
-                        File.Delete(strFileName);
-                        break;
-                    case 2://7天  
-                        if ((File.Exists(strFileName)))
-                        {
-                            // Creation time, not last write, decides. A file still being appended
-                            // to is deleted 7 days after it was first created.
-                            if (File.GetCreationTime(strFileName) < (DateTime.Now.AddDays(-7)))
+                    switch (iClearMode)
+                    {
+                        case 0:
+                            break;
+                        case 1:
+                            // File.Delete does not throw when the file is absent.
+                            File.Delete(strFileName);
+                            break;
+                        case 2://7天  
+                            if ((File.Exists(strFileName)))
                             {
-                                File.Delete(strFileName);
+                                // Creation time, not last write, decides. A file still being appended
+                                // to is deleted 7 days after it was first created.
+                                if (File.GetCreationTime(strFileName) < (DateTime.Now.AddDays(-7)))
+                                {
+                                    File.Delete(strFileName);
+                                }
                             }
-                        }
-                        break;
-                    case 3://30天  
-                        if ((File.Exists(strFileName)))
-                        {                            
-                            if (File.GetCreationTime(strFileName) < (DateTime.Now.AddDays(-30)))
-                            {
-                                File.Delete(strFileName);
+                            break;
+                        case 3://30天  
+                            if ((File.Exists(strFileName)))
+                            {                            
+                                if (File.GetCreationTime(strFileName) < (DateTime.Now.AddDays(-30)))
+                                {
+                                    File.Delete(strFileName);
+                                }
                             }
-                        }
-                        break;                    
+                            break;                    
+                    }
                 }
                 WriteLogFile("start" + DateTime.Now.ToString(), LogLevel.SimpleLog);
                 Process runningInstance = RunningInstance();
@@ -129,6 +133,7 @@ namespace PdfSigner
             Microsoft.Win32.RegistryKey subKey = regKeyOcx.OpenSubKey(strName);
             if (subKey != null)
             {
+                subKey.Close();
                 return true;
             }
             else

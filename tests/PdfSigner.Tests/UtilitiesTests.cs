@@ -1,3 +1,7 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 using PdfSigner;
 using Xunit;
 
@@ -10,6 +14,35 @@ namespace PdfSigner.Tests
         {
             Assert.True(Utilities.IsNumeric("123456789012"));
             Assert.False(Utilities.IsNumeric("1234567890ab"));
+        }
+
+        /// <summary>The program, started in a copy of its folder with LogClear 1, clears the logger's files before it logs.</summary>
+        [Fact]
+        public void LogClearAtTheStartRemovesTheLogFiles()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "pdfsigner-logclear");
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+            Directory.CreateDirectory(Path.Combine(dir, "log"));
+            foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+            string config = Path.Combine(dir, "PdfSigner.exe.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("<add key=\"LogClear\" value=\"0\" />", "<add key=\"LogClear\" value=\"1\" />"));
+            string old = Path.Combine(dir, "log", "LogFile-2000-01-01-1.txt");
+            File.WriteAllText(old, "old");
+
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "PdfSigner.exe") { WorkingDirectory = dir, UseShellExecute = false };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process p = Process.Start(psi))
+            {
+                for (int i = 0; i < 150 && Directory.GetFiles(Path.Combine(dir, "log")).Length < 2 && File.Exists(old); i++)
+                    Thread.Sleep(200);
+                Thread.Sleep(500);
+                if (!p.HasExited)
+                    p.Kill();
+            }
+            Assert.False(File.Exists(old));
+            Assert.NotEmpty(Directory.GetFiles(Path.Combine(dir, "log")));
         }
     }
 }
