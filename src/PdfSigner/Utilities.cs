@@ -48,9 +48,8 @@ namespace PdfSigner
 
             memoryStream.Position = 0;
 
-            // GetBuffer returns the whole internal buffer, which can be longer than the serialized
-            // data, so callers may get trailing zero bytes.
-            byte[] b = memoryStream.GetBuffer();
+            // Sizing the array by Length gives exactly the serialized bytes, unlike GetBuffer.
+            byte[] b = new byte[memoryStream.Length];
             memoryStream.Read(b, 0, b.Length);
 
             memoryStream.Close();

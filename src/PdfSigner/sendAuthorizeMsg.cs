@@ -55,8 +55,8 @@ namespace PdfSigner
             {
                 MessageEvent();
             }));
-            th.Start();
             th.IsBackground = true;
+            th.Start();
         }
 
         protected override void WndProc(ref System.Windows.Forms.Message m)
