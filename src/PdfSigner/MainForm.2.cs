@@ -175,7 +175,7 @@ namespace PdfSigner
                             string strFieldName = fieldname.ToString();
                             //字段名示例：MPa1bb@633114(自然人，格式：MPa+骑缝章ID（1~5个0~9数字）+@+CRC）
                             //字段名示例：MPb2bb@815435(单位，格式：MPb+骑缝章ID（1~5个0~9数字）+@+CRC）
-                            if (strFieldName.Substring(0, 2) == "MP" && strFieldName.IndexOf("@") > 0 &&
+                            if (strFieldName.Length >= 17 && strFieldName.Substring(0, 2) == "MP" && strFieldName.IndexOf("@") > 0 &&
                                 Utilities.IsNumeric(strFieldName.Substring(strFieldName.Length - 17)))
                             {
                                 arrayMPStamps.Add(po);//暂时记录
@@ -447,7 +447,7 @@ namespace PdfSigner
                 System.Drawing.Imaging.BitmapData bmpData2 = bmp2.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly, bmp2.PixelFormat);
                 byte* ptr1 = (byte*)bmpData1.Scan0.ToPointer();
                 byte* ptr2 = (byte*)bmpData2.Scan0.ToPointer();
-                int width = rect.Width * 3;//图片宽度
+                int width = (rect.Width * System.Drawing.Image.GetPixelFormatSize(bmp1.PixelFormat) + 7) / 8;//图片宽度（字节）
                 for (int i = 0; equal && i < rect.Height; ++i)//就一行一行进行可提高效率，有机会可在做深度优化比较
                 {
                     for (int j = 0; j < width; ++j)
@@ -821,7 +821,7 @@ namespace PdfSigner
                             bool bCoveredAllFile = af.SignatureCoversWholeDocument(strFieldName.ToString());
 
                             info.SAPRect = rect;//保留原rect
-                            info.SealArea = new System.Drawing.Rectangle((int)(rect.Left / 72 * 300), (int)((_fPageHeight - rect.Top) / 72 * 300), (int)(rect.Width / 72 * 300), (int)(rect.Height / 72 * 300));
+                            info.SealArea = new System.Drawing.Rectangle((int)(rect.Left / 72 * 300), (int)((recPage.Height - rect.Top) / 72 * 300), (int)(rect.Width / 72 * 300), (int)(rect.Height / 72 * 300));
                             info.SignName = strFieldName.ToString();
                             info.SignPageNo = page;
                             _alSignList.Add(info);

@@ -281,6 +281,52 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
+        public void ASealIsRemovedBesideAStampWithAShortName()
+        {
+            string pdf = MakePdf("sign-short-stamp.pdf");
+            using (PdfReader r = new PdfReader(File.ReadAllBytes(pdf)))
+            using (PdfStamper s = new PdfStamper(r, new FileStream(pdf, FileMode.Create)))
+            {
+                PdfAnnotation stamp = new PdfAnnotation(s.Writer, new iTextSharp.text.Rectangle(300, 100, 400, 200));
+                stamp.Put(PdfName.Subtype, PdfName.Stamp);
+                stamp.Put(PdfName.T, new PdfString("MPa1bb@633114"));
+                s.AddAnnotation(stamp, 1);
+            }
+            MainForm form = OpenForSigning(pdf);
+            try
+            {
+                Assert.Equal(0, Sign(form));
+                Call(form, "RemoveSignature", "");
+                using (PdfReader r = new PdfReader((string)Call(form, "GetCurUseFileName")))
+                    Assert.Empty(r.AcroFields.GetSignatureNames());
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ImagesDifferingOnlyAtTheRightOfTheirRowsDiffer()
+        {
+            System.Drawing.Bitmap a = new System.Drawing.Bitmap(8, 2, System.Drawing.Imaging.PixelFormat.Format32bppArgb), b = (System.Drawing.Bitmap)a.Clone();
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(a))
+                g.Clear(System.Drawing.Color.White);
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b))
+                g.Clear(System.Drawing.Color.White);
+            b.SetPixel(7, 0, System.Drawing.Color.Red);
+            MainForm form = StartMainForm();
+            try
+            {
+                Assert.False((bool)Call(form, "CompareImage", a, b));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void SelfCheckPassesWithTheShippedKnownAnswers()
         {
             MainForm form = StartMainForm();
