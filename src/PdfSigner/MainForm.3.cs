@@ -30,6 +30,7 @@ namespace PdfSigner
                 {
                     if (!p_bSilent) { System.Windows.Forms.MessageBox.Show("文档中没有任何签章", "验证提示", MessageBoxButtons.OK, MessageBoxIcon.Information); }
                     Program.WriteLogFile("退出函数VerifyPdfSignature,文档中没有任何签章", Program.LogLevel.DetailLog);
+                    pdfReader.Close();
                     // A document with no seals is treated as verified.
                     return true;
                 }
@@ -114,12 +115,11 @@ namespace PdfSigner
                                 throw (new Exception("解析TimeStampToken失败: " + ex.Message, ex));
                             }
 
-                            // The TSA name is cast to X509Name and its first O value is taken. A
-                            // TSA without an O field throws and ends the whole check through the
-                            // outer catch.
+                            // The TSA name (optional) is read as an X509Name and its first O value is
+                            // shown; without a name or an O field the provider is left blank.
                             strSignTime = string.Format("\n时间戳时间：{0}[{1}]\n\n时间戳提供者：{2}",
                                 tt.TimeStampInfo.GenTime.AddHours(8).ToString("yyyy-MM-dd HH:mm:ss"), TimeZone.CurrentTimeZone.StandardName,
-                                ((X509Name)tt.TimeStampInfo.Tsa.Name).GetValueList(X509Name.O)[0]);
+                                TsaOrganization(tt));
                         }
                         else
                         {
@@ -144,7 +144,7 @@ namespace PdfSigner
                             DateTime timeStampDate = System.TimeZone.CurrentTimeZone.ToLocalTime(pkcs.TimeStampDate);
                             strSignTime = string.Format("\n时间戳时间：{0}[{1}]" + "\n时间戳提供者：{2}",
                                 timeStampDate.ToString("yyyy-MM-dd HH:mm:ss"), TimeZone.CurrentTimeZone.StandardName,
-                                ((X509Name)pkcs.TimeStampToken.TimeStampInfo.Tsa.Name).GetValueList(X509Name.O)[0]);
+                                TsaOrganization(pkcs.TimeStampToken));
 
                         }
                         else
@@ -217,6 +217,15 @@ namespace PdfSigner
                 Program.WriteLogFile("函数VerifyPdfSignature出现异常：" + ex.Message, Program.LogLevel.NoLog);
                 return false;
             }
+        }
+
+        /// <summary>The first O of the time stamp's TSA name; "" when the token names no TSA (it is optional) or the name has no O.</summary>
+        private static string TsaOrganization(TimeStampToken token)
+        {
+            if (token.TimeStampInfo.Tsa == null)
+                return "";
+            var o = ((X509Name)token.TimeStampInfo.Tsa.Name).GetValueList(X509Name.O);
+            return o.Count == 0 ? "" : o[0];
         }
 
         string ComputerVerifyHashSm3(iTextSharp.text.pdf.PdfReader reader, iTextSharp.text.pdf.PdfDictionary v)
@@ -414,13 +423,14 @@ namespace PdfSigner
             //UKEY情况下弹出UKEY证书选择框
             byte[] cert = new byte[4096];
             // The key exports into a fixed 4096-byte buffer, and the whole buffer is handed to the
-            // X509Certificate2 constructor.
+            // X509Certificate2 constructor; with no key or a failed export (nonzero) none is listed.
             int nRet = HxSKFHelper.Hx_SM2ExprotCertificateV2(cert);
             byte[] V = cert;
-            X509Certificate2 SignCertY = new X509Certificate2(V);
+            X509Certificate2 SignCertY = nRet == 0 ? new X509Certificate2(V) : null;
 
             X509Certificate2Collection collection = new X509Certificate2Collection(); //创建证书集合，为展示证书仓库做准备
-            collection.Add(SignCertY);
+            if (SignCertY != null)
+                collection.Add(SignCertY);
             //弹出证书选择框
             X509Certificate2Collection scollection = X509Certificate2UI.SelectFromCollection(collection, "证书选择", "请选择需要使用的证书！", X509SelectionFlag.SingleSelection);
             if (scollection.Count > 0)

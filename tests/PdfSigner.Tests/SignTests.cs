@@ -306,6 +306,83 @@ namespace PdfSigner.Tests
             }
         }
 
+        /// <summary>A time-stamp server naming no TSA (RFC 3161 leaves the name out at will), with the stand-in TSA's key; returns its url.</summary>
+        private static string StartNamelessTsa(out System.Net.HttpListener listener)
+        {
+            object key;
+            using (StreamReader pem = File.OpenText(Path.Combine(Data, "certs", "tsa.key.pem")))
+                key = new Org.BouncyCastle.OpenSsl.PemReader(pem).ReadObject();
+            Org.BouncyCastle.Tsp.TimeStampTokenGenerator tg = new Org.BouncyCastle.Tsp.TimeStampTokenGenerator((Org.BouncyCastle.Crypto.AsymmetricKeyParameter)key,
+                new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(Data, "certs", "tsa.cer"))), "2.16.840.1.101.3.4.2.1", "1.3.6.1.4.1.0.3161.1");
+            // SM3 (the OES module's imprint), SHA-256, SHA-1
+            Org.BouncyCastle.Tsp.TimeStampResponseGenerator rg = new Org.BouncyCastle.Tsp.TimeStampResponseGenerator(tg, new[] { "1.2.156.10197.1.401", "2.16.840.1.101.3.4.2.1", "1.3.14.3.2.26" });
+            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            System.Net.HttpListener l = listener = new System.Net.HttpListener();
+            l.Prefixes.Add(url);
+            l.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        System.Net.HttpListenerContext c = l.GetContext();
+                        MemoryStream req = new MemoryStream();
+                        c.Request.InputStream.CopyTo(req);
+                        byte[] reply = rg.Generate(new Org.BouncyCastle.Tsp.TimeStampRequest(req.ToArray()), Org.BouncyCastle.Math.BigInteger.ValueOf(DateTime.Now.Ticks), DateTime.UtcNow).GetEncoded();
+                        c.Response.OutputStream.Write(reply, 0, reply.Length);
+                        c.Response.Close();
+                    }
+                }
+                catch (Exception) { }   // stopped
+            }) { IsBackground = true }.Start();
+            return url;
+        }
+
+        [Fact]
+        public void ASealTimeStampedByATsaNamingNoOneVerifies()
+        {
+            string tsa = System.Configuration.ConfigurationManager.AppSettings["tsa"];
+            System.Net.HttpListener nameless;
+            PrintTests.SetAppSetting("tsa", StartNamelessTsa(out nameless));
+            MainForm form = OpenForSigning(MakePdf("sign-nameless-tsa.pdf"));
+            try
+            {
+                Shown.Clear();
+                Assert.Equal(0, Sign(form));
+                Assert.True((bool)Call(form, "VerifyPdfSignature", "", true), string.Join("|", Shown.ToArray()));
+            }
+            finally
+            {
+                PrintTests.SetAppSetting("tsa", tsa);
+                nameless.Stop();
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void NoUsbKeyListsNoCertificateInsteadOfFailing()
+        {
+            MainForm form = OpenForSigning(MakePdf("sign-no-key.pdf"));
+            Directory.CreateDirectory(Path.Combine(Bin, "skf-none"));
+            Environment.SetEnvironmentVariable("HXSKF_DIR", Path.Combine(Bin, "skf-none"));
+            try
+            {
+                Shown.Clear();
+                Call(form, "GetCertByMySelf", (X509Certificate2)null);
+                Assert.Null(Field<X509Certificate2>(form, "CertBySelect"));
+                Assert.Contains("没有选中证书，是否使用默认测试证书？", Shown.ToArray());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HXSKF_DIR", null);
+                form.Close();
+            }
+        }
+
         [Fact]
         public void ImagesDifferingOnlyAtTheRightOfTheirRowsDiffer()
         {
