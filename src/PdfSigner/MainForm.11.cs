@@ -64,11 +64,11 @@ namespace PdfSigner
 
         void testGMSSL()
         {
-            // Neither file stream is disposed, so both files stay open until the streams are
-            // finalized.
+            // Each file is closed once it has been read.
             FileStream fsin = new FileStream(@"D:\devdoc\nginx\hxssln\certs\gmssl\cacert.pem", FileMode.Open);
             Org.BouncyCastle.X509.X509CertificateParser rootParser = new Org.BouncyCastle.X509.X509CertificateParser ();
             Org.BouncyCastle.X509.X509Certificate rootCertSign = rootParser.ReadCertificate(fsin);
+            fsin.Close();
             FileStream fsout = new FileStream(@"D:\devdoc\nginx\hxssln\certs\gmssl\cakey.pem", FileMode.Open, FileAccess.Read);
             TextReader textReader = new StreamReader(fsout, Encoding.Default);
             Org.BouncyCastle.OpenSsl.PemReader pemReader = new Org.BouncyCastle.OpenSsl.PemReader(textReader);
@@ -76,6 +76,7 @@ namespace PdfSigner
             // is used as the key pair.
             object obj = pemReader.ReadObject();
             obj = pemReader.ReadObject();
+            textReader.Close();
             if (obj == null)
             {
                 MessageBox.Show("解析私钥失败");

@@ -482,6 +482,7 @@ namespace PdfSigner
             Stream oStream = oWebResponse.GetResponseStream();
             StreamReader sr = new StreamReader(oStream);
             String data = sr.ReadToEnd();
+            sr.Close();
             return data;
         }
         public static MainForm.HxPdfRetCode HxZcKeyTest()
