@@ -285,7 +285,8 @@ namespace PdfSigner
                 }
                 if (File.Exists(Application.StartupPath+"\\..\\Galtenix_Certd\\Galtenix_Certd.exe"))
                     Process.Start(Application.StartupPath + "\\..\\Galtenix_Certd\\Galtenix_Certd.exe");
-                Process.Start(Application.StartupPath + "\\..\\updatechecker.exe", "-silent -softname 聚安电子签章");
+                if (File.Exists(Application.StartupPath + "\\..\\updatechecker.exe"))
+                    Process.Start(Application.StartupPath + "\\..\\updatechecker.exe", "-silent -softname 聚安电子签章");
 
                 // Login must succeed before anything else. LLUserLogin returns -1 when the user
                 // cancels, and the form then closes.

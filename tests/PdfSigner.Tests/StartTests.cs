@@ -134,6 +134,39 @@ namespace PdfSigner.Tests
             }
         }
 
+        /// <summary>
+        /// The program, started from a folder with no updatechecker beside it, opens the file it is given.
+        /// </summary>
+        [Fact]
+        public void MissingUpdateCheckerDoesNotStopTheStart()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "pdfsigner-no-updatechecker");
+            string dir = Path.Combine(root, "bin");
+            if (Directory.Exists(root))
+                Directory.Delete(root, true);
+            Directory.CreateDirectory(dir);
+            foreach (string f in Directory.GetFiles(Bin))
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+            string pdf = SignTests.MakePdf("start-no-updatechecker.pdf");
+
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "PdfSigner.exe \"" + pdf + "\"") { WorkingDirectory = dir, UseShellExecute = false };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process p = Process.Start(psi))
+            {
+                string log = "";
+                for (int i = 0; i < 150 && !log.Contains("[RenderOnePdfPage]"); i++)
+                {
+                    Thread.Sleep(200);
+                    string logDir = Path.Combine(dir, "log");
+                    if (Directory.Exists(logDir))
+                        log = string.Concat(Directory.GetFiles(logDir).Select(f => ReadShared(f)));
+                }
+                if (!p.HasExited)
+                    p.Kill();
+                Assert.Contains("[RenderOnePdfPage]", log);
+            }
+        }
+
         private static string ReadShared(string path)
         {
             using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
