@@ -459,6 +459,8 @@ namespace PdfSigner
                 SealServer.GetSealInfoParamOut paramout = new SealServer.GetSealInfoParamOut();
                 string strReturn = "/tseal/external/seal-rest.do?/" + fileWithSeal.SealId + "/getThumbnailById";
                 iRet = SealService.ServiceCall(strReturn, paramin, paramout);
+                // A reply without an image (an error reply parses as one) is a failure too.
+                if (iRet == 0 && string.IsNullOrEmpty(paramout.m_strImgB64)) iRet = -1;
                 if (iRet != 0) { stamper.Close(); reader.Close(); File.Delete(outputFile); _ProgressForm.Hide(); return iRet; }
  
                 // get form field list
@@ -766,10 +768,24 @@ namespace PdfSigner
             try
             {
 
+                // Preview, and printing from it, needs every signature to verify as printing does.
+                if (ConfigurationManager.AppSettings["alwaysprint"] == "0")
+                {
+                    if (!VerifyPdfSignature("", true))
+                    {
+                        MessageBox.Show("文档中存在无效签名，无法打印", "聚安PDF签章");
+                        _ProgressForm.Hide();
+                        return;
+                    }
+                }
                 string outputFile = System.Environment.GetEnvironmentVariable("TEMP") + "\\tmpprint.pdf";
-                // The result of the seal processing is not checked here, so preview goes ahead
-                // whatever it returns.
                 int iRet = ProcSealProtectedForPrint(GetCurUseFileName(), outputFile);
+                if (iRet != 0)
+                {
+                    MessageBox.Show("处理防盗印章出错", "聚安PDF签章");
+                    Program.WriteLogFile("处理防盗印章出错", Program.LogLevel.SimpleLog);
+                    return;
+                }
 
                 Thread oThread = new Thread(new ParameterizedThreadStart(SystemPrintPreview));
                 oThread.Start(outputFile);

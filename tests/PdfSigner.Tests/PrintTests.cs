@@ -199,6 +199,54 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
+        public void AnInvalidSealStopsThePreviewWhenAlwaysprintIsZero()
+        {
+            MainForm form = SignTests.OpenForSigning(SignTests.MakePdf("print-tampered.pdf"));
+            PrintPreviewDialog preview = Field<PrintPreviewDialog>(form, "printPreviewDialog");
+            bool previewed = false;
+            try
+            {
+                Assert.Equal(0, SignTests.Sign(form));
+                string signed = (string)Call(form, "GetCurUseFileName");
+                byte[] pdf = File.ReadAllBytes(signed);
+                pdf[10] ^= 1;   // a byte of the header comment, inside the signed range
+                File.WriteAllBytes(signed, pdf);
+                SignTests.Shown.Clear();
+                using (AnswerForms(f => { if (f == preview && f.Visible) { previewed = true; f.Close(); } }))
+                {
+                    Call(form, "tsmiSubPrintPreview_Click", null, EventArgs.Empty);
+                    for (Stopwatch sw = Stopwatch.StartNew(); !previewed && !SignTests.Shown.Contains("文档中存在无效签名，无法打印") && sw.Elapsed.TotalSeconds < 30; System.Threading.Thread.Sleep(50))
+                        Application.DoEvents();
+                }
+                Assert.Equal(new[] { "文档中存在无效签名，无法打印" }, SignTests.Shown.ToArray());
+                Assert.False(previewed);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void AProtectedSealTheServerGivesNoImageForFailsThePrintCopy()
+        {
+            string pdf = MakePdf(1), signed = pdf + ".signed.pdf", copy = pdf + ".print.pdf";
+            SaveTests.SignFile(pdf, signed, new PdfFileSealStorage { SealId = "NO-SUCH-SEAL", SealName = "test seal" }, new Rectangle(100, 100, 200, 200));
+            SetAppSetting("SealProtected", "1");
+            MainForm form = StartMainForm();
+            try
+            {
+                Assert.NotEqual(0, Call(form, "ProcSealProtectedForPrint", signed, copy));
+                Assert.False(File.Exists(copy));
+            }
+            finally
+            {
+                form.Dispose();
+                SetAppSetting("SealProtected", "0");
+            }
+        }
+
+        [Fact]
         public void OnePrintToThePdfPrinterYieldsThePages()
         {
             string outDir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
