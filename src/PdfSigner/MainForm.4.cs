@@ -753,8 +753,7 @@ namespace PdfSigner
 
         /// <summary>
         /// Converts a Word file with OfficeToPDF.exe, which is looked up in the working directory
-        /// or on PATH. Success is judged only by whether the target file exists, not by the exit
-        /// code.
+        /// or on PATH. Success needs a zero exit code and the target file.
         /// </summary>
         private int P_CMDWord2Pdf(string sourcePath, string targetPath)
         {
@@ -782,11 +781,13 @@ namespace PdfSigner
                 p.StartInfo.CreateNoWindow = true;
                 p.Start();
                 _ProgressForm.SetProgressPos("进行Word转PDF进行转换.......", 16);
-                // Waiting before reading redirected output can hang if the child fills the output
-                // pipe. Stderr is redirected but never read.
+                // Both redirected pipes are drained before the wait, so a child that fills one
+                // does not block; stderr is read and dropped.
+                p.BeginErrorReadLine();
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 Program.WriteLogFile("转换进程结束", Program.LogLevel.SimpleLog);
-                string output = p.StandardOutput.ReadToEnd();
+                int exitCode = p.ExitCode;
                 p.Close();
                 System.Console.WriteLine(output);
 
@@ -794,8 +795,8 @@ namespace PdfSigner
 
                 foreach (System.Diagnostics.Process myProcess in myProcesses)
                 {
-                    // ProcessName has no ".exe" suffix, so this comparison does not match by name.
-                    if (myProcess.ProcessName == "OfficeToPDF.exe")//找到进程名
+                    // ProcessName has no ".exe" suffix.
+                    if (myProcess.ProcessName == "OfficeToPDF")//找到进程名
                     {
 
                         myProcess.Kill();//关闭进程
@@ -804,8 +805,9 @@ namespace PdfSigner
 
 
 
-                // A target PDF left from an earlier run also passes this check.
-                if (!File.Exists(targetPath))
+                // A target PDF left from an earlier run passes the file check, so the exit code
+                // is checked too.
+                if (exitCode != 0 || !File.Exists(targetPath))
                 {
                     Program.WriteLogFile("CMD命令    进行word转换为PDF转换失败", Program.LogLevel.SimpleLog);
 
