@@ -257,9 +257,8 @@ namespace PdfSigner
             {
                 if (workBook != null)
                 {
-                    // Closing with SaveChanges set to true writes any changes Excel made back to
-                    // the source workbook.
-                    workBook.Close(true, missing, missing);
+                    // Closing with SaveChanges set to false leaves the source workbook as it was.
+                    workBook.Close(false, missing, missing);
                     workBook = null;
                 }
                 if (application != null)
@@ -660,6 +659,7 @@ namespace PdfSigner
                 if (!bOk)
                 {
                     System.Windows.Forms.MessageBox.Show("无法显示此页，PDF文件不是标准格式", "聚安PDF签章");
+                    _ProgressForm.ThreadHide();
                     // The return codes -1000 for a failed conversion and -8888 for an exception
                     // let callers tell the two cases apart; 0 means success.
                     return -1000;
@@ -672,6 +672,7 @@ namespace PdfSigner
             }
             catch (Exception ex)
             {
+                m_systimer.Enabled = false;
                 System.Windows.Forms.MessageBox.Show("处理打印文件异常：" + ex.Message, "聚安PDF签章");
                 Program.WriteLogFile(ex.Message, Program.LogLevel.SimpleLog);
                 _ProgressForm.ThreadHide();
