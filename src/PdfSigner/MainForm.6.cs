@@ -729,17 +729,18 @@ namespace PdfSigner
                 RSAParameters privateKeyParams = oldCsp.ExportParameters(true);
                 RSAParameters privateKeyParams1 = oldCsp1.ExportParameters(false);//公钥
 
-                BigInteger modulus = new BigInteger(privateKeyParams.Modulus);
-                BigInteger publicExponent = new BigInteger(privateKeyParams.Exponent);
-                BigInteger privateExponent = new BigInteger(privateKeyParams1.Exponent);
+                // RSAParameters hold unsigned big-endian bytes.
+                BigInteger modulus = new BigInteger(1, privateKeyParams.Modulus);
+                BigInteger publicExponent = new BigInteger(1, privateKeyParams.Exponent);
+                BigInteger privateExponent = new BigInteger(1, privateKeyParams.D);
 
-                BigInteger p = new BigInteger(privateKeyParams.P);
-                BigInteger q = new BigInteger(privateKeyParams.Q);
-                BigInteger dp = new BigInteger(privateKeyParams.DP);
-                BigInteger dq = new BigInteger(privateKeyParams.DQ);
-                BigInteger qInv = new BigInteger(privateKeyParams.InverseQ);
+                BigInteger p = new BigInteger(1, privateKeyParams.P);
+                BigInteger q = new BigInteger(1, privateKeyParams.Q);
+                BigInteger dp = new BigInteger(1, privateKeyParams.DP);
+                BigInteger dq = new BigInteger(1, privateKeyParams.DQ);
+                BigInteger qInv = new BigInteger(1, privateKeyParams.InverseQ);
 
-                AsymmetricKeyParameter akp = new RsaPrivateCrtKeyParameters(modulus, privateExponent, publicExponent, p, q, dp, dq, qInv);
+                AsymmetricKeyParameter akp = new RsaPrivateCrtKeyParameters(modulus, publicExponent, privateExponent, p, q, dp, dq, qInv);
                 return akp;
             }
             return null;
@@ -789,11 +790,11 @@ namespace PdfSigner
                 linenmbson += (((int)width % (img.Width - 10)) > 0) ? 1 : 0;
             }
             // Characters per line use integer division, so with 10 characters over 3 lines, each
-            // line takes 3.
+            // line takes 3 and the last line the rest (4).
             int one_linecount = sealname.Length / linenmbson;
             for (int i = 0; i < linenmbson; i++)
             {
-                string linestr = sealname.Substring(i * one_linecount, one_linecount);
+                string linestr = i == linenmbson - 1 ? sealname.Substring(i * one_linecount) : sealname.Substring(i * one_linecount, one_linecount);
                 g.DrawString(linestr, font, b, 5, 5 + i * height);
             }
 

@@ -1,11 +1,16 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.OpenSsl;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
 using Xunit;
 using static PdfSigner.Tests.StartTests;
 
@@ -278,6 +283,53 @@ namespace PdfSigner.Tests
             }
             Assert.True(resumed);
             Assert.True(msg.IsDisposed);
+        }
+
+        /// <summary>GetAkp turns the exportable RSA key of a certificate (the time-stamp stand-in's) into the same key.</summary>
+        [Fact]
+        public void RsaKeyOfACertificateConvertsToTheSameKey()
+        {
+            RsaPrivateCrtKeyParameters key = (RsaPrivateCrtKeyParameters)new PemReader(new StreamReader(Path.Combine(Data, "certs", "tsa.key.pem"))).ReadObject();
+            Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("tsa", new AsymmetricKeyEntry(key), new[] { new X509CertificateEntry(new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(Data, "certs", "tsa.cer")))) });
+            MemoryStream pfx = new MemoryStream();
+            store.Save(pfx, "pwd".ToCharArray(), new SecureRandom());
+            MainForm form = StartMainForm();
+            try
+            {
+                Assert.Equal(key, Call(form, "GetAkp", new X509Certificate2(pfx.ToArray(), "pwd", X509KeyStorageFlags.Exportable)));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        /// <summary>FDSealProcessText draws the whole seal name over its lines: names that differ in the last digit differ.</summary>
+        [Fact]
+        public void SealNameTextDrawsItsLastCharacter()
+        {
+            string blank = Path.Combine(Bin, "seal-text.png");
+            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(100, 300))
+            {
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b))
+                    g.Clear(System.Drawing.Color.White);
+                b.Save(blank, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            MainForm form = StartMainForm();
+            try
+            {
+                byte[][] drawn = new[] { "1234567", "1234568" }.Select(name =>
+                {
+                    Call(form, "FDSealProcessText", blank, blank + name + ".png", name);
+                    return File.ReadAllBytes(blank + name + ".png");
+                }).ToArray();
+                Assert.NotEqual(drawn[0], drawn[1]);
+            }
+            finally
+            {
+                form.Close();
+            }
         }
 
         [Fact]
