@@ -256,6 +256,28 @@ namespace PdfSigner.Tests
             }
         }
 
+        [Fact]
+        public void ExitWhoseSaveFailsKeepsTheProgramAndItsWork()
+        {
+            MainForm form = OpenNew(Path.Combine(Bin, "save-exit.pdf"));
+            try
+            {
+                Sign(form, "S001");
+                string signedCopy = (string)Call(form, "GetCurUseFileName");
+                Set(form, "_strFileName", Path.Combine(Bin, "no-such-folder", "save-exit.pdf"));   // the copy to it fails
+                List<string> said = Answering(DialogResult.Yes, () => Call(form, "tsmiExitProgram_Click", null, EventArgs.Empty));
+
+                Assert.Equal("刚才的修改没有保存，是否保存？", said[0]);
+                Assert.False(form.IsDisposed);
+                Assert.True(File.Exists(signedCopy));
+                Assert.NotEqual(Field<int>(form, "_iSavedFileNo"), Field<int>(form, "_iCurUseFileNo"));
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
         [Theory]
         [InlineData(DialogResult.Yes)]
         [InlineData(DialogResult.No)]
