@@ -60,7 +60,11 @@ namespace PdfSigner
                     {
                         GetCertByMySelf(new X509Certificate2(Convert.FromBase64String(signinfo.CertContent)));
                         if (CertBySelect == null)
+                        {
+                            fsSigned.Close();
+                            reader.Close();
                             return -1;
+                        }
                         certificate = CertBySelect;
                     }
                     else if (nccert == 1)
@@ -84,6 +88,8 @@ namespace PdfSigner
                         if (!File.Exists(fulepath))
                         {
                             MessageBox.Show("防盗显示印章被损坏，无法继续进行签章", "聚安PDF签章");
+                            fsSigned.Close();
+                            reader.Close();
                             return -2;
                         }
                     }
@@ -134,9 +140,9 @@ namespace PdfSigner
                 }
                 else
                 {
-                    X509Certificate2Signature pks = new X509Certificate2Signature(certificate, "SHA-1");
+                    X509Certificate2Signature pks = new X509Certificate2Signature(certificate, "SHA-256");
                     _ProgressForm.SetProgressPos("写入签名信息。。。。。", 60f);
-                    MakeSignature.SignDetached(sap, pks, chain, null, null, tsc, 0, CryptoStandard.Cms);
+                    MakeSignature.DefaultSignDetached(sap, pks, chain, null, null, tsc, 0, CryptoStandard.Cms);
                     signinfo.SignTxt = pks.SignDataBase64;
                 }
                 m_singnature = signinfo.SignTxt;

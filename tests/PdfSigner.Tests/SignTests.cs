@@ -6,6 +6,13 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 using Xunit;
 using static PdfSigner.Tests.StartTests;
 
@@ -290,6 +297,80 @@ namespace PdfSigner.Tests
             }
             finally
             {
+                form.Close();
+            }
+        }
+
+        /// <summary>Answers the certificate choice with cancel and the offer of the test certificate with no.</summary>
+        internal static Timer DeclineCertificates()
+        {
+            return AnswerForms(f =>
+            {
+                if (f.Text == "证书选择")
+                    f.CancelButton.PerformClick();
+                else if (MessageText(f) != null)
+                    f.DialogResult = DialogResult.No;
+            });
+        }
+
+        [Fact]
+        public void CancelledCertificateChoiceLeavesTheNextCopyFree()
+        {
+            using (DeclineCertificates())
+            {
+                MainForm form = StartMainForm(MakePdf("sign-cancel.pdf"));
+                ChooseSeal(form);
+                try
+                {
+                    string cur = (string)Call(form, "GetCurUseFileName"), next = (string)Call(form, "GetNextUseFileName");
+                    Assert.Equal(-1, (int)Call(form, "PDFSign", cur, next, Call(form, "NewSignInfo")));
+                    new FileStream(next, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+                }
+                finally
+                {
+                    form.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void RsaCertificateSignsWithSha256AndTheSealVerifiesAfterAReopen()
+        {
+            RsaKeyPairGenerator kpg = new RsaKeyPairGenerator();
+            kpg.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
+            AsymmetricCipherKeyPair kp = kpg.GenerateKeyPair();
+            X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
+            gen.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.One);
+            gen.SetIssuerDN(new X509Name("CN=zhangsan"));
+            gen.SetSubjectDN(new X509Name("CN=zhangsan"));
+            gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            gen.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            gen.SetPublicKey(kp.Public);
+            Pkcs12Store pfx = new Pkcs12StoreBuilder().Build();
+            pfx.SetKeyEntry("rsa", new AsymmetricKeyEntry(kp.Private), new[] { new X509CertificateEntry(gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", kp.Private))) });
+            MemoryStream ms = new MemoryStream();
+            pfx.Save(ms, "pw".ToCharArray(), new SecureRandom());
+            X509Certificate2 cert = new X509Certificate2(ms.ToArray(), "pw");
+
+            MainForm form = OpenForSigning(MakePdf("sign-rsa.pdf"));
+            try
+            {
+                // the cloud-certificate route signs with the certificate held: here an RSA one with its key
+                SetCcert("1");
+                Set(form, "CertBySelect", cert);
+                SignInfo info = (SignInfo)Call(form, "NewSignInfo");
+                info.CertContent = Convert.ToBase64String(cert.RawData);
+                Assert.Equal(0, (int)Call(form, "PDFSign", Call(form, "GetCurUseFileName"), Call(form, "GetNextUseFileName"), info));
+
+                Call(form, "InitPdfSignList", Call(form, "GetCurUseFileName"));
+                Assert.True(((SignInfo)Field<IList>(form, "_alSignList")[0]).VerifiedResult);
+                Assert.True((bool)Call(form, "VerifyPdfSignature", info.SignName, true));
+                using (PdfReader r = new PdfReader((string)Call(form, "GetCurUseFileName")))
+                    Assert.Equal("SHA256", r.AcroFields.VerifySignature(info.SignName).GetHashAlgorithm());
+            }
+            finally
+            {
+                SetCcert("0");
                 form.Close();
             }
         }
