@@ -213,6 +213,12 @@ namespace PdfSigner
             PdfStamper stp = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, os, '\0', tempt, true); 
             PdfSignatureAppearance sap = stp.SignatureAppearance;
             GetCertByMySelf();
+            if (CertBySelect == null)
+            {
+                os.Close();
+                reader.Close();
+                return -1;
+            }
             X509CertificateParser parser = new X509CertificateParser();
             Org.BouncyCastle.X509.X509Certificate[] chain = new Org.BouncyCastle.X509.X509Certificate[] { parser.ReadCertificate(CertBySelect.RawData) };
             sap.SetCertificate(chain[0]);
@@ -396,8 +402,8 @@ namespace PdfSigner
                 ann.Put(PdfName.Creationdate, d);
                 ann.SetAppearance(PdfName.N, tp);
                 stp.AddAnnotation(ann, pageno);
-                reader.Close();
                 stp.Close();
+                reader.Close();
                 
         }
         private void PDFAddImage(string inputFile, string outputFile, string imagesFile, bool upper, int pageno, float fx, float fy,float fscalewidth,float fscaleheight)
@@ -443,10 +449,6 @@ namespace PdfSigner
             }
             finally
             {
-                if (reader != null)
-                {
-                    reader.Close();
-                }
                 if (stp != null)
                 {
                     try
@@ -457,6 +459,10 @@ namespace PdfSigner
                     {
                         MessageBox.Show(e1.Message, "聚安PDF签章");
                     }
+                }
+                if (reader != null)
+                {
+                    reader.Close();
                 }
             }
     
@@ -521,10 +527,6 @@ namespace PdfSigner
             }
             finally
             {
-                if (reader != null)
-                {
-                    reader.Close();
-                }
                 if (stp != null)
                 {
                     try
@@ -535,6 +537,10 @@ namespace PdfSigner
                     {
                         MessageBox.Show(e1.Message, "聚安PDF签章");
                     }
+                }
+                if (reader != null)
+                {
+                    reader.Close();
                 }
             }
 

@@ -156,5 +156,25 @@ namespace PdfSigner.Tests
                 Assert.StartsWith("MPS001@", Assert.Single(pages[3]));
             }
         }
+
+        [Fact]
+        public void BlankSignatureCrossPageSealStopsAndFreesItsFileWhenTheCertificateChoiceIsCancelled()
+        {
+            string pdf = SignTests.MakePdf("seal-kinds-blank.pdf");
+            using (SignTests.DeclineCertificates())
+            {
+                MainForm form = StartMainForm();
+                SignTests.ChooseSeal(form);
+                try
+                {
+                    Assert.NotEqual(0, (int)Call(form, "PDFAddQFSealByBlankSignature", pdf, pdf + ".out", Path.Combine(SignTests.Data, "seals", "S001.png"), "S001"));
+                    new FileStream(pdf + ".out", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+                }
+                finally
+                {
+                    form.Close();
+                }
+            }
+        }
     }
 }
