@@ -373,7 +373,8 @@ namespace PdfSigner
                 string fileName = Path.GetFullPath(outputDir + "\\" + pieceFileName + i.ToString() + Path.GetExtension(inputImgPath));
 
                 //修改图片 
-                Bitmap bmpOut = new Bitmap(rect.Width, rect.Height, image.PixelFormat);
+                // GDI+ draws on no indexed bitmap (a GIF or palette PNG seal): its pieces are cut in 32-bit colour
+                Bitmap bmpOut = new Bitmap(rect.Width, rect.Height, (image.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : image.PixelFormat);
                 Graphics g = Graphics.FromImage(bmpOut);
                 g.DrawImage(image, new Rectangle(0, 0, rect.Width, rect.Height), rect, GraphicsUnit.Pixel);
 

@@ -176,5 +176,35 @@ namespace PdfSigner.Tests
                 }
             }
         }
+
+        [Fact]
+        public void CrossPageSealCutsAPaletteSealImage()
+        {
+            string gif = Path.Combine(Bin, "seal-kinds-palette.gif");
+            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(90, 60))
+                b.Save(gif, System.Drawing.Imaging.ImageFormat.Gif);
+            Assert.Equal(0, MainForm.ImageCropping(gif, Path.Combine(Bin, "seal-kinds-pieces"), "qfpiece", 3, 1));
+            Assert.True(File.Exists(Path.Combine(Bin, "seal-kinds-pieces", "qfpiece2.gif")));
+        }
+
+        [Fact]
+        public void BlankSignatureCrossPageSealStopsAndFreesItsFileWhenTheCertificateChoiceIsCancelled()
+        {
+            string pdf = SignTests.MakePdf("seal-kinds-blank.pdf");
+            using (SignTests.DeclineCertificates())
+            {
+                MainForm form = StartMainForm();
+                SignTests.ChooseSeal(form);
+                try
+                {
+                    Assert.NotEqual(0, (int)Call(form, "PDFAddQFSealByBlankSignature", pdf, pdf + ".out", Path.Combine(SignTests.Data, "seals", "S001.png"), "S001"));
+                    new FileStream(pdf + ".out", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+                }
+                finally
+                {
+                    form.Close();
+                }
+            }
+        }
     }
 }
