@@ -386,7 +386,7 @@ namespace PdfSigner
             int retpageno = -1;
             PdfReader reader = new PdfReader(inputfile);
             int iTotalPdfPageNum = reader.NumberOfPages;
-            for (int i = 1; i <= iTotalPdfPageNum; ++i)
+            for (int i = 1; i <= iTotalPdfPageNum && retpageno == -1; ++i)
             {
                 PdfDictionary page;
                 page = reader.GetPageN(i);
@@ -510,7 +510,12 @@ namespace PdfSigner
                 g = null;
                 Bitmap b = (Bitmap)tp2;
                 b.MakeTransparent(Color.White);
+                // The blank goes to its own file: the batch's stamps are drawn from the seal image
+                // again when a failed save is repeated or a seal moved.
+                si1 = si1.CopyNew();
+                si1.SealFile = Path.GetFullPath(Application.StartupPath + "\\tmpmpsblank.png");
                 b.Save(si1.SealFile);
+                b.Dispose();
 
                 // Pre-signing has to succeed before PDFSign runs. On failure the list is kept, so
                 // the batch can still be saved again.

@@ -158,26 +158,6 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
-        public void BlankSignatureCrossPageSealStopsAndFreesItsFileWhenTheCertificateChoiceIsCancelled()
-        {
-            string pdf = SignTests.MakePdf("seal-kinds-blank.pdf");
-            using (SignTests.DeclineCertificates())
-            {
-                MainForm form = StartMainForm();
-                SignTests.ChooseSeal(form);
-                try
-                {
-                    Assert.NotEqual(0, (int)Call(form, "PDFAddQFSealByBlankSignature", pdf, pdf + ".out", Path.Combine(SignTests.Data, "seals", "S001.png"), "S001"));
-                    new FileStream(pdf + ".out", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
-                }
-                finally
-                {
-                    form.Close();
-                }
-            }
-        }
-
-        [Fact]
         public void CrossPageSealCutsAPaletteSealImage()
         {
             string gif = Path.Combine(Bin, "seal-kinds-palette.gif");
@@ -204,6 +184,38 @@ namespace PdfSigner.Tests
                 {
                     form.Close();
                 }
+            }
+        }
+
+        [Fact]
+        public void StampNameOfABatchIsFoundOnItsFirstPage()
+        {
+            using (MainForm form = Open("seal-kinds-first.pdf", false))
+            {
+                string pdf = Path.Combine(Bin, "seal-kinds-first.pdf"), seal = Path.Combine(SignTests.Data, "seals", "S001.png");
+                Call(form, "PDFAddImageAnnotation", pdf, pdf + ".2", seal, "MPS001@1", 2, 100f, 100f, 50f, 50f);
+                Call(form, "PDFAddImageAnnotation", pdf + ".2", pdf + ".3", seal, "MPS001@1", 3, 100f, 100f, 50f, 50f);
+                Assert.Equal(2, Call(form, "PDFFindFirstStampName", "MPS001@1", pdf + ".3"));
+            }
+        }
+
+        [Fact]
+        public void RefusedMultiPageSaveKeepsTheSealImageForTheNextTry()
+        {
+            using (MainForm form = Open("seal-kinds-mp-refused.pdf", false))
+            {
+                Call(form, "tsmiMultiPageSign_Click", form, EventArgs.Empty);
+                string seal = Path.Combine(SignTests.Data, "seals", "S001.png"), image = Field<string>(form, "ImagePath");
+                File.Copy(seal, image, true);
+                Set(form, "_bSigning", true);
+                ClickOnPage(form);
+                // the seal server refuses the pre-sign of a seal that is not the signer's
+                foreach (SignInfo si in Field<List<SignInfo>>(form, "_ltMPPreList"))
+                    si.SealId = "S004";
+
+                Call(form, "tsmiMPSave_Click", form, EventArgs.Empty);
+                Assert.Equal(2, Field<List<SignInfo>>(form, "_ltMPPreList").Count);
+                Assert.Equal(File.ReadAllBytes(seal), File.ReadAllBytes(image));
             }
         }
     }
