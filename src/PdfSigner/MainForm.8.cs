@@ -60,7 +60,11 @@ namespace PdfSigner
                     {
                         GetCertByMySelf(new X509Certificate2(Convert.FromBase64String(signinfo.CertContent)));
                         if (CertBySelect == null)
+                        {
+                            fsSigned.Close();
+                            reader.Close();
                             return -1;
+                        }
                         certificate = CertBySelect;
                     }
                     else if (nccert == 1)
@@ -84,6 +88,8 @@ namespace PdfSigner
                         if (!File.Exists(fulepath))
                         {
                             MessageBox.Show("防盗显示印章被损坏，无法继续进行签章", "聚安PDF签章");
+                            fsSigned.Close();
+                            reader.Close();
                             return -2;
                         }
                     }
@@ -134,9 +140,9 @@ namespace PdfSigner
                 }
                 else
                 {
-                    X509Certificate2Signature pks = new X509Certificate2Signature(certificate, "SHA-1");
+                    X509Certificate2Signature pks = new X509Certificate2Signature(certificate, "SHA-256");
                     _ProgressForm.SetProgressPos("写入签名信息。。。。。", 60f);
-                    MakeSignature.SignDetached(sap, pks, chain, null, null, tsc, 0, CryptoStandard.Cms);
+                    MakeSignature.DefaultSignDetached(sap, pks, chain, null, null, tsc, 0, CryptoStandard.Cms);
                     signinfo.SignTxt = pks.SignDataBase64;
                 }
                 m_singnature = signinfo.SignTxt;
@@ -207,6 +213,12 @@ namespace PdfSigner
             PdfStamper stp = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, os, '\0', tempt, true); 
             PdfSignatureAppearance sap = stp.SignatureAppearance;
             GetCertByMySelf();
+            if (CertBySelect == null)
+            {
+                os.Close();
+                reader.Close();
+                return -1;
+            }
             X509CertificateParser parser = new X509CertificateParser();
             Org.BouncyCastle.X509.X509Certificate[] chain = new Org.BouncyCastle.X509.X509Certificate[] { parser.ReadCertificate(CertBySelect.RawData) };
             sap.SetCertificate(chain[0]);
@@ -390,8 +402,8 @@ namespace PdfSigner
                 ann.Put(PdfName.Creationdate, d);
                 ann.SetAppearance(PdfName.N, tp);
                 stp.AddAnnotation(ann, pageno);
-                reader.Close();
                 stp.Close();
+                reader.Close();
                 
         }
         private void PDFAddImage(string inputFile, string outputFile, string imagesFile, bool upper, int pageno, float fx, float fy,float fscalewidth,float fscaleheight)
@@ -437,10 +449,6 @@ namespace PdfSigner
             }
             finally
             {
-                if (reader != null)
-                {
-                    reader.Close();
-                }
                 if (stp != null)
                 {
                     try
@@ -451,6 +459,10 @@ namespace PdfSigner
                     {
                         MessageBox.Show(e1.Message, "聚安PDF签章");
                     }
+                }
+                if (reader != null)
+                {
+                    reader.Close();
                 }
             }
     
@@ -515,10 +527,6 @@ namespace PdfSigner
             }
             finally
             {
-                if (reader != null)
-                {
-                    reader.Close();
-                }
                 if (stp != null)
                 {
                     try
@@ -529,6 +537,10 @@ namespace PdfSigner
                     {
                         MessageBox.Show(e1.Message, "聚安PDF签章");
                     }
+                }
+                if (reader != null)
+                {
+                    reader.Close();
                 }
             }
 
