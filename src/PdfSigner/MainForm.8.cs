@@ -188,7 +188,8 @@ namespace PdfSigner
                     fsSigned.Close();
                 if (stamper != null)
                 {
-                    stamper.Close();
+                    // A signature that was never written cannot be finished, and closing then throws.
+                    try { stamper.Close(); } catch (Exception) { }
                     stamper = null;
                 }
                 if (reader != null)

@@ -487,6 +487,23 @@ namespace PdfSigner.Tests
         }
 
         [Fact]
+        public void UnreadableSealImageStopsTheSigningAndKeepsTheOpenCopy()
+        {
+            MainForm form = OpenForSigning(MakePdf("sign-noimage.pdf"));
+            try
+            {
+                Set(form, "ImagePath", Path.Combine(Bin, "no-such-seal.png"));
+                Call(form, "SignToPdfWithLogBit");
+                using (PdfReader r = new PdfReader((string)Call(form, "GetCurUseFileName")))
+                    Assert.Empty(r.AcroFields.GetSignatureNames());
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void CancelledCertificateChoiceLeavesTheNextCopyFree()
         {
             using (DeclineCertificates())
