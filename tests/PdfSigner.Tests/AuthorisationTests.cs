@@ -12,15 +12,14 @@ namespace PdfSigner.Tests
     [Collection("MainForm")]
     public class AuthorisationTests
     {
-        [Theory]
-        [InlineData("approve")]
-        [InlineData("reject")]
-        public void TheAnswerToTheApplicationResumesTheSigningOrRefusesIt(string answer)
+        /// <summary>
+        /// A new file open for zhangsan's cloud certificate, with per-file authorisation on (SealAuthType 0; the caller
+        /// sets it back) and the application's dialogs answered as the user would: seal S001, signer zhangsan, apply,
+        /// start signing once approved.
+        /// </summary>
+        private static MainForm ForApplication(string name)
         {
-            ArrayList shown = SignTests.Shown;
-            shown.Clear();
-            MainForm form = SignTests.OpenForSigning(SignTests.MakePdf("auth-" + DateTime.Now.Ticks + ".pdf"));
-            // the dialogs of the application, answered as the user would: seal S001, signer zhangsan, apply, start signing
+            MainForm form = SignTests.OpenForSigning(SignTests.MakePdf(name + DateTime.Now.Ticks + ".pdf"));
             ArrayList answered = new ArrayList();
             Timer user = AnswerForms(f =>
             {
@@ -31,13 +30,23 @@ namespace PdfSigner.Tests
                 f.BeginInvoke((MethodInvoker)delegate { Call(f, button, null, EventArgs.Empty); });
             });
             form.Disposed += (s, e) => user.Dispose();
+            Set(form, "m_iIsUkey", 0);
+            Set(form, "m_SealUserName", "zhangsan");
+            Set(form, "m_Cert", Convert.ToBase64String(File.ReadAllBytes(Path.Combine(SignTests.Data, "certs", "user-zhangsan.cer"))));
+            PrintTests.SetAppSetting("SealAuthType", "0");
+            return form;
+        }
+
+        [Theory]
+        [InlineData("approve")]
+        [InlineData("reject")]
+        public void TheAnswerToTheApplicationResumesTheSigningOrRefusesIt(string answer)
+        {
+            ArrayList shown = SignTests.Shown;
+            shown.Clear();
+            MainForm form = ForApplication("auth-");
             try
             {
-                PrintTests.SetAppSetting("SealAuthType", "0");
-                Set(form, "m_iIsUkey", 0);
-                Set(form, "m_SealUserName", "zhangsan");
-                Set(form, "m_Cert", Convert.ToBase64String(File.ReadAllBytes(Path.Combine(SignTests.Data, "certs", "user-zhangsan.cer"))));
-
                 Call(form, "HxOcxSignPdfText");
                 string number = Field<string>(form, "m_applicationNum");
                 Assert.StartsWith("AP", number);
@@ -75,24 +84,9 @@ namespace PdfSigner.Tests
         {
             ArrayList shown = SignTests.Shown;
             shown.Clear();
-            MainForm form = SignTests.OpenForSigning(SignTests.MakePdf("auth-cancel-" + DateTime.Now.Ticks + ".pdf"));
-            ArrayList answered = new ArrayList();
-            Timer user = AnswerForms(f =>
-            {
-                string button = f is SealListForm || f is SealUserInfo ? "btnOK_Click" : f is getFileAuthorizeResult ? "btnApply_Click" : null;
-                if (button == null || answered.Contains(f))
-                    return;
-                answered.Add(f);
-                f.BeginInvoke((MethodInvoker)delegate { Call(f, button, null, EventArgs.Empty); });
-            });
-            form.Disposed += (s, e) => user.Dispose();
+            MainForm form = ForApplication("auth-cancel-");
             try
             {
-                PrintTests.SetAppSetting("SealAuthType", "0");
-                Set(form, "m_iIsUkey", 0);
-                Set(form, "m_SealUserName", "zhangsan");
-                Set(form, "m_Cert", Convert.ToBase64String(File.ReadAllBytes(Path.Combine(SignTests.Data, "certs", "user-zhangsan.cer"))));
-
                 Call(form, "HxOcxSignPdfText");
                 foreach (Form f in new ArrayList(Application.OpenForms))
                     if (f is waitAuthorize) Call(f, "button1_Click", null, EventArgs.Empty);

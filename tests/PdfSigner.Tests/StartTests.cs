@@ -104,29 +104,17 @@ namespace PdfSigner.Tests
         [Fact]
         public void ChangedKeySettingStopsTheStart()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "pdfsigner-changed-config");
-            if (Directory.Exists(dir))
-                Directory.Delete(dir, true);
-            Directory.CreateDirectory(dir);
-            foreach (string f in Directory.GetFiles(Bin))
-                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
-            string config = Path.Combine(dir, "PdfSigner.exe.config");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("<add key=\"alwaysseal\" value=\"0\" />", "<add key=\"alwaysseal\" value=\"1\" />"));
-
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "PdfSigner.exe") { WorkingDirectory = dir, UseShellExecute = false };
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process p = Process.Start(psi))
+            string dir = CopyProgram(Path.Combine(Path.GetTempPath(), "pdfsigner-changed-config"), "<add key=\"alwaysseal\" value=\"0\" />", "<add key=\"alwaysseal\" value=\"1\" />");
+            using (Process p = StartProgram(dir, ""))
             {
                 string log = "";
                 for (int i = 0; i < 150 && !log.Contains("关键配置项被修改"); i++)
                 {
                     Thread.Sleep(200);
-                    string logDir = Path.Combine(dir, "log");
-                    if (Directory.Exists(logDir))
-                        log = string.Concat(Directory.GetFiles(logDir).Select(f => ReadShared(f)));
+                    log = ReadLog(dir);
                 }
                 Thread.Sleep(1000);
-                log = string.Concat(Directory.GetFiles(Path.Combine(dir, "log")).Select(f => ReadShared(f)));
+                log = ReadLog(dir);
                 if (!p.HasExited)
                     p.Kill();
                 Assert.Contains("关键配置项被修改:alwaysseal", log);
@@ -141,30 +129,52 @@ namespace PdfSigner.Tests
         public void MissingUpdateCheckerDoesNotStopTheStart()
         {
             string root = Path.Combine(Path.GetTempPath(), "pdfsigner-no-updatechecker");
-            string dir = Path.Combine(root, "bin");
             if (Directory.Exists(root))
                 Directory.Delete(root, true);
-            Directory.CreateDirectory(dir);
-            foreach (string f in Directory.GetFiles(Bin))
-                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+            string dir = CopyProgram(Path.Combine(root, "bin"), "", "");
             string pdf = SignTests.MakePdf("start-no-updatechecker.pdf");
 
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "PdfSigner.exe \"" + pdf + "\"") { WorkingDirectory = dir, UseShellExecute = false };
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process p = Process.Start(psi))
+            using (Process p = StartProgram(dir, "\"" + pdf + "\""))
             {
                 string log = "";
                 for (int i = 0; i < 150 && !log.Contains("[RenderOnePdfPage]"); i++)
                 {
                     Thread.Sleep(200);
-                    string logDir = Path.Combine(dir, "log");
-                    if (Directory.Exists(logDir))
-                        log = string.Concat(Directory.GetFiles(logDir).Select(f => ReadShared(f)));
+                    log = ReadLog(dir);
                 }
                 if (!p.HasExited)
                     p.Kill();
                 Assert.Contains("[RenderOnePdfPage]", log);
             }
+        }
+
+        /// <summary>The program's folder copied anew to dir, with one text of its config replaced by another.</summary>
+        internal static string CopyProgram(string dir, string configText, string changedText)
+        {
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+            Directory.CreateDirectory(dir);
+            foreach (string f in Directory.GetFiles(Bin))
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+            string config = Path.Combine(dir, "PdfSigner.exe.config");
+            if (configText != "")
+                File.WriteAllText(config, File.ReadAllText(config).Replace(configText, changedText));
+            return dir;
+        }
+
+        /// <summary>The program in dir started under Mono, as scripts/start.sh starts it.</summary>
+        internal static Process StartProgram(string dir, string args)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "PdfSigner.exe " + args) { WorkingDirectory = dir, UseShellExecute = false };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(psi);
+        }
+
+        /// <summary>What the program in dir has logged so far.</summary>
+        private static string ReadLog(string dir)
+        {
+            string logDir = Path.Combine(dir, "log");
+            return Directory.Exists(logDir) ? string.Concat(Directory.GetFiles(logDir).Select(f => ReadShared(f))) : "";
         }
 
         private static string ReadShared(string path)

@@ -20,20 +20,12 @@ namespace PdfSigner.Tests
         [Fact]
         public void LogClearAtTheStartRemovesTheLogFiles()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "pdfsigner-logclear");
-            if (Directory.Exists(dir))
-                Directory.Delete(dir, true);
+            string dir = StartTests.CopyProgram(Path.Combine(Path.GetTempPath(), "pdfsigner-logclear"), "<add key=\"LogClear\" value=\"0\" />", "<add key=\"LogClear\" value=\"1\" />");
             Directory.CreateDirectory(Path.Combine(dir, "log"));
-            foreach (string f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
-                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
-            string config = Path.Combine(dir, "PdfSigner.exe.config");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("<add key=\"LogClear\" value=\"0\" />", "<add key=\"LogClear\" value=\"1\" />"));
             string old = Path.Combine(dir, "log", "LogFile-2000-01-01-1.txt");
             File.WriteAllText(old, "old");
 
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "PdfSigner.exe") { WorkingDirectory = dir, UseShellExecute = false };
-            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process p = Process.Start(psi))
+            using (Process p = StartTests.StartProgram(dir, ""))
             {
                 for (int i = 0; i < 150 && Directory.GetFiles(Path.Combine(dir, "log")).Length < 2 && File.Exists(old); i++)
                     Thread.Sleep(200);
