@@ -54,7 +54,7 @@ namespace PdfSigner.Tests
             return ms.ToArray();
         }
 
-        private static Org.BouncyCastle.X509.X509Certificate MakeCert(AsymmetricCipherKeyPair kp, string cn, string algorithm)
+        internal static Org.BouncyCastle.X509.X509Certificate MakeCert(AsymmetricCipherKeyPair kp, string cn, string algorithm)
         {
             X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
             gen.SetSerialNumber(BigInteger.ValueOf(DateTime.Now.Ticks));

@@ -7,15 +7,12 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto.Generators;
-using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
-using Org.BouncyCastle.X509;
 using Xunit;
 using static PdfSigner.Tests.StartTests;
 
@@ -290,19 +287,26 @@ namespace PdfSigner.Tests
             Assert.True(msg.IsDisposed);
         }
 
+        /// <summary>The certificate with its (exportable) private key, as a PKCS#12 file opens.</summary>
+        private static X509Certificate2 WithKey(Org.BouncyCastle.X509.X509Certificate cert, AsymmetricKeyParameter key)
+        {
+            Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("key", new AsymmetricKeyEntry(key), new[] { new X509CertificateEntry(cert) });
+            MemoryStream pfx = new MemoryStream();
+            store.Save(pfx, "pwd".ToCharArray(), new SecureRandom());
+            return new X509Certificate2(pfx.ToArray(), "pwd", X509KeyStorageFlags.Exportable);
+        }
+
         /// <summary>GetAkp turns the exportable RSA key of a certificate (the time-stamp stand-in's) into the same key.</summary>
         [Fact]
         public void RsaKeyOfACertificateConvertsToTheSameKey()
         {
             RsaPrivateCrtKeyParameters key = (RsaPrivateCrtKeyParameters)new PemReader(new StreamReader(Path.Combine(Data, "certs", "tsa.key.pem"))).ReadObject();
-            Pkcs12Store store = new Pkcs12StoreBuilder().Build();
-            store.SetKeyEntry("tsa", new AsymmetricKeyEntry(key), new[] { new X509CertificateEntry(new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(Data, "certs", "tsa.cer")))) });
-            MemoryStream pfx = new MemoryStream();
-            store.Save(pfx, "pwd".ToCharArray(), new SecureRandom());
+            X509Certificate2 cert = WithKey(new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(Data, "certs", "tsa.cer"))), key);
             MainForm form = StartMainForm();
             try
             {
-                Assert.Equal(key, Call(form, "GetAkp", new X509Certificate2(pfx.ToArray(), "pwd", X509KeyStorageFlags.Exportable)));
+                Assert.Equal(key, Call(form, "GetAkp", cert));
             }
             finally
             {
@@ -529,18 +533,7 @@ namespace PdfSigner.Tests
             RsaKeyPairGenerator kpg = new RsaKeyPairGenerator();
             kpg.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
             AsymmetricCipherKeyPair kp = kpg.GenerateKeyPair();
-            X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
-            gen.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.One);
-            gen.SetIssuerDN(new X509Name("CN=zhangsan"));
-            gen.SetSubjectDN(new X509Name("CN=zhangsan"));
-            gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            gen.SetNotAfter(DateTime.UtcNow.AddDays(1));
-            gen.SetPublicKey(kp.Public);
-            Pkcs12Store pfx = new Pkcs12StoreBuilder().Build();
-            pfx.SetKeyEntry("rsa", new AsymmetricKeyEntry(kp.Private), new[] { new X509CertificateEntry(gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", kp.Private))) });
-            MemoryStream ms = new MemoryStream();
-            pfx.Save(ms, "pw".ToCharArray(), new SecureRandom());
-            X509Certificate2 cert = new X509Certificate2(ms.ToArray(), "pw");
+            X509Certificate2 cert = WithKey(PdfLayerTests.MakeCert(kp, "zhangsan", "SHA256WITHRSA"), kp.Private);
 
             MainForm form = OpenForSigning(MakePdf("sign-rsa.pdf"));
             try
