@@ -205,19 +205,11 @@ namespace PdfSigner.Tests
             TimeStampRequest req = new TimeStampRequest(request);
             Assert.Equal(digest, req.GetMessageImprintDigest());
 
-            // a TSA whose time stamps leave out the optional TSA name and accuracy
-            RsaKeyPairGenerator kpg = new RsaKeyPairGenerator();
-            kpg.Init(new KeyGenerationParameters(Random, 1024));
-            AsymmetricCipherKeyPair kp = kpg.GenerateKeyPair();
-            X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
-            gen.SetSerialNumber(BigInteger.One);
-            gen.SetIssuerDN(new X509Name("CN=Test TSA"));
-            gen.SetSubjectDN(new X509Name("CN=Test TSA"));
-            gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
-            gen.SetNotAfter(DateTime.UtcNow.AddYears(1));
-            gen.SetPublicKey(kp.Public);
-            gen.AddExtension(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.id_kp_timeStamping));
-            TimeStampTokenGenerator tg = new TimeStampTokenGenerator(kp.Private, gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", kp.Private)), "2.16.840.1.101.3.4.2.1", "1.2.3");
+            // the stand-in TSA's key, its time stamps leaving out the optional TSA name and accuracy
+            AsymmetricKeyParameter key;
+            using (StreamReader pem = File.OpenText(Path.Combine(SignTests.Data, "certs", "tsa.key.pem")))
+                key = (AsymmetricKeyParameter)new Org.BouncyCastle.OpenSsl.PemReader(pem).ReadObject();
+            TimeStampTokenGenerator tg = new TimeStampTokenGenerator(key, new X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(SignTests.Data, "certs", "tsa.cer"))), "2.16.840.1.101.3.4.2.1", "1.2.3");
             byte[] resp = new TimeStampResponseGenerator(tg, new List<string> { HxSMTSAClient.ALG_OID_SM3 }).Generate(req, BigInteger.One, DateTime.UtcNow).GetEncoded();
 
             byte[] issuer = new byte[256], time = new byte[64];
