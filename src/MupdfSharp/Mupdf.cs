@@ -107,8 +107,9 @@ namespace MupdfSharp
                    });
                    if (rpi != null)
                    {
+                       // a copy, taken under the lock: the render thread disposes the cached image when it drops it
                        if (rpi.renderflag == RenderPageState.RenderOk)
-                           return rpi.png;
+                           return (Image)rpi.png.Clone();
                    }
                }
                Thread.Sleep(200);

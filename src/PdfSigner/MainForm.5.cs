@@ -449,10 +449,10 @@ namespace PdfSigner
                         mupdf.EnableCacheRender = true;
 
                         System.Drawing.Image img = mupdf.GetPageImageFromRenderCache(p_iPageNum);
-                        // The cached image is cloned so that drawing seal marks on it never
-                        // changes the copy held in the render cache.
+                        // The cache hands out a copy, so drawing seal marks on it never changes
+                        // the image held in the render cache.
                         if (img != null)
-                            newImg = (System.Drawing.Image)img.Clone();
+                            newImg = img;
                     }
                     if (newImg != null)
                         bOk = true;

@@ -159,6 +159,7 @@ namespace PdfSigner.Tests
             string pdf = Path.Combine(dir, "two.pdf");
             MakePdf(pdf, 300, 200);
             MupdfSharp.Mupdf m = new MupdfSharp.Mupdf();
+            System.Drawing.Image page = null;
             m.StartRenderCache();
             try
             {
@@ -167,11 +168,14 @@ namespace PdfSigner.Tests
                 string png = m.GetPageImagePathFromRenderCache(2);
                 Assert.EndsWith("2.png", png);
                 Assert.True(File.Exists(png));
+                page = m.GetPageImageFromRenderCache(2);
             }
             finally
             {
                 m.CloseRenderCache();
             }
+            // the page handed out outlives the cache, which disposes its own images when it closes
+            Assert.True(page.Width > 0);
             Directory.Delete(dir, true);
         }
 
