@@ -214,7 +214,7 @@ namespace PdfSigner.Tests
             Assert.Equal("", cancelled.UserPwd);
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

@@ -377,10 +377,7 @@ namespace PdfSigner.Tests
                 new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(File.ReadAllBytes(Path.Combine(Data, "certs", "tsa.cer"))), "2.16.840.1.101.3.4.2.1", "1.3.6.1.4.1.0.3161.1");
             // SM3 (the OES module's imprint), SHA-256, SHA-1
             Org.BouncyCastle.Tsp.TimeStampResponseGenerator rg = new Org.BouncyCastle.Tsp.TimeStampResponseGenerator(tg, new[] { "1.2.156.10197.1.401", "2.16.840.1.101.3.4.2.1", "1.3.14.3.2.26" });
-            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            string url = "http://127.0.0.1:" + DialogsTests.FreePort() + "/";
             System.Net.HttpListener l = listener = new System.Net.HttpListener();
             l.Prefixes.Add(url);
             l.Start();
