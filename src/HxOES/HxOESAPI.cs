@@ -1,12 +1,12 @@
 using System;
 using System.Runtime.InteropServices;
 /// <summary>
-/// OESз≠ЊзЂ†жО•еП£
+/// OES签章接口
 /// </summary>
 namespace HxOES
 {
     /// <summary>
-    /// еЉХзФ®з≠ЊзЂ†ж®°еЭЧзЪДдЄїи¶БеЗљжХ∞
+    /// 引用签章模块的主要函数
     /// </summary>
     public class HxOESAPI
     {
@@ -43,15 +43,15 @@ namespace HxOES
        byte[] puchSignData, Int32 iSignDataLen,
       byte[] puchSesSignValue, ref Int32 piSesSignLen);
         [DllImport("oes.dll")]
-        //иОЈеПЦз≠ЊеРНзЃЧж≥Х
+        //获取签名算法
         public static extern uint OES_GetSignMethod(
       byte[] puchSignMethod, ref Int32 piSignMethodLen);
         [DllImport("oes.dll")]
-        //иОЈеПЦз≠ЊеРНжЧґйЧі
+        //获取签名时间
         public static extern uint OES_GetSignDateTime(
      byte[] puchSignDateTime, ref Int32 piSignDateTimeLen);
         [DllImport("oes.dll")]
-        //иЃЊзљЃз≠ЊеРНеПВжХ∞
+        //设置签名参数
         public static extern uint OES_SetSignParam(
         byte[] puchSealData, ref Int32 piSealDataLen,
        byte[] puszCertData, ref Int32 piCertDataLen,
@@ -78,7 +78,7 @@ namespace HxOES
    byte[] puchSignValue, ref Int32 piSignValueLen
    );
         [DllImport("oes.dll")]
-        //зФ®дЇОжУНдљЬеК†еѓЖKey
+        //用于操作加密Key
         public static extern uint OES_SignForUKey(
      byte[] puchSealId, Int32 iSealIdLen,
      byte[] puchDocProperty, Int32 iDocPropertyLen,
@@ -90,37 +90,37 @@ namespace HxOES
     );
 
         [DllImport("oes.dll")]
-        //иОЈеПЦеН∞зЂ†еИЧи°®
+        //获取印章列表
         public static extern uint OES_GetSealList(
       byte[] puchSignMethod, ref Int32 piSignMethodLen);
 
         [DllImport("oes.dll")]
-        //иОЈеПЦеН∞зЂ†
+        //获取印章
         public static extern uint OES_GetSeal(
      byte[] puchSealId, Int32 iSealIdLen,
   byte[] puchSealData, ref Int32 piSealDataLen);
 
-        #region Ses_Signature иІ£жЮР
+        #region Ses_Signature 解析
         [DllImport("oes.dll")]
-        //иОЈеПЦеОЯжЦЗжСШи¶Б
+        //获取原文摘要
         public static extern uint OES_Get_DocHash_By_Ses_Signature(
      byte[] puchSesSignValue, Int32 piSesSignLen,
  byte[] puchDataHash, ref Int32 piDataHashLen);
 
         [DllImport("oes.dll")]
-        //иОЈеПЦз≠ЊеРНиѓБдє¶
+        //获取签名证书
         public static extern uint OES_Get_Cert_By_Ses_Signature(
      byte[] puchSesSignValue, Int32 piSesSignLen,
  byte[] puchCertData, ref Int32 piCertDataLen);
 
         [DllImport("oes.dll")]
-        //иОЈеПЦжЧґйЧіжИ≥
+        //获取时间戳
         public static extern uint OES_Get_Timestamp_By_Ses_Signature(
      byte[] puchSesSignValue, Int32 piSesSignLen,
  byte[] puchTimestamp, ref Int32 piTimestampLen);
 
         [DllImport("oes.dll")]
-        //иОЈеПЦеН∞зЂ†зЉЦеПЈ
+        //获取印章编号
         public static extern uint OES_Get_SealID_By_Ses_Signature(
      byte[] puchSesSignValue, Int32 piSesSignLen,
   byte[] puchSealId, ref Int32 piSealIdLen);
