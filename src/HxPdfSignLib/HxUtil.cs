@@ -4,12 +4,12 @@ using System.Reflection;
 namespace HxPdfSignLib
 {
 	/// <summary>
-	/// HxUtil еЈ•еЕЈз±їгАВ
+	/// HxUtil 工具类。
 	/// </summary>
 	public class  HxUtil
 	{
 		/// <summary>
-		/// еЕђеЕ±жЦєж≥ХпЉМе∞Ж s зЪДеРМеРНе±ЮжАІеАЉе§НеИґеИ∞ d (PropertiesCopy)
+		/// 公共方法，将 s 的同名属性值复制到 d (PropertiesCopy)
 		/// </summary>
 		public static void PropertiesCopy<D, S>(D d, S s)
 		{
