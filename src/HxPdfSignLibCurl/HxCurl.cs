@@ -7,7 +7,7 @@ namespace HxPdfSignLibCurl
     /// </summary>
     class HxCurl
     {
-        //httpиѓЈж±ВжЦєж≥Х
+        //http请求方法
         [DllImport("hxcurl.dll", CharSet = CharSet.Ansi, SetLastError = true, CallingConvention = CallingConvention.StdCall)]
         public static extern int Hx_CallSvrByCurlEx(byte[] p_szurl, byte[] p_szParam, byte[] p_szContent_type, int p_RequestType, byte[] p_szRet, int p_nTimeOut);
     }
