@@ -198,48 +198,49 @@ namespace SealServer
             {
                 return value;
             }
-            // num counts characters that pass through unchanged and num2 counts spaces. Together
-            // they are the characters that each take exactly one output byte.
-            int num = 0;
-            int num2 = 0;
+            // safeCount counts characters that pass through unchanged and spaceCount counts spaces.
+            // Together they are the characters that each take exactly one output byte.
+            int safeCount = 0;
+            int spaceCount = 0;
             for (int i = 0; i < value.Length; i++)
             {
                 char ch = value[i];
                 if (IsUrlSafeChar(ch))
                 {
-                    num++;
+                    safeCount++;
                 }
                 else if (ch == ' ')
                 {
-                    num2++;
+                    spaceCount++;
                 }
             }
-            int num3 = num + num2;
+            int oneByteCount = safeCount + spaceCount;
             // When every character is safe or a space, the output has the same length as the
             // input, so string replacement is enough and no byte buffer is built.
-            if (num3 == value.Length)
+            if (oneByteCount == value.Length)
             {
-                if (num2 != 0)
+                if (spaceCount != 0)
                 {
                     return value.Replace(' ', '+');
                 }
                 return value;
             }
             // Each remaining UTF-8 byte grows from one byte to three ("%XX"), so the buffer needs
-            // two extra bytes per such byte. For "a b/": byteCount 4, num3 3, num4 1, num5 2,
-            // array 6 bytes, and the result is "a+b%2F". For "é" (two UTF-8 bytes): num3 0, num5
-            // 4, array 6 bytes, and the result is "%C3%A9".
+            // two extra bytes per such byte. For "a b/": byteCount 4, oneByteCount 3,
+            // encodedByteCount 1, extraByteCount 2, buffer 6 bytes, and the result is "a+b%2F".
+            // For "é" (two UTF-8 bytes): oneByteCount 0, extraByteCount 4, buffer 6 bytes, and the
+            // result is "%C3%A9".
             int byteCount = Encoding.UTF8.GetByteCount(value);
-            int num4 = byteCount - num3;
-            int num5 = num4 * 2;
-            byte[] array = new byte[byteCount + num5];
-            // The raw bytes are written num5 bytes into the same array that receives the output.
-            // Encoding then runs front to back in place. The write position only reaches the read
-            // position once all the extra room is used up, which happens at the last byte, so no
-            // unread byte is overwritten.
-            Encoding.UTF8.GetBytes(value, 0, value.Length, array, num5);
-            GetEncodedBytes(array, num5, byteCount, array);
-            return Encoding.UTF8.GetString(array);
+            int encodedByteCount = byteCount - oneByteCount;
+            int extraByteCount = encodedByteCount * 2;
+            byte[] buffer = new byte[byteCount + extraByteCount];
+            // The raw bytes are written extraByteCount bytes into the same buffer that receives
+            // the output. Encoding then runs front to back in place. The write position only
+            // reaches the read position once all the extra room is used up, which happens at the
+            // last byte, so no unread byte is overwritten.
+            Encoding.UTF8.GetBytes(value, 0, value.Length, buffer, extraByteCount);
+            GetEncodedBytes(buffer, extraByteCount, byteCount, buffer);
+            return Encoding.UTF8.GetString(buffer);
         }
 
         private static bool IsUrlSafeChar(char ch)
