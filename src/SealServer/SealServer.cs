@@ -327,9 +327,7 @@ namespace SealServer
             string username = UrlEncode(_UserName);
             string password = UrlEncode(_UserPwd);
 
-            string str = string.Format("username={0}&password={1}", username, password);
-
-            return str;
+            return string.Format("username={0}&password={1}", username, password);
         }
     }
 
@@ -527,7 +525,7 @@ namespace SealServer
                 string hexPubKey = ConfigurationManager.AppSettings["svrpubkey-sign"];
                 string pubKeyStr = HxSM2Sharp.SM2.GetSM2PubKeyPointHexString(hexPubKey);
 
-                Asn1EncodableVector v = new Asn1EncodableVector(new Asn1Encodable[0]);
+                Asn1EncodableVector v = new Asn1EncodableVector();
                 for (int i = 0; i < listEseal.Count; ++i)
                 {
                     v.Add(listEseal[i]);
@@ -603,7 +601,6 @@ namespace SealServer
         {
             SESealVerifyRequest request = new SESealVerifyRequest(version, SignatureAlgorithm, eseal);
 
-            DerSequence sequ = (DerSequence)request.ToAsn1Object();
             byte[] jmRequest = request.GetDerEncoded();
             return System.Convert.ToBase64String(jmRequest);    //Base64
         }
@@ -675,7 +672,6 @@ namespace SealServer
         {
             SESealErrorlogRequest request = new SESealErrorlogRequest(btCert, strOptType, strErrorContent, strMac);
 
-            DerSequence sequ = (DerSequence)request.ToAsn1Object();
             byte[] jmRequest = request.GetDerEncoded();
             return System.Convert.ToBase64String(jmRequest);    //Base64
         }
@@ -725,7 +721,6 @@ namespace SealServer
         {
             SERevokeRevokeRequest request = new SERevokeRevokeRequest(strSignId, strMac);
 
-            DerSequence sequ = (DerSequence)request.ToAsn1Object();
             byte[] jmRequest = request.GetDerEncoded();
             return System.Convert.ToBase64String(jmRequest);    //Base64
         }
@@ -798,8 +793,7 @@ namespace SealServer
     {
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -810,8 +804,7 @@ namespace SealServer
         {
             try
             {
-                GetSignjudgmentOut p = (GetSignjudgmentOut)JsonConvert.DeserializeObject(json, typeof(GetSignjudgmentOut));
-                return p;
+                return (GetSignjudgmentOut)JsonConvert.DeserializeObject(json, typeof(GetSignjudgmentOut));
             }
             catch
             {
@@ -842,16 +835,14 @@ namespace SealServer
         /// </summary>
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         public GetSignjudgmentOut FromJsonString(string json)
         {
             try
             {
-                GetSignjudgmentOut p = (GetSignjudgmentOut)JsonConvert.DeserializeObject(json, typeof(GetSignjudgmentOut));
-                return p;
+                return (GetSignjudgmentOut)JsonConvert.DeserializeObject(json, typeof(GetSignjudgmentOut));
             }
             catch
             {
@@ -882,8 +873,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
         /// <summary>
         /// Returns 0 on success and -1 when the JSON cannot be read.
@@ -965,8 +955,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
         /// <summary>
         /// Returns 0 when the JSON can be deserialized and -1 when it cannot.
@@ -1015,8 +1004,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1026,8 +1014,7 @@ namespace SealServer
         {
             try
             {
-                GetCreateqrcode p = (GetCreateqrcode)JsonConvert.DeserializeObject(json, typeof(GetCreateqrcode));
-                return p;
+                return (GetCreateqrcode)JsonConvert.DeserializeObject(json, typeof(GetCreateqrcode));
             }
             catch
             {
@@ -1046,8 +1033,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1057,8 +1043,7 @@ namespace SealServer
         {
             try
             {
-                Reqdata p = (Reqdata)JsonConvert.DeserializeObject(json, typeof(Reqdata));
-                return p;
+                return (Reqdata)JsonConvert.DeserializeObject(json, typeof(Reqdata));
             }
             catch
             {
@@ -1085,8 +1070,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1132,8 +1116,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1143,8 +1126,7 @@ namespace SealServer
         {
             try
             {
-                GetdatabyuuidIn p = (GetdatabyuuidIn)JsonConvert.DeserializeObject(json, typeof(GetdatabyuuidIn));
-                return p;
+                return (GetdatabyuuidIn)JsonConvert.DeserializeObject(json, typeof(GetdatabyuuidIn));
             }
             catch
             {
@@ -1167,8 +1149,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1208,8 +1189,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1219,8 +1199,7 @@ namespace SealServer
         {
             try
             {
-                Data p = (Data)JsonConvert.DeserializeObject(json, typeof(Data));
-                return p;
+                return (Data)JsonConvert.DeserializeObject(json, typeof(Data));
             }
             catch
             {
