@@ -452,10 +452,10 @@ namespace SealServer
 
             Asn1InputStream ais = new Asn1InputStream(Bytes);
             Asn1Sequence root = Asn1Sequence.GetInstance(ais.ReadObject());
-            VerifyStrResponse respones = new VerifyStrResponse((DerSequence)root);
-            crps = respones.Crps;
-            strAuthCode = respones.StrAuthCode;
-            btSignData = respones.BtSignData;
+            VerifyStrResponse response = new VerifyStrResponse((DerSequence)root);
+            crps = response.Crps;
+            strAuthCode = response.StrAuthCode;
+            btSignData = response.BtSignData;
 
             string hexPubKey = ConfigurationManager.AppSettings["svrpubkey-sign"];
             string pubKeyStr = HxSM2Sharp.SM2.GetSM2PubKeyPointHexString(hexPubKey);
