@@ -498,10 +498,10 @@ namespace PdfSigner
         /// <summary>
         /// 提交授权方法
         /// </summary>
-        public int fileApplyAuth(SealServer.fileApplyAuthOUt parmOut, SealServer.fileApplyAuthIn parmIn)
+        public int fileApplyAuth(SealServer.fileApplyAuthOut parmOut, SealServer.fileApplyAuthIn parmIn)
         {
             SealServer.fileApplyAuthIn myIn = parmIn;
-            SealServer.fileApplyAuthOUt myOut = parmOut;
+            SealServer.fileApplyAuthOut myOut = parmOut;
             String myt8one = m_Secret;
             myIn.appid = m_Appid;
             // The same time value feeds the hashdata below, so both must be set from one reading.

@@ -888,10 +888,10 @@ namespace PdfSigner
         /// where nonzero is a failure; when the call throws, the value set before it is returned, 0
         /// unless the service had already answered.
         /// </summary>
-        private int SaveSingUsed(OutSingatureUsed paramOut, GetSignatureUsed paramIn)
+        private int SaveSingUsed(OutSignatureUsed paramOut, GetSignatureUsed paramIn)
         {
             GetSignatureUsed grpin = paramIn;
-            OutSingatureUsed grpOut = paramOut;
+            OutSignatureUsed grpOut = paramOut;
             int res = 0;
             try
             {

@@ -44,7 +44,7 @@ namespace PdfSigner
         private void btnApply_Click(object sender, EventArgs e)
         {
             fileApplyAuthIn applyIn = new fileApplyAuthIn();
-            fileApplyAuthOUt applyOut = new fileApplyAuthOUt();
+            fileApplyAuthOut applyOut = new fileApplyAuthOut();
             applyIn.certBase64 = strCertBase64;
             applyIn.fileName = strFileName;
             applyIn.userName = strUserName;

@@ -116,7 +116,7 @@ namespace SealServer
     /// <summary>
     /// 获取印章已使用返回对象
     /// </summary>
-    public class OutSingatureUsed : IParamOutJson
+    public class OutSignatureUsed : IParamOutJson
     {
         /// <summary>
         /// rslt
@@ -188,9 +188,7 @@ namespace SealServer
         {
             try
             {
-                // The type name is spelled OutSingatureUsed; it must match exactly here and at
-                // call sites.
-                OutSingatureUsed ver = (OutSingatureUsed)JsonConvert.DeserializeObject(json, typeof(OutSingatureUsed));
+                OutSignatureUsed ver = (OutSignatureUsed)JsonConvert.DeserializeObject(json, typeof(OutSignatureUsed));
                 HxUtil.PropertiesCopy(this, ver);
                 return 0;
             }

@@ -62,7 +62,7 @@ namespace SealServer
     /// <summary>
     /// 重发开印申请返回
     /// </summary>
-    public class fileApplyAuthOUt : IParamOutJson
+    public class fileApplyAuthOut : IParamOutJson
     {
         /// <summary>
         ///对用印授权处理成功则返回“成功”一次性用章授权将同时自动激活，在签印端显示为已授权。此状态下可跳过调用激活接口。对用印授权处理失败则返回“失败”识别具体的错误码及错误信息
@@ -168,8 +168,7 @@ namespace SealServer
         {
             try
             {
-                // The type name spells OUt with a capital U; keep it exact.
-                fileApplyAuthOUt ver = (fileApplyAuthOUt)JsonConvert.DeserializeObject(json, typeof(fileApplyAuthOUt));
+                fileApplyAuthOut ver = (fileApplyAuthOut)JsonConvert.DeserializeObject(json, typeof(fileApplyAuthOut));
                 HxUtil.PropertiesCopy(this, ver);
                 return 0;
             }

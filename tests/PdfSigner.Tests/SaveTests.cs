@@ -144,7 +144,7 @@ namespace PdfSigner.Tests
             {
                 // the user's application for this file, approved on the authorisation server
                 byte[] cert = File.ReadAllBytes(Path.Combine(SignTests.Data, "certs", "user-zhangsan.cer"));
-                SealServer.fileApplyAuthOUt applied = new SealServer.fileApplyAuthOUt();
+                SealServer.fileApplyAuthOut applied = new SealServer.fileApplyAuthOut();
                 form.fileApplyAuth(applied, new SealServer.fileApplyAuthIn { certBase64 = Convert.ToBase64String(cert), fileName = pdf, userName = "zhangsan", sealId = "S001", sealName = "test seal" });
                 using (System.Net.WebClient wc = new System.Net.WebClient())
                     wc.UploadString("http://127.0.0.1:18080/admin/approve?id=" + applied.applicationNumber, "");
