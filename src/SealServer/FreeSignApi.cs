@@ -26,7 +26,7 @@ namespace SealServer
     /// <summary>
     /// 查询免费签次数入参
     /// </summary>
-    public class GetUserStatueIn : IParamInJson
+    public class GetUserStatusIn : IParamInJson
     {
         #region 公共参数
         //拥章方调取签章服务所用的appid，由服务方提供
@@ -113,7 +113,7 @@ namespace SealServer
             {
                 // Unlike the other requests, this fills the current instance and returns a status
                 // code.
-                GetUserStatueIn ver = (GetUserStatueIn)JsonConvert.DeserializeObject(json, typeof(GetUserStatueIn));
+                GetUserStatusIn ver = (GetUserStatusIn)JsonConvert.DeserializeObject(json, typeof(GetUserStatusIn));
                 HxUtil.PropertiesCopy(this, ver);
                 return 0;
             }
@@ -131,7 +131,7 @@ namespace SealServer
     /// <summary>
     /// 查询免费签次数返回对象
     /// </summary>
-    public class GetUserStatue : IParamOutJson
+    public class GetUserStatus : IParamOutJson
     {
         public String status;
         public String errorcode;
@@ -180,7 +180,7 @@ namespace SealServer
             {
                 // Json.NET matches keys case-insensitively, so status and Status both land on the
                 // same value.
-                GetUserStatue ver = (GetUserStatue)JsonConvert.DeserializeObject(json, typeof(GetUserStatue));
+                GetUserStatus ver = (GetUserStatus)JsonConvert.DeserializeObject(json, typeof(GetUserStatus));
                 HxUtil.PropertiesCopy(this, ver);
                 return 0;
             }
