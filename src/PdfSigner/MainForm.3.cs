@@ -492,7 +492,7 @@ namespace PdfSigner
             // to that setting takes effect on the next request.
             SealService = new SealServer.CSealService(ConfigurationManager.AppSettings["sealAuthorize_server"]);
             Program.WriteLogFile("获取应用服务地址:ex=" + SealService?.ToString(), Program.LogLevel.SimpleLog);
-            int ret = SealService.ServiceCallByJson2("/api/queryClientAuthorize", myIn, myOut);
+            int ret = SealService.ServiceCallByJson("/api/queryClientAuthorize", myIn, myOut);
             return ret;
         }
         /// <summary>
@@ -515,7 +515,7 @@ namespace PdfSigner
 
             SealService = new SealServer.CSealService(ConfigurationManager.AppSettings["sealAuthorize_server"]);
             Program.WriteLogFile("获取应用服务地址:ex=" + SealService?.ToString(), Program.LogLevel.SimpleLog);
-            int ret = SealService.ServiceCallByJson2("/api/fileApplyAuth", myIn, myOut);
+            int ret = SealService.ServiceCallByJson("/api/fileApplyAuth", myIn, myOut);
 
             return ret;
         }
@@ -532,7 +532,7 @@ namespace PdfSigner
 
             SealService = new SealServer.CSealService(ConfigurationManager.AppSettings["sealAuthorize_server"]);
             Program.WriteLogFile("获取应用服务地址:ex=" + SealService?.ToString(), Program.LogLevel.SimpleLog);
-            int ret = SealService.ServiceCallByJson2("/api/getFileAuthorizeResult", myIn, myOut);
+            int ret = SealService.ServiceCallByJson("/api/getFileAuthorizeResult", myIn, myOut);
             return ret;
         }
 
@@ -554,7 +554,7 @@ namespace PdfSigner
             myIn.hashdata = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(myIn.appid + myIn.time + myt8one, "MD5").ToLower();
 
             SealService = new SealServer.CSealService(ConfigurationManager.AppSettings["sealAuthorize_server"]);
-            int ret = SealService.ServiceCallByJson2("/api/fileSignatureUsed", myIn, myOut);
+            int ret = SealService.ServiceCallByJson("/api/fileSignatureUsed", myIn, myOut);
             return ret;
         }
     }

@@ -903,7 +903,7 @@ namespace PdfSigner
                 // Assigns the field to itself, since grpin and paramIn are the same object.
                 grpin.applicationNumber = paramIn.applicationNumber;
 
-                res = hspService.ServiceCallByJson2("/api/fileSignatureUsed", grpin, grpOut);
+                res = hspService.ServiceCallByJson("/api/fileSignatureUsed", grpin, grpOut);
                 if (res != 0)
                 {
                     Program.WriteLogFile("grpin,grpOut = " + grpOut.errorMsg, Program.LogLevel.MoreDetailLog);

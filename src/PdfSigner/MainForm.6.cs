@@ -78,7 +78,7 @@ namespace PdfSigner
                 
                 // A non-zero return code is logged with the server message and passed back to the
                 // caller. Any exception becomes -1.
-                nRet = oCli.ServiceCallByJson2("/api/localSignedAndSaveEvidence", grpIn, grpOut);
+                nRet = oCli.ServiceCallByJson("/api/localSignedAndSaveEvidence", grpIn, grpOut);
 
                 if (nRet != 0)
                 {

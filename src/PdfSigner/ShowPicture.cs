@@ -85,7 +85,7 @@ namespace PdfSigner
             qrIn.reqData.hashData = Convert.ToBase64String(hash);
             qrIn.certSn = certSn;
             GetQrcodeParamOut qrOut = new GetQrcodeParamOut();
-            ret = new CSealService(ConfigurationManager.AppSettings["SealSvr"]).ServiceCallByJson2("/apiV2/createqrcode", qrIn, qrOut);
+            ret = new CSealService(ConfigurationManager.AppSettings["SealSvr"]).ServiceCallByJson("/apiV2/createqrcode", qrIn, qrOut);
             return qrOut;
         }
 
@@ -102,7 +102,7 @@ namespace PdfSigner
             dataIn.uuid = uuid;
             dataIn.certSN = certSn;
             GetdatabyuuidOut dataOut = new GetdatabyuuidOut();
-            ret = new CSealService(ConfigurationManager.AppSettings["SealSvr"]).ServiceCallByJson2("/apiV2/getdatabyuuid", dataIn, dataOut);
+            ret = new CSealService(ConfigurationManager.AppSettings["SealSvr"]).ServiceCallByJson("/apiV2/getdatabyuuid", dataIn, dataOut);
             return dataOut;
         }
 
@@ -131,7 +131,7 @@ namespace PdfSigner
             verifyIn.signdata = dataOut.data.signdata;
             verifyIn.certSN = dataOut.data.certdata == null ? "" : dataOut.data.certdata.serialNumber;
             InfoVerifyOut verifyOut = new InfoVerifyOut();
-            ret = new CSealService(ConfigurationManager.AppSettings["SealSvr"]).ServiceCallByJson2("/apiV2/infoverify", verifyIn, verifyOut);
+            ret = new CSealService(ConfigurationManager.AppSettings["SealSvr"]).ServiceCallByJson("/apiV2/infoverify", verifyIn, verifyOut);
             if (ret != 0 || verifyOut.rslt != "success")
             {
                 this.lbTipMsg.Text = "证书验证失败：" + (ret != 0 ? "网络连接失败" : verifyOut.errormsg);

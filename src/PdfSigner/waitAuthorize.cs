@@ -58,7 +58,7 @@ namespace PdfSigner
             // Closing the form (its cancel button) stops the polling; a later answer is not taken.
             while (!this.IsDisposed)
             {
-                int retValue = SealService.ServiceCallByJson2(url, paramin, paramOut);
+                int retValue = SealService.ServiceCallByJson(url, paramin, paramOut);
                 if (this.IsDisposed)
                     break;
                 // "openfile" is read again from the config file on every pass (under Mono the cached

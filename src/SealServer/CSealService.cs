@@ -71,7 +71,7 @@ namespace SealServer
         /// <summary>
         /// POSTs the JSON of paramIn and reads the reply into paramOut.
         /// </summary>
-        public int ServiceCallByJson2(string url, SignJuanParam paramIn, IParamOutJson paramOut)
+        public int ServiceCallByJson(string url, SignJuanParam paramIn, IParamOutJson paramOut)
         {
             return CallJson(url, paramIn.ToJsonString(), paramOut);
         }
@@ -126,7 +126,7 @@ namespace SealServer
             {
                 while (true)
                 {
-                    if (ServiceCallByJson2(url, paramIn, paramOut) == 0)
+                    if (ServiceCallByJson(url, paramIn, paramOut) == 0)
                     {
                         if (paramOut.rslt == "success" && paramOut.openResult == "1")
                         {

@@ -125,7 +125,7 @@ namespace PdfSigner.Tests
             paramIn.hashdata = "0123456789abcdef0123456789abcdef";
             paramIn.applicationNumber = "A-1";
             getFileAuthResultOut paramOut = new getFileAuthResultOut();
-            int ret = new CSealService(_base).ServiceCallByJson2("/api/getFileAuthorizeResult", paramIn, paramOut);
+            int ret = new CSealService(_base).ServiceCallByJson("/api/getFileAuthorizeResult", paramIn, paramOut);
             t.Join(5000);
 
             Assert.Equal(0, ret);
@@ -200,7 +200,7 @@ namespace PdfSigner.Tests
             // nobody listening
             _listener.Close();
             getFileAuthResultOut jsonOut = new getFileAuthResultOut();
-            Assert.NotEqual(0, service.ServiceCallByJson2("/api/getFileAuthorizeResult", new getFileAuthResult(), jsonOut));
+            Assert.NotEqual(0, service.ServiceCallByJson("/api/getFileAuthorizeResult", new getFileAuthResult(), jsonOut));
             Assert.NotEqual(0, service.ServiceCall("/tseal/external/getQRCodeImg.do",
                 new DownloadQRCodeParamIn(), new DownloadQRCodeParamOut()));
         }
