@@ -888,10 +888,10 @@ namespace PdfSigner
         /// where nonzero is a failure; when the call throws, the value set before it is returned, 0
         /// unless the service had already answered.
         /// </summary>
-        private int SaveSingUsed(OutSingatureUsed paramOut, GetSignatureUsed paramIn)
+        private int SaveSingUsed(OutSignatureUsed paramOut, GetSignatureUsed paramIn)
         {
             GetSignatureUsed grpin = paramIn;
-            OutSingatureUsed grpOut = paramOut;
+            OutSignatureUsed grpOut = paramOut;
             int res = 0;
             try
             {
@@ -903,7 +903,7 @@ namespace PdfSigner
                 // Assigns the field to itself, since grpin and paramIn are the same object.
                 grpin.applicationNumber = paramIn.applicationNumber;
 
-                res = hspService.ServiceCallByJson2("/api/fileSignatureUsed", grpin, grpOut);
+                res = hspService.ServiceCallByJson("/api/fileSignatureUsed", grpin, grpOut);
                 if (res != 0)
                 {
                     Program.WriteLogFile("grpin,grpOut = " + grpOut.errorMsg, Program.LogLevel.MoreDetailLog);

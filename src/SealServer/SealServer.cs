@@ -198,48 +198,49 @@ namespace SealServer
             {
                 return value;
             }
-            // num counts characters that pass through unchanged and num2 counts spaces. Together
-            // they are the characters that each take exactly one output byte.
-            int num = 0;
-            int num2 = 0;
+            // safeCount counts characters that pass through unchanged and spaceCount counts spaces.
+            // Together they are the characters that each take exactly one output byte.
+            int safeCount = 0;
+            int spaceCount = 0;
             for (int i = 0; i < value.Length; i++)
             {
                 char ch = value[i];
                 if (IsUrlSafeChar(ch))
                 {
-                    num++;
+                    safeCount++;
                 }
                 else if (ch == ' ')
                 {
-                    num2++;
+                    spaceCount++;
                 }
             }
-            int num3 = num + num2;
+            int oneByteCount = safeCount + spaceCount;
             // When every character is safe or a space, the output has the same length as the
             // input, so string replacement is enough and no byte buffer is built.
-            if (num3 == value.Length)
+            if (oneByteCount == value.Length)
             {
-                if (num2 != 0)
+                if (spaceCount != 0)
                 {
                     return value.Replace(' ', '+');
                 }
                 return value;
             }
             // Each remaining UTF-8 byte grows from one byte to three ("%XX"), so the buffer needs
-            // two extra bytes per such byte. For "a b/": byteCount 4, num3 3, num4 1, num5 2,
-            // array 6 bytes, and the result is "a+b%2F". For "é" (two UTF-8 bytes): num3 0, num5
-            // 4, array 6 bytes, and the result is "%C3%A9".
+            // two extra bytes per such byte. For "a b/": byteCount 4, oneByteCount 3,
+            // encodedByteCount 1, extraByteCount 2, buffer 6 bytes, and the result is "a+b%2F".
+            // For "é" (two UTF-8 bytes): oneByteCount 0, extraByteCount 4, buffer 6 bytes, and the
+            // result is "%C3%A9".
             int byteCount = Encoding.UTF8.GetByteCount(value);
-            int num4 = byteCount - num3;
-            int num5 = num4 * 2;
-            byte[] array = new byte[byteCount + num5];
-            // The raw bytes are written num5 bytes into the same array that receives the output.
-            // Encoding then runs front to back in place. The write position only reaches the read
-            // position once all the extra room is used up, which happens at the last byte, so no
-            // unread byte is overwritten.
-            Encoding.UTF8.GetBytes(value, 0, value.Length, array, num5);
-            GetEncodedBytes(array, num5, byteCount, array);
-            return Encoding.UTF8.GetString(array);
+            int encodedByteCount = byteCount - oneByteCount;
+            int extraByteCount = encodedByteCount * 2;
+            byte[] buffer = new byte[byteCount + extraByteCount];
+            // The raw bytes are written extraByteCount bytes into the same buffer that receives
+            // the output. Encoding then runs front to back in place. The write position only
+            // reaches the read position once all the extra room is used up, which happens at the
+            // last byte, so no unread byte is overwritten.
+            Encoding.UTF8.GetBytes(value, 0, value.Length, buffer, extraByteCount);
+            GetEncodedBytes(buffer, extraByteCount, byteCount, buffer);
+            return Encoding.UTF8.GetString(buffer);
         }
 
         private static bool IsUrlSafeChar(char ch)
@@ -326,9 +327,7 @@ namespace SealServer
             string username = UrlEncode(_UserName);
             string password = UrlEncode(_UserPwd);
 
-            string str = string.Format("username={0}&password={1}", username, password);
-
-            return str;
+            return string.Format("username={0}&password={1}", username, password);
         }
     }
 
@@ -453,10 +452,10 @@ namespace SealServer
 
             Asn1InputStream ais = new Asn1InputStream(Bytes);
             Asn1Sequence root = Asn1Sequence.GetInstance(ais.ReadObject());
-            VerifyStrResponse respones = new VerifyStrResponse((DerSequence)root);
-            crps = respones.Crps;
-            strAuthCode = respones.StrAuthCode;
-            btSignData = respones.BtSignData;
+            VerifyStrResponse response = new VerifyStrResponse((DerSequence)root);
+            crps = response.Crps;
+            strAuthCode = response.StrAuthCode;
+            btSignData = response.BtSignData;
 
             string hexPubKey = ConfigurationManager.AppSettings["svrpubkey-sign"];
             string pubKeyStr = HxSM2Sharp.SM2.GetSM2PubKeyPointHexString(hexPubKey);
@@ -526,7 +525,7 @@ namespace SealServer
                 string hexPubKey = ConfigurationManager.AppSettings["svrpubkey-sign"];
                 string pubKeyStr = HxSM2Sharp.SM2.GetSM2PubKeyPointHexString(hexPubKey);
 
-                Asn1EncodableVector v = new Asn1EncodableVector(new Asn1Encodable[0]);
+                Asn1EncodableVector v = new Asn1EncodableVector();
                 for (int i = 0; i < listEseal.Count; ++i)
                 {
                     v.Add(listEseal[i]);
@@ -602,7 +601,6 @@ namespace SealServer
         {
             SESealVerifyRequest request = new SESealVerifyRequest(version, SignatureAlgorithm, eseal);
 
-            DerSequence sequ = (DerSequence)request.ToAsn1Object();
             byte[] jmRequest = request.GetDerEncoded();
             return System.Convert.ToBase64String(jmRequest);    //Base64
         }
@@ -674,7 +672,6 @@ namespace SealServer
         {
             SESealErrorlogRequest request = new SESealErrorlogRequest(btCert, strOptType, strErrorContent, strMac);
 
-            DerSequence sequ = (DerSequence)request.ToAsn1Object();
             byte[] jmRequest = request.GetDerEncoded();
             return System.Convert.ToBase64String(jmRequest);    //Base64
         }
@@ -724,7 +721,6 @@ namespace SealServer
         {
             SERevokeRevokeRequest request = new SERevokeRevokeRequest(strSignId, strMac);
 
-            DerSequence sequ = (DerSequence)request.ToAsn1Object();
             byte[] jmRequest = request.GetDerEncoded();
             return System.Convert.ToBase64String(jmRequest);    //Base64
         }
@@ -797,8 +793,7 @@ namespace SealServer
     {
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -809,8 +804,7 @@ namespace SealServer
         {
             try
             {
-                GetSignjudgmentOut p = (GetSignjudgmentOut)JsonConvert.DeserializeObject(json, typeof(GetSignjudgmentOut));
-                return p;
+                return (GetSignjudgmentOut)JsonConvert.DeserializeObject(json, typeof(GetSignjudgmentOut));
             }
             catch
             {
@@ -841,16 +835,14 @@ namespace SealServer
         /// </summary>
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         public GetSignjudgmentOut FromJsonString(string json)
         {
             try
             {
-                GetSignjudgmentOut p = (GetSignjudgmentOut)JsonConvert.DeserializeObject(json, typeof(GetSignjudgmentOut));
-                return p;
+                return (GetSignjudgmentOut)JsonConvert.DeserializeObject(json, typeof(GetSignjudgmentOut));
             }
             catch
             {
@@ -881,8 +873,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
         /// <summary>
         /// Returns 0 on success and -1 when the JSON cannot be read.
@@ -964,8 +955,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
         /// <summary>
         /// Returns 0 when the JSON can be deserialized and -1 when it cannot.
@@ -1014,8 +1004,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1025,8 +1014,7 @@ namespace SealServer
         {
             try
             {
-                GetCreateqrcode p = (GetCreateqrcode)JsonConvert.DeserializeObject(json, typeof(GetCreateqrcode));
-                return p;
+                return (GetCreateqrcode)JsonConvert.DeserializeObject(json, typeof(GetCreateqrcode));
             }
             catch
             {
@@ -1045,8 +1033,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1056,8 +1043,7 @@ namespace SealServer
         {
             try
             {
-                Reqdata p = (Reqdata)JsonConvert.DeserializeObject(json, typeof(Reqdata));
-                return p;
+                return (Reqdata)JsonConvert.DeserializeObject(json, typeof(Reqdata));
             }
             catch
             {
@@ -1084,8 +1070,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1131,8 +1116,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1142,8 +1126,7 @@ namespace SealServer
         {
             try
             {
-                GetdatabyuuidIn p = (GetdatabyuuidIn)JsonConvert.DeserializeObject(json, typeof(GetdatabyuuidIn));
-                return p;
+                return (GetdatabyuuidIn)JsonConvert.DeserializeObject(json, typeof(GetdatabyuuidIn));
             }
             catch
             {
@@ -1166,8 +1149,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1207,8 +1189,7 @@ namespace SealServer
 
         public string ToJsonString()
         {
-            string json = JsonConvert.SerializeObject(this);
-            return json;
+            return JsonConvert.SerializeObject(this);
         }
 
         /// <summary>
@@ -1218,8 +1199,7 @@ namespace SealServer
         {
             try
             {
-                Data p = (Data)JsonConvert.DeserializeObject(json, typeof(Data));
-                return p;
+                return (Data)JsonConvert.DeserializeObject(json, typeof(Data));
             }
             catch
             {
