@@ -201,7 +201,6 @@ namespace iTextSharp.text.pdf.security
 
                 //调用签章服务
                 byte[] pCertBinData = sap.GetCertificate().GetEncoded();
-                int iCertLen = pCertBinData.Length;
 
                 // 签章服务Url
                 var SignUrl = ConfigurationManager.AppSettings.Get("SealSvr") + "/apiV2/getSealData";
@@ -302,8 +301,6 @@ namespace iTextSharp.text.pdf.security
 
             string hashAlgorithm = externalSignature.GetHashAlgorithm();
            
-            IDigest messageDigest = DigestUtilities.GetDigest(hashAlgorithm);
-
             Stream data = sap.RangeStream;
             byte[] hash = DigestAlgorithms.Digest(data, hashAlgorithm);
 
@@ -316,15 +313,12 @@ namespace iTextSharp.text.pdf.security
                 HxExternalSignature.SM2SignedHash = hash;
             }
 
-            DateTime cal = DateTime.Now;
             byte[] ocsp = null;
             if (chainList.Count >= 2 && ocspClient != null)
             {
                 ocsp = ocspClient.GetEncoded();
             }
 
-
-            byte[] extSignature = null;
 
             byte[] paddedSig = new byte[contentSize + 2];
             Array.Clear(paddedSig, 0, paddedSig.Length);
@@ -345,8 +339,6 @@ namespace iTextSharp.text.pdf.security
 
 
                 byte[] SignTime = new byte[32];
-                byte[] SignCert = new byte[32];
-                Array.Clear(SignCert, 0, 32);
 
 
                 int iMethodLen = 0;
@@ -360,8 +352,6 @@ namespace iTextSharp.text.pdf.security
                 }
 
  
-                string tem = Encoding.ASCII.GetString(SignMethod);
-
                 // tsaClient must be a TSAClientBouncyCastle. Any other type, or null, throws here
                 // and ends in the catch below, which returns null.
                 TSAClientBouncyCastle tsaClientInternal = (TSAClientBouncyCastle)tsaClient;
@@ -495,8 +485,6 @@ namespace iTextSharp.text.pdf.security
 
             string hashAlgorithm = externalSignature.GetHashAlgorithm();
           
-            IDigest messageDigest = DigestUtilities.GetDigest(hashAlgorithm);
-
             Stream data = sap.RangeStream;
             byte[] hash = DigestAlgorithms.Digest(data, hashAlgorithm);
             
@@ -507,14 +495,11 @@ namespace iTextSharp.text.pdf.security
                 HxExternalSignature.SM2SignedHash = hash;
             }
 
-            DateTime cal = DateTime.Now;
             byte[] ocsp = null;
             if (chainList.Count >= 2 && ocspClient != null)
             {
                 ocsp = ocspClient.GetEncoded();
             }
-
-            byte[] extSignature = null;
 
             // Fixed 300000-byte output buffer for the assembled SES signature. Only iRealLen bytes
             // of it go into the PDF.
@@ -536,8 +521,6 @@ namespace iTextSharp.text.pdf.security
 
 
                 byte[] SignTime = new byte[32];
-                byte[] SignCert = new byte[32];
-                Array.Clear(SignCert, 0, 32);
 
                 int iHashLen = 32;
                 int iMethodLen = 0;
@@ -548,8 +531,6 @@ namespace iTextSharp.text.pdf.security
                 {
                     Program.WriteLogFile("移动证书签章OES_GetSignMethod失败，返回值 == " + iRetVal.ToString(), Program.LogLevel.SimpleLog);
                 }
-
-                string tem = Encoding.ASCII.GetString(SignMethod);
 
                 TSAClientBouncyCastle tsaClientInternal = (TSAClientBouncyCastle)tsaClient;
                 byte[] TsaAppId = Encoding.ASCII.GetBytes(tsaClientInternal.tsaappid);
@@ -776,8 +757,6 @@ namespace iTextSharp.text.pdf.security
             // externalSignature.Sign below.
             PdfPkcs7 sgn = new PdfPkcs7(chain, hashAlgorithm, false);
 
-            IDigest messageDigest = DigestUtilities.GetDigest(hashAlgorithm);
-
             Stream data = sap.RangeStream;
             byte[] hash = DigestAlgorithms.Digest(data, hashAlgorithm);
             if(externalSignature.GetType().FullName == "PdfSigner.HxPdfSignature")
@@ -786,7 +765,6 @@ namespace iTextSharp.text.pdf.security
                 external.SM2SignedHash = hash;
             }
 
-            DateTime cal = DateTime.Now;
             byte[] ocsp = null;
             if (chainList.Count >= 2 && ocspClient != null)
             {
