@@ -90,13 +90,13 @@ namespace iTextSharp.text.pdf.security
         /// </summary>
         public static string CreateDocProperty(long start, long x, long y, long z)
         {
-            long[] signRange = { start, (long)x, (long)y, (long)z };
+            long[] signRange = { start, x, y, z };
             DocProperty info = new DocProperty()
             {
                 signRange = signRange
             };
 
-            var contentJson = (string)JsonConvert.SerializeObject(info);
+            var contentJson = JsonConvert.SerializeObject(info);
             return contentJson;
         }
 
@@ -293,7 +293,7 @@ namespace iTextSharp.text.pdf.security
 
             // Contents is reserved as hex text, so each byte takes two characters, plus 2 for the
             // angle brackets. For example, estimatedSize 8192 gives 16386.
-            int contentSize = (int)estimatedSize * 2 + 2;
+            int contentSize = estimatedSize * 2 + 2;
             exc[PdfName.Contents] = contentSize;
             Program.WriteLogFile("Ukey证书签章pdf中开辟的contents大小 == " + contentSize.ToString(), Program.LogLevel.SimpleLog);
             long[] signRange = new long[4];
@@ -477,7 +477,7 @@ namespace iTextSharp.text.pdf.security
 
             Dictionary<PdfName, int> exc = new Dictionary<PdfName, int>();
 
-            int contentSize = (int)estimatedSize * 2 + 2;
+            int contentSize = estimatedSize * 2 + 2;
             exc[PdfName.Contents] = contentSize;
             Program.WriteLogFile("移动证书签章pdf中开辟的contents大小 == " + contentSize.ToString(), Program.LogLevel.SimpleLog);
             long[] signRange = new long[4];
@@ -626,7 +626,7 @@ namespace iTextSharp.text.pdf.security
 
             byte[] outc = new byte[iRealLen];
             Program.WriteLogFile("移动证书签章签名值的长度 == " + iRealLen.ToString(), Program.LogLevel.SimpleLog);
-            Array.Copy(paddedSigJson, 0, outc, 0, (int)iRealLen);
+            Array.Copy(paddedSigJson, 0, outc, 0, iRealLen);
 
             PdfDictionary dic2 = new PdfDictionary();
             dic2.Put(PdfName.Contents, new PdfString(outc).SetHexWriting(true));
@@ -750,7 +750,7 @@ namespace iTextSharp.text.pdf.security
             sap.CryptoDictionary = dic;
 
             System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
-            exc[PdfName.Contents] = (int)estimatedSize * 2 + 2;
+            exc[PdfName.Contents] = estimatedSize * 2 + 2;
             sap.PreClose(exc);
             string hashAlgorithm = externalSignature.GetHashAlgorithm();
             // No private key is passed because the signature value comes from
