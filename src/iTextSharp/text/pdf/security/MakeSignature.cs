@@ -127,7 +127,7 @@ namespace iTextSharp.text.pdf.security
         }
 
         //组装http请求
-        public static string GetHttpRequstData(string strAppId, string strTime, string strSecret, string strSealId, string strSignCert)
+        public static string GetHttpRequestData(string strAppId, string strTime, string strSecret, string strSealId, string strSignCert)
         {
             string strHashData = GetHashData(strAppId, strTime, strSecret);
             HttpRequestDataForSeseal reqData = new HttpRequestDataForSeseal()
@@ -146,7 +146,7 @@ namespace iTextSharp.text.pdf.security
         public static string GetSeSealFile(string strServeUrl, string strAppId, string strTime, string strSecret, string strSealId, string strSignCert)
         {
             string strUrl = strServeUrl;
-            string strRequestData = GetHttpRequstData(strAppId, strTime, strSecret, strSealId, strSignCert);
+            string strRequestData = GetHttpRequestData(strAppId, strTime, strSecret, strSealId, strSignCert);
 
             Program.WriteLogFile("GetSeSealFile url" + strUrl, Program.LogLevel.DetailLog);
             Program.WriteLogFile("GetSeSealFile strRequestData" + strRequestData, Program.LogLevel.DetailLog);
@@ -430,7 +430,7 @@ namespace iTextSharp.text.pdf.security
                   CryptoStandard sigtype,
                   string appid,
                   string CertSn,
-                  string screct)
+                  string secret)
         {
             string sealData = GetSeSealData(sap, externalSignature, chain);
             if(sealData.Equals(""))
@@ -581,7 +581,7 @@ namespace iTextSharp.text.pdf.security
                     return null;
                 }
 
-                MakeSignatureForm hxFormObj = new MakeSignatureForm(appid, screct, CertSn, pSignature, iMlen);
+                MakeSignatureForm hxFormObj = new MakeSignatureForm(appid, secret, CertSn, pSignature, iMlen);
                 try
                 {
                     hxFormObj.StartPosition = FormStartPosition.CenterScreen;
