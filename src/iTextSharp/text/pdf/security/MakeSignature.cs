@@ -90,13 +90,13 @@ namespace iTextSharp.text.pdf.security
         /// </summary>
         public static string CreateDocProperty(long start, long x, long y, long z)
         {
-            long[] signRange = { start, (long)x, (long)y, (long)z };
+            long[] signRange = { start, x, y, z };
             DocProperty info = new DocProperty()
             {
                 signRange = signRange
             };
 
-            var contentJson = (string)JsonConvert.SerializeObject(info);
+            var contentJson = JsonConvert.SerializeObject(info);
             return contentJson;
         }
 
@@ -127,7 +127,7 @@ namespace iTextSharp.text.pdf.security
         }
 
         //组装http请求
-        public static string GetHttpRequstData(string strAppId, string strTime, string strSecret, string strSealId, string strSignCert)
+        public static string GetHttpRequestData(string strAppId, string strTime, string strSecret, string strSealId, string strSignCert)
         {
             string strHashData = GetHashData(strAppId, strTime, strSecret);
             HttpRequestDataForSeseal reqData = new HttpRequestDataForSeseal()
@@ -146,7 +146,7 @@ namespace iTextSharp.text.pdf.security
         public static string GetSeSealFile(string strServeUrl, string strAppId, string strTime, string strSecret, string strSealId, string strSignCert)
         {
             string strUrl = strServeUrl;
-            string strRequestData = GetHttpRequstData(strAppId, strTime, strSecret, strSealId, strSignCert);
+            string strRequestData = GetHttpRequestData(strAppId, strTime, strSecret, strSealId, strSignCert);
 
             Program.WriteLogFile("GetSeSealFile url" + strUrl, Program.LogLevel.DetailLog);
             Program.WriteLogFile("GetSeSealFile strRequestData" + strRequestData, Program.LogLevel.DetailLog);
@@ -201,7 +201,6 @@ namespace iTextSharp.text.pdf.security
 
                 //调用签章服务
                 byte[] pCertBinData = sap.GetCertificate().GetEncoded();
-                int iCertLen = pCertBinData.Length;
 
                 // 签章服务Url
                 var SignUrl = ConfigurationManager.AppSettings.Get("SealSvr") + "/apiV2/getSealData";
@@ -294,7 +293,7 @@ namespace iTextSharp.text.pdf.security
 
             // Contents is reserved as hex text, so each byte takes two characters, plus 2 for the
             // angle brackets. For example, estimatedSize 8192 gives 16386.
-            int contentSize = (int)estimatedSize * 2 + 2;
+            int contentSize = estimatedSize * 2 + 2;
             exc[PdfName.Contents] = contentSize;
             Program.WriteLogFile("Ukey证书签章pdf中开辟的contents大小 == " + contentSize.ToString(), Program.LogLevel.SimpleLog);
             long[] signRange = new long[4];
@@ -302,8 +301,6 @@ namespace iTextSharp.text.pdf.security
 
             string hashAlgorithm = externalSignature.GetHashAlgorithm();
            
-            IDigest messageDigest = DigestUtilities.GetDigest(hashAlgorithm);
-
             Stream data = sap.RangeStream;
             byte[] hash = DigestAlgorithms.Digest(data, hashAlgorithm);
 
@@ -316,15 +313,12 @@ namespace iTextSharp.text.pdf.security
                 HxExternalSignature.SM2SignedHash = hash;
             }
 
-            DateTime cal = DateTime.Now;
             byte[] ocsp = null;
             if (chainList.Count >= 2 && ocspClient != null)
             {
                 ocsp = ocspClient.GetEncoded();
             }
 
-
-            byte[] extSignature = null;
 
             byte[] paddedSig = new byte[contentSize + 2];
             Array.Clear(paddedSig, 0, paddedSig.Length);
@@ -345,8 +339,6 @@ namespace iTextSharp.text.pdf.security
 
 
                 byte[] SignTime = new byte[32];
-                byte[] SignCert = new byte[32];
-                Array.Clear(SignCert, 0, 32);
 
 
                 int iMethodLen = 0;
@@ -360,8 +352,6 @@ namespace iTextSharp.text.pdf.security
                 }
 
  
-                string tem = Encoding.ASCII.GetString(SignMethod);
-
                 // tsaClient must be a TSAClientBouncyCastle. Any other type, or null, throws here
                 // and ends in the catch below, which returns null.
                 TSAClientBouncyCastle tsaClientInternal = (TSAClientBouncyCastle)tsaClient;
@@ -440,7 +430,7 @@ namespace iTextSharp.text.pdf.security
                   CryptoStandard sigtype,
                   string appid,
                   string CertSn,
-                  string screct)
+                  string secret)
         {
             string sealData = GetSeSealData(sap, externalSignature, chain);
             if(sealData.Equals(""))
@@ -487,7 +477,7 @@ namespace iTextSharp.text.pdf.security
 
             Dictionary<PdfName, int> exc = new Dictionary<PdfName, int>();
 
-            int contentSize = (int)estimatedSize * 2 + 2;
+            int contentSize = estimatedSize * 2 + 2;
             exc[PdfName.Contents] = contentSize;
             Program.WriteLogFile("移动证书签章pdf中开辟的contents大小 == " + contentSize.ToString(), Program.LogLevel.SimpleLog);
             long[] signRange = new long[4];
@@ -495,8 +485,6 @@ namespace iTextSharp.text.pdf.security
 
             string hashAlgorithm = externalSignature.GetHashAlgorithm();
           
-            IDigest messageDigest = DigestUtilities.GetDigest(hashAlgorithm);
-
             Stream data = sap.RangeStream;
             byte[] hash = DigestAlgorithms.Digest(data, hashAlgorithm);
             
@@ -507,14 +495,11 @@ namespace iTextSharp.text.pdf.security
                 HxExternalSignature.SM2SignedHash = hash;
             }
 
-            DateTime cal = DateTime.Now;
             byte[] ocsp = null;
             if (chainList.Count >= 2 && ocspClient != null)
             {
                 ocsp = ocspClient.GetEncoded();
             }
-
-            byte[] extSignature = null;
 
             // Fixed 300000-byte output buffer for the assembled SES signature. Only iRealLen bytes
             // of it go into the PDF.
@@ -536,8 +521,6 @@ namespace iTextSharp.text.pdf.security
 
 
                 byte[] SignTime = new byte[32];
-                byte[] SignCert = new byte[32];
-                Array.Clear(SignCert, 0, 32);
 
                 int iHashLen = 32;
                 int iMethodLen = 0;
@@ -548,8 +531,6 @@ namespace iTextSharp.text.pdf.security
                 {
                     Program.WriteLogFile("移动证书签章OES_GetSignMethod失败，返回值 == " + iRetVal.ToString(), Program.LogLevel.SimpleLog);
                 }
-
-                string tem = Encoding.ASCII.GetString(SignMethod);
 
                 TSAClientBouncyCastle tsaClientInternal = (TSAClientBouncyCastle)tsaClient;
                 byte[] TsaAppId = Encoding.ASCII.GetBytes(tsaClientInternal.tsaappid);
@@ -600,7 +581,7 @@ namespace iTextSharp.text.pdf.security
                     return null;
                 }
 
-                MakeSignatureForm hxFormObj = new MakeSignatureForm(appid, screct, CertSn, pSignature, iMlen);
+                MakeSignatureForm hxFormObj = new MakeSignatureForm(appid, secret, CertSn, pSignature, iMlen);
                 try
                 {
                     hxFormObj.StartPosition = FormStartPosition.CenterScreen;
@@ -645,7 +626,7 @@ namespace iTextSharp.text.pdf.security
 
             byte[] outc = new byte[iRealLen];
             Program.WriteLogFile("移动证书签章签名值的长度 == " + iRealLen.ToString(), Program.LogLevel.SimpleLog);
-            Array.Copy(paddedSigJson, 0, outc, 0, (int)iRealLen);
+            Array.Copy(paddedSigJson, 0, outc, 0, iRealLen);
 
             PdfDictionary dic2 = new PdfDictionary();
             dic2.Put(PdfName.Contents, new PdfString(outc).SetHexWriting(true));
@@ -769,14 +750,12 @@ namespace iTextSharp.text.pdf.security
             sap.CryptoDictionary = dic;
 
             System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
-            exc[PdfName.Contents] = (int)estimatedSize * 2 + 2;
+            exc[PdfName.Contents] = estimatedSize * 2 + 2;
             sap.PreClose(exc);
             string hashAlgorithm = externalSignature.GetHashAlgorithm();
             // No private key is passed because the signature value comes from
             // externalSignature.Sign below.
             PdfPkcs7 sgn = new PdfPkcs7(chain, hashAlgorithm, false);
-
-            IDigest messageDigest = DigestUtilities.GetDigest(hashAlgorithm);
 
             Stream data = sap.RangeStream;
             byte[] hash = DigestAlgorithms.Digest(data, hashAlgorithm);
@@ -786,7 +765,6 @@ namespace iTextSharp.text.pdf.security
                 external.SM2SignedHash = hash;
             }
 
-            DateTime cal = DateTime.Now;
             byte[] ocsp = null;
             if (chainList.Count >= 2 && ocspClient != null)
             {
