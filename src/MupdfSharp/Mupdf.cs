@@ -353,7 +353,6 @@ namespace MupdfSharp
 
            ResetCachePath();
            // 开始线程内的全局初始化
-           WaitCallback wc = new WaitCallback(RenderThread);           
            // 以当前页码为起始向两边扩散
            int offset = -1;
 
@@ -472,7 +471,6 @@ namespace MupdfSharp
 
                // 检查当前页码缓存情况,启动渲染
                // 0.找到未渲染页码;1.或渲染出错页码;2.没有渲染页码;3.剩余所有未渲染页码
-               bool isbreak = false;
                // At most one page is rendered per outer pass (see the break after rendering), so
                // the flags and the centre page are checked again between pages.
                while ((iIndex >= idx1 )&& (iIndex <=idx2))
