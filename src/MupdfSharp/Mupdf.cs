@@ -698,8 +698,7 @@ namespace MupdfSharp
        private static unsafe Bitmap RenderPage(IntPtr context, IntPtr document, IntPtr page, Rectangle pageBound, float dpix, float dpiy)
        {
            Matrix transform = new Matrix();
-           IntPtr pixmap = IntPtr.Zero, device = IntPtr.Zero, colorspace = IntPtr.Zero;
-           colorspace = Mupdf.NativeMethods.DeviceRGB(context);
+           IntPtr pixmap = IntPtr.Zero, device = IntPtr.Zero;
            // PDF units are points at 72 per inch, so pixels = dpi / 72 * points, rounded. A 612 x
            // 792 point page at 300 DPI gives 2550 x 3300 pixels.
            int width = (int)(dpix / 72 * (pageBound.Right - pageBound.Left) + 0.5);
