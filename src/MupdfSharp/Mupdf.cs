@@ -212,11 +212,10 @@ namespace MupdfSharp
            Mupdf.NativeMethods.BoundPage(_CurFileInfo.doc, page, ref pageBound);
 
            {
-               string strImageTempFile = p_strImageFile;
                using (Bitmap image = RenderPage(_CurFileInfo.ctx, _CurFileInfo.doc, page, pageBound, 300, 300))
                {
-                   Program.WriteLogFile("Saving picture: tmp" + strImageTempFile, Program.LogLevel.SimpleLog);
-                 image.Save(strImageTempFile);
+                   Program.WriteLogFile("Saving picture: tmp" + p_strImageFile, Program.LogLevel.SimpleLog);
+                 image.Save(p_strImageFile);
                }
            }
            Mupdf.NativeMethods.FreePage(_CurFileInfo.doc, page);
