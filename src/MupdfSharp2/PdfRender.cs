@@ -303,7 +303,7 @@ namespace MupdfSharp2
                     NativeMethods.CloseStream(pdfStream);
                     NativeMethods.FreeContext(context);
                     page = document = pdfStream = context = IntPtr.Zero;
-                    NativeMethods1.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile),Encoding.UTF8.GetBytes(outputImagefile),pageno-1, 100, 0);
+                    Pdf2ImageNativeMethods.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile),Encoding.UTF8.GetBytes(outputImagefile),pageno-1, 100, 0);
                     return true;
                 }
                 else if (pageBound.Bottom > 1000 || pageBound.Left > 1000 ||
@@ -314,7 +314,7 @@ namespace MupdfSharp2
                     NativeMethods.CloseStream(pdfStream);
                     NativeMethods.FreeContext(context);
                     page = document = pdfStream = context = IntPtr.Zero;
-                    NativeMethods1.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile), Encoding.UTF8.GetBytes(outputImagefile), pageno - 1, 100, 0);
+                    Pdf2ImageNativeMethods.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile), Encoding.UTF8.GetBytes(outputImagefile), pageno - 1, 100, 0);
                     return true;
                 }
                 //输出固定大小
@@ -334,7 +334,7 @@ namespace MupdfSharp2
                 NativeMethods.CloseDocument(document);
                 NativeMethods.CloseStream(pdfStream);
                 NativeMethods.FreeContext(context);
-                NativeMethods1.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile), Encoding.UTF8.GetBytes(outputImagefile), pageno - 1, 100, 0);
+                Pdf2ImageNativeMethods.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile), Encoding.UTF8.GetBytes(outputImagefile), pageno - 1, 100, 0);
                 return true;
             }
         }

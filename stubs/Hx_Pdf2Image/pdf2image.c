@@ -1,6 +1,6 @@
 /* Stand-in for Hx_Pdf2Image.dll:
      int Pdf2Image(byte[] pbFilepath, byte[] pbImagePath, int page_number, float zoom, float rotate)
-   (MupdfSharp2/NativeMethods1.cs). Renders page page_number (counted from 0) of the PDF at
+   (MupdfSharp2/Pdf2ImageNativeMethods.cs). Renders page page_number (counted from 0) of the PDF at
    pbFilepath to a PNG at pbImagePath, through the libmupdf stand-in beside it (its MuPDF
    1.6-style API, ../libmupdf/mupdf16.h). zoom is a percentage of 300 dpi, the resolution of
    every page image the program shows (PdfRender renders at 300 dpi, and the click and seal maths

@@ -7,7 +7,7 @@ namespace MupdfSharp2
 	/// 对外部方法的引用
 	/// 加上有关联的结构和数据类型
 	/// </summary>
-    public class NativeMethods1
+    public class Pdf2ImageNativeMethods
     {
         /// <summary>
         /// Pdf2Image takes the page counted from 0 and paths as byte arrays; callers here pass
