@@ -21,7 +21,7 @@ namespace MupdfSharp2
 		//创建一个新的Context，在这些函数之后基本所有的API调用方法的第一个参数都需要是一个Context实例
 		//max_store 为分配给Context使用的缓存大小(0用于无限制的情况)
 		[DllImport(DLL, EntryPoint = "fz_new_context_imp")]
-		public static extern IntPtr NewContext(IntPtr alloc, IntPtr locks, uint max_store,string ss="1.18.0");
+		public static extern IntPtr NewContext(IntPtr alloc, IntPtr locks, uint max_store,string version="1.18.0");
 		
 		// 启用Context中文档处理
 		[DllImport(DLL, EntryPoint = "fz_register_document_handlers")]
