@@ -67,7 +67,7 @@ namespace MupdfSharp2
 			Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
 			byte* colorArray = (byte*) NativeMethods.GetSamples(context, pixmap);
-			byte* bitmapPointer = (byte*) (IntPtr) bitmapData.Scan0;
+			byte* bitmapPointer = (byte*) bitmapData.Scan0;
 			// Source samples are 4 bytes per pixel in packed rows of width*4. The bitmap is 3
 			// bytes per pixel, with rows Stride apart, and GDI+ pads the stride to a multiple of
 			// 4. Example: width 10 gives 40 source bytes per row, and a 32-byte stride for 30 used
@@ -163,7 +163,7 @@ namespace MupdfSharp2
 			Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
 			byte* colorArray = (byte*) NativeMethods.GetSamples(context, pixmap);
-			byte* bitmapPointer = (byte*) (IntPtr) bitmapData.Scan0;
+			byte* bitmapPointer = (byte*) bitmapData.Scan0;
 			for (int y = 0; y < height; y++)
 			{
 				byte* linePointer = bitmapPointer;
@@ -395,7 +395,7 @@ namespace MupdfSharp2
 			Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
 			byte* colorArray = (byte*)NativeMethods.GetSamples(context, pixmap);
-			byte* bitmapPointer = (byte*)(IntPtr)bitmapData.Scan0;
+			byte* bitmapPointer = (byte*)bitmapData.Scan0;
 			for (int y = 0; y < height; y++)
 			{
 				byte* linePointer = bitmapPointer;
