@@ -43,15 +43,15 @@ namespace MupdfSharp2
 			// points.
 			if (percent <= 0)
 				percent = 1f;
-			float scaleWith = percent;
+			float scaleWidth = percent;
 			float scaleHeight = percent;
 			
 			currentScale = percent;
 			// Pixel size is the page size times percent, truncated. Example: a 612 x 792 page at
 			// 1.5 gives 918 x 1188.
-			width = (int)(scaleWith * (pageBound.Right - pageBound.Left));
+			width = (int)(scaleWidth * (pageBound.Right - pageBound.Left));
 			height = (int)(scaleHeight * (pageBound.Bottom - pageBound.Top));
-			transform.A = scaleWith;
+			transform.A = scaleWidth;
 			transform.D = scaleHeight;
 			pixmap = NativeMethods.NewPixmap(context, NativeMethods.FindDeviceColorSpace(context, "DeviceRGB"), width, height);
 			// The pixmap is filled with 0xff first, so everything the page does not paint comes
