@@ -119,26 +119,26 @@ namespace MupdfSharp2
 				//计算放大比率
 				float w=pageBound.Right - pageBound.Left;
 				float h=pageBound.Bottom - pageBound.Top;
-				// Fits the page into bitmapSize while keeping its aspect f1 = w/h. Portrait pages
+				// Fits the page into bitmapSize while keeping its aspect = w/h. Portrait pages
 				// take the full height, and only the height bounds them. Wider or square pages
 				// take the full height first, then shrink to the full width if that overflows.
 				// Example: 842 x 595 into 800 x 600 gives 849 wide, which is cut to 800 x 565. A
 				// 595 x 842 page into 800 x 600 gives 423 x 600.
-				float f1=w/h;
+				float aspect=w/h;
 				float nw=0,nh=0;
 				if(w<h)
 				{
-					nw=bitmapSize.Height*f1;
+					nw=bitmapSize.Height*aspect;
 					nh=bitmapSize.Height;
 				}
 				else
 				{
-					nw=bitmapSize.Height*f1;
+					nw=bitmapSize.Height*aspect;
 					nh=bitmapSize.Height;
 					if(nw>bitmapSize.Width)
 					{
 						nw=bitmapSize.Width;
-						nh=nw/f1;
+						nh=nw/aspect;
 					}
 				}
 				// Because the aspect is kept, percentW and percentH match up to float rounding.
