@@ -267,9 +267,9 @@ namespace MupdfSharp2
             {
                 int nPageNo = pageno - 1;
                 //检查是否渲染png
-                string strfilename = System.IO.Path.GetExtension(outputImagefile).ToLower();
+                string strFileExt = System.IO.Path.GetExtension(outputImagefile).ToLower();
                 // Any extension that contains "png" passes this check.
-                if (strfilename.IndexOf("png") < 0)
+                if (strFileExt.IndexOf("png") < 0)
                 {
                     //目前只支持png图片格式
                     return false;
