@@ -216,14 +216,14 @@ namespace MupdfSharp2
             List<String> outlist = new List<string>(pageCount);
 
             string fileNameWithoutExt=Path.GetFileNameWithoutExtension(fileName);
-            string direct=Path.GetDirectoryName(fileName);
-            if(direct.Length>0 && !Directory.Exists(direct)) Directory.CreateDirectory(direct);
-            direct=Path.Combine(direct,fileNameWithoutExt);
-            if(!Directory.Exists(direct)) Directory.CreateDirectory(direct);
+            string directory=Path.GetDirectoryName(fileName);
+            if(directory.Length>0 && !Directory.Exists(directory)) Directory.CreateDirectory(directory);
+            directory=Path.Combine(directory,fileNameWithoutExt);
+            if(!Directory.Exists(directory)) Directory.CreateDirectory(directory);
 			// 渲染每个页面
 			for (int p = 0; p < pageCount; p++)
 			{
-                string outputPicturePath = Path.Combine(direct,(p+1).ToString()+".png");
+                string outputPicturePath = Path.Combine(directory,(p+1).ToString()+".png");
 			    
 				Console.WriteLine("Rendering page " + (p + 1));
 				IntPtr page = NativeMethods.LoadPage(document, p);
