@@ -212,11 +212,10 @@ namespace MupdfSharp
            Mupdf.NativeMethods.BoundPage(_CurFileInfo.doc, page, ref pageBound);
 
            {
-               string strImageTempFile = p_strImageFile;
                using (Bitmap image = RenderPage(_CurFileInfo.ctx, _CurFileInfo.doc, page, pageBound, 300, 300))
                {
-                   Program.WriteLogFile("Saving picture: tmp" + strImageTempFile, Program.LogLevel.SimpleLog);
-                 image.Save(strImageTempFile);
+                   Program.WriteLogFile("Saving picture: tmp" + p_strImageFile, Program.LogLevel.SimpleLog);
+                 image.Save(p_strImageFile);
                }
            }
            Mupdf.NativeMethods.FreePage(_CurFileInfo.doc, page);
@@ -353,7 +352,6 @@ namespace MupdfSharp
 
            ResetCachePath();
            // 开始线程内的全局初始化
-           WaitCallback wc = new WaitCallback(RenderThread);           
            // 以当前页码为起始向两边扩散
            int offset = -1;
 
@@ -472,7 +470,6 @@ namespace MupdfSharp
 
                // 检查当前页码缓存情况,启动渲染
                // 0.找到未渲染页码;1.或渲染出错页码;2.没有渲染页码;3.剩余所有未渲染页码
-               bool isbreak = false;
                // At most one page is rendered per outer pass (see the break after rendering), so
                // the flags and the centre page are checked again between pages.
                while ((iIndex >= idx1 )&& (iIndex <=idx2))
@@ -700,8 +697,7 @@ namespace MupdfSharp
        private static unsafe Bitmap RenderPage(IntPtr context, IntPtr document, IntPtr page, Rectangle pageBound, float dpix, float dpiy)
        {
            Matrix transform = new Matrix();
-           IntPtr pixmap = IntPtr.Zero, device = IntPtr.Zero, colorspace = IntPtr.Zero;
-           colorspace = Mupdf.NativeMethods.DeviceRGB(context);
+           IntPtr pixmap = IntPtr.Zero, device = IntPtr.Zero;
            // PDF units are points at 72 per inch, so pixels = dpi / 72 * points, rounded. A 612 x
            // 792 point page at 300 DPI gives 2550 x 3300 pixels.
            int width = (int)(dpix / 72 * (pageBound.Right - pageBound.Left) + 0.5);

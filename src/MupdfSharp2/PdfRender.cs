@@ -43,15 +43,15 @@ namespace MupdfSharp2
 			// points.
 			if (percent <= 0)
 				percent = 1f;
-			float scaleWith = percent;
+			float scaleWidth = percent;
 			float scaleHeight = percent;
 			
 			currentScale = percent;
 			// Pixel size is the page size times percent, truncated. Example: a 612 x 792 page at
 			// 1.5 gives 918 x 1188.
-			width = (int)(scaleWith * (pageBound.Right - pageBound.Left));
+			width = (int)(scaleWidth * (pageBound.Right - pageBound.Left));
 			height = (int)(scaleHeight * (pageBound.Bottom - pageBound.Top));
-			transform.A = scaleWith;
+			transform.A = scaleWidth;
 			transform.D = scaleHeight;
 			pixmap = NativeMethods.NewPixmap(context, NativeMethods.FindDeviceColorSpace(context, "DeviceRGB"), width, height);
 			// The pixmap is filled with 0xff first, so everything the page does not paint comes
@@ -67,7 +67,7 @@ namespace MupdfSharp2
 			Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
 			byte* colorArray = (byte*) NativeMethods.GetSamples(context, pixmap);
-			byte* bitmapPointer = (byte*) (IntPtr) bitmapData.Scan0;
+			byte* bitmapPointer = (byte*) bitmapData.Scan0;
 			// Source samples are 4 bytes per pixel in packed rows of width*4. The bitmap is 3
 			// bytes per pixel, with rows Stride apart, and GDI+ pads the stride to a multiple of
 			// 4. Example: width 10 gives 40 source bytes per row, and a 32-byte stride for 30 used
@@ -119,26 +119,26 @@ namespace MupdfSharp2
 				//计算放大比率
 				float w=pageBound.Right - pageBound.Left;
 				float h=pageBound.Bottom - pageBound.Top;
-				// Fits the page into bitmapSize while keeping its aspect f1 = w/h. Portrait pages
+				// Fits the page into bitmapSize while keeping its aspect = w/h. Portrait pages
 				// take the full height, and only the height bounds them. Wider or square pages
 				// take the full height first, then shrink to the full width if that overflows.
 				// Example: 842 x 595 into 800 x 600 gives 849 wide, which is cut to 800 x 565. A
 				// 595 x 842 page into 800 x 600 gives 423 x 600.
-				float f1=w/h;
+				float aspect=w/h;
 				float nw=0,nh=0;
 				if(w<h)
 				{
-					nw=bitmapSize.Height*f1;
+					nw=bitmapSize.Height*aspect;
 					nh=bitmapSize.Height;
 				}
 				else
 				{
-					nw=bitmapSize.Height*f1;
+					nw=bitmapSize.Height*aspect;
 					nh=bitmapSize.Height;
 					if(nw>bitmapSize.Width)
 					{
 						nw=bitmapSize.Width;
-						nh=nw/f1;
+						nh=nw/aspect;
 					}
 				}
 				// Because the aspect is kept, percentW and percentH match up to float rounding.
@@ -163,7 +163,7 @@ namespace MupdfSharp2
 			Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
 			byte* colorArray = (byte*) NativeMethods.GetSamples(context, pixmap);
-			byte* bitmapPointer = (byte*) (IntPtr) bitmapData.Scan0;
+			byte* bitmapPointer = (byte*) bitmapData.Scan0;
 			for (int y = 0; y < height; y++)
 			{
 				byte* linePointer = bitmapPointer;
@@ -216,14 +216,14 @@ namespace MupdfSharp2
             List<String> outlist = new List<string>(pageCount);
 
             string fileNameWithoutExt=Path.GetFileNameWithoutExtension(fileName);
-            string direct=Path.GetDirectoryName(fileName);
-            if(direct.Length>0 && !Directory.Exists(direct)) Directory.CreateDirectory(direct);
-            direct=Path.Combine(direct,fileNameWithoutExt);
-            if(!Directory.Exists(direct)) Directory.CreateDirectory(direct);
+            string directory=Path.GetDirectoryName(fileName);
+            if(directory.Length>0 && !Directory.Exists(directory)) Directory.CreateDirectory(directory);
+            directory=Path.Combine(directory,fileNameWithoutExt);
+            if(!Directory.Exists(directory)) Directory.CreateDirectory(directory);
 			// 渲染每个页面
 			for (int p = 0; p < pageCount; p++)
 			{
-                string outputPicturePath = Path.Combine(direct,(p+1).ToString()+".png");
+                string outputPicturePath = Path.Combine(directory,(p+1).ToString()+".png");
 			    
 				Console.WriteLine("Rendering page " + (p + 1));
 				IntPtr page = NativeMethods.LoadPage(document, p);
@@ -267,9 +267,9 @@ namespace MupdfSharp2
             {
                 int nPageNo = pageno - 1;
                 //检查是否渲染png
-                string strfilename = System.IO.Path.GetExtension(outputImagefile).ToLower();
+                string strFileExt = System.IO.Path.GetExtension(outputImagefile).ToLower();
                 // Any extension that contains "png" passes this check.
-                if (strfilename.IndexOf("png") < 0)
+                if (strFileExt.IndexOf("png") < 0)
                 {
                     //目前只支持png图片格式
                     return false;
@@ -303,7 +303,7 @@ namespace MupdfSharp2
                     NativeMethods.CloseStream(pdfStream);
                     NativeMethods.FreeContext(context);
                     page = document = pdfStream = context = IntPtr.Zero;
-                    NativeMethods1.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile),Encoding.UTF8.GetBytes(outputImagefile),pageno-1, 100, 0);
+                    Pdf2ImageNativeMethods.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile),Encoding.UTF8.GetBytes(outputImagefile),pageno-1, 100, 0);
                     return true;
                 }
                 else if (pageBound.Bottom > 1000 || pageBound.Left > 1000 ||
@@ -314,7 +314,7 @@ namespace MupdfSharp2
                     NativeMethods.CloseStream(pdfStream);
                     NativeMethods.FreeContext(context);
                     page = document = pdfStream = context = IntPtr.Zero;
-                    NativeMethods1.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile), Encoding.UTF8.GetBytes(outputImagefile), pageno - 1, 100, 0);
+                    Pdf2ImageNativeMethods.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile), Encoding.UTF8.GetBytes(outputImagefile), pageno - 1, 100, 0);
                     return true;
                 }
                 //输出固定大小
@@ -334,7 +334,7 @@ namespace MupdfSharp2
                 NativeMethods.CloseDocument(document);
                 NativeMethods.CloseStream(pdfStream);
                 NativeMethods.FreeContext(context);
-                NativeMethods1.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile), Encoding.UTF8.GetBytes(outputImagefile), pageno - 1, 100, 0);
+                Pdf2ImageNativeMethods.Pdf2Image(Encoding.UTF8.GetBytes(inputPdffile), Encoding.UTF8.GetBytes(outputImagefile), pageno - 1, 100, 0);
                 return true;
             }
         }
@@ -395,7 +395,7 @@ namespace MupdfSharp2
 			Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
 			BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, bitmap.PixelFormat);
 			byte* colorArray = (byte*)NativeMethods.GetSamples(context, pixmap);
-			byte* bitmapPointer = (byte*)(IntPtr)bitmapData.Scan0;
+			byte* bitmapPointer = (byte*)bitmapData.Scan0;
 			for (int y = 0; y < height; y++)
 			{
 				byte* linePointer = bitmapPointer;
