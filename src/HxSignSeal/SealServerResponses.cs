@@ -12,9 +12,9 @@ namespace HxSignSeal
     /// </summary>
     public class ESealVerifyInfo : Asn1Encodable
     {
-        //й™МиѓБзїУжЮЬ
+        //验证结果
         private int iResult;
-        //й™МиѓБжЧґйЧі
+        //验证时间
         private DateTime vetiftime ;
 
         public int IResult
