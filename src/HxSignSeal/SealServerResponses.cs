@@ -15,23 +15,23 @@ namespace HxSignSeal
         //验证结果
         private int iResult;
         //验证时间
-        private DateTime vetiftime ;
+        private DateTime verifyTime ;
 
         public int IResult
         {
             get { return iResult; }
             set { iResult = value; }
         }
-        public DateTime Vetiftime
+        public DateTime VerifyTime
         {
-            get { return vetiftime; }
-            set { vetiftime = value; }
+            get { return verifyTime; }
+            set { verifyTime = value; }
         }
 
-        public ESealVerifyInfo( int iResult,DateTime vetiftime)
+        public ESealVerifyInfo( int iResult,DateTime verifyTime)
         {
             this.iResult = iResult;
-            this.vetiftime = vetiftime;
+            this.verifyTime = verifyTime;
         }
         /// <summary>
         /// Reads fields by position: element 0 must be a DerInteger and element 1 a DerUtcTime, or
@@ -45,7 +45,7 @@ namespace HxSignSeal
                 if (i == 0)
                     this.iResult = ((DerInteger)o).Value.IntValue;
                 if (i == 1)
-                    this.vetiftime = ((Asn1UtcTime)o).ToDateTime();
+                    this.verifyTime = ((Asn1UtcTime)o).ToDateTime();
                 i++;
             }
         }
@@ -56,7 +56,7 @@ namespace HxSignSeal
             v.Add(new DerInteger(iResult));
             // UTCTime carries a two-digit year, so only years 1950 to 2049 encode without
             // ambiguity.
-            v.Add(new DerUtcTime(vetiftime));
+            v.Add(new DerUtcTime(verifyTime));
             return new DerSequence(v);
         }
     }
