@@ -405,17 +405,17 @@ namespace HxSignSeal
         /// <summary>
         /// 签名算法
         /// </summary>
-        private string signatureAlgorigthm;
+        private string signatureAlgorithm;
 
         /// <summary>
         /// 签名结果
         /// </summary>
         private byte[] signData;
 
-        public SignInfo(byte[] cert, string signatureAlgorigthm, byte[] signData)
+        public SignInfo(byte[] cert, string signatureAlgorithm, byte[] signData)
         {
             this.cert = cert;
-            this.signatureAlgorigthm = signatureAlgorigthm;
+            this.signatureAlgorithm = signatureAlgorithm;
             this.signData = signData;
         }
 
@@ -428,7 +428,7 @@ namespace HxSignSeal
                 switch (index)
                 {
                     case 0: cert = ((DerOctetString)item).GetOctets(); break;
-                    case 1: signatureAlgorigthm = ((DerObjectIdentifier)item).ToString(); break;
+                    case 1: signatureAlgorithm = ((DerObjectIdentifier)item).ToString(); break;
                     case 2: signData = ((DerBitString)item).GetBytes(); break;
                     default: break;
                 }
@@ -440,7 +440,7 @@ namespace HxSignSeal
         {
             Asn1EncodableVector v = new Asn1EncodableVector();
             v.Add(new DerOctetString(cert));
-            v.Add(new DerObjectIdentifier(signatureAlgorigthm));
+            v.Add(new DerObjectIdentifier(signatureAlgorithm));
             v.Add(new DerBitString(signData));
             return new DerSequence(v);
         }
