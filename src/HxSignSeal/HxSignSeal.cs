@@ -605,9 +605,7 @@ namespace HxSignSeal
         public long[] GetRange()
         {
             byte[] rangeBites = Convert.FromBase64String(this.signRange);
-            Object rangeObject = PdfSigner.Utilities.DeserializeObject(rangeBites);
-            long[] rangeL = (long[])rangeObject;
-            return rangeL;
+            return (long[])PdfSigner.Utilities.DeserializeObject(rangeBites);
         }
 
         public static SESPropertyInfo FromJsonString(string json)
