@@ -598,14 +598,14 @@ namespace HxSignSeal
 
         public void PutRange(long[] range)
         {
-            byte[] rangeBites = PdfSigner.Utilities.SerializeObject(range);
-            this.signRange = Convert.ToBase64String(rangeBites);
+            byte[] rangeBytes = PdfSigner.Utilities.SerializeObject(range);
+            this.signRange = Convert.ToBase64String(rangeBytes);
         }
 
         public long[] GetRange()
         {
-            byte[] rangeBites = Convert.FromBase64String(this.signRange);
-            return (long[])PdfSigner.Utilities.DeserializeObject(rangeBites);
+            byte[] rangeBytes = Convert.FromBase64String(this.signRange);
+            return (long[])PdfSigner.Utilities.DeserializeObject(rangeBytes);
         }
 
         public static SESPropertyInfo FromJsonString(string json)
