@@ -142,16 +142,16 @@ namespace HxSignSeal
         /// </summary>
         public SErrorLogStrResponse(DerSequence seq)
         {
-            int num = 0;
+            int index = 0;
             foreach (Asn1Object o in seq)
             {
-                switch (num)
+                switch (index)
                 {
                     case 0:
                         crps = new CommonResponse((DerSequence)o);
                         break;
                 }
-                num++;
+                index++;
             }
         }
         public override Asn1Object ToAsn1Object()
@@ -186,16 +186,16 @@ namespace HxSignSeal
         }
         public SERevokeSignatureResponse(DerSequence seq)
         {
-            int num = 0;
+            int index = 0;
             foreach (Asn1Object o in seq)
             {
-                switch (num)
+                switch (index)
                 {
                     case 0:
                         this.crps = new CommonResponse((DerSequence)o);
                         break;
                 }
-                num++;
+                index++;
             }
         }
     }
