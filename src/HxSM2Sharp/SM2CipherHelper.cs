@@ -84,10 +84,8 @@ namespace HxSM2Sharp
             BigInteger userD = new BigInteger(1, privateKeyByte);
             BigInteger x = new BigInteger(1, sm2Cipher.X);
             BigInteger y = new BigInteger(1, sm2Cipher.Y);
-            ECFieldElement xx = sm2.ecc_curve.FromBigInteger(x);
-            ECFieldElement yy = sm2.ecc_curve.FromBigInteger(y); ;
             
-            ECPoint c1 = sm2.ecc_curve.CreatePoint(xx.ToBigInteger(), yy.ToBigInteger());
+            ECPoint c1 = sm2.ecc_curve.CreatePoint(x, y);
                
 
             byte[] sourceData = sm2Cipher.CipherText;
