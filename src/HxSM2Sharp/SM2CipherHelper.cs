@@ -73,8 +73,8 @@ namespace HxSM2Sharp
         {
             byte[] secretDataByte = Convert.FromBase64String(secretData);
 
-            Org.BouncyCastle.Asn1.Asn1InputStream sss = new Org.BouncyCastle.Asn1.Asn1InputStream(secretDataByte); ;
-            Org.BouncyCastle.Asn1.Asn1Sequence obj = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(sss.ReadObject());
+            Org.BouncyCastle.Asn1.Asn1InputStream asn1In = new Org.BouncyCastle.Asn1.Asn1InputStream(secretDataByte); ;
+            Org.BouncyCastle.Asn1.Asn1Sequence obj = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(asn1In.ReadObject());
 
 
             HxSignSeal.SM2Cipher sm2Cipher = new HxSignSeal.SM2Cipher((Org.BouncyCastle.Asn1.DerSequence)obj);
