@@ -35,7 +35,7 @@ namespace HxSM2Sharp
             byte[] c3 = new byte[32];
             cipher.Dofinal(c3);
 
-            HxSignSeal.SM2Cipher sm2Cipher = new HxSignSeal.SM2Cipher(c1, c3, sourceData); ;
+            HxSignSeal.SM2Cipher sm2Cipher = new HxSignSeal.SM2Cipher(c1, c3, sourceData);
 
             return Convert.ToBase64String(sm2Cipher.GetEncoded());
         }
@@ -73,7 +73,7 @@ namespace HxSM2Sharp
         {
             byte[] secretDataByte = Convert.FromBase64String(secretData);
 
-            Org.BouncyCastle.Asn1.Asn1InputStream asn1In = new Org.BouncyCastle.Asn1.Asn1InputStream(secretDataByte); ;
+            Org.BouncyCastle.Asn1.Asn1InputStream asn1In = new Org.BouncyCastle.Asn1.Asn1InputStream(secretDataByte);
             Org.BouncyCastle.Asn1.Asn1Sequence obj = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(asn1In.ReadObject());
 
 
