@@ -57,10 +57,8 @@ namespace HxSM2Sharp
             byte[] c3 = new byte[32];
             cipher.Dofinal(c3);
 
-            String resutl = new UTF8Encoding().GetString(Hex.Encode(c1.GetEncoded())) + new UTF8Encoding().GetString(Hex.Encode(sourceData)) +
+            return new UTF8Encoding().GetString(Hex.Encode(c1.GetEncoded())) + new UTF8Encoding().GetString(Hex.Encode(sourceData)) +
                           new UTF8Encoding().GetString(Hex.Encode(c3));
-
-            return resutl;
         }
 
         /// <summary>
