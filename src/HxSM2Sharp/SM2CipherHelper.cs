@@ -35,7 +35,7 @@ namespace HxSM2Sharp
             byte[] c3 = new byte[32];
             cipher.Dofinal(c3);
 
-            HxSignSeal.SM2Cipher sm2Cipher = new HxSignSeal.SM2Cipher(c1, c3, sourceData); ;
+            HxSignSeal.SM2Cipher sm2Cipher = new HxSignSeal.SM2Cipher(c1, c3, sourceData);
 
             return Convert.ToBase64String(sm2Cipher.GetEncoded());
         }
@@ -57,10 +57,8 @@ namespace HxSM2Sharp
             byte[] c3 = new byte[32];
             cipher.Dofinal(c3);
 
-            String resutl = new UTF8Encoding().GetString(Hex.Encode(c1.GetEncoded())) + new UTF8Encoding().GetString(Hex.Encode(sourceData)) +
+            return new UTF8Encoding().GetString(Hex.Encode(c1.GetEncoded())) + new UTF8Encoding().GetString(Hex.Encode(sourceData)) +
                           new UTF8Encoding().GetString(Hex.Encode(c3));
-
-            return resutl;
         }
 
         /// <summary>
@@ -73,8 +71,8 @@ namespace HxSM2Sharp
         {
             byte[] secretDataByte = Convert.FromBase64String(secretData);
 
-            Org.BouncyCastle.Asn1.Asn1InputStream sss = new Org.BouncyCastle.Asn1.Asn1InputStream(secretDataByte); ;
-            Org.BouncyCastle.Asn1.Asn1Sequence obj = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(sss.ReadObject());
+            Org.BouncyCastle.Asn1.Asn1InputStream asn1In = new Org.BouncyCastle.Asn1.Asn1InputStream(secretDataByte);
+            Org.BouncyCastle.Asn1.Asn1Sequence obj = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(asn1In.ReadObject());
 
 
             HxSignSeal.SM2Cipher sm2Cipher = new HxSignSeal.SM2Cipher((Org.BouncyCastle.Asn1.DerSequence)obj);
@@ -84,10 +82,8 @@ namespace HxSM2Sharp
             BigInteger userD = new BigInteger(1, privateKeyByte);
             BigInteger x = new BigInteger(1, sm2Cipher.X);
             BigInteger y = new BigInteger(1, sm2Cipher.Y);
-            ECFieldElement xx = sm2.ecc_curve.FromBigInteger(x);
-            ECFieldElement yy = sm2.ecc_curve.FromBigInteger(y); ;
             
-            ECPoint c1 = sm2.ecc_curve.CreatePoint(xx.ToBigInteger(), yy.ToBigInteger());
+            ECPoint c1 = sm2.ecc_curve.CreatePoint(x, y);
                
 
             byte[] sourceData = sm2Cipher.CipherText;

@@ -405,17 +405,17 @@ namespace HxSignSeal
         /// <summary>
         /// 签名算法
         /// </summary>
-        private string signatureAlgorigthm;
+        private string signatureAlgorithm;
 
         /// <summary>
         /// 签名结果
         /// </summary>
         private byte[] signData;
 
-        public SignInfo(byte[] cert, string signatureAlgorigthm, byte[] signData)
+        public SignInfo(byte[] cert, string signatureAlgorithm, byte[] signData)
         {
             this.cert = cert;
-            this.signatureAlgorigthm = signatureAlgorigthm;
+            this.signatureAlgorithm = signatureAlgorithm;
             this.signData = signData;
         }
 
@@ -428,7 +428,7 @@ namespace HxSignSeal
                 switch (index)
                 {
                     case 0: cert = ((DerOctetString)item).GetOctets(); break;
-                    case 1: signatureAlgorigthm = ((DerObjectIdentifier)item).ToString(); break;
+                    case 1: signatureAlgorithm = ((DerObjectIdentifier)item).ToString(); break;
                     case 2: signData = ((DerBitString)item).GetBytes(); break;
                     default: break;
                 }
@@ -440,7 +440,7 @@ namespace HxSignSeal
         {
             Asn1EncodableVector v = new Asn1EncodableVector();
             v.Add(new DerOctetString(cert));
-            v.Add(new DerObjectIdentifier(signatureAlgorigthm));
+            v.Add(new DerObjectIdentifier(signatureAlgorithm));
             v.Add(new DerBitString(signData));
             return new DerSequence(v);
         }
@@ -598,16 +598,14 @@ namespace HxSignSeal
 
         public void PutRange(long[] range)
         {
-            byte[] rangeBites = PdfSigner.Utilities.SerializeObject(range);
-            this.signRange = Convert.ToBase64String(rangeBites);
+            byte[] rangeBytes = PdfSigner.Utilities.SerializeObject(range);
+            this.signRange = Convert.ToBase64String(rangeBytes);
         }
 
         public long[] GetRange()
         {
-            byte[] rangeBites = Convert.FromBase64String(this.signRange);
-            Object rangeObject = PdfSigner.Utilities.DeserializeObject(rangeBites);
-            long[] rangeL = (long[])rangeObject;
-            return rangeL;
+            byte[] rangeBytes = Convert.FromBase64String(this.signRange);
+            return (long[])PdfSigner.Utilities.DeserializeObject(rangeBytes);
         }
 
         public static SESPropertyInfo FromJsonString(string json)
