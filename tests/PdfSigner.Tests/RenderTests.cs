@@ -11,6 +11,7 @@ using Xunit;
 
 namespace PdfSigner.Tests
 {
+    [Collection("MainForm")]
     public class RenderTests
     {
         // Two pages: an A4 page of text, then a page of the given size (points) with a black box
