@@ -100,8 +100,8 @@ namespace PdfSigner
 
         private const string _DEFSEAL_Y_DISP_TEXT = "是";
         private const string _DEFSEAL_N_DISP_TEXT = "否";
-        private const string _ROMOTESEAL_Y_DISP_TEXT = "服务器";
-        private const string _ROMOTESEAL_N_DISP_TEXT = "本地";
+        private const string _REMOTESEAL_Y_DISP_TEXT = "服务器";
+        private const string _REMOTESEAL_N_DISP_TEXT = "本地";
 
         private const string _COL_SEALID_DISP_TEXT = "印章标识";
         private const string _COL_SEAL_NAME_DISP_TEXT = "印章名称";
@@ -204,7 +204,7 @@ namespace PdfSigner
                     tb.Rows.Add(
                             si.m_strId,
                             si.m_strName,
-                            (si.m_strIsRemote == "0" ? _ROMOTESEAL_N_DISP_TEXT : _ROMOTESEAL_Y_DISP_TEXT),
+                            (si.m_strIsRemote == "0" ? _REMOTESEAL_N_DISP_TEXT : _REMOTESEAL_Y_DISP_TEXT),
                             (si.m_strIsDefault == "1" ? _DEFSEAL_Y_DISP_TEXT : _DEFSEAL_N_DISP_TEXT),
                             si.m_strWidth,
                             si.m_strHeight);
@@ -227,7 +227,7 @@ namespace PdfSigner
                     tb.Rows.Add(
                             si.m_strId,
                             si.m_strName,
-                            (si.m_strIsRemote == "0" ? _ROMOTESEAL_N_DISP_TEXT : _ROMOTESEAL_Y_DISP_TEXT),
+                            (si.m_strIsRemote == "0" ? _REMOTESEAL_N_DISP_TEXT : _REMOTESEAL_Y_DISP_TEXT),
                             (si.m_strIsDefault == "1" ? _DEFSEAL_Y_DISP_TEXT : _DEFSEAL_N_DISP_TEXT),
                             si.m_strWidth,
                             si.m_strHeight);
@@ -246,7 +246,7 @@ namespace PdfSigner
                         dgvSealInfo.Rows[i].Selected = true;
                         string selectedId = dgvSealInfo.Rows[i].Cells[0].Value.ToString();
 
-                        DispalySealBySealId(selectedId);
+                        DisplaySealBySealId(selectedId);
                         bflag = true;
                         break;
                     }
@@ -258,7 +258,7 @@ namespace PdfSigner
                     dgvSealInfo.Rows[0].Selected = true;
                     string selectedId = dgvSealInfo.Rows[0].Cells[0].Value.ToString();
 
-                    DispalySealBySealId(selectedId);
+                    DisplaySealBySealId(selectedId);
                 }
             }
         }
@@ -267,7 +267,7 @@ namespace PdfSigner
         /// 选出某个印章图像 印章
         /// </summary>
         /// <param name="p_strSealId">印章标识</param>
-        private void DispalySealBySealId(string p_strSealId)
+        private void DisplaySealBySealId(string p_strSealId)
         {
             string strErrMsg;
             // 请求服务器
@@ -314,7 +314,7 @@ namespace PdfSigner
                     this._SealId = dgvSealInfo.Rows[i].Cells[0].Value.ToString();
                     this._SealName = dgvSealInfo.Rows[i].Cells[1].Value.ToString();
                     // "Local" maps to type 1 and everything else to type 2.
-                    if (dgvSealInfo.Rows[i].Cells[2].Value.ToString() == _ROMOTESEAL_N_DISP_TEXT)
+                    if (dgvSealInfo.Rows[i].Cells[2].Value.ToString() == _REMOTESEAL_N_DISP_TEXT)
                         this._SealType = int.Parse("1");
                     else
                         this._SealType = int.Parse("2");
@@ -323,7 +323,7 @@ namespace PdfSigner
                     this.SealWidth = int.Parse(dgvSealInfo.Rows[i].Cells[4].Value.ToString());
                     this.SealHeight = int.Parse(dgvSealInfo.Rows[i].Cells[5].Value.ToString());
                     // A row chosen with the keyboard was never previewed, so its image is fetched here.
-                    DispalySealBySealId(this._SealId);
+                    DisplaySealBySealId(this._SealId);
                     break;
                 }
             }
@@ -349,7 +349,7 @@ namespace PdfSigner
             if (e.RowIndex < 0)
                 return;
             string id = dgvSealInfo.Rows[e.RowIndex].Cells[0].Value.ToString();
-            DispalySealBySealId(id);
+            DisplaySealBySealId(id);
         }
     }
 }
