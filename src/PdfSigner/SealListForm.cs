@@ -315,9 +315,9 @@ namespace PdfSigner
                     this._SealName = dgvSealInfo.Rows[i].Cells[1].Value.ToString();
                     // "Local" maps to type 1 and everything else to type 2.
                     if (dgvSealInfo.Rows[i].Cells[2].Value.ToString() == _REMOTESEAL_N_DISP_TEXT)
-                        this._SealType = int.Parse("1");
+                        this._SealType = 1;
                     else
-                        this._SealType = int.Parse("2");
+                        this._SealType = 2;
                     // The width and height cells must be integers, including the config override
                     // values, or OK throws.
                     this.SealWidth = int.Parse(dgvSealInfo.Rows[i].Cells[4].Value.ToString());
