@@ -12,7 +12,7 @@ namespace PdfSigner
     static class Program
     {
         public const string MSGBOX_TITLE = "慧印PDF签章";
-        private static MessageFilter msgFliter = new MessageFilter();
+        private static MessageFilter msgFilter = new MessageFilter();
         #region imports
 
         [DllImport("User32.dll")]
@@ -125,7 +125,7 @@ namespace PdfSigner
         /// </summary>
         /// <param name="sClSID"></param>
         /// <returns></returns>
-        public static Boolean CheckRegistredOcx(String sClSID)
+        public static Boolean CheckRegisteredOcx(String sClSID)
         {
             Microsoft.Win32.RegistryKey regKeyOcx = Microsoft.Win32.Registry.ClassesRoot;
             String strName = sClSID;
@@ -194,8 +194,8 @@ namespace PdfSigner
             // One file per managed thread per day, e.g. LogFile-<yyyy-MM-dd>-9poolthread.txt for
             // pool thread 9.
             int nThreadID = Thread.CurrentThread.GetHashCode();
-            string strPoolThreat = Thread.CurrentThread.IsThreadPoolThread ? "poolthread" : "";
-            string strFilePath = LOG_PATH + @"\LogFile-" + DateTime.Now.ToString("yyyy-MM-dd") + "-" + nThreadID.ToString() + strPoolThreat + ".txt";
+            string strPoolThread = Thread.CurrentThread.IsThreadPoolThread ? "poolthread" : "";
+            string strFilePath = LOG_PATH + @"\LogFile-" + DateTime.Now.ToString("yyyy-MM-dd") + "-" + nThreadID.ToString() + strPoolThread + ".txt";
             string strTime = "[" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff") + "]" + "[" + method.Name + "] ";        //生成前缀
             File.AppendAllText(strFilePath, strTime + p_strLogMsg + Environment.NewLine);
         }
