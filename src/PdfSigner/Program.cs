@@ -128,9 +128,8 @@ namespace PdfSigner
         public static Boolean CheckRegisteredOcx(String sClSID)
         {
             Microsoft.Win32.RegistryKey regKeyOcx = Microsoft.Win32.Registry.ClassesRoot;
-            String strName = sClSID;
 
-            Microsoft.Win32.RegistryKey subKey = regKeyOcx.OpenSubKey(strName);
+            Microsoft.Win32.RegistryKey subKey = regKeyOcx.OpenSubKey(sClSID);
             if (subKey != null)
             {
                 subKey.Close();
