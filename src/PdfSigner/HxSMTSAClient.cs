@@ -232,7 +232,7 @@ namespace PdfSigner
             string hashName;
             switch(uiHashAlgID)
             {
-                case 1:
+                case SGD_SM3:
                     hashName = "SM3";
                     break;
                 default:
