@@ -592,7 +592,7 @@ namespace PdfSigner
                     IList<string> country = cert3.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.C);
                     if (country.Count == 1)
                     {
-                        string sCountry = (string)country[0];
+                        string sCountry = country[0];
                         pucItemValue = Encoding.Default.GetBytes(sCountry);
                         puiItemValueLength = (uint)pucItemValue.Length;
                     }
@@ -616,7 +616,7 @@ namespace PdfSigner
                     IList<string> org = cert4.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.O);
                     if (org.Count == 1)
                     {
-                        string sOrg = (string)org[0];
+                        string sOrg = org[0];
                         pucItemValue = Encoding.Default.GetBytes(sOrg);
                         puiItemValueLength = (uint)pucItemValue.Length;
                     }
@@ -640,7 +640,7 @@ namespace PdfSigner
                     IList<string> city = cert5.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.L);
                     if (city.Count == 1)
                     {
-                        string sCity = (string)city[0];
+                        string sCity = city[0];
                         pucItemValue = Encoding.Default.GetBytes(sCity);
                         puiItemValueLength = (uint)pucItemValue.Length;
                     }
@@ -664,7 +664,7 @@ namespace PdfSigner
                     IList<string> email = cert6.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.E);
                     if (email.Count == 1)
                     {
-                        string sEmail = (string)email[0];
+                        string sEmail = email[0];
                         pucItemValue = Encoding.Default.GetBytes(sEmail);
                         puiItemValueLength = (uint)pucItemValue.Length;
                     }
