@@ -401,8 +401,8 @@ namespace PdfSigner
             items.Reset();
             items.MoveNext();
             SignerInformation itsEncryptedDigest = (SignerInformation)items.Current;
-            Org.BouncyCastle.Asn1.Cms.SignerInfo singnerInfo = itsEncryptedDigest.ToSignerInfo();
-            byte[] TSEncryptedDigest = singnerInfo.EncryptedDigest.GetOctets();
+            Org.BouncyCastle.Asn1.Cms.SignerInfo signerInfo = itsEncryptedDigest.ToSignerInfo();
+            byte[] TSEncryptedDigest = signerInfo.EncryptedDigest.GetOctets();
 
             X509Certificate ITSCert = null;
             if (pucTSCert != null)
@@ -546,15 +546,15 @@ namespace PdfSigner
                 case STF_CERTCHAIN_OF_TSSERVER:
                     var certs2 = resp.TimeStampToken.GetCertificates();
                     ICollection matches2 = certs2.EnumerateMatches(null).ToList();
-                    string tels = "";
+                    string certChain = "";
                     foreach (X509Certificate cert in matches2)
                     {
                         if (resp.TimeStampToken.SignerID.SerialNumber.Equals(cert.SerialNumber))
                             continue;
-                        tels += Convert.ToBase64String(cert.GetEncoded()) + ";";
+                        certChain += Convert.ToBase64String(cert.GetEncoded()) + ";";
                     }
-                    tels = tels.TrimEnd(new char[] { ';' });
-                    pucItemValue = Encoding.Default.GetBytes(tels);
+                    certChain = certChain.TrimEnd(new char[] { ';' });
+                    pucItemValue = Encoding.Default.GetBytes(certChain);
                     puiItemValueLength = (uint)pucItemValue.Length;
                     break;
                 case STF_SOURCE_OF_TIME:
