@@ -121,8 +121,7 @@ namespace PdfSigner
         /// <returns></returns>
         public string ToBase64String()
         {
-            string b64Str = Convert.ToBase64String(Encoding.Default.GetBytes(JsonConvert.SerializeObject(this)));
-            return b64Str;
+            return Convert.ToBase64String(Encoding.Default.GetBytes(JsonConvert.SerializeObject(this)));
         }
 
         public static HxSMTSAClient FromBase64String( string p_strB64String)
@@ -395,8 +394,6 @@ namespace PdfSigner
                         return STF_TS_SYSTEM_FAILURE;
                 }
             }
-            byte[] encodedTSEncryptedDigest = resp.TimeStampToken.ToCmsSignedData().ContentInfo.GetEncoded();
-
             IEnumerator items = resp.TimeStampToken.ToCmsSignedData().GetSignerInfos().GetSigners().GetEnumerator();
             items.Reset();
             items.MoveNext();
