@@ -105,7 +105,7 @@ namespace PdfSigner
         /// <param name="key">加密密钥，必须为16个字节</param>
         /// <param name="data">需要加密的数据</param>
         /// <returns>返回加密后的字符串</returns>
-        public static string EncyptPaddingECB(byte[] key, byte[] data)
+        public static string EncryptPaddingECB(byte[] key, byte[] data)
         {
             sm4_context ctx = new sm4_context();
 
@@ -128,7 +128,7 @@ namespace PdfSigner
         /// <param name="key">解密密钥，必须与加密密钥一致</param>
         /// <param name="encdata">密文，使用Base64编码</param>
         /// <returns>返回解密后的明文</returns>
-        public static byte[] DecyptPaddingECB(byte[] key, string encdata)
+        public static byte[] DecryptPaddingECB(byte[] key, string encdata)
         {
             byte[] encrData = Convert.FromBase64String(encdata);
 

@@ -99,8 +99,8 @@ namespace PdfSigner
                 return false;
             }
             //5 SM4加解密自检
-            string strSm4MwTmp = HxSM4CHelper.EncyptPaddingECB(Org.BouncyCastle.Utilities.Encoders.Hex.Decode(strSm4Key), byPlainText);
-            // EncyptPaddingECB returns Base64, so the expected ciphertext from config (hex) is
+            string strSm4MwTmp = HxSM4CHelper.EncryptPaddingECB(Org.BouncyCastle.Utilities.Encoders.Hex.Decode(strSm4Key), byPlainText);
+            // EncryptPaddingECB returns Base64, so the expected ciphertext from config (hex) is
             // converted to Base64 before comparing.
             if (strSm4MwTmp != System.Convert.ToBase64String(Org.BouncyCastle.Utilities.Encoders.Hex.Decode(strSm4MW)))
             {
@@ -109,7 +109,7 @@ namespace PdfSigner
             }
             // Decryption is tested on the configured ciphertext, not on the value just produced,
             // so both directions are checked independently.
-            byte[] byPlainTextTmp = HxSM4CHelper.DecyptPaddingECB(Org.BouncyCastle.Utilities.Encoders.Hex.Decode(strSm4Key), System.Convert.ToBase64String(Org.BouncyCastle.Utilities.Encoders.Hex.Decode(strSm4MW)));
+            byte[] byPlainTextTmp = HxSM4CHelper.DecryptPaddingECB(Org.BouncyCastle.Utilities.Encoders.Hex.Decode(strSm4Key), System.Convert.ToBase64String(Org.BouncyCastle.Utilities.Encoders.Hex.Decode(strSm4MW)));
             string strPlainTextTmp = System.Text.Encoding.Default.GetString(Org.BouncyCastle.Utilities.Encoders.Hex.Encode(byPlainTextTmp));
             if (strPlainText.ToUpper() != strPlainTextTmp.ToUpper())
             {
