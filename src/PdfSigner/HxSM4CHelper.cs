@@ -117,9 +117,7 @@ namespace PdfSigner
 
             sm4_crypt_ecb(ref ctx, SM4_ENCRYPT, encrData.Length, encrData, outData);
 
-           string s =  Convert.ToBase64String(outData);
-
-           return s;
+           return Convert.ToBase64String(outData);
 
         }
         /// <summary>
