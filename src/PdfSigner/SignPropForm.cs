@@ -47,7 +47,6 @@ namespace PdfSigner
             {
                 // Each GetCertContent call decodes and parses the stored certificate again and
                 // returns a separate object.
-                byte[] tmpBytes = this._CurSignInfo.GetCertContent().GetEncoded();
                 // Serial number is shown in hexadecimal, not decimal.
                 string tmpSerialNo = this._CurSignInfo.GetCertContent().SerialNumber.ToString(16);
                 string tmpSubject = this._CurSignInfo.GetCertContent().SubjectDN.ToString();
