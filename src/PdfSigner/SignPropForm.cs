@@ -54,7 +54,7 @@ namespace PdfSigner
                 string tmpSigAlgName = this._CurSignInfo.GetCertContent().SigAlgName;
                 // Only this one OID gets the SM3WithSM2 display name. Every other algorithm shows
                 // the name BouncyCastle reports.
-                if ((this._CurSignInfo.GetCertContent().SigAlgOid) == "1.2.156.10197.1.501")
+                if ((this._CurSignInfo.GetCertContent().SigAlgOid) == MainForm.SM2SM3ALG)
                 {
                     tmpSigAlgName = "SM3WithSM2";
                 }
