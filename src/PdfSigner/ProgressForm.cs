@@ -50,9 +50,9 @@ namespace PdfSigner
             }
         }
 
-        private void SetProgressEventHandler(float p_fPost)
+        private void SetProgressEventHandler(float p_fPos)
         {
-            lbProgressMsg.Text = p_fPost.ToString();
+            lbProgressMsg.Text = p_fPos.ToString();
         }
         public void SetProgressPos(string p_strMsg, float p_fPos)
         {
