@@ -121,8 +121,7 @@ namespace PdfSigner
         /// <returns></returns>
         public string ToBase64String()
         {
-            string b64Str = Convert.ToBase64String(Encoding.Default.GetBytes(JsonConvert.SerializeObject(this)));
-            return b64Str;
+            return Convert.ToBase64String(Encoding.Default.GetBytes(JsonConvert.SerializeObject(this)));
         }
 
         public static HxSMTSAClient FromBase64String( string p_strB64String)
@@ -232,7 +231,7 @@ namespace PdfSigner
             string hashName;
             switch(uiHashAlgID)
             {
-                case 1:
+                case SGD_SM3:
                     hashName = "SM3";
                     break;
                 default:
@@ -395,14 +394,12 @@ namespace PdfSigner
                         return STF_TS_SYSTEM_FAILURE;
                 }
             }
-            byte[] encodedTSEncryptedDigest = resp.TimeStampToken.ToCmsSignedData().ContentInfo.GetEncoded();
-
             IEnumerator items = resp.TimeStampToken.ToCmsSignedData().GetSignerInfos().GetSigners().GetEnumerator();
             items.Reset();
             items.MoveNext();
             SignerInformation itsEncryptedDigest = (SignerInformation)items.Current;
-            Org.BouncyCastle.Asn1.Cms.SignerInfo singnerInfo = itsEncryptedDigest.ToSignerInfo();
-            byte[] TSEncryptedDigest = singnerInfo.EncryptedDigest.GetOctets();
+            Org.BouncyCastle.Asn1.Cms.SignerInfo signerInfo = itsEncryptedDigest.ToSignerInfo();
+            byte[] TSEncryptedDigest = signerInfo.EncryptedDigest.GetOctets();
 
             X509Certificate ITSCert = null;
             if (pucTSCert != null)
@@ -546,15 +543,15 @@ namespace PdfSigner
                 case STF_CERTCHAIN_OF_TSSERVER:
                     var certs2 = resp.TimeStampToken.GetCertificates();
                     ICollection matches2 = certs2.EnumerateMatches(null).ToList();
-                    string tels = "";
+                    string certChain = "";
                     foreach (X509Certificate cert in matches2)
                     {
                         if (resp.TimeStampToken.SignerID.SerialNumber.Equals(cert.SerialNumber))
                             continue;
-                        tels += Convert.ToBase64String(cert.GetEncoded()) + ";";
+                        certChain += Convert.ToBase64String(cert.GetEncoded()) + ";";
                     }
-                    tels = tels.TrimEnd(new char[] { ';' });
-                    pucItemValue = Encoding.Default.GetBytes(tels);
+                    certChain = certChain.TrimEnd(new char[] { ';' });
+                    pucItemValue = Encoding.Default.GetBytes(certChain);
                     puiItemValueLength = (uint)pucItemValue.Length;
                     break;
                 case STF_SOURCE_OF_TIME:
@@ -592,7 +589,7 @@ namespace PdfSigner
                     IList<string> country = cert3.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.C);
                     if (country.Count == 1)
                     {
-                        string sCountry = (string)country[0];
+                        string sCountry = country[0];
                         pucItemValue = Encoding.Default.GetBytes(sCountry);
                         puiItemValueLength = (uint)pucItemValue.Length;
                     }
@@ -616,7 +613,7 @@ namespace PdfSigner
                     IList<string> org = cert4.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.O);
                     if (org.Count == 1)
                     {
-                        string sOrg = (string)org[0];
+                        string sOrg = org[0];
                         pucItemValue = Encoding.Default.GetBytes(sOrg);
                         puiItemValueLength = (uint)pucItemValue.Length;
                     }
@@ -640,7 +637,7 @@ namespace PdfSigner
                     IList<string> city = cert5.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.L);
                     if (city.Count == 1)
                     {
-                        string sCity = (string)city[0];
+                        string sCity = city[0];
                         pucItemValue = Encoding.Default.GetBytes(sCity);
                         puiItemValueLength = (uint)pucItemValue.Length;
                     }
@@ -664,7 +661,7 @@ namespace PdfSigner
                     IList<string> email = cert6.SubjectDN.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.E);
                     if (email.Count == 1)
                     {
-                        string sEmail = (string)email[0];
+                        string sEmail = email[0];
                         pucItemValue = Encoding.Default.GetBytes(sEmail);
                         puiItemValueLength = (uint)pucItemValue.Length;
                     }

@@ -47,7 +47,6 @@ namespace PdfSigner
             {
                 // Each GetCertContent call decodes and parses the stored certificate again and
                 // returns a separate object.
-                byte[] tmpBytes = this._CurSignInfo.GetCertContent().GetEncoded();
                 // Serial number is shown in hexadecimal, not decimal.
                 string tmpSerialNo = this._CurSignInfo.GetCertContent().SerialNumber.ToString(16);
                 string tmpSubject = this._CurSignInfo.GetCertContent().SubjectDN.ToString();
@@ -55,7 +54,7 @@ namespace PdfSigner
                 string tmpSigAlgName = this._CurSignInfo.GetCertContent().SigAlgName;
                 // Only this one OID gets the SM3WithSM2 display name. Every other algorithm shows
                 // the name BouncyCastle reports.
-                if ((this._CurSignInfo.GetCertContent().SigAlgOid) == "1.2.156.10197.1.501")
+                if ((this._CurSignInfo.GetCertContent().SigAlgOid) == MainForm.SM2SM3ALG)
                 {
                     tmpSigAlgName = "SM3WithSM2";
                 }
