@@ -46,10 +46,10 @@ namespace PdfSigner
         /// 检查当前计算机上安装的office版本，2010及以上返回0
         /// </summary>
         /// <returns></returns>
-        private int iCheckOfficeVioson()
+        private int iCheckOfficeVersion()
         {
             string strTmp = "";
-            Program.WriteLogFile("iCheckOfficeVioson", Program.LogLevel.SimpleLog);
+            Program.WriteLogFile("iCheckOfficeVersion", Program.LogLevel.SimpleLog);
             RegistryKey Officekey = null;
             RegistryKey Officekey2007 = null;
             RegistryKey Officekey2010 = null;
@@ -888,7 +888,7 @@ namespace PdfSigner
         /// where nonzero is a failure; when the call throws, the value set before it is returned, 0
         /// unless the service had already answered.
         /// </summary>
-        private int SaveSingUsed(OutSingatureUsed paramOut, GetSignatureUsed paramIn)
+        private int SaveSignUsed(OutSingatureUsed paramOut, GetSignatureUsed paramIn)
         {
             GetSignatureUsed grpin = paramIn;
             OutSingatureUsed grpOut = paramOut;

@@ -75,7 +75,7 @@ namespace PdfSigner
             }
         }
 
-        private void LoginMsgSever(string username, string password)
+        private void LoginMsgServer(string username, string password)
         {
             m_XmppCon.Server = System.Configuration.ConfigurationManager.AppSettings["msgsvr"];
             // int.Parse throws if msgsvrport is missing or not a number.
@@ -135,7 +135,7 @@ namespace PdfSigner
                 {
                     // The push check code returned by login is used as the message server
                     // password.
-                    LoginMsgSever(m_LLLoginForm.LoginParamOut.m_strUserName, m_LLLoginForm.LoginParamOut.m_strPushCheckCode);
+                    LoginMsgServer(m_LLLoginForm.LoginParamOut.m_strUserName, m_LLLoginForm.LoginParamOut.m_strPushCheckCode);
                     strPhoneNumber = m_LLLoginForm.LoginParamOut.m_strPhoneNumber;
                     plPdfPageDisplay.Visible = false;
                     plStartPage.Visible = true;

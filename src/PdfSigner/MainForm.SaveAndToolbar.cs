@@ -486,7 +486,7 @@ namespace PdfSigner
 
         #endregion
         #region 签章工具条组件响应
-        private void deteletempfile(string strfilename)
+        private void DeleteTempFile(string strfilename)
         {
 
             FileInfo fi = new FileInfo(strfilename);
@@ -504,7 +504,7 @@ namespace PdfSigner
                 Program.WriteLogFile("进入函数tsmiSign_Click", Program.LogLevel.MoreDetailLog);
                 // A stale helper file left by an earlier run is deleted before signing starts.
                 string strfilename2 = System.Windows.Forms.Application.StartupPath + "\\hxskfhelper.dat";
-                deteletempfile(strfilename2);
+                DeleteTempFile(strfilename2);
 
 
                 // A new signature cannot start while a multi-page preview is unsaved.
@@ -760,7 +760,7 @@ namespace PdfSigner
         private int FDSealProcessMosaic(string inputfile, string outputfile)
         {
             Bitmap imgref = (Bitmap)Image.FromFile(inputfile);
-            Bitmap dstimag = AdjustTobMosaic(imgref, 7);
+            Bitmap dstimag = AdjustToMosaic(imgref, 7);
             // The mosaic uses blocks of 7 pixels, and white becomes transparent.
             dstimag.MakeTransparent(Color.White);
             dstimag.Save(outputfile);

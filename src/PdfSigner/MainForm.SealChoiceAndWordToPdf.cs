@@ -825,7 +825,7 @@ namespace PdfSigner
         /// <summary>
         /// 查看注册表判断是否安装了wps
         /// </summary>
-        private bool IsRegeditExit(string sClSID)
+        private bool IsRegeditExist(string sClSID)
         {
             RegistryKey existRegKey = Registry.ClassesRoot;
             string RegPath = sClSID;
@@ -900,7 +900,7 @@ namespace PdfSigner
                 //查询office版本   15.0  2013 16.0  2016
 
 
-                if (iCheckOfficeVioson() == 0)
+                if (iCheckOfficeVersion() == 0)
                 {
                     Program.WriteLogFile("利用office转换", Program.LogLevel.SimpleLog);
                     Microsoft.Office.Interop.Word.WdExportFormat exportFormatPDF = Microsoft.Office.Interop.Word.WdExportFormat.wdExportFormatPDF;

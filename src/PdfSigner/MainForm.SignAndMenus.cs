@@ -284,7 +284,7 @@ namespace PdfSigner
         /// <summary>
         /// Replaces each blockSize x blockSize block of the image by its top-left colour.
         /// </summary>
-        private Bitmap AdjustTobMosaic(Bitmap bmp, int blockSize)
+        private Bitmap AdjustToMosaic(Bitmap bmp, int blockSize)
         {
             for (int y = 0; y < bmp.Height; y += blockSize)
             {
@@ -339,7 +339,7 @@ namespace PdfSigner
         /// <summary>
         /// The wheel turns the pages: down for the next page, up for the previous one.
         /// </summary>
-        private void PdfPageImg_MouseWhell(object sender, MouseEventArgs e)
+        private void PdfPageImg_MouseWheel(object sender, MouseEventArgs e)
         {
             if (!plPdfPageDisplay.Visible)
                 return;

@@ -251,7 +251,7 @@ namespace PdfSigner
         /// </summary>
         /// <param name="img">位图Bitmap(Format24bppRgb或8位位图)</param>
         /// <returns></returns>
-        public unsafe int[] GetHisogram(Bitmap img)
+        public unsafe int[] GetHistogram(Bitmap img)
         {
             //先锁定位图
             System.Drawing.Imaging.BitmapData data = img.LockBits(new System.Drawing.Rectangle(0, 0, img.Width, img.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);

@@ -313,7 +313,7 @@ namespace PdfSigner
             // 增加缩放变换
             pbPdfPageImg.PictureBox.MouseClick += new MouseEventHandler(pbPdfPageImgBox_MouseClick);
             pbPdfPageImg.PictureBox.MouseMove  +=new MouseEventHandler(pbPdfPageImgBox_MouseMove);
-            pbPdfPageImg.MouseWheel+=new MouseEventHandler(PdfPageImg_MouseWhell);
+            pbPdfPageImg.MouseWheel+=new MouseEventHandler(PdfPageImg_MouseWheel);
 
             SealService = new CSealService(ConfigurationManager.AppSettings["SealSvr"]);
             m_strPrintDir = Environment.GetEnvironmentVariable("TEMP") + "\\print";

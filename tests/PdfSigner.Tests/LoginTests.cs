@@ -57,7 +57,7 @@ namespace PdfSigner.Tests
 
         /// <summary>
         /// After the SSO login, MainForm logs in to the message server with the user name and push
-        /// check code of the SSO reply (LLUserLogin → LoginMsgSever); a message sent to that user
+        /// check code of the SSO reply (LLUserLogin → LoginMsgServer); a message sent to that user
         /// goes through the form's xmppCon_OnMessage into MessageQueueManager, and the message
         /// timer shows it in a MsgDisplayer and marks it read.
         /// </summary>
@@ -78,7 +78,7 @@ namespace PdfSigner.Tests
                 timer.Enabled = false;
                 ManualResetEvent loggedIn = new ManualResetEvent(false);
                 StartTests.Field<XmppClientConnection>(form, "m_XmppCon").OnLogin += s => loggedIn.Set();
-                Call(form, "LoginMsgSever", login.LoginParamOut.m_strUserName, login.LoginParamOut.m_strPushCheckCode);
+                Call(form, "LoginMsgServer", login.LoginParamOut.m_strUserName, login.LoginParamOut.m_strPushCheckCode);
                 Assert.True(PumpUntil(() => loggedIn.WaitOne(0)), "no login to the message server");
 
                 string body = "待签章文件 " + Guid.NewGuid().ToString("N");
