@@ -227,7 +227,7 @@ namespace PdfSigner
             }
 
         }
-        void ToolStripMenuItem_Click(object sender, System.EventArgs e)
+        void EnComVerSig_Click(object sender, System.EventArgs e)
         {
             // The setting is written to the exe config file; the in-memory AppSettings are not
             // refreshed here, so only iEnComVerSig reflects the change immediately.

@@ -330,7 +330,7 @@ namespace PdfSigner
             this.EnComVerSig.Name = "EnComVerSig";
             this.EnComVerSig.Size = new global::System.Drawing.Size(270, 34);
             this.EnComVerSig.Text = "开启兼容验章";
-            this.EnComVerSig.Click += new global::System.EventHandler(this.ToolStripMenuItem_Click);
+            this.EnComVerSig.Click += new global::System.EventHandler(this.EnComVerSig_Click);
 
 
             this.tsmiAccountManager.DropDownItems.AddRange(new global::System.Windows.Forms.ToolStripItem[]
@@ -809,7 +809,7 @@ namespace PdfSigner
             this.tsmiRemoveThisRecentFile.Name = "tsmiRemoveThisRecentFile";
             this.tsmiRemoveThisRecentFile.Size = new global::System.Drawing.Size(206, 30);
             this.tsmiRemoveThisRecentFile.Text = "删除此打开记录";
-            this.tsmiRemoveThisRecentFile.Click += new global::System.EventHandler(this.tsmiRemoveThisRecentFile_Click_1);
+            this.tsmiRemoveThisRecentFile.Click += new global::System.EventHandler(this.tsmiRemoveThisRecentFile_Click);
 
 
             this.selectCert.BackColor = System.Drawing.SystemColors.Control;

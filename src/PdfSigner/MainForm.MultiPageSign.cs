@@ -821,7 +821,7 @@ namespace PdfSigner
             }
         }
 
-        private void tsmiRemoveThisRecentFile_Click_1(object sender, EventArgs e)
+        private void tsmiRemoveThisRecentFile_Click(object sender, EventArgs e)
         {
             if (lvRecentlyFiles.SelectedItems.Count == 0) return;
             string strTmpFileName = lvRecentlyFiles.SelectedItems[0].Text;

@@ -498,7 +498,7 @@ namespace PdfSigner
             // Marshals to the UI thread when called from elsewhere, because the handler touches
             // controls.
             if (this.InvokeRequired)
-                this.Invoke(new tsmiSign_Click1(tsmiSign_Click), new Object[] { sender, e });
+                this.Invoke(new SignClickCallBack(tsmiSign_Click), new Object[] { sender, e });
             else
             {
                 Program.WriteLogFile("进入函数tsmiSign_Click", Program.LogLevel.MoreDetailLog);
@@ -525,7 +525,7 @@ namespace PdfSigner
         private void tsmiSign_Click_ok(object sender, EventArgs e)
         {
             if (this.InvokeRequired)
-                this.Invoke(new tsmiSign_Click1(tsmiSign_Click_ok), new Object[] { sender, e });
+                this.Invoke(new SignClickCallBack(tsmiSign_Click_ok), new Object[] { sender, e });
             else
             {
                 ClickToSign();

@@ -241,7 +241,7 @@ namespace PdfSigner
 
         private delegate void PrintDocumentPrintCallBack();
 
-        delegate void tsmiSign_Click1(object sender, EventArgs e);
+        delegate void SignClickCallBack(object sender, EventArgs e);
         #region _ConvertTimerInfo_st
         private struct _ConvertTimerInfo_st
         {
