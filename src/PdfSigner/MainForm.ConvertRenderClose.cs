@@ -400,7 +400,7 @@ namespace PdfSigner
                 // right away so that it holds no lock on the working file.
                 iTextSharp.text.pdf.PdfReader aReader = new iTextSharp.text.pdf.PdfReader(curFile, _PdfPassword);
                 iTextSharp.text.Rectangle bounds = aReader.GetPageSizeWithRotation(p_iPageNum);
-                _fPageWith = bounds.Width;
+                _fPageWidth = bounds.Width;
                 _fPageHeight = bounds.Height;
                 aReader.Close();
                 Program.WriteLogFile("end get pdfpage info:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff"), Program.LogLevel.SimpleLog);

@@ -200,7 +200,7 @@ namespace PdfSigner
             tslbTotalPage.Text = "/" + _iCurPdfTotalPage;
             tstbMovePageNo.Text = _iCurPdfPageNo.ToString();
             var pageSize = pr.GetPageSizeWithRotation(_iCurPdfPageNo);
-            _fPageWith = pageSize.Width;
+            _fPageWidth = pageSize.Width;
             _fPageHeight = pageSize.Height;
             _ProgressForm.SetProgressPos("得到文件签章信息。。。。", 50);
             m_bExistNonHxSeal = false;

@@ -145,7 +145,7 @@ namespace PdfSigner
                     MakeSignature.DefaultSignDetached(sap, pks, chain, null, null, tsc, 0, CryptoStandard.Cms);
                     signinfo.SignTxt = pks.SignDataBase64;
                 }
-                m_singnature = signinfo.SignTxt;
+                m_signature = signinfo.SignTxt;
                 m_lastsigntime = sap.SignDate.ToString("yyyyMMddHHmmss");
 
                if(signinfo.SealType == SealType.LOCAL)

@@ -71,7 +71,7 @@ namespace PdfSigner
                 grpIn.cardno = "";                                          //项目编号
                 // Only one seal id is sent per call.
                 grpIn.sealId = m_strSealId;                  //印章编号，现在一次只允许一个印章
-                grpIn.signature = m_singnature;              //印章的签名
+                grpIn.signature = m_signature;              //印章的签名
                 grpIn.signedContent = m_Signdata;                   //印章的签名明文
                 grpIn.userId = m_Recentfiles.UserName;          //签章人（提供服务的单位）
                 grpIn.signTime = m_lastsigntime;	   			 //签章时间
@@ -583,7 +583,7 @@ namespace PdfSigner
                 // 300/72 pixels. The page is centred in the picture box, so offset is half the
                 // spare width. For example, a 595-point-wide page is about 2479 pixels; at scale
                 // 0.5 that is about 1240, so in a 1500-pixel box the offset is 130.
-                int offset = (int)(pbPdfPageImg.PictureBox.Width - (_fPageWith / 72 * 300 + 0.5) * scale) / 2;
+                int offset = (int)(pbPdfPageImg.PictureBox.Width - (_fPageWidth / 72 * 300 + 0.5) * scale) / 2;
                 int x = (int)((e.X - offset) / scale / 300 * 72);
                 // PDF y runs upward from the bottom edge while mouse y runs downward, so y is
                 // measured from the page height. The click marks the top-left corner of the seal,
@@ -606,7 +606,7 @@ namespace PdfSigner
 
                 // The full page in bitmap pixels. The seal is refused only when it lies wholly
                 // outside the page; a partial overlap is still accepted.
-                System.Drawing.Rectangle imgPageRect = new System.Drawing.Rectangle(0, 0, (int)((_fPageWith / 72) * 300), (int)(_fPageHeight / 72 * 300));
+                System.Drawing.Rectangle imgPageRect = new System.Drawing.Rectangle(0, 0, (int)((_fPageWidth / 72) * 300), (int)(_fPageHeight / 72 * 300));
                 if (!imgPageRect.IntersectsWith(_rectImgSignArea))
                 {
                     MessageBox.Show("章完全不在页面内", "聚安PDF签章", MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -639,7 +639,7 @@ namespace PdfSigner
 
                 PdfReader reader = p_reader;
                 iTextSharp.text.Rectangle recPage = reader.GetPageSizeWithRotation(_iCurPdfPageNo);
-                _fPageWith = recPage.Width;
+                _fPageWidth = recPage.Width;
                 _fPageHeight = recPage.Height;
                 int iPageCount = reader.NumberOfPages;
                 Program.WriteLogFile("开始查找签章：iPageCount=" + iPageCount, Program.LogLevel.MoreDetailLog);

@@ -49,7 +49,7 @@ namespace PdfSigner
         private string m_Uuid = "";
         private string m_Appid = "YOUR_APP_ID";
         private string m_Secret = "YOUR_APP_SECRET";
-        private string m_singnature = "";
+        private string m_signature = "";
         public string m_SealUserName = "";
 
         private string m_CertSn;
@@ -105,7 +105,7 @@ namespace PdfSigner
         private int _iQRHeight;
         private int ienComVerSig;
         private string m_strUserMac;
-        private float _fPageWith=0f;
+        private float _fPageWidth=0f;
         private float _fPageHeight = 0f;
         private bool _bSigning = false;
         private ArrayList _alSignList = new ArrayList();
@@ -679,7 +679,7 @@ namespace PdfSigner
             // Fits the rendered page into the picture box: page points are converted at 300 dpi
             // over 72 points per inch, e.g. a 595-point wide page becomes about 2479.7 pixels, and
             // the smaller of the width and height ratios keeps the whole page visible.
-            float fScaleRatio = (float)Math.Min(pbPdfPageImg.PictureBox.Width / (_fPageWith / _iPdfResolution * _iPdfImgResolution + 0.5), pbPdfPageImg.PictureBox.Height / (_fPageHeight / _iPdfResolution * _iPdfImgResolution + 0.5));
+            float fScaleRatio = (float)Math.Min(pbPdfPageImg.PictureBox.Width / (_fPageWidth / _iPdfResolution * _iPdfImgResolution + 0.5), pbPdfPageImg.PictureBox.Height / (_fPageHeight / _iPdfResolution * _iPdfImgResolution + 0.5));
             return fScaleRatio;
         }
         private void RemoveSignFromSLByName(string p_strSignName)
