@@ -114,7 +114,7 @@ namespace PdfSigner
             Microsoft.Office.Interop.Word.Document document = null;
             try
             {
-                object plainTextFormat = sourcePath;
+                object sourceFile = sourcePath;
                 string fileName = targetPath;
                 Microsoft.Office.Interop.Word.WdExportFormat exportFormat2 = exportFormat;
                 bool openAfterExport = false;
@@ -132,7 +132,7 @@ namespace PdfSigner
                 //开始
                 _ProgressForm.SetProgressPos("读取word内容信息.......", 16);
                 Program.WriteLogFile("利用office  读取word内容信息", Program.LogLevel.SimpleLog);
-                document = applicationClass.Documents.Open(ref plainTextFormat, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
+                document = applicationClass.Documents.Open(ref sourceFile, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
                 _ProgressForm.SetProgressPos("生成并保存新PDF文件.......", 17);
                 Program.WriteLogFile("利用office  生成并保存新PDF文件", Program.LogLevel.SimpleLog);
                 // If Open returns null, the export is skipped and the method still reports

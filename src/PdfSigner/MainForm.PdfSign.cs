@@ -81,11 +81,11 @@ namespace PdfSigner
                 _ProgressForm.SetProgressPos("写入签章图像。。。。。", 20f);
                 if (ConfigurationManager.AppSettings["SealProtected"] == "1" && signinfo.SealSignType == SealSignType.SEAL)
                 {
-                    string fulepath = Application.StartupPath +"\\"+ ConfigurationManager.AppSettings["SealProtectedImg"];
-                    if (!File.Exists(fulepath))
+                    string fullpath = Application.StartupPath +"\\"+ ConfigurationManager.AppSettings["SealProtectedImg"];
+                    if (!File.Exists(fullpath))
                     {
-                        fulepath = Application.StartupPath + "\\..\\common\\" + ConfigurationManager.AppSettings["SealProtectedImg"];
-                        if (!File.Exists(fulepath))
+                        fullpath = Application.StartupPath + "\\..\\common\\" + ConfigurationManager.AppSettings["SealProtectedImg"];
+                        if (!File.Exists(fullpath))
                         {
                             MessageBox.Show("防盗显示印章被损坏，无法继续进行签章", "聚安PDF签章");
                             fsSigned.Close();
@@ -93,7 +93,7 @@ namespace PdfSigner
                             return -2;
                         }
                     }
-                    sap.Image = iTextSharp.text.Image.GetInstance(fulepath);
+                    sap.Image = iTextSharp.text.Image.GetInstance(fullpath);
                 }
 
                 string m_strCreator = "JAPDFSEAL V" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()+" © 2015 Example Technology Co.,Ltd[www.vendor.example]";

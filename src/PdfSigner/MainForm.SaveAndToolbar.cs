@@ -778,23 +778,23 @@ namespace PdfSigner
 
             float width = g.MeasureString(sealname, font).Width;
             float height = g.MeasureString(sealname, font).Height;
-            int linenmbson = 1;
+            int lineCount = 1;
             if (width < img.Width - 10)
-                linenmbson = 1;
+                lineCount = 1;
             else
             {
                 // Number of lines needed to fit the text within the image width minus a 10-pixel
                 // margin, rounded up. For example, a width of 250 in a 110-pixel image gives
                 // 250/100 = 2, plus 1 for the remainder, so 3 lines.
-                linenmbson = (int)width / (img.Width - 10);
-                linenmbson += (((int)width % (img.Width - 10)) > 0) ? 1 : 0;
+                lineCount = (int)width / (img.Width - 10);
+                lineCount += (((int)width % (img.Width - 10)) > 0) ? 1 : 0;
             }
             // Characters per line use integer division, so with 10 characters over 3 lines, each
             // line takes 3 and the last line the rest (4).
-            int one_linecount = sealname.Length / linenmbson;
-            for (int i = 0; i < linenmbson; i++)
+            int one_linecount = sealname.Length / lineCount;
+            for (int i = 0; i < lineCount; i++)
             {
-                string linestr = i == linenmbson - 1 ? sealname.Substring(i * one_linecount) : sealname.Substring(i * one_linecount, one_linecount);
+                string linestr = i == lineCount - 1 ? sealname.Substring(i * one_linecount) : sealname.Substring(i * one_linecount, one_linecount);
                 g.DrawString(linestr, font, b, 5, 5 + i * height);
             }
 

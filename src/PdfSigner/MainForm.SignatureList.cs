@@ -288,9 +288,9 @@ namespace PdfSigner
         }
 
         //利用灰度图直方图得到的数据samegray[]进行中差，得到一个结果resultNum，表示相似的程度 
-        public float GetSameRateResult(int[] firstNum, int[] scondNum)
+        public float GetSameRateResult(int[] firstNum, int[] secondNum)
         {
-            if (firstNum.Length != scondNum.Length)
+            if (firstNum.Length != secondNum.Length)
             {
                 return 0;
             }
@@ -300,7 +300,7 @@ namespace PdfSigner
                 int j = firstNum.Length;
                 for (int i = 0; i < j; i++)
                 {
-                    result += 1 - GetAbs(firstNum[i], scondNum[i]);
+                    result += 1 - GetAbs(firstNum[i], secondNum[i]);
                 }
                 return result / j;
             }
@@ -723,8 +723,8 @@ namespace PdfSigner
                                     // 拼接后的字符串要求先做SM3运算，然后在做BASE64，其中SM3是国际商用密码算法，可以用类似BOUNCYCASTLE之类的开源库，BASE64算法可以用c#内置的System.Convert.ToBase64String()
                                     // 最终结果得到一个字符串，该字符串作为hashdata
                                     var strApp = "YOUR_APP_ID";
-                                    var strTimeStamp = "YOUR_APP_SECRET";
-                                    if (VerifySeSealFile(strSesUrl, strApp, strTime, strTimeStamp, strFieldName.ToString(), strSesSigHex))
+                                    var strSecret = "YOUR_APP_SECRET";
+                                    if (VerifySeSealFile(strSesUrl, strApp, strTime, strSecret, strFieldName.ToString(), strSesSigHex))
                                     {
                                         bVerified = true;
                                     }

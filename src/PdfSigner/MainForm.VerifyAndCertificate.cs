@@ -239,7 +239,7 @@ namespace PdfSigner
             try
             {
 
-                SM3Digest sha3 = new SM3Digest();
+                SM3Digest sm3 = new SM3Digest();
                 raf.ReOpen();
                 byte[] buf = new byte[8192];
                 System.Collections.Generic.IList<iTextSharp.text.pdf.PdfObject> tt = indexArray.ArrayList;
@@ -260,11 +260,11 @@ namespace PdfSigner
                         if (n <= 0)
                             break;
                         length -= n;
-                        sha3.BlockUpdate(buf, 0, n);
+                        sm3.BlockUpdate(buf, 0, n);
                     }
                 }
-                byte[] result = new byte[sha3.GetDigestSize()];
-                sha3.DoFinal(result, 0);
+                byte[] result = new byte[sm3.GetDigestSize()];
+                sm3.DoFinal(result, 0);
                 string strHash = Convert.ToBase64String(result);
                 return strHash;
             }
