@@ -48,7 +48,6 @@ namespace PdfSigner
         /// <returns></returns>
         private int iCheckOfficeVersion()
         {
-            string strTmp = "";
             Program.WriteLogFile("iCheckOfficeVersion", Program.LogLevel.SimpleLog);
             RegistryKey Officekey = null;
             RegistryKey Officekey2007 = null;
@@ -64,27 +63,23 @@ namespace PdfSigner
 
             if (Officekey2013 != null && Officekey2013.GetValue("Path") != null)
             {
-                strTmp = "2013";
                 Program.WriteLogFile("查询到有安装office 2013", Program.LogLevel.SimpleLog);
                 return 0;
             }
             else if (Officekey2010 != null && Officekey2010.GetValue("Path") != null)
             {
-                strTmp = "2010";
                 Program.WriteLogFile("查询到有安装office 2010", Program.LogLevel.SimpleLog);
                 return 0;
 
             }
             else if (Officekey2007 != null && Officekey2007.GetValue("Path") != null)
             {
-                strTmp = "2007";
                 Program.WriteLogFile("查询到有安装office 2007", Program.LogLevel.SimpleLog);
                 return -1;
 
             }
             else if (Officekey != null && Officekey.GetValue("Path")!=null)
             {
-                strTmp = "2003";
                 Program.WriteLogFile("查询到有安装office 2003", Program.LogLevel.SimpleLog);
                 return -1;
             }
@@ -116,7 +111,6 @@ namespace PdfSigner
             {
                 object sourceFile = sourcePath;
                 string fileName = targetPath;
-                Microsoft.Office.Interop.Word.WdExportFormat exportFormat2 = exportFormat;
                 bool openAfterExport = false;
                 Microsoft.Office.Interop.Word.WdExportOptimizeFor exportOptimizeFor = Microsoft.Office.Interop.Word.WdExportOptimizeFor.wdExportOptimizeForPrint;
                 Microsoft.Office.Interop.Word.WdExportRange exportRange = Microsoft.Office.Interop.Word.WdExportRange.wdExportAllDocument;
@@ -137,7 +131,7 @@ namespace PdfSigner
                 Program.WriteLogFile("利用office  生成并保存新PDF文件", Program.LogLevel.SimpleLog);
                 // If Open returns null, the export is skipped and the method still reports
                 // success, so callers should check that the target file exists.
-                if (document != null) document.ExportAsFixedFormat(fileName, exportFormat2, openAfterExport, exportOptimizeFor, exportRange, startPage, endPage, exportItem, includeDocProps, keepIRM, createBookmarks, docStructureTags, bitmapMissingFonts, useISO19005_, ref missing);
+                if (document != null) document.ExportAsFixedFormat(fileName, exportFormat, openAfterExport, exportOptimizeFor, exportRange, startPage, endPage, exportItem, includeDocProps, keepIRM, createBookmarks, docStructureTags, bitmapMissingFonts, useISO19005_, ref missing);
                 //结束
                 flag = true;
                 
@@ -237,7 +231,6 @@ namespace PdfSigner
                 object type = targetType;
                 application.DisplayAlerts = false;
                 application.Visible = false;
-                Microsoft.Office.Interop.Excel.Worksheet worksheet = null;
                 object cellsrange = System.Reflection.Missing.Value;
 
                 workBook = application.Workbooks.Open(sourcePath, cellsrange, cellsrange, cellsrange, cellsrange,

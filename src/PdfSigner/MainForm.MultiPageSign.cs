@@ -70,7 +70,7 @@ namespace PdfSigner
                     tmNow = DateTime.Now;
                 }
             }
-            catch (Exception eSntp)
+            catch (Exception)
             {
                 tmNow = DateTime.Now;
                 _ProgressForm.SetProgressPos("获取可信时间源时间失败，使用本地计算机时间，开始准备签章参数。。。。。", 35);
@@ -503,7 +503,6 @@ namespace PdfSigner
                 //添加空白的防文档作假的处理
                 //  为了解决前面会自动添加的处理
                 System.Drawing.Image tp2 = new Bitmap(System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(si1.SealFile))));
-                SolidBrush brush = new SolidBrush(Color.White);
                 Graphics g = Graphics.FromImage(tp2);
                 g.Clear(Color.White);
                 g.Dispose();

@@ -27,7 +27,6 @@ namespace PdfSigner
             try
             {
                 reader = new PdfReader(input);
-                string tempt = Application.StartupPath + "\\tempstampfile.pdf";
                 stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, fsSigned = new FileStream(output, FileMode.Create), '\0', null, true); 
                 PdfSignatureAppearance sap = stamper.SignatureAppearance;
                 sap.SetVisibleSignature(signinfo.SAPRect, signinfo.SignPageNo, null); // 签章区域
@@ -100,9 +99,9 @@ namespace PdfSigner
                 sap.SignatureCreator = m_strCreator;
                 //对接时间戳服务器
                 TSAClientBouncyCastle tsc = null;
-                string tsa = (string)ConfigurationManager.AppSettings["tsa"];
-                string tsaappid = (string)ConfigurationManager.AppSettings["tsaappid"];
-                string tsasrect = (string)ConfigurationManager.AppSettings["tsasrect"];
+                string tsa = ConfigurationManager.AppSettings["tsa"];
+                string tsaappid = ConfigurationManager.AppSettings["tsaappid"];
+                string tsasrect = ConfigurationManager.AppSettings["tsasrect"];
                 if (tsa != null)
                 {
                     Program.WriteLogFile("时间戳。。。。。", Program.LogLevel.SimpleLog);

@@ -344,7 +344,6 @@ namespace PdfSigner
             int pieceHeight = height / y;
 
             System.Collections.ArrayList defList = new System.Collections.ArrayList();
-            int n = 0;
             for (int j = 0; j < y; j++)
             {
                 for (int i = 0; i < x; i++)
@@ -356,13 +355,10 @@ namespace PdfSigner
                     int pieceWidthActual = (xdis + pieceWidth) > width ? width - xdis : pieceWidth;
                     int pieceHeightActual = (ydis + pieceHeight) > height ? height - ydis : pieceHeight;
 
-                    //记录小图片的刷选矩阵信息 
-                    string pinfo = string.Format("{0};{1};{2};{3}", xdis, ydis, pieceWidthActual, pieceHeightActual);
                     //Rectangle 表示刷选矩阵 
                     Rectangle rect = new Rectangle(xdis, ydis, pieceWidthActual, pieceHeightActual);
                     //添加到矩阵队列 
                     defList.Add(rect);
-                    n++;
                 }
             }
             for (int i = 0; i < defList.Count; i++)

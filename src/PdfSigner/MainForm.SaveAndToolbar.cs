@@ -48,7 +48,6 @@ namespace PdfSigner
             SealServer.OutSigned2Evidence grpOut = new SealServer.OutSigned2Evidence();
             SealServer.CSealService oCli = new SealServer.CSealService(ConfigurationManager.AppSettings["SaveEvidence_server"]);
             int nRet = 0;
-            int nRet1 = -1;
 
             try
             {

@@ -725,12 +725,9 @@ namespace PdfSigner
                 int numRead = 0;
                 int iBlockSize = 204800;
                 byte[] block = new byte[iBlockSize];
-                int num = 0;
-                int fw = (int)file.Length / iBlockSize;
                 while ((numRead = file.Read(block, 0, iBlockSize)) > 0)
                 {
                     hash.TransformBlock(block, 0, numRead, block, 0);
-                    num++;
                 }
                 // A zero-length final block completes the hash after streaming, so hash.Hash is
                 // only valid after this call.
@@ -939,7 +936,7 @@ namespace PdfSigner
 
             }
 
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any other failure falls back to Aspose. If Aspose throws here too, the exception
                 // goes to the caller.

@@ -124,7 +124,6 @@ namespace PdfSigner
                         _ProgressForm.SetProgressPos("删除签章成功！", 100);
                         _ProgressForm.Hide();
                         #region 删除已经签过章的操作员列表
-                        int tempCount = _alSignedList.Count;
                         ArrayList templist = new ArrayList();
                         foreach (SignInfo tempLog in _alSignedList)
                         { templist.Add(tempLog); }
@@ -265,7 +264,7 @@ namespace PdfSigner
             {
                 for (int j = 0; j < data.Width; j++)
                 {
-                    int tmp = (int)(ptr[0] + ptr[1] + ptr[2]);
+                    int tmp = ptr[0] + ptr[1] + ptr[2];
                     tmp /= 3;//取三个色的平均值为灰度值(按RGB求灰度值公式：Y = 0.299 * R + 0.587 * G + 0.114 * B; ，这里取的平均值，有一定误差，但对效果影响不大)
                     histogram[tmp]++;
                     ptr += 3;
@@ -314,7 +313,6 @@ namespace PdfSigner
         /// <returns>返回两幅直方图有多少个象素点不同</returns>
         private double CompareThresholdingImg(Bitmap bmp1, Bitmap bmp2)
         {
-            bool equal = true;
             double total = 0;//总象素点个数
             double mCount = 0;//不相同象素点个数
             double difference;
@@ -335,16 +333,11 @@ namespace PdfSigner
                         total++;
                         if (bmp1.GetPixel(i, j).ToArgb() != bmp2.GetPixel(i, j).ToArgb())
                         {
-                            equal = false;
                             mCount++;
                         }
                     }
                 }
                 #endregion
-            }
-            else
-            {
-                equal = false;
             }
             difference = mCount / total;
             return difference;
@@ -359,9 +352,6 @@ namespace PdfSigner
         private bool CompareImage2(Bitmap bmp1, Bitmap bmp2)
         {
             bool equal = true;
-            double total = 0;//总象素点个数
-            double mCount = 0;//不相同象素点个数
-            double difference;
             if (bmp1.Size == bmp2.Size)
             {
                 #region cg
@@ -377,11 +367,9 @@ namespace PdfSigner
                 {
                     for (int j = 0; j < bmp1.Height; j++)
                     {
-                        total++;
                         if (bmp1.GetPixel(i, j).ToArgb() != bmp2.GetPixel(i, j).ToArgb())
                         {
                             equal = false;
-                            mCount++;
                             break;
                         }
                     }
@@ -396,7 +384,6 @@ namespace PdfSigner
             {
                 equal = false;
             }
-            difference = mCount / total;
 
             return equal;
         }
@@ -582,7 +569,6 @@ namespace PdfSigner
                 request.ContentType = "application/json";
                 request.Headers.Add("charset:utf-8");
                 request.UserAgent = DefaultUserAgent;
-                WebProxy proxy = null;
                 request.ContentLength = bytes.Length;
                 Stream writeStream = request.GetRequestStream();
                 writeStream.Write(bytes, 0, bytes.Length);

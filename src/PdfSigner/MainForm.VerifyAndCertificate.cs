@@ -425,8 +425,7 @@ namespace PdfSigner
             // The key exports into a fixed 4096-byte buffer, and the whole buffer is handed to the
             // X509Certificate2 constructor; with no key or a failed export (nonzero) none is listed.
             int nRet = HxSKFHelper.Hx_SM2ExprotCertificateV2(cert);
-            byte[] V = cert;
-            X509Certificate2 SignCertY = nRet == 0 ? new X509Certificate2(V) : null;
+            X509Certificate2 SignCertY = nRet == 0 ? new X509Certificate2(cert) : null;
 
             X509Certificate2Collection collection = new X509Certificate2Collection(); //创建证书集合，为展示证书仓库做准备
             if (SignCertY != null)
