@@ -8,7 +8,6 @@ using Microsoft.Office.Interop.Excel;
 using Microsoft.Win32;
 using Excel = Microsoft.Office.Interop.Excel;
 using Word = Microsoft.Office.Interop.Word;
-using MSWord = Microsoft.Office.Interop.Word;
 using System.Data.SQLite;
 using System.Drawing.Printing;
 using Thread = System.Threading.Thread;

@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.parser;
 using iTextSharp.text.pdf.security;
-using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.X509;
 
 namespace PdfSigner
