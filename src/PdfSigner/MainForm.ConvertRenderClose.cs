@@ -841,7 +841,7 @@ namespace PdfSigner
                 string strTmpFile = "";
                 // Temporary PDFs are numbered 0 to 2 after _strTmpPdfFile, so only those three
                 // names are removed.
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < _iTmpFileNum; i++)
                 {
                     strTmpFile = string.Format("{0}{1}.pdf", _strTmpPdfFile, i);
 

@@ -582,12 +582,12 @@ namespace PdfSigner
                 // 300/72 pixels. The page is centred in the picture box, so offset is half the
                 // spare width. For example, a 595-point-wide page is about 2479 pixels; at scale
                 // 0.5 that is about 1240, so in a 1500-pixel box the offset is 130.
-                int offset = (int)(pbPdfPageImg.PictureBox.Width - (_fPageWidth / 72 * 300 + 0.5) * scale) / 2;
-                int x = (int)((e.X - offset) / scale / 300 * 72);
+                int offset = (int)(pbPdfPageImg.PictureBox.Width - (_fPageWidth / _iPdfResolution * _iPdfImgResolution + 0.5) * scale) / 2;
+                int x = (int)((e.X - offset) / scale / _iPdfImgResolution * _iPdfResolution);
                 // PDF y runs upward from the bottom edge while mouse y runs downward, so y is
                 // measured from the page height. The click marks the top-left corner of the seal,
                 // so the seal rectangle extends down to y minus its height.
-                int y = (int)(_fPageHeight - (e.Y / scale / 300) * 72);
+                int y = (int)(_fPageHeight - (e.Y / scale / _iPdfImgResolution) * _iPdfResolution);
 
                 //以下两种签章类型都需求出新的页面大小及印章位置，然后返回调用PreMultiPageSign或SignToPdfWithLogBit
                 if (m_enSealSignType == SealSignType.QRCODE)
@@ -595,17 +595,17 @@ namespace PdfSigner
                     _rectSignArea = new iTextSharp.text.Rectangle(x, y - _iQRHeight, x + _iQRWidth, y);
                     // The same area in 300-dpi bitmap pixels, used to test it against the page and
                     // to draw it. A 72-point seal becomes 300 pixels.
-                    _rectImgSignArea = new System.Drawing.Rectangle((int)((e.X - offset) / scale + 0.5f), (int)(e.Y / scale + 0.5f), (int)((_iQRWidth * 1.0f / 72) * 300), (int)((_iQRHeight * 1.0f / 72) * 300));
+                    _rectImgSignArea = new System.Drawing.Rectangle((int)((e.X - offset) / scale + 0.5f), (int)(e.Y / scale + 0.5f), (int)((_iQRWidth * 1.0f / _iPdfResolution) * _iPdfImgResolution), (int)((_iQRHeight * 1.0f / _iPdfResolution) * _iPdfImgResolution));
                 }
                 else
                 {
                     _rectSignArea = new iTextSharp.text.Rectangle(x, y - _iPdfHeight, x + _iPdfWidth, y);
-                    _rectImgSignArea = new System.Drawing.Rectangle((int)((e.X - offset) / scale + 0.5f), (int)(e.Y / scale + 0.5f), (int)((_iPdfWidth * 1.0f / 72) * 300), (int)((_iPdfHeight * 1.0f / 72) * 300));
+                    _rectImgSignArea = new System.Drawing.Rectangle((int)((e.X - offset) / scale + 0.5f), (int)(e.Y / scale + 0.5f), (int)((_iPdfWidth * 1.0f / _iPdfResolution) * _iPdfImgResolution), (int)((_iPdfHeight * 1.0f / _iPdfResolution) * _iPdfImgResolution));
                 }
 
                 // The full page in bitmap pixels. The seal is refused only when it lies wholly
                 // outside the page; a partial overlap is still accepted.
-                System.Drawing.Rectangle imgPageRect = new System.Drawing.Rectangle(0, 0, (int)((_fPageWidth / 72) * 300), (int)(_fPageHeight / 72 * 300));
+                System.Drawing.Rectangle imgPageRect = new System.Drawing.Rectangle(0, 0, (int)((_fPageWidth / _iPdfResolution) * _iPdfImgResolution), (int)(_fPageHeight / _iPdfResolution * _iPdfImgResolution));
                 if (!imgPageRect.IntersectsWith(_rectImgSignArea))
                 {
                     MessageBox.Show("章完全不在页面内", "聚安PDF签章", MessageBoxButtons.OK, MessageBoxIcon.Information);

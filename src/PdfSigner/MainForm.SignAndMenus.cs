@@ -310,7 +310,7 @@ namespace PdfSigner
             float scale = GetCurScaleRatio();
             if (scale == 0)
                 return;
-            int offset = (int)(pbPdfPageImg.PictureBox.Width - (_fPageWidth / 72 * 300 + 0.5) * scale) / 2;
+            int offset = (int)(pbPdfPageImg.PictureBox.Width - (_fPageWidth / _iPdfResolution * _iPdfImgResolution + 0.5) * scale) / 2;
             Point pt = new Point((int)((e.X - offset) / scale), (int)(e.Y / scale));
             foreach (SignInfo si in _ltMPPreList)
             {

@@ -807,7 +807,7 @@ namespace PdfSigner
                             bool bCoveredAllFile = af.SignatureCoversWholeDocument(strFieldName.ToString());
 
                             info.SAPRect = rect;//保留原rect
-                            info.SealArea = new System.Drawing.Rectangle((int)(rect.Left / 72 * 300), (int)((recPage.Height - rect.Top) / 72 * 300), (int)(rect.Width / 72 * 300), (int)(rect.Height / 72 * 300));
+                            info.SealArea = new System.Drawing.Rectangle((int)(rect.Left / _iPdfResolution * _iPdfImgResolution), (int)((recPage.Height - rect.Top) / _iPdfResolution * _iPdfImgResolution), (int)(rect.Width / _iPdfResolution * _iPdfImgResolution), (int)(rect.Height / _iPdfResolution * _iPdfImgResolution));
                             info.SignName = strFieldName.ToString();
                             info.SignPageNo = page;
                             _alSignList.Add(info);
