@@ -22,8 +22,7 @@ namespace PdfSigner
     {
         /// <summary>
         /// Builds the main window. Save, sign, print and page-navigation controls start disabled,
-        /// and the start page is hidden over the page panel. The preview dialog height comes from
-        /// _iPdfImgResolution.
+        /// and the start page is hidden over the page panel.
         /// </summary>
         private void InitializeComponent()
         {
@@ -673,7 +672,7 @@ namespace PdfSigner
             this.printDialog.UseEXDialog = true;
             this.printPreviewDialog.AutoScrollMargin = new global::System.Drawing.Size(0, 0);
             this.printPreviewDialog.AutoScrollMinSize = new global::System.Drawing.Size(0, 0);
-            this.printPreviewDialog.ClientSize = new global::System.Drawing.Size(400, MainForm._iPdfImgResolution);
+            this.printPreviewDialog.ClientSize = new global::System.Drawing.Size(400, 300);
             this.printPreviewDialog.Enabled = true;
             this.printPreviewDialog.Icon = (global::System.Drawing.Icon)resources.GetObject("printPreviewDialog.Icon");
             this.printPreviewDialog.Name = "printPreviewDialog";
