@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using iTextSharp.text.pdf;
 using iTextSharp.text.pdf.parser;
 using iTextSharp.text.pdf.security;
-using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.X509;
 
 namespace PdfSigner
@@ -27,7 +26,6 @@ namespace PdfSigner
             try
             {
                 reader = new PdfReader(input);
-                string tempt = Application.StartupPath + "\\tempstampfile.pdf";
                 stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(reader, fsSigned = new FileStream(output, FileMode.Create), '\0', null, true); 
                 PdfSignatureAppearance sap = stamper.SignatureAppearance;
                 sap.SetVisibleSignature(signinfo.SAPRect, signinfo.SignPageNo, null); // 签章区域
@@ -81,11 +79,11 @@ namespace PdfSigner
                 _ProgressForm.SetProgressPos("写入签章图像。。。。。", 20f);
                 if (ConfigurationManager.AppSettings["SealProtected"] == "1" && signinfo.SealSignType == SealSignType.SEAL)
                 {
-                    string fulepath = Application.StartupPath +"\\"+ ConfigurationManager.AppSettings["SealProtectedImg"];
-                    if (!File.Exists(fulepath))
+                    string fullpath = Application.StartupPath +"\\"+ ConfigurationManager.AppSettings["SealProtectedImg"];
+                    if (!File.Exists(fullpath))
                     {
-                        fulepath = Application.StartupPath + "\\..\\common\\" + ConfigurationManager.AppSettings["SealProtectedImg"];
-                        if (!File.Exists(fulepath))
+                        fullpath = Application.StartupPath + "\\..\\common\\" + ConfigurationManager.AppSettings["SealProtectedImg"];
+                        if (!File.Exists(fullpath))
                         {
                             MessageBox.Show("防盗显示印章被损坏，无法继续进行签章", "聚安PDF签章");
                             fsSigned.Close();
@@ -93,16 +91,16 @@ namespace PdfSigner
                             return -2;
                         }
                     }
-                    sap.Image = iTextSharp.text.Image.GetInstance(fulepath);
+                    sap.Image = iTextSharp.text.Image.GetInstance(fullpath);
                 }
 
                 string m_strCreator = "JAPDFSEAL V" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()+" © 2015 Example Technology Co.,Ltd[www.vendor.example]";
                 sap.SignatureCreator = m_strCreator;
                 //对接时间戳服务器
                 TSAClientBouncyCastle tsc = null;
-                string tsa = (string)ConfigurationManager.AppSettings["tsa"];
-                string tsaappid = (string)ConfigurationManager.AppSettings["tsaappid"];
-                string tsasrect = (string)ConfigurationManager.AppSettings["tsasrect"];
+                string tsa = ConfigurationManager.AppSettings["tsa"];
+                string tsaappid = ConfigurationManager.AppSettings["tsaappid"];
+                string tsasrect = ConfigurationManager.AppSettings["tsasrect"];
                 if (tsa != null)
                 {
                     Program.WriteLogFile("时间戳。。。。。", Program.LogLevel.SimpleLog);
@@ -145,7 +143,7 @@ namespace PdfSigner
                     MakeSignature.DefaultSignDetached(sap, pks, chain, null, null, tsc, 0, CryptoStandard.Cms);
                     signinfo.SignTxt = pks.SignDataBase64;
                 }
-                m_singnature = signinfo.SignTxt;
+                m_signature = signinfo.SignTxt;
                 m_lastsigntime = sap.SignDate.ToString("yyyyMMddHHmmss");
 
                if(signinfo.SealType == SealType.LOCAL)

@@ -124,7 +124,6 @@ namespace PdfSigner
                         _ProgressForm.SetProgressPos("删除签章成功！", 100);
                         _ProgressForm.Hide();
                         #region 删除已经签过章的操作员列表
-                        int tempCount = _alSignedList.Count;
                         ArrayList templist = new ArrayList();
                         foreach (SignInfo tempLog in _alSignedList)
                         { templist.Add(tempLog); }
@@ -251,7 +250,7 @@ namespace PdfSigner
         /// </summary>
         /// <param name="img">位图Bitmap(Format24bppRgb或8位位图)</param>
         /// <returns></returns>
-        public unsafe int[] GetHisogram(Bitmap img)
+        public unsafe int[] GetHistogram(Bitmap img)
         {
             //先锁定位图
             System.Drawing.Imaging.BitmapData data = img.LockBits(new System.Drawing.Rectangle(0, 0, img.Width, img.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
@@ -265,7 +264,7 @@ namespace PdfSigner
             {
                 for (int j = 0; j < data.Width; j++)
                 {
-                    int tmp = (int)(ptr[0] + ptr[1] + ptr[2]);
+                    int tmp = ptr[0] + ptr[1] + ptr[2];
                     tmp /= 3;//取三个色的平均值为灰度值(按RGB求灰度值公式：Y = 0.299 * R + 0.587 * G + 0.114 * B; ，这里取的平均值，有一定误差，但对效果影响不大)
                     histogram[tmp]++;
                     ptr += 3;
@@ -288,9 +287,9 @@ namespace PdfSigner
         }
 
         //利用灰度图直方图得到的数据samegray[]进行中差，得到一个结果resultNum，表示相似的程度 
-        public float GetSameRateResult(int[] firstNum, int[] scondNum)
+        public float GetSameRateResult(int[] firstNum, int[] secondNum)
         {
-            if (firstNum.Length != scondNum.Length)
+            if (firstNum.Length != secondNum.Length)
             {
                 return 0;
             }
@@ -300,7 +299,7 @@ namespace PdfSigner
                 int j = firstNum.Length;
                 for (int i = 0; i < j; i++)
                 {
-                    result += 1 - GetAbs(firstNum[i], scondNum[i]);
+                    result += 1 - GetAbs(firstNum[i], secondNum[i]);
                 }
                 return result / j;
             }
@@ -314,7 +313,6 @@ namespace PdfSigner
         /// <returns>返回两幅直方图有多少个象素点不同</returns>
         private double CompareThresholdingImg(Bitmap bmp1, Bitmap bmp2)
         {
-            bool equal = true;
             double total = 0;//总象素点个数
             double mCount = 0;//不相同象素点个数
             double difference;
@@ -335,16 +333,11 @@ namespace PdfSigner
                         total++;
                         if (bmp1.GetPixel(i, j).ToArgb() != bmp2.GetPixel(i, j).ToArgb())
                         {
-                            equal = false;
                             mCount++;
                         }
                     }
                 }
                 #endregion
-            }
-            else
-            {
-                equal = false;
             }
             difference = mCount / total;
             return difference;
@@ -359,9 +352,6 @@ namespace PdfSigner
         private bool CompareImage2(Bitmap bmp1, Bitmap bmp2)
         {
             bool equal = true;
-            double total = 0;//总象素点个数
-            double mCount = 0;//不相同象素点个数
-            double difference;
             if (bmp1.Size == bmp2.Size)
             {
                 #region cg
@@ -377,11 +367,9 @@ namespace PdfSigner
                 {
                     for (int j = 0; j < bmp1.Height; j++)
                     {
-                        total++;
                         if (bmp1.GetPixel(i, j).ToArgb() != bmp2.GetPixel(i, j).ToArgb())
                         {
                             equal = false;
-                            mCount++;
                             break;
                         }
                     }
@@ -396,7 +384,6 @@ namespace PdfSigner
             {
                 equal = false;
             }
-            difference = mCount / total;
 
             return equal;
         }
@@ -582,7 +569,6 @@ namespace PdfSigner
                 request.ContentType = "application/json";
                 request.Headers.Add("charset:utf-8");
                 request.UserAgent = DefaultUserAgent;
-                WebProxy proxy = null;
                 request.ContentLength = bytes.Length;
                 Stream writeStream = request.GetRequestStream();
                 writeStream.Write(bytes, 0, bytes.Length);
@@ -639,7 +625,7 @@ namespace PdfSigner
 
                 PdfReader reader = p_reader;
                 iTextSharp.text.Rectangle recPage = reader.GetPageSizeWithRotation(_iCurPdfPageNo);
-                _fPageWith = recPage.Width;
+                _fPageWidth = recPage.Width;
                 _fPageHeight = recPage.Height;
                 int iPageCount = reader.NumberOfPages;
                 Program.WriteLogFile("开始查找签章：iPageCount=" + iPageCount, Program.LogLevel.MoreDetailLog);
@@ -723,8 +709,8 @@ namespace PdfSigner
                                     // 拼接后的字符串要求先做SM3运算，然后在做BASE64，其中SM3是国际商用密码算法，可以用类似BOUNCYCASTLE之类的开源库，BASE64算法可以用c#内置的System.Convert.ToBase64String()
                                     // 最终结果得到一个字符串，该字符串作为hashdata
                                     var strApp = "YOUR_APP_ID";
-                                    var strTimeStamp = "YOUR_APP_SECRET";
-                                    if (VerifySeSealFile(strSesUrl, strApp, strTime, strTimeStamp, strFieldName.ToString(), strSesSigHex))
+                                    var strSecret = "YOUR_APP_SECRET";
+                                    if (VerifySeSealFile(strSesUrl, strApp, strTime, strSecret, strFieldName.ToString(), strSesSigHex))
                                     {
                                         bVerified = true;
                                     }
@@ -821,7 +807,7 @@ namespace PdfSigner
                             bool bCoveredAllFile = af.SignatureCoversWholeDocument(strFieldName.ToString());
 
                             info.SAPRect = rect;//保留原rect
-                            info.SealArea = new System.Drawing.Rectangle((int)(rect.Left / 72 * 300), (int)((recPage.Height - rect.Top) / 72 * 300), (int)(rect.Width / 72 * 300), (int)(rect.Height / 72 * 300));
+                            info.SealArea = new System.Drawing.Rectangle((int)(rect.Left / _iPdfResolution * _iPdfImgResolution), (int)((recPage.Height - rect.Top) / _iPdfResolution * _iPdfImgResolution), (int)(rect.Width / _iPdfResolution * _iPdfImgResolution), (int)(rect.Height / _iPdfResolution * _iPdfImgResolution));
                             info.SignName = strFieldName.ToString();
                             info.SignPageNo = page;
                             _alSignList.Add(info);

@@ -48,7 +48,6 @@ namespace PdfSigner
             SealServer.OutSigned2Evidence grpOut = new SealServer.OutSigned2Evidence();
             SealServer.CSealService oCli = new SealServer.CSealService(ConfigurationManager.AppSettings["SaveEvidence_server"]);
             int nRet = 0;
-            int nRet1 = -1;
 
             try
             {
@@ -71,7 +70,7 @@ namespace PdfSigner
                 grpIn.cardno = "";                                          //项目编号
                 // Only one seal id is sent per call.
                 grpIn.sealId = m_strSealId;                  //印章编号，现在一次只允许一个印章
-                grpIn.signature = m_singnature;              //印章的签名
+                grpIn.signature = m_signature;              //印章的签名
                 grpIn.signedContent = m_Signdata;                   //印章的签名明文
                 grpIn.userId = m_Recentfiles.UserName;          //签章人（提供服务的单位）
                 grpIn.signTime = m_lastsigntime;	   			 //签章时间
@@ -486,7 +485,7 @@ namespace PdfSigner
 
         #endregion
         #region 签章工具条组件响应
-        private void deteletempfile(string strfilename)
+        private void DeleteTempFile(string strfilename)
         {
 
             FileInfo fi = new FileInfo(strfilename);
@@ -498,13 +497,13 @@ namespace PdfSigner
             // Marshals to the UI thread when called from elsewhere, because the handler touches
             // controls.
             if (this.InvokeRequired)
-                this.Invoke(new tsmiSign_Click1(tsmiSign_Click), new Object[] { sender, e });
+                this.Invoke(new SignClickCallBack(tsmiSign_Click), new Object[] { sender, e });
             else
             {
                 Program.WriteLogFile("进入函数tsmiSign_Click", Program.LogLevel.MoreDetailLog);
                 // A stale helper file left by an earlier run is deleted before signing starts.
                 string strfilename2 = System.Windows.Forms.Application.StartupPath + "\\hxskfhelper.dat";
-                deteletempfile(strfilename2);
+                DeleteTempFile(strfilename2);
 
 
                 // A new signature cannot start while a multi-page preview is unsaved.
@@ -525,7 +524,7 @@ namespace PdfSigner
         private void tsmiSign_Click_ok(object sender, EventArgs e)
         {
             if (this.InvokeRequired)
-                this.Invoke(new tsmiSign_Click1(tsmiSign_Click_ok), new Object[] { sender, e });
+                this.Invoke(new SignClickCallBack(tsmiSign_Click_ok), new Object[] { sender, e });
             else
             {
                 ClickToSign();
@@ -583,12 +582,12 @@ namespace PdfSigner
                 // 300/72 pixels. The page is centred in the picture box, so offset is half the
                 // spare width. For example, a 595-point-wide page is about 2479 pixels; at scale
                 // 0.5 that is about 1240, so in a 1500-pixel box the offset is 130.
-                int offset = (int)(pbPdfPageImg.PictureBox.Width - (_fPageWith / 72 * 300 + 0.5) * scale) / 2;
-                int x = (int)((e.X - offset) / scale / 300 * 72);
+                int offset = (int)(pbPdfPageImg.PictureBox.Width - (_fPageWidth / _iPdfResolution * _iPdfImgResolution + 0.5) * scale) / 2;
+                int x = (int)((e.X - offset) / scale / _iPdfImgResolution * _iPdfResolution);
                 // PDF y runs upward from the bottom edge while mouse y runs downward, so y is
                 // measured from the page height. The click marks the top-left corner of the seal,
                 // so the seal rectangle extends down to y minus its height.
-                int y = (int)(_fPageHeight - (e.Y / scale / 300) * 72);
+                int y = (int)(_fPageHeight - (e.Y / scale / _iPdfImgResolution) * _iPdfResolution);
 
                 //以下两种签章类型都需求出新的页面大小及印章位置，然后返回调用PreMultiPageSign或SignToPdfWithLogBit
                 if (m_enSealSignType == SealSignType.QRCODE)
@@ -596,17 +595,17 @@ namespace PdfSigner
                     _rectSignArea = new iTextSharp.text.Rectangle(x, y - _iQRHeight, x + _iQRWidth, y);
                     // The same area in 300-dpi bitmap pixels, used to test it against the page and
                     // to draw it. A 72-point seal becomes 300 pixels.
-                    _rectImgSignArea = new System.Drawing.Rectangle((int)((e.X - offset) / scale + 0.5f), (int)(e.Y / scale + 0.5f), (int)((_iQRWidth * 1.0f / 72) * 300), (int)((_iQRHeight * 1.0f / 72) * 300));
+                    _rectImgSignArea = new System.Drawing.Rectangle((int)((e.X - offset) / scale + 0.5f), (int)(e.Y / scale + 0.5f), (int)((_iQRWidth * 1.0f / _iPdfResolution) * _iPdfImgResolution), (int)((_iQRHeight * 1.0f / _iPdfResolution) * _iPdfImgResolution));
                 }
                 else
                 {
                     _rectSignArea = new iTextSharp.text.Rectangle(x, y - _iPdfHeight, x + _iPdfWidth, y);
-                    _rectImgSignArea = new System.Drawing.Rectangle((int)((e.X - offset) / scale + 0.5f), (int)(e.Y / scale + 0.5f), (int)((_iPdfWidth * 1.0f / 72) * 300), (int)((_iPdfHeight * 1.0f / 72) * 300));
+                    _rectImgSignArea = new System.Drawing.Rectangle((int)((e.X - offset) / scale + 0.5f), (int)(e.Y / scale + 0.5f), (int)((_iPdfWidth * 1.0f / _iPdfResolution) * _iPdfImgResolution), (int)((_iPdfHeight * 1.0f / _iPdfResolution) * _iPdfImgResolution));
                 }
 
                 // The full page in bitmap pixels. The seal is refused only when it lies wholly
                 // outside the page; a partial overlap is still accepted.
-                System.Drawing.Rectangle imgPageRect = new System.Drawing.Rectangle(0, 0, (int)((_fPageWith / 72) * 300), (int)(_fPageHeight / 72 * 300));
+                System.Drawing.Rectangle imgPageRect = new System.Drawing.Rectangle(0, 0, (int)((_fPageWidth / _iPdfResolution) * _iPdfImgResolution), (int)(_fPageHeight / _iPdfResolution * _iPdfImgResolution));
                 if (!imgPageRect.IntersectsWith(_rectImgSignArea))
                 {
                     MessageBox.Show("章完全不在页面内", "聚安PDF签章", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -760,7 +759,7 @@ namespace PdfSigner
         private int FDSealProcessMosaic(string inputfile, string outputfile)
         {
             Bitmap imgref = (Bitmap)Image.FromFile(inputfile);
-            Bitmap dstimag = AdjustTobMosaic(imgref, 7);
+            Bitmap dstimag = AdjustToMosaic(imgref, 7);
             // The mosaic uses blocks of 7 pixels, and white becomes transparent.
             dstimag.MakeTransparent(Color.White);
             dstimag.Save(outputfile);
@@ -778,23 +777,23 @@ namespace PdfSigner
 
             float width = g.MeasureString(sealname, font).Width;
             float height = g.MeasureString(sealname, font).Height;
-            int linenmbson = 1;
+            int lineCount = 1;
             if (width < img.Width - 10)
-                linenmbson = 1;
+                lineCount = 1;
             else
             {
                 // Number of lines needed to fit the text within the image width minus a 10-pixel
                 // margin, rounded up. For example, a width of 250 in a 110-pixel image gives
                 // 250/100 = 2, plus 1 for the remainder, so 3 lines.
-                linenmbson = (int)width / (img.Width - 10);
-                linenmbson += (((int)width % (img.Width - 10)) > 0) ? 1 : 0;
+                lineCount = (int)width / (img.Width - 10);
+                lineCount += (((int)width % (img.Width - 10)) > 0) ? 1 : 0;
             }
             // Characters per line use integer division, so with 10 characters over 3 lines, each
             // line takes 3 and the last line the rest (4).
-            int one_linecount = sealname.Length / linenmbson;
-            for (int i = 0; i < linenmbson; i++)
+            int one_linecount = sealname.Length / lineCount;
+            for (int i = 0; i < lineCount; i++)
             {
-                string linestr = i == linenmbson - 1 ? sealname.Substring(i * one_linecount) : sealname.Substring(i * one_linecount, one_linecount);
+                string linestr = i == lineCount - 1 ? sealname.Substring(i * one_linecount) : sealname.Substring(i * one_linecount, one_linecount);
                 g.DrawString(linestr, font, b, 5, 5 + i * height);
             }
 

@@ -725,12 +725,9 @@ namespace PdfSigner
                 int numRead = 0;
                 int iBlockSize = 204800;
                 byte[] block = new byte[iBlockSize];
-                int num = 0;
-                int fw = (int)file.Length / iBlockSize;
                 while ((numRead = file.Read(block, 0, iBlockSize)) > 0)
                 {
                     hash.TransformBlock(block, 0, numRead, block, 0);
-                    num++;
                 }
                 // A zero-length final block completes the hash after streaming, so hash.Hash is
                 // only valid after this call.
@@ -825,7 +822,7 @@ namespace PdfSigner
         /// <summary>
         /// 查看注册表判断是否安装了wps
         /// </summary>
-        private bool IsRegeditExit(string sClSID)
+        private bool IsRegeditExist(string sClSID)
         {
             RegistryKey existRegKey = Registry.ClassesRoot;
             string RegPath = sClSID;
@@ -900,7 +897,7 @@ namespace PdfSigner
                 //查询office版本   15.0  2013 16.0  2016
 
 
-                if (iCheckOfficeVioson() == 0)
+                if (iCheckOfficeVersion() == 0)
                 {
                     Program.WriteLogFile("利用office转换", Program.LogLevel.SimpleLog);
                     Microsoft.Office.Interop.Word.WdExportFormat exportFormatPDF = Microsoft.Office.Interop.Word.WdExportFormat.wdExportFormatPDF;
@@ -939,7 +936,7 @@ namespace PdfSigner
 
             }
 
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any other failure falls back to Aspose. If Aspose throws here too, the exception
                 // goes to the caller.

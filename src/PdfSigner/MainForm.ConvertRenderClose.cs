@@ -46,10 +46,9 @@ namespace PdfSigner
         /// 检查当前计算机上安装的office版本，2010及以上返回0
         /// </summary>
         /// <returns></returns>
-        private int iCheckOfficeVioson()
+        private int iCheckOfficeVersion()
         {
-            string strTmp = "";
-            Program.WriteLogFile("iCheckOfficeVioson", Program.LogLevel.SimpleLog);
+            Program.WriteLogFile("iCheckOfficeVersion", Program.LogLevel.SimpleLog);
             RegistryKey Officekey = null;
             RegistryKey Officekey2007 = null;
             RegistryKey Officekey2010 = null;
@@ -64,27 +63,23 @@ namespace PdfSigner
 
             if (Officekey2013 != null && Officekey2013.GetValue("Path") != null)
             {
-                strTmp = "2013";
                 Program.WriteLogFile("查询到有安装office 2013", Program.LogLevel.SimpleLog);
                 return 0;
             }
             else if (Officekey2010 != null && Officekey2010.GetValue("Path") != null)
             {
-                strTmp = "2010";
                 Program.WriteLogFile("查询到有安装office 2010", Program.LogLevel.SimpleLog);
                 return 0;
 
             }
             else if (Officekey2007 != null && Officekey2007.GetValue("Path") != null)
             {
-                strTmp = "2007";
                 Program.WriteLogFile("查询到有安装office 2007", Program.LogLevel.SimpleLog);
                 return -1;
 
             }
             else if (Officekey != null && Officekey.GetValue("Path")!=null)
             {
-                strTmp = "2003";
                 Program.WriteLogFile("查询到有安装office 2003", Program.LogLevel.SimpleLog);
                 return -1;
             }
@@ -114,9 +109,8 @@ namespace PdfSigner
             Microsoft.Office.Interop.Word.Document document = null;
             try
             {
-                object plainTextFormat = sourcePath;
+                object sourceFile = sourcePath;
                 string fileName = targetPath;
-                Microsoft.Office.Interop.Word.WdExportFormat exportFormat2 = exportFormat;
                 bool openAfterExport = false;
                 Microsoft.Office.Interop.Word.WdExportOptimizeFor exportOptimizeFor = Microsoft.Office.Interop.Word.WdExportOptimizeFor.wdExportOptimizeForPrint;
                 Microsoft.Office.Interop.Word.WdExportRange exportRange = Microsoft.Office.Interop.Word.WdExportRange.wdExportAllDocument;
@@ -132,12 +126,12 @@ namespace PdfSigner
                 //开始
                 _ProgressForm.SetProgressPos("读取word内容信息.......", 16);
                 Program.WriteLogFile("利用office  读取word内容信息", Program.LogLevel.SimpleLog);
-                document = applicationClass.Documents.Open(ref plainTextFormat, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
+                document = applicationClass.Documents.Open(ref sourceFile, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
                 _ProgressForm.SetProgressPos("生成并保存新PDF文件.......", 17);
                 Program.WriteLogFile("利用office  生成并保存新PDF文件", Program.LogLevel.SimpleLog);
                 // If Open returns null, the export is skipped and the method still reports
                 // success, so callers should check that the target file exists.
-                if (document != null) document.ExportAsFixedFormat(fileName, exportFormat2, openAfterExport, exportOptimizeFor, exportRange, startPage, endPage, exportItem, includeDocProps, keepIRM, createBookmarks, docStructureTags, bitmapMissingFonts, useISO19005_, ref missing);
+                if (document != null) document.ExportAsFixedFormat(fileName, exportFormat, openAfterExport, exportOptimizeFor, exportRange, startPage, endPage, exportItem, includeDocProps, keepIRM, createBookmarks, docStructureTags, bitmapMissingFonts, useISO19005_, ref missing);
                 //结束
                 flag = true;
                 
@@ -237,7 +231,6 @@ namespace PdfSigner
                 object type = targetType;
                 application.DisplayAlerts = false;
                 application.Visible = false;
-                Microsoft.Office.Interop.Excel.Worksheet worksheet = null;
                 object cellsrange = System.Reflection.Missing.Value;
 
                 workBook = application.Workbooks.Open(sourcePath, cellsrange, cellsrange, cellsrange, cellsrange,
@@ -400,7 +393,7 @@ namespace PdfSigner
                 // right away so that it holds no lock on the working file.
                 iTextSharp.text.pdf.PdfReader aReader = new iTextSharp.text.pdf.PdfReader(curFile, _PdfPassword);
                 iTextSharp.text.Rectangle bounds = aReader.GetPageSizeWithRotation(p_iPageNum);
-                _fPageWith = bounds.Width;
+                _fPageWidth = bounds.Width;
                 _fPageHeight = bounds.Height;
                 aReader.Close();
                 Program.WriteLogFile("end get pdfpage info:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff"), Program.LogLevel.SimpleLog);
@@ -848,7 +841,7 @@ namespace PdfSigner
                 string strTmpFile = "";
                 // Temporary PDFs are numbered 0 to 2 after _strTmpPdfFile, so only those three
                 // names are removed.
-                for (int i = 0; i < 3; i++)
+                for (int i = 0; i < _iTmpFileNum; i++)
                 {
                     strTmpFile = string.Format("{0}{1}.pdf", _strTmpPdfFile, i);
 
@@ -888,7 +881,7 @@ namespace PdfSigner
         /// where nonzero is a failure; when the call throws, the value set before it is returned, 0
         /// unless the service had already answered.
         /// </summary>
-        private int SaveSingUsed(OutSignatureUsed paramOut, GetSignatureUsed paramIn)
+        private int SaveSignUsed(OutSignatureUsed paramOut, GetSignatureUsed paramIn)
         {
             GetSignatureUsed grpin = paramIn;
             OutSignatureUsed grpOut = paramOut;

@@ -8,7 +8,6 @@ using Microsoft.Office.Interop.Excel;
 using Microsoft.Win32;
 using Excel = Microsoft.Office.Interop.Excel;
 using Word = Microsoft.Office.Interop.Word;
-using MSWord = Microsoft.Office.Interop.Word;
 using System.Data.SQLite;
 using System.Drawing.Printing;
 using Thread = System.Threading.Thread;
@@ -23,8 +22,7 @@ namespace PdfSigner
     {
         /// <summary>
         /// Builds the main window. Save, sign, print and page-navigation controls start disabled,
-        /// and the start page is hidden over the page panel. The preview dialog height comes from
-        /// _iPdfImgResolution.
+        /// and the start page is hidden over the page panel.
         /// </summary>
         private void InitializeComponent()
         {
@@ -330,7 +328,7 @@ namespace PdfSigner
             this.EnComVerSig.Name = "EnComVerSig";
             this.EnComVerSig.Size = new global::System.Drawing.Size(270, 34);
             this.EnComVerSig.Text = "开启兼容验章";
-            this.EnComVerSig.Click += new global::System.EventHandler(this.ToolStripMenuItem_Click);
+            this.EnComVerSig.Click += new global::System.EventHandler(this.EnComVerSig_Click);
 
 
             this.tsmiAccountManager.DropDownItems.AddRange(new global::System.Windows.Forms.ToolStripItem[]
@@ -674,7 +672,7 @@ namespace PdfSigner
             this.printDialog.UseEXDialog = true;
             this.printPreviewDialog.AutoScrollMargin = new global::System.Drawing.Size(0, 0);
             this.printPreviewDialog.AutoScrollMinSize = new global::System.Drawing.Size(0, 0);
-            this.printPreviewDialog.ClientSize = new global::System.Drawing.Size(400, MainForm._iPdfImgResolution);
+            this.printPreviewDialog.ClientSize = new global::System.Drawing.Size(400, 300);
             this.printPreviewDialog.Enabled = true;
             this.printPreviewDialog.Icon = (global::System.Drawing.Icon)resources.GetObject("printPreviewDialog.Icon");
             this.printPreviewDialog.Name = "printPreviewDialog";
@@ -809,7 +807,7 @@ namespace PdfSigner
             this.tsmiRemoveThisRecentFile.Name = "tsmiRemoveThisRecentFile";
             this.tsmiRemoveThisRecentFile.Size = new global::System.Drawing.Size(206, 30);
             this.tsmiRemoveThisRecentFile.Text = "删除此打开记录";
-            this.tsmiRemoveThisRecentFile.Click += new global::System.EventHandler(this.tsmiRemoveThisRecentFile_Click_1);
+            this.tsmiRemoveThisRecentFile.Click += new global::System.EventHandler(this.tsmiRemoveThisRecentFile_Click);
 
 
             this.selectCert.BackColor = System.Drawing.SystemColors.Control;
